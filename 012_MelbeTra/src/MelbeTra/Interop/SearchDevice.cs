@@ -1,0 +1,136 @@
+namespace MelbeTra.Interop;
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Owns one native CSearchDevice through m_Impl; Dispose releases it.
+/// </summary>
+public class SearchDevice : IDisposable
+{
+    private unsafe CSearchDevice* m_Impl;
+
+    private unsafe void DestroyImpl()
+    {
+        CSearchDevice* ptr = this.m_Impl;
+        if (ptr != null)
+        {
+            Module1.DeleteSearchDevice(ptr, 1u);
+            // Clearing the pointer makes a second release a no-op, so Dispose and the finalizer
+            // path never delete it twice.
+            this.m_Impl = null;
+        }
+    }
+
+    private unsafe void FinalizeImpl()
+    {
+        CSearchDevice* ptr = this.m_Impl;
+        if (ptr != null)
+        {
+            Module1.DeleteSearchDevice(ptr, 1u);
+            this.m_Impl = null;
+        }
+    }
+
+    public unsafe int GetDeviceCount()
+    {
+        int result;
+        // Runs the search itself; pass the returned count to GetDeviceList.
+        int num = Module1.CSearchDevice_SearchDevice(this.m_Impl);
+        result = num;
+        return result;
+    }
+
+    public unsafe DEVICE_INFO[] GetDeviceList(int nDeviceCount)
+    {
+        if (nDeviceCount <= 0)
+        {
+            return new DEVICE_INFO[0];
+        }
+
+        _DEVICE_INFO* ptr = null;
+        DEVICE_INFO[] array = null;
+        try
+        {
+            // Each native record is 200 bytes, so 3 devices need 600 bytes.
+            ptr = (_DEVICE_INFO*)Module1.malloc((uint)(nDeviceCount * 200));
+            int found = Module1.CSearchDevice_GetDeviceList(this.m_Impl, ptr, nDeviceCount);
+            if (found <= 0)
+            {
+                return new DEVICE_INFO[0];
+            }
+
+            // The array length follows nDeviceCount, not the count the native call reports.
+            array = new DEVICE_INFO[nDeviceCount];
+            for (int num = 0; num < nDeviceCount; num++)
+            {
+                // Record n starts at n * 200, so entry 2 starts at byte 400. Within a record: IP
+                // at 0, MAC 32, mask 64, gateway 96, DNS 128, user 160, password 176, ID 192, port
+                // 196.
+                byte* entry = (byte*)ptr + num * 200;
+                array[num] = new DEVICE_INFO();
+                array[num].chDNS = ReadAnsi(entry + 128);
+                array[num].chGateWay = ReadAnsi(entry + 96);
+                array[num].chIPAddress = ReadAnsi(entry);
+                array[num].chMAC = ReadAnsi(entry + 32);
+                array[num].chNetMask = ReadAnsi(entry + 64);
+                array[num].chPassword = ReadAnsi(entry + 176);
+                array[num].chUserName = ReadAnsi(entry + 160);
+                array[num].nID = *(int*)(entry + 192);
+                array[num].nPortNumber = *(int*)(entry + 196);
+            }
+        }
+        finally
+        {
+            // Runs on every path, including the early empty return.
+            Module1.free((void*)ptr);
+        }
+
+        return array;
+    }
+
+    private static unsafe string ReadAnsi(byte* field)
+    {
+        // Stops at the first NUL, so each field must be terminated within its slot.
+        uint length = Module1.strlen((sbyte*)field);
+        return Marshal.PtrToStringAnsi((IntPtr)field, (int)length);
+    }
+
+    public unsafe int SetDeviceInfo(DEVICE_INFO info, string userId, string userPw)
+    {
+        IntPtr macHandle = Marshal.StringToHGlobalAnsi(info.chMAC);
+        sbyte* ptr = (sbyte*)(void*)macHandle;
+        IntPtr ipHandle = Marshal.StringToHGlobalAnsi(info.chIPAddress);
+        sbyte* ptr2 = (sbyte*)(void*)ipHandle;
+        IntPtr netMaskHandle = Marshal.StringToHGlobalAnsi(info.chNetMask);
+        sbyte* ptr3 = (sbyte*)(void*)netMaskHandle;
+        IntPtr gateWayHandle = Marshal.StringToHGlobalAnsi(info.chGateWay);
+        sbyte* ptr4 = (sbyte*)(void*)gateWayHandle;
+        IntPtr dnsHandle = Marshal.StringToHGlobalAnsi(info.chDNS);
+        sbyte* ptr5 = (sbyte*)(void*)dnsHandle;
+        IntPtr userIdHandle = Marshal.StringToHGlobalAnsi(userId);
+        sbyte* ptr6 = (sbyte*)(void*)userIdHandle;
+        IntPtr userPwHandle = Marshal.StringToHGlobalAnsi(userPw);
+        sbyte* ptr7 = (sbyte*)(void*)userPwHandle;
+        // Arguments go in the order MAC, IP, mask, gateway, DNS, user, password, then port.
+        return Module1.CSearchDevice_SetDeviceInfo(this.m_Impl, ptr, ptr2, ptr3, ptr4, ptr5, ptr6, ptr7, info.nPortNumber);
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            this.DestroyImpl();
+        }
+        else
+        {
+            this.FinalizeImpl();
+        }
+    }
+
+    public void Dispose()
+    {
+        this.Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}

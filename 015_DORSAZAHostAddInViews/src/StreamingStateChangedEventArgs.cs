@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace DORSAZA.HostAddInViews
+{
+    
+    /// <summary>
+    /// Item id, source and new state arrive together in one IChangedState.
+    /// </summary>
+    public abstract class StreamingStateChangedEventArgs : CancelEventArgs
+    {
+        public abstract IChangedState ChangedState { get; }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Data;
+
+namespace DB.Adapter
+{
+    /// <summary>
+    /// Runs raw SQL text through a database adapter. The overloads without a port leave the port
+    /// choice to the implementation.
+    /// </summary>
+    public interface IQDB 
+    {
+
+        DataSet GetInfoData(String sql);
+
+        DataSet GetRemoteInfoData(String sql, String ip);
+
+        DataSet GetRemoteInfoData(String sql, String ip, String port);
+
+        int AddRemoteInfoData(String sql, String ip);
+
+        int AddRemoteInfoData(String sql, String ip ,String port);
+
+        bool UpdateRemoteInfoData(String sql, String ip, String port);
+
+    }
+}

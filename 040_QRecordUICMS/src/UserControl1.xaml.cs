@@ -1,0 +1,1615 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using System.Windows.Threading;
+using System.Xml.Serialization;
+using IQRecordService;
+using QCommon.Log;
+using QCommon.Win32;
+using QRecordComponent.DB;
+using QRecordComponent.DB.Define;
+using QRecordUIDB.CGI;
+using QRecordUIDB.Define;
+using QRecordUIDB.FOS;
+using QRecordUI_CMS.Setting;
+namespace QRecordUI_CMS
+{
+	public partial class UserControl1 : UserControl, IQRecordControl, IQRecordManager_RecordState, IQRecordManager_HDD, IQServerControl, IQRecordManager_Trigger
+	{
+		private UIData.MainUI m_MainUI;
+		private QServer_Interop.QServer RecordManager;
+		private QRecordUI_CMS.DB.CQDataBase m_DB;
+		private BackgroundWorker m_Thread_Reload;
+		private BackgroundWorker m_Thread_ClearDisk;
+		private CQHttpService m_HttpService;
+		private CQFtpService1 m_FtpService;
+		private BackgroundWorker m_Thread_StartAllRecord;
+		private CQRecordCMS_Setting m_Setting;
+		private BackgroundWorker m_Thread_FOS_Server;
+		private BackgroundWorker m_Thread_FOS_Client;
+		private BackgroundWorker m_Thread_SaveEvent;
+		private AutoResetEvent m_Thread_FOS_ClientExitEvent = new AutoResetEvent(false);
+		private AutoResetEvent m_Thread_FOS_ServerExitEvent = new AutoResetEvent(false);
+		private bool m_FirstOpen = true;
+		private DateTime m_LastReloadTime = DateTime.MaxValue;
+		private object m_SaveEventLock = new object();
+		private Dictionary<CameraData, List<CQEventManagerData>> m_SaveEvent = new Dictionary<CameraData, List<CQEventManagerData>>();
+		private bool m_IsSaveEvent = true;
+		private bool m_IsUpdateFosDataToServer;
+		private string m_FOS_Server_IP;
+		private int m_FOP_Server_Port;
+		public bool IsAllStop
+		{
+			get
+			{
+				bool result = true;
+				if (this.m_MainUI != null)
+				{
+					result = this.m_MainUI.IsAllStop;
+				}
+				return result;
+			}
+		}
+		public string MySQLIP
+		{
+			get;
+			set;
+		}
+		private DispatcherTimer m_Timer;
+		public UserControl1()
+		{
+			this.InitializeComponent();
+			this.m_Thread_FOS_Server = new BackgroundWorker();
+			this.m_Thread_FOS_Server.WorkerSupportsCancellation = true;
+			this.m_Thread_FOS_Server.DoWork += new DoWorkEventHandler(this.M_Thread_FOS_Server_DoWork);
+			this.m_Thread_FOS_Client = new BackgroundWorker();
+			this.m_Thread_FOS_Client.WorkerSupportsCancellation = true;
+			this.m_Thread_FOS_Client.DoWork += new DoWorkEventHandler(this.M_Thread_FOS_Client_DoWork);
+			this.m_Thread_StartAllRecord = new BackgroundWorker();
+			this.m_Thread_StartAllRecord.DoWork += new DoWorkEventHandler(this.m_Thread_StartAllRecord_DoWork);
+			this.m_Thread_StartAllRecord.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.m_Thread_StartAllRecord_RunWorkerCompleted);
+			this.m_Thread_SaveEvent = new BackgroundWorker();
+			this.m_Thread_SaveEvent.DoWork += new DoWorkEventHandler(this.M_Thread_SaveEvent_DoWork);
+		}
+		private void M_Thread_SaveEvent_DoWork(object sender, DoWorkEventArgs e)
+		{
+			while (true)
+			{
+				CameraData cameraData = null;
+				CQEventManagerData cQEventManagerData = null;
+				Monitor.Enter(this.m_SaveEventLock);
+				for (int i = 0; i < this.m_SaveEvent.Count; i++)
+				{
+					CQEventManagerData cQEventManagerData2 = null;
+					if (this.m_SaveEvent.ElementAt(i).Value.Count > 0)
+					{
+						cQEventManagerData2 = this.m_SaveEvent.ElementAt(i).Value[0];
+						if (cQEventManagerData != null)
+						{
+							if (cQEventManagerData2.Time < cQEventManagerData.Time)
+							{
+								cQEventManagerData = cQEventManagerData2;
+								cameraData = this.m_SaveEvent.ElementAt(i).Key;
+							}
+						}
+						else
+						{
+							cQEventManagerData = cQEventManagerData2;
+							cameraData = this.m_SaveEvent.ElementAt(i).Key;
+						}
+					}
+				}
+				if (cameraData != null && cQEventManagerData != null)
+				{
+					this.m_SaveEvent[cameraData].Remove(cQEventManagerData);
+				}
+				Monitor.Exit(this.m_SaveEventLock);
+				string eagleEyesMAC;
+				this.m_DB.GetEagleEyesMAC(out eagleEyesMAC);
+				if (string.IsNullOrEmpty(eagleEyesMAC))
+				{
+					break;
+				}
+				if (cameraData != null && cQEventManagerData != null)
+				{
+					int num = this.m_MainUI.Cameras.IndexOf(cameraData);
+					CQEagleEyesPush.Push2Server(eagleEyesMAC, string.Format("CH{0} {1}", num + 1, cQEventManagerData.Name), cQEventManagerData.Time, num + 1);
+				}
+				if (cameraData == null && cQEventManagerData == null)
+				{
+					Thread.Sleep(1000);
+				}
+			}
+		}
+		private static bool CheckValidationResult(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors errors)
+		{
+			return errors == System.Net.Security.SslPolicyErrors.None;
+		}
+		private void M_Thread_FOS_Client_DoWork(object sender, DoWorkEventArgs e)
+		{
+			this.m_MainUI.FOSBackupState = FOSBackupStates.WaitConnect;
+			CQFOS_HealthyData data = new CQFOS_HealthyData();
+			MemoryStream stream = new MemoryStream();
+			byte[] array = null;
+			byte[] buffer = null;
+			Socket socket = null;
+			DateTime now = DateTime.MinValue;
+			Socket socket2 = null;
+			string text = "";
+			ArrayList arrayList = new ArrayList();
+			DateTime now2 = DateTime.MinValue;
+			XmlSerializer xmlSerializer = new Microsoft.Xml.Serialization.GeneratedAssembly.CQFOS_ServerDataSerializer();
+			while (!this.m_Thread_FOS_Client.CancellationPending)
+			{
+				try
+				{
+					switch (this.m_MainUI.FOSBackupState)
+					{
+					case FOSBackupStates.WaitConnect:
+						{
+							string value;
+							int port;
+							this.m_DB.GetHttpServeAddress(out value, out port);
+							CQFOS_TargetData cQFOS_TargetData;
+							this.m_DB.GetFOS_Target(out cQFOS_TargetData);
+							data.Host = string.Format("{0}", value);
+							if (socket2 == null)
+							{
+								socket2 = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+								socket2.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+								socket2.Bind(new IPEndPoint(IPAddress.Parse(value), cQFOS_TargetData.Port - 1));
+								Trace.WriteLine(string.Format("{0}:{1}", value, cQFOS_TargetData.Port - 1));
+								socket2.Listen(1);
+							}
+							arrayList.Add(socket2);
+							Socket.Select(arrayList, null, null, 1000);
+							if (arrayList.Count > 0)
+							{
+								socket = ((Socket)arrayList[0]).Accept();
+								this.m_MainUI.FOSBackupState = FOSBackupStates.Connected;
+								array = new byte[socket.SendBufferSize];
+								buffer = new byte[socket.ReceiveBufferSize];
+								text = "";
+								socket2.Close();
+								socket2 = null;
+							}
+							arrayList.Clear();
+							break;
+						}
+					case FOSBackupStates.Connected:
+					case FOSBackupStates.Synchronous:
+						{
+							if (this.m_MainUI.FOSBackupState == FOSBackupStates.Connected)
+							{
+								this.m_MainUI.FOSBackupState = FOSBackupStates.Synchronous;
+								this.m_IsUpdateFosDataToServer = true;
+							}
+							if (this.m_IsUpdateFosDataToServer)
+							{
+								List<CQFosData_Camera> source;
+								this.m_DB.GetFOS(out source);
+								data.FOS_Cameras.AddRange(source);
+								data.Command = CQFOS_HealthyData.Commands.Start;
+								this.m_IsUpdateFosDataToServer = false;
+							}
+							else
+							{
+								data.Command = CQFOS_HealthyData.Commands.None;
+								data.FOS_Cameras.Clear();
+							}
+							data.GetData(stream);
+							stream.Position = 0L;
+							byte[] bytes = BitConverter.GetBytes((int)stream.Length);
+							socket.Send(bytes, bytes.Length, SocketFlags.None);
+							int num;
+							do
+							{
+								num = stream.Read(array, 0, array.Length);
+								socket.Send(array, num, SocketFlags.None);
+							}
+							while (num >= array.Length);
+							int num2 = socket.Receive(buffer);
+							text += Encoding.UTF8.GetString(buffer, 0, num2);
+							while (true)
+							{
+								int num3 = text.IndexOf("\r\n\r\n");
+								if (num3 <= 0)
+								{
+									break;
+								}
+								string xml = text.Substring(0, num3);
+								CQFOS_ServerData cQFOS_ServerData = (CQFOS_ServerData)xmlSerializer.Deserialize(new MemoryStream(Encoding.ASCII.GetBytes(xml)));
+								if ((DateTime.Now - now2).TotalMinutes >= 10.0)
+								{
+									SYSTEMTIME lpSystemTime = new SYSTEMTIME(cQFOS_ServerData.ServerTime);
+									CQWin32API.SetSystemTime(ref lpSystemTime);
+									now2 = DateTime.Now;
+									Trace.WriteLine(xml);
+								}
+								text = text.Remove(0, num3 + 4);
+							}
+							break;
+						}
+					case FOSBackupStates.Fail:
+						{
+							try
+							{
+								if (socket != null)
+								{
+									socket.Close();
+									socket = null;
+								}
+							}
+							catch (Exception ex)
+							{
+								Trace.WriteLine(ex.Message);
+								Trace.WriteLine(ex.StackTrace);
+							}
+							finally
+							{
+								socket = null;
+							}
+							if ((DateTime.Now - now).TotalSeconds >= 5.0)
+							{
+								now = DateTime.Now;
+								this.m_MainUI.FOSBackupState = FOSBackupStates.WaitConnect;
+							}
+							break;
+						}
+					}
+					if (!this.m_Thread_FOS_Client.CancellationPending)
+					{
+						Thread.Sleep(1000);
+					}
+				}
+				catch (Exception ex2)
+				{
+					now = DateTime.Now;
+					Trace.WriteLine(ex2.Message);
+					Trace.WriteLine(ex2.StackTrace);
+					this.m_MainUI.FOSBackupState = FOSBackupStates.Fail;
+				}
+			}
+			if (socket2 != null)
+			{
+				socket2.Close();
+				socket2 = null;
+			}
+			if (socket != null)
+			{
+				socket.Close();
+				socket = null;
+			}
+			if (stream != null)
+			{
+				stream.Close();
+				stream.Dispose();
+				stream = null;
+			}
+			this.m_Thread_FOS_ClientExitEvent.Set();
+		}
+		private void M_Thread_FOS_Server_DoWork(object sender, DoWorkEventArgs e)
+		{
+			string host;
+			int port;
+			this.m_DB.GetHttpServeAddress(out host, out port);
+			int num = 0;
+			CQFos_Source cQFos_Source = null;
+			while (!this.m_Thread_FOS_Server.CancellationPending)
+			{
+				try
+				{
+					switch (num)
+					{
+					case 0:
+						{
+							foreach (CQFos_Source current in this.m_MainUI.FosDatas)
+							{
+								current.Check = new CQFOS_Check(current.SourceIP, current.SourcePort - 1);
+								current.Check.OnUpdatFOSCamera += new CQFOS_Check.UpdatFOSCameraDeleagte(this.Check_OnUpdatFOSCamera);
+								current.Check.Open();
+							}
+							num = 1;
+							break;
+						}
+					case 1:
+						{
+							CQFos_Source fos = this.m_MainUI.FosDatas.FirstOrDefault((CQFos_Source x) => x.Check.IsTimeOut());
+							if (fos != null)
+							{
+								cQFos_Source = fos;
+								CQFos_Source cQFos_Source2 = this.m_MainUI.FosDatas.FirstOrDefault((CQFos_Source x) => x.SourceIP == fos.Check.IP);
+								if (cQFos_Source2 != null)
+								{
+									this.StopAllRecord(false);
+									base.Dispatcher.Invoke(delegate
+									{
+										this.m_MainUI.HDDStatusList.Clear();
+										new HDDStatus();
+										this.m_MainUI.Cameras.Clear();
+										for (int j = 0; j < cQFos_Source2.Cameras.Count; j++)
+										{
+											this.m_MainUI.Cameras.Add(cQFos_Source2.Cameras[j]);
+										}
+									});
+									this.RecordManager.ChangeDiskMap(this.m_MainUI.Cameras.ToList<CameraData>(), true);
+									this.StartAllRecord();
+									num = 2;
+								}
+							}
+							break;
+						}
+					case 2:
+						{
+							foreach (CQFos_Source current2 in from x in this.m_MainUI.FosDatas
+							where x.Check.IsTimeOut()
+							select x)
+							{
+								if (current2.Check.State == CQFOS_Check.States.TimeOut)
+								{
+									current2.Check.Dispose();
+									Thread.Sleep(100);
+									current2.Check.Open();
+								}
+							}
+							if (cQFos_Source.Check.State == CQFOS_Check.States.Close)
+							{
+								this.StopAllRecord(false);
+								base.Dispatcher.Invoke(delegate
+								{
+									this.m_MainUI.Cameras.Clear();
+								});
+								num = 1;
+							}
+							break;
+						}
+					}
+					if (!this.m_Thread_FOS_Server.CancellationPending)
+					{
+						Thread.Sleep(1000);
+					}
+				}
+				catch (Exception ex)
+				{
+					Trace.WriteLine(ex.Message);
+					Trace.WriteLine(ex.StackTrace);
+				}
+			}
+			for (int i = 0; i < this.m_MainUI.FosDatas.Count; i++)
+			{
+				this.m_MainUI.FosDatas[i].Check.Dispose();
+			}
+			e.Cancel = this.m_Thread_FOS_Server.CancellationPending;
+			this.m_Thread_FOS_ServerExitEvent.Set();
+		}
+		private void Check_OnUpdatFOSCamera(CQFOS_Check check, List<CQFosData_Camera> data)
+		{
+			XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<CQFosData_Camera>));
+			CQFos_Source fos_source = this.m_MainUI.FosDatas.FirstOrDefault((CQFos_Source x) => x.Check == check);
+			if (fos_source != null)
+			{
+				List<CameraData> removes = new List<CameraData>();
+				for (int i = 0; i < fos_source.Cameras.Count; i++)
+				{
+					if (!data.Any((CQFosData_Camera x) => x.DeviceID == fos_source.Cameras[i].FOS_CameraData.RecordInfo_ID))
+					{
+						this.m_DB.DeleteFOS(fos_source.Cameras[i]);
+						removes.Add(fos_source.Cameras[i]);
+					}
+				}
+				base.Dispatcher.Invoke(delegate
+				{
+					foreach (CameraData current in removes)
+					{
+						fos_source.Cameras.Remove(current);
+					}
+				});
+				for (int j = 0; j < data.Count; j++)
+				{
+					if (data[j].Streams.Count != 0)
+					{
+						if (!fos_source.Cameras.Any((CameraData x) => x.FOS_CameraData.RecordInfo_ID == data[j].DeviceID))
+						{
+							int fos_mapping_id;
+							this.m_DB.AddFOS(fos_source, data[j], out fos_mapping_id);
+							List<CameraData> cameras;
+							this.m_DB.GetCamera(true, out cameras);
+							base.Dispatcher.Invoke(delegate
+							{
+								CameraData cameraData = cameras.FirstOrDefault((CameraData x) => x.FOS_CameraData.DeviceID == fos_mapping_id);
+								if (cameraData != null)
+								{
+									fos_source.Cameras.Add(cameraData);
+								}
+							});
+						}
+						else
+						{
+							Trace.WriteLine("Check_OnUpdatFOSCamera 1");
+							if (data[j].Streams.Count == 0)
+							{
+								Trace.WriteLine("Check_OnUpdatFOSCamera 2");
+								this.m_DB.DeleteFOS(fos_source.Cameras[j]);
+							}
+							else
+							{
+								Trace.WriteLine("Check_OnUpdatFOSCamera 3");
+								this.m_DB.UpdateFOS(data[j]);
+								List<CameraData> cameras;
+								this.m_DB.GetCamera(true, out cameras);
+								cameras.RemoveAll((CameraData x) => x.FOS_CameraData == null);
+								int index = 0;
+								base.Dispatcher.Invoke(delegate
+								{
+									Trace.WriteLine("Check_OnUpdatFOSCamera 4");
+									foreach (CameraData current in fos_source.Cameras.ToList<CameraData>().Where((CameraData x) => x.FOS_CameraData.RecordInfo_ID == data[j].DeviceID))
+									{
+										index = fos_source.Cameras.IndexOf(current);
+										fos_source.Cameras.RemoveAt(index);
+									}
+									Trace.WriteLine("Check_OnUpdatFOSCamera 5");
+								});
+								base.Dispatcher.Invoke(delegate
+								{
+									try
+									{
+										Trace.WriteLine("Check_OnUpdatFOSCamera 6");
+										CameraData cameraData = cameras.FirstOrDefault((CameraData x) => x.FOS_CameraData.RecordInfo_ID == data[j].DeviceID);
+										if (cameraData != null)
+										{
+											fos_source.Cameras.Insert(index, cameraData);
+										}
+										Trace.WriteLine("Check_OnUpdatFOSCamera 13");
+									}
+									catch (Exception ex)
+									{
+										Trace.WriteLine(ex.Message);
+									}
+								});
+							}
+						}
+					}
+				}
+				base.Dispatcher.Invoke(delegate
+				{
+					List<CameraData> list = fos_source.Cameras.OrderBy((CameraData x) => x.FOS_CameraData.RecordInfo_ID).ToList<CameraData>();
+					fos_source.Cameras.Clear();
+					foreach (CameraData current in list)
+					{
+						fos_source.Cameras.Add(current);
+					}
+				});
+			}
+		}
+		private void m_Thread_StartAllRecord_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			this.m_MainUI.IsBusy = false;
+		}
+		private void m_Thread_StartAllRecord_DoWork(object sender, DoWorkEventArgs e)
+		{
+			this.m_MainUI.IsBusy = true;
+			this.StartAllRecord();
+		}
+		~UserControl1()
+		{
+			QServer_Interop.QServer.KillAllReocord();
+		}
+		private void m_Thread_Reload_DoWork(object sender, DoWorkEventArgs e)
+		{
+			try
+			{
+				this.m_MainUI.IsBusy = true;
+				string host;
+				int port;
+				this.m_DB.GetHttpServeAddress(out host, out port);
+				this.m_HttpService.Open(host, port);
+				CQFOS_TargetData cQFOS_TargetData;
+				this.m_DB.GetFOS_Target(out cQFOS_TargetData);
+				List<int> list = new List<int>();
+				foreach (CameraData current in this.m_MainUI.Cameras)
+				{
+					if (current.Streams.Any((CameraStreamData x) => x.RecordStatus != RecordStatuss.Stop))
+					{
+						list.Add(current.IPData.Key);
+					}
+				}
+				this.StopAllRecord(true);
+				while (!this.m_MainUI.IsAllStop)
+				{
+					Thread.Sleep(100);
+				}
+				QServer_Interop.QServer.KillAllReocord();
+				if (this.m_Thread_FOS_Server != null)
+				{
+					if (this.m_Thread_FOS_Server.IsBusy)
+					{
+						this.m_Thread_FOS_Server.CancelAsync();
+						this.m_Thread_FOS_ServerExitEvent.WaitOne();
+					}
+				}
+				if (cQFOS_TargetData != null && !string.IsNullOrEmpty(cQFOS_TargetData.IP))
+				{
+					if (!(this.m_FOS_Server_IP != cQFOS_TargetData.IP | this.m_FOP_Server_Port != cQFOS_TargetData.Port))
+					{
+						this.m_IsUpdateFosDataToServer = true;
+					}
+					else
+					{
+						this.m_FOS_Server_IP = cQFOS_TargetData.IP;
+						this.m_FOP_Server_Port = cQFOS_TargetData.Port;
+						if (this.m_Thread_FOS_Client != null)
+						{
+							if (this.m_Thread_FOS_Client.IsBusy)
+							{
+								this.m_Thread_FOS_Client.CancelAsync();
+								this.m_Thread_FOS_ClientExitEvent.WaitOne();
+							}
+						}
+					}
+				}
+				else if (this.m_Thread_FOS_Client != null)
+				{
+					if (this.m_Thread_FOS_Client.IsBusy)
+					{
+						this.m_Thread_FOS_Client.CancelAsync();
+						this.m_Thread_FOS_ClientExitEvent.WaitOne();
+					}
+				}
+				int num2;
+				this.m_DB.GetFosData(out num2);
+				List<CameraData> list2 = null;
+				if (num2 > 0)
+				{
+					List<CQFos_Source> fosSource;
+					this.m_DB.GetFosSource(out fosSource);
+					this.m_DB.GetCamera(num2 > 0, out list2);
+					list2.RemoveAll((CameraData x) => x.FOS_CameraData == null);
+					using (IEnumerator<IGrouping<int, CameraData>> enumerator2 = (from x in list2
+					group x by x.FOS_CameraData.Source_ID).GetEnumerator())
+					{
+						while (enumerator2.MoveNext())
+						{
+							IGrouping<int, CameraData> group = enumerator2.Current;
+							foreach (CameraData current2 in group)
+							{
+								CQFos_Source cQFos_Source = fosSource.FirstOrDefault((CQFos_Source x) => x.RowID == group.Key);
+								if (cQFos_Source != null)
+								{
+									cQFos_Source.Cameras.Add(current2);
+								}
+							}
+						}
+					}
+					base.Dispatcher.Invoke(delegate
+					{
+						this.grid_record_fos.Visibility = Visibility.Visible;
+						this.m_MainUI.FosDatas.Clear();
+						for (int j = 0; j < fosSource.Count; j++)
+						{
+							this.m_MainUI.FosDatas.Add(fosSource[j]);
+						}
+						this.tabcontrol_fos.SelectedIndex = 0;
+						this.textblock_fos.Visibility = ((fosSource.Count > 0) ? Visibility.Collapsed : Visibility.Visible);
+					});
+					this.m_HttpService.DeviceChange_FOS(fosSource);
+					if (!this.m_Thread_FOS_Server.IsBusy)
+					{
+						this.m_Thread_FOS_Server.RunWorkerAsync();
+					}
+					this.m_MainUI.IsBusy = false;
+				}
+				else
+				{
+					this.ShowFOS(cQFOS_TargetData);
+					base.Dispatcher.Invoke(delegate
+					{
+						this.m_DB.GetCamera(num2 > 0, out list2);
+						this.m_MainUI.Cameras.Clear();
+						this.m_HttpService.DeviceChange_Clear();
+						this.m_FtpService.DeviceChange_Clear();
+						CQFOS_TargetData cQFOS_TargetData2;
+						this.m_DB.GetFOS_Target(out cQFOS_TargetData2);
+						this.m_HttpService.DeviceCahnge_AddFOS_Server(cQFOS_TargetData2);
+						foreach (CameraData current3 in list2)
+						{
+							this.m_HttpService.DeviceChange_Add(current3);
+							this.m_FtpService.DeviceChange_Add(current3);
+							this.m_MainUI.Cameras.Add(current3);
+						}
+					});
+					Trace.WriteLine("m_Thread_Reload_DoWork 4");
+					List<string> overWritePartitions;
+					this.m_DB.GetOverwritePartition(out overWritePartitions);
+					this.RecordManager.UpdateOverWritePartition(overWritePartitions);
+					if (Directory.Exists(this.m_DB.RecordDBFolder))
+					{
+						string[] directories = Directory.GetDirectories(this.m_DB.RecordDBFolder);
+						for (int i = 0; i < directories.Length; i++)
+						{
+							string empty = directories[i];
+							string playfilemanager = string.Format("{0}{1}\\{2}", AppDomain.CurrentDomain.SetupInformation.ApplicationBase, empty, "PlayFileManger.db");
+							if (!list2.Any((CameraData x) => x.DB_PlayFileManager == playfilemanager))
+							{
+								if (File.Exists(playfilemanager))
+								{
+									this.DeletePlayFile_All(playfilemanager);
+								}
+								try
+								{
+									GC.Collect();
+									GC.WaitForPendingFinalizers();
+									Directory.Delete(empty, true);
+								}
+								catch (Exception ex)
+								{
+									ErrorLog.WriteErrorLog(ex, "m_Thread_Reload_DoWork");
+								}
+							}
+						}
+					}
+					GC.Collect();
+					GC.WaitForPendingFinalizers();
+					foreach (CameraData current4 in this.m_MainUI.Cameras)
+					{
+						foreach (CameraStreamData current5 in current4.Streams)
+						{
+							GC.Collect();
+							GC.WaitForPendingFinalizers();
+							List<string> list3;
+							using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+							{
+								cQPlayFileManager.Open(current4.DB_PlayFileManager);
+								cQPlayFileManager.GetAllNotNonePlayFile(out list3, current5.Key, -1);
+								foreach (string current6 in list3)
+								{
+									try
+									{
+										bool flag;
+										this.DeletePlayFile(current6, out flag);
+										if (flag)
+										{
+											cQPlayFileManager.DeleteFromPlayFile(current6);
+										}
+									}
+									catch (Exception ex2)
+									{
+										Trace.WriteLine(ex2.Message);
+									}
+								}
+								GC.Collect();
+								GC.WaitForPendingFinalizers();
+							}
+							GC.Collect();
+							GC.WaitForPendingFinalizers();
+						}
+					}
+					Trace.WriteLine("m_Thread_Reload_DoWork 6");
+					this.RecordManager.ChangeDiskMap(list2, true);
+					if (num2 == 0)
+					{
+						if (this.m_FirstOpen)
+						{
+							this.m_FirstOpen = false;
+							this.ChangeRecordStatus();
+							if (this.m_Setting.IsFirstOpen_AutoRecord)
+							{
+								this.StartAllRecord();
+							}
+						}
+						else
+						{
+							this.ChangeRecordStatus();
+							foreach (int current7 in list)
+							{
+								IEnumerable<CameraData> matchingCameras = from x in this.m_MainUI.Cameras
+								where x.IPData.Key == current7
+								select x;
+								if (matchingCameras.Count<CameraData>() > 0)
+								{
+									this.Internal_StartRecord(matchingCameras.First<CameraData>());
+								}
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex3)
+			{
+				ErrorLog.WriteErrorLog(ex3, "m_Thread_Reload_DoWork");
+			}
+			finally
+			{
+				this.m_MainUI.IsBusy = false;
+			}
+		}
+		private void DeletePlayFile_All(string playfilemanager)
+		{
+			try
+			{
+				using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+				{
+					cQPlayFileManager.Open(playfilemanager);
+					cQPlayFileManager.UpdateAllCanDelete();
+					List<CQEventManagerData> list;
+					cQPlayFileManager.GetAllEvents(out list);
+					foreach (CQEventManagerData current in list)
+					{
+						try
+						{
+							if (File.Exists(current.ImageL))
+							{
+								File.Delete(current.ImageL);
+							}
+							cQPlayFileManager.DeleteEvent(current.Key);
+						}
+						catch (Exception ex)
+						{
+							ErrorLog.WriteErrorLog(ex, "DeletePlayFile_All");
+						}
+					}
+					List<CQPlayFileMangerData> list2;
+					cQPlayFileManager.GetAllPlayFile(out list2, -1);
+					foreach (CQPlayFileMangerData current2 in list2)
+					{
+						bool flag;
+						this.DeletePlayFile(current2.File, out flag);
+						if (flag)
+						{
+							cQPlayFileManager.DeleteFromPlayFile(current2.File);
+						}
+					}
+				}
+			}
+			catch (Exception ex2)
+			{
+				ErrorLog.WriteErrorLog(ex2, "DeletePlayFile_All");
+			}
+		}
+		private void DeleteRecord_FromPartition(string playfilemanager, string partition)
+		{
+			if (string.IsNullOrEmpty(partition))
+			{
+				return;
+			}
+			try
+			{
+				using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+				{
+					cQPlayFileManager.Open(playfilemanager);
+					List<CQEventManagerData> list;
+					cQPlayFileManager.GetAllEvents(out list);
+					foreach (CQEventManagerData current in list)
+					{
+						try
+						{
+							if (File.Exists(current.ImageL))
+							{
+								FileInfo fileInfo = new FileInfo(current.ImageL);
+								if (fileInfo.Directory.Root.Name == partition)
+								{
+									cQPlayFileManager.UpdateEventCanDelete(current.Key, true);
+									File.Delete(current.ImageL);
+									cQPlayFileManager.DeleteEvent(current.Key);
+								}
+							}
+							else
+							{
+								cQPlayFileManager.DeleteEvent(current.Key);
+							}
+						}
+						catch (Exception ex)
+						{
+							ErrorLog.WriteErrorLog(ex, "DeleteRecord_FromPartition");
+						}
+					}
+					List<CQPlayFileMangerData> list2;
+					cQPlayFileManager.GetAllPlayFile(out list2, -1);
+					foreach (CQPlayFileMangerData current2 in list2)
+					{
+						FileInfo fileInfo2 = new FileInfo(current2.File);
+						if (fileInfo2.Directory.Root.Name == partition)
+						{
+							cQPlayFileManager.UpdateCanDelete(current2.File, CQPlayFileMangerData.CanDeleteStates.True);
+							bool flag;
+							this.DeletePlayFile(current2.File, out flag);
+							if (flag)
+							{
+								cQPlayFileManager.DeleteFromPlayFile(current2.File);
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex2)
+			{
+				ErrorLog.WriteErrorLog(ex2, "DeleteRecord_FromPartition");
+			}
+		}
+		private void DeletePlayFile(string playfile, out bool deleteplayfile)
+		{
+			deleteplayfile = true;
+			if (File.Exists(playfile))
+			{
+				try
+				{
+					File.Delete(playfile);
+				}
+				catch (Exception)
+				{
+					deleteplayfile = false;
+				}
+			}
+		}
+		public bool Reload()
+		{
+			bool result = true;
+			if (!this.m_Thread_Reload.IsBusy)
+			{
+				this.m_Thread_Reload.RunWorkerAsync();
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+		public void Pop(out List<CameraStreamData> data)
+		{
+			data = null;
+		}
+		public bool Push(CameraStreamData data)
+		{
+			if (data.Camera_Parent.Streams.Count((CameraStreamData x) => x.RecordStatus == RecordStatuss.Stop) == data.Camera_Parent.Streams.Count)
+			{
+				if (data.Camera_Parent.IsManualRemove)
+				{
+					data.Camera_Parent.IsManualRemove = false;
+				}
+				if (data.Camera_Parent.IsAlreadyAddRecord)
+				{
+					data.Camera_Parent.IsAlreadyAddRecord = false;
+				}
+				if (data.Camera_Parent.IsAddReocrd)
+				{
+					data.Camera_Parent.IsAddReocrd = false;
+				}
+				using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+				{
+					cQPlayFileManager.Open(data.Camera_Parent.DB_PlayFileManager);
+					cQPlayFileManager.ClearIsRecording();
+				}
+			}
+			this.ChangeRecordStatus();
+			return true;
+		}
+		public void Pop(out List<HDDStatus> data)
+		{
+			data = null;
+		}
+		public bool Push(List<HDDStatus> data)
+		{
+			bool flag = false;
+			if (data.Count != this.m_MainUI.HDDStatusList.Count)
+			{
+				flag = true;
+			}
+			else
+			{
+				for (int i = 0; i < this.m_MainUI.HDDStatusList.Count; i++)
+				{
+					int num = data.FindIndex((HDDStatus x) => x.HDDName == this.m_MainUI.HDDStatusList[i].HDDName);
+					if (num < 0)
+					{
+						flag = true;
+						break;
+					}
+					if (this.m_MainUI.HDDStatusList[i].HDDFree_Real != data[num].HDDFree_Real)
+					{
+						flag = true;
+						break;
+					}
+					if (this.m_MainUI.HDDStatusList[i].HDDState != data[num].HDDState)
+					{
+						flag = true;
+						break;
+					}
+				}
+			}
+			if (flag)
+			{
+				base.Dispatcher.Invoke(delegate
+				{
+					try
+					{
+						this.m_MainUI.HDDStatusList.Clear();
+						foreach (HDDStatus current in data)
+						{
+							this.m_MainUI.HDDStatusList.Add(current);
+						}
+					}
+					catch (Exception ex)
+					{
+						ErrorLog.WriteErrorLog(ex, "QRecordManager-m_RecordManager_OnDiskStatusChange");
+					}
+				});
+			}
+			return true;
+		}
+		public void StopAllRecord(bool nocontrolbusy = false)
+		{
+			if (!nocontrolbusy)
+			{
+				this.m_MainUI.IsBusy = true;
+			}
+			foreach (CameraData current in from x in this.m_MainUI.Cameras
+			where !x.IsAddReocrd
+			select x)
+			{
+				this.Internal_StopRecord_NoAddRecord(current);
+			}
+			int runningStreams = this.m_MainUI.Cameras.Sum((CameraData x) => (from y in x.Streams
+			where y.RecordStatus != RecordStatuss.Stop
+			select y).Count<CameraStreamData>());
+			if (runningStreams <= 0)
+			{
+				this.m_MainUI.IsAllStop = true;
+			}
+			else
+			{
+				foreach (CameraData current2 in this.m_MainUI.Cameras)
+				{
+					this.Internal_StopRecord(current2);
+					Thread.Sleep(10);
+				}
+			}
+			if (!nocontrolbusy)
+			{
+				this.m_MainUI.IsBusy = false;
+			}
+		}
+		public void StartAllRecord()
+		{
+			int num = 0;
+			foreach (CameraData current in this.m_MainUI.Cameras)
+			{
+				if (num <= 0)
+				{
+					this.Internal_StartRecord(current);
+					Thread.Sleep(100);
+				}
+				else
+				{
+					num--;
+				}
+			}
+		}
+		private void Internal_StopRecord_NoAddRecord(CameraData data)
+		{
+			foreach (CameraStreamData current in data.Streams)
+			{
+				current.RecordStatus = RecordStatuss.Stop;
+				current.RecordErrInfo = "";
+			}
+		}
+		private void Internal_StopRecord(CameraData data)
+		{
+			try
+			{
+				if (data.IsAddReocrd)
+				{
+					foreach (CameraStreamData current in data.Streams)
+					{
+						if (current.IsAlreadyAddRecord)
+						{
+							data.IsManualRemove = true;
+							Trace.WriteLine(current.URL + " StopRecord");
+							this.RecordManager.RemoveRecord(current.URL);
+						}
+					}
+				}
+				else
+				{
+					this.Internal_StopRecord_NoAddRecord(data);
+				}
+			}
+			catch (Exception ex)
+			{
+				Trace.WriteLine(ex.Message);
+				Trace.WriteLine(ex.StackTrace);
+			}
+		}
+		private void ChangeRecordStatus()
+		{
+			List<CameraStreamData> list = new List<CameraStreamData>();
+			foreach (CameraData current in this.m_MainUI.Cameras)
+			{
+				foreach (CameraStreamData current2 in current.Streams)
+				{
+					list.Add(current2);
+				}
+			}
+			List<RecordStatuss> list2 = Enum.GetValues(typeof(RecordStatuss)).Cast<RecordStatuss>().ToList<RecordStatuss>();
+			foreach (IGrouping<RecordStatuss, CameraStreamData> current3 in 
+				from oo in list
+				group oo by oo.RecordStatus)
+			{
+				switch (current3.Key)
+				{
+				case RecordStatuss.Standby:
+					list2.Remove(current3.Key);
+					this.m_MainUI.StandbyCount = current3.Count<CameraStreamData>();
+					break;
+				case RecordStatuss.Record:
+					list2.Remove(current3.Key);
+					this.m_MainUI.RecordCount = current3.Count<CameraStreamData>();
+					break;
+				case RecordStatuss.Error:
+					list2.Remove(current3.Key);
+					this.m_MainUI.ErrorCount = current3.Count<CameraStreamData>();
+					break;
+				case RecordStatuss.Stop:
+					list2.Remove(current3.Key);
+					this.m_MainUI.StopCount = current3.Count<CameraStreamData>();
+					break;
+				case RecordStatuss.HDDFull:
+					list2.Remove(current3.Key);
+					this.m_MainUI.HDDFullCount = current3.Count<CameraStreamData>();
+					break;
+				case RecordStatuss.Connect:
+					list2.Remove(current3.Key);
+					this.m_MainUI.ConnectCount = current3.Count<CameraStreamData>();
+					break;
+				}
+			}
+			foreach (RecordStatuss current4 in list2)
+			{
+				switch (current4)
+				{
+				case RecordStatuss.Standby:
+					this.m_MainUI.StandbyCount = 0;
+					break;
+				case RecordStatuss.Record:
+					this.m_MainUI.RecordCount = 0;
+					break;
+				case RecordStatuss.Error:
+					this.m_MainUI.ErrorCount = 0;
+					break;
+				case RecordStatuss.Stop:
+					this.m_MainUI.StopCount = 0;
+					break;
+				case RecordStatuss.HDDFull:
+					this.m_MainUI.HDDFullCount = 0;
+					break;
+				case RecordStatuss.Connect:
+					this.m_MainUI.ConnectCount = 0;
+					break;
+				}
+			}
+			list.Clear();
+			list = null;
+			if (this.m_MainUI.Cameras.Count((CameraData x) => x.Streams.Any((CameraStreamData y) => y.RecordStatus != RecordStatuss.Stop)) > 0)
+			{
+				this.m_MainUI.IsAllStop = false;
+				return;
+			}
+			this.m_MainUI.IsAllStop = true;
+			this.m_MainUI.IsBusy = false;
+		}
+		private void UserControl_Loaded(object sender, RoutedEventArgs e)
+		{
+			Stopwatch stopwatch = Stopwatch.StartNew();
+			Thread.Sleep(100);
+			stopwatch.Stop();
+			if (this.m_MainUI == null)
+			{
+				try
+				{
+					QServer_Interop.QServer.KillAllReocord();
+					this.m_Thread_ClearDisk = new BackgroundWorker();
+					this.m_Thread_ClearDisk.DoWork += new DoWorkEventHandler(this.m_Thread_ClearDisk_DoWork);
+					this.m_Thread_ClearDisk.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.m_Thread_ClearDisk_RunWorkerCompleted);
+					this.m_Thread_Reload = new BackgroundWorker();
+					this.m_Thread_Reload.WorkerReportsProgress = true;
+					this.m_Thread_Reload.DoWork += new DoWorkEventHandler(this.m_Thread_Reload_DoWork);
+					this.m_HttpService = new CQHttpService();
+					this.m_HttpService.RecordService.RecordControl = this;
+					this.m_HttpService.RecordService.ServerControl = this;
+					this.m_FtpService = new CQFtpService1();
+					this.MySQLIP = "127.0.0.1";
+					this.m_DB = new QRecordUI_CMS.DB.CQDataBase();
+					this.RecordManager = new QServer_Interop.QServer();
+					this.RecordManager.OnGetAllRecordSaveDir += new QServer_Interop.QServer.GetAllRecordSaveDirDelegate(this.RecordManager_OnGetAllRecordSaveDir);
+					this.RecordManager.OnGetAllRecordSaveDir1 += new QServer_Interop.QServer.GetAllRecordSaveDir1Delegate(this.RecordManager_OnGetAllRecordSaveDir1);
+					this.RecordManager.OnEventTrigger += new QServer_Interop.QServer.EventTriggerDelegate(this.RecordManager_OnEventTrigger);
+					this.RecordManager.HDDEvents.Add(this);
+					this.RecordManager.HDDEvents.Add(this.m_HttpService.RecordPushService);
+					this.RecordManager.RecordStateEvents.Add(this);
+					this.RecordManager.RecordStateEvents.Add(this.m_HttpService.RecordPushService);
+					string eagleEyesMAC;
+					this.m_DB.GetEagleEyesMAC(out eagleEyesMAC);
+					this.m_HttpService.EagleEyeMAC = eagleEyesMAC;
+					this.DataContext = (this.m_MainUI = new UIData.MainUI());
+					string text = "RecordCMS_Setting.txt";
+					XmlSerializer xmlSerializer = new XmlSerializer(typeof(CQRecordCMS_Setting));
+					if (File.Exists(text))
+					{
+						using (FileStream fileStream = new FileStream(text, FileMode.Open, FileAccess.ReadWrite))
+						{
+							this.m_Setting = (CQRecordCMS_Setting)xmlSerializer.Deserialize(fileStream);
+						}
+					}
+					if (this.m_Setting == null)
+					{
+						this.m_Setting = new CQRecordCMS_Setting();
+						using (FileStream fileStream2 = new FileStream(text, FileMode.Create, FileAccess.ReadWrite))
+						{
+							xmlSerializer.Serialize(fileStream2, this.m_Setting);
+						}
+					}
+					if (!this.m_Thread_Reload.IsBusy)
+					{
+						this.m_Thread_Reload.RunWorkerAsync();
+					}
+				}
+				catch (Exception ex)
+				{
+					Trace.WriteLine(ex.Message);
+					Trace.WriteLine(ex.StackTrace);
+				}
+			}
+		}
+		private void RecordManager_OnEventTrigger(CameraData stream, List<CQEventManagerData> datas)
+		{
+			datas.RemoveAll((CQEventManagerData x) => x.Name.ToUpperInvariant() == "RECORD" | x.Name.ToUpperInvariant() == "MANUAL");
+			Monitor.Enter(this.m_SaveEventLock);
+			if (this.m_SaveEvent.ContainsKey(stream))
+			{
+				this.m_SaveEvent[stream].AddRange(datas);
+			}
+			else
+			{
+				this.m_SaveEvent.Add(stream, new List<CQEventManagerData>(datas));
+			}
+			Monitor.Exit(this.m_SaveEventLock);
+			if (!this.m_Thread_SaveEvent.IsBusy)
+			{
+				this.m_Thread_SaveEvent.RunWorkerAsync();
+			}
+			if (this.m_IsSaveEvent)
+			{
+				this.m_DB.AddEvent(stream, datas);
+			}
+			this.m_HttpService.RecordPushService.Push(stream, datas);
+		}
+		private void RecordManager_OnGetAllRecordSaveDir1(string root, out int count)
+		{
+			count = 0;
+			for (int i = 0; i < this.m_MainUI.Cameras.Count; i++)
+			{
+				if (Directory.GetDirectoryRoot(this.m_MainUI.Cameras[i].SaveDir) == root)
+				{
+					count += this.m_MainUI.Cameras[i].Streams.Count;
+				}
+			}
+		}
+		private void RecordManager_OnGetAllRecordSaveDir(ref Dictionary<string, int> data)
+		{
+			for (int i = 0; i < this.m_MainUI.Cameras.Count; i++)
+			{
+				string directoryRoot = Directory.GetDirectoryRoot(this.m_MainUI.Cameras[i].SaveDir);
+				if (!data.ContainsKey(directoryRoot))
+				{
+					data.Add(directoryRoot, this.m_MainUI.Cameras[i].Streams.Count);
+				}
+				else
+				{
+					data[directoryRoot] = data[directoryRoot] + this.m_MainUI.Cameras[i].Streams.Count;
+				}
+			}
+		}
+		private void m_Thread_ClearDisk_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			this.m_MainUI.IsBusy = false;
+		}
+		private void m_Thread_ClearDisk_DoWork(object sender, DoWorkEventArgs e)
+		{
+			string text = e.Argument as string;
+			if (!string.IsNullOrEmpty(text))
+			{
+				bool flag = !this.m_MainUI.IsAllStop;
+				this.m_MainUI.IsBusy = true;
+				this.StopAllRecord(false);
+				while (!this.m_MainUI.IsAllStop)
+				{
+					Thread.Sleep(100);
+				}
+				foreach (CameraData current in this.m_MainUI.Cameras)
+				{
+					try
+					{
+						this.DeleteRecord_FromPartition(current.DB_PlayFileManager, text);
+					}
+					catch (Exception ex)
+					{
+						ErrorLog.WriteErrorLog(ex, "");
+					}
+				}
+				if (flag)
+				{
+					this.StartAllRecord();
+				}
+			}
+		}
+		private bool QService_OnReload(out string data)
+		{
+			data = "";
+			if (!this.m_Thread_Reload.IsBusy)
+			{
+				this.m_Thread_Reload.RunWorkerAsync();
+			}
+			return true;
+		}
+		private void Internal_StartRecord(CameraData data)
+		{
+			try
+			{
+				this.m_MainUI.IsAllStop = false;
+				if (!data.IsAddReocrd && data.Streams.Count > 0)
+				{
+					string directoryRoot = Directory.GetDirectoryRoot(data.SaveDir);
+					IEnumerable<HDDStatus> matchingDisks = from x in this.m_MainUI.HDDStatusList
+					where x.HDDName == directoryRoot
+					select x;
+					if (matchingDisks.Count<HDDStatus>() > 0)
+					{
+						if (matchingDisks.First<HDDStatus>().HDDState == HDDStatus.HDDStates.DiskFull)
+						{
+							foreach (CameraStreamData current in data.Streams)
+							{
+								current.RecordStatus = RecordStatuss.HDDFull;
+							}
+						}
+						int num = -1;
+						IEnumerable<CameraStreamData> snapshotStreams = from x in data.Streams
+						where x.IsEventSnapshot
+						select x;
+						if (snapshotStreams.Count<CameraStreamData>() > 0)
+						{
+							num = data.Streams.IndexOf(snapshotStreams.First<CameraStreamData>());
+						}
+						for (int i = 0; i < data.Streams.Count; i++)
+						{
+							bool iseventsnapshot = num == i | data.Streams[i].RecordRecipe.RecordMode == RecordRecipeData.RecordModes.Trigger;
+							this.RecordManager.AddRecord(data.Streams[i], iseventsnapshot, false, data.IsEdgeRecord);
+							data.Streams[i].IsAlreadyAddRecord = true;
+							data.Streams[i].RecordErrInfo = "";
+						}
+						data.IsAddReocrd = true;
+						data.IsAlreadyAddRecord = true;
+					}
+					else
+					{
+						for (int j = 0; j < data.Streams.Count; j++)
+						{
+							data.Streams[j].RecordStatus = RecordStatuss.Error;
+							data.Streams[j].RecordErrInfo = "Disk partition of record is not exist";
+							foreach (IQRecordManager_RecordState current2 in this.RecordManager.RecordStateEvents)
+							{
+								current2.Push(data.Streams[j]);
+							}
+						}
+					}
+				}
+				else
+				{
+					data.IsAlreadyAddRecord = false;
+				}
+			}
+			catch (Exception ex)
+			{
+				Trace.WriteLine(ex.Message);
+			}
+		}
+		private void button_stopallrecord_Click(object sender, RoutedEventArgs e)
+		{
+			this.StopAllRecord(false);
+		}
+		private void button_startallrecord_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.m_Thread_StartAllRecord.IsBusy)
+			{
+				this.m_Thread_StartAllRecord.RunWorkerAsync();
+			}
+		}
+		private void menuitem_cleardisk_Click(object sender, RoutedEventArgs e)
+		{
+			if (!this.m_Thread_ClearDisk.IsBusy)
+			{
+				HDDStatus hDDStatus = (sender as MenuItem).DataContext as HDDStatus;
+				this.m_Thread_ClearDisk.RunWorkerAsync(hDDStatus.HDDName);
+			}
+		}
+		public bool RecordControl_StartAll()
+		{
+			Trace.WriteLine("RecordControl_StartAll");
+			if (this.m_MainUI.IsAllStop && !this.m_Thread_Reload.IsBusy)
+			{
+				this.StartAllRecord();
+			}
+			return true;
+		}
+		public bool RecordControl_StopAll()
+		{
+			Trace.WriteLine("RecordControl_StopAll");
+			if (!this.m_Thread_Reload.IsBusy)
+			{
+				this.StopAllRecord(false);
+			}
+			return true;
+		}
+		public bool RecordControl_Start(CameraData data)
+		{
+			if (data.Streams.All((CameraStreamData x) => x.RecordStatus == RecordStatuss.Stop) && !this.m_Thread_Reload.IsBusy)
+			{
+				this.Internal_StartRecord(data);
+			}
+			return true;
+		}
+		public bool RecordControl_Stop(CameraData data)
+		{
+			if (!this.m_Thread_Reload.IsBusy)
+			{
+				this.Internal_StopRecord(data);
+			}
+			return true;
+		}
+		public bool ServerControl_HttpOpen()
+		{
+			bool result = true;
+			this.m_HttpService.Open("127.0.0.1", 33333);
+			return result;
+		}
+		public bool ServerControl_HttpClose()
+		{
+			bool result = true;
+			this.m_HttpService.Close();
+			return result;
+		}
+		public bool ServerControl_HttpUpdateAddress(string ip, int port)
+		{
+			bool result = true;
+			if (!string.IsNullOrEmpty(ip))
+			{
+				this.m_HttpService.Open(ip, port);
+			}
+			return result;
+		}
+		public bool Push(CameraData stream, List<CQEventManagerData> datas)
+		{
+			return false;
+		}
+		public void Pop(out Dictionary<CameraData, List<CQEventManagerData>> data)
+		{
+			data = null;
+		}
+		public bool EnableSaveEvent(bool data)
+		{
+			this.m_IsSaveEvent = data;
+			return true;
+		}
+		private void ShowFOS(CQFOS_TargetData fos)
+		{
+			if (fos != null && !string.IsNullOrEmpty(fos.IP))
+			{
+				base.Dispatcher.Invoke(delegate
+				{
+					this.stackpanel_fosbackup.Visibility = Visibility.Visible;
+				});
+				this.m_MainUI.FOSAddress = string.Format("{0}:{1}", fos.IP, fos.Port);
+				if (!this.m_Thread_FOS_Client.IsBusy)
+				{
+					this.m_Thread_FOS_Client.RunWorkerAsync();
+					return;
+				}
+			}
+			else
+			{
+				base.Dispatcher.Invoke(delegate
+				{
+					this.stackpanel_fosbackup.Visibility = Visibility.Hidden;
+				});
+			}
+		}
+		public bool RecordControl_GetFOS(out List<CQFosData_Camera> data)
+		{
+			this.m_DB.GetFOS(out data);
+			return true;
+		}
+		public bool RecordControl_ClearFOS(string ip, int port)
+		{
+			if (this.m_Thread_FOS_Client != null && this.m_Thread_FOS_Client.IsBusy)
+			{
+				this.m_Thread_FOS_Client.CancelAsync();
+				this.m_Thread_FOS_ClientExitEvent.WaitOne();
+				this.m_DB.ClearFOS(ip, port);
+				this.m_HttpService.DeviceCahnge_RemoveFOS_Server(null);
+			}
+			base.Dispatcher.Invoke(delegate
+			{
+				this.stackpanel_fosbackup.Visibility = Visibility.Hidden;
+			});
+			return true;
+		}
+		public bool RecordControl_SetFOS(string ip, int port, int fos_source_id, string name)
+		{
+			this.m_DB.SetFOS(ip, port, fos_source_id, name);
+			if (this.m_Thread_FOS_Client != null && this.m_Thread_FOS_Client.IsBusy)
+			{
+				this.m_Thread_FOS_Client.CancelAsync();
+				this.m_Thread_FOS_ClientExitEvent.WaitOne();
+			}
+			this.ShowFOS(new CQFOS_TargetData
+			{
+				IP = ip,
+				Port = port - 1,
+				SourceID = fos_source_id,
+				Name = name
+			});
+			return true;
+		}
+		public bool RecordControl_UopdateEagleEyesPush_MAC(string mac)
+		{
+			this.m_DB.UpdateEagleEyesMAC(mac);
+			return true;
+		}
+		public bool RecordControl_UopdateEagleEyesPush_ON(bool isenable)
+		{
+			this.m_DB.UpdateEagleEyesMAC(isenable ? 1 : 0);
+			return true;
+		}
+		private void button_ccc_Click(object sender, RoutedEventArgs e)
+		{
+			string mac = "00:00:5E:00:53:01";
+			this.m_DB.GetEagleEyesMAC(out mac);
+			int testChannel = this.m_MainUI.TestChannel;
+			CQEagleEyesPush.Push2Server(mac, string.Format("QCH{0} {1}", testChannel, DateTime.Now.ToString("HH:mm:ss.fff")), DateTime.Now, testChannel);
+		}
+		public bool RecordControl_GetProxyServer(out CQProxyServer data)
+		{
+			data = new CQProxyServer();
+			List<CQProxyServerData> list;
+			bool result = this.m_DB.GetProxyServerData(out list);
+			data.IsEnable = (Process.GetProcessesByName("QRTSPServerProxy").Length > 0);
+			data.Proxys = list;
+			return result;
+		}
+		private void Button_ccc1_Click(object sender, RoutedEventArgs e)
+		{
+			if (this.m_Timer == null)
+			{
+				this.m_Timer = new DispatcherTimer();
+				this.m_Timer.Interval = TimeSpan.FromMinutes(1.0);
+				this.m_Timer.Tick += new EventHandler(this.M_Timer_Tick);
+			}
+			if (this.m_Timer.IsEnabled)
+			{
+				this.m_Timer.Stop();
+				this.button_ccc.IsEnabled = true;
+			}
+			else
+			{
+				string mac = "00:00:5E:00:53:01";
+				this.m_DB.GetEagleEyesMAC(out mac);
+				int testChannel = this.m_MainUI.TestChannel;
+				CQEagleEyesPush.Push2Server(mac, string.Format("QQCH{0} {1}", testChannel, DateTime.Now.ToString("HH:mm:ss.fff")), DateTime.Now, testChannel);
+				this.button_ccc.IsEnabled = false;
+				this.m_Timer.Start();
+				this.m_MainUI.TestCount = 1;
+			}
+		}
+		private void M_Timer_Tick(object sender, EventArgs e)
+		{
+			string mac = "00:00:5E:00:53:01";
+			this.m_DB.GetEagleEyesMAC(out mac);
+			int testChannel = this.m_MainUI.TestChannel;
+			CQEagleEyesPush.Push2Server(mac, string.Format("QQCH{0} {1}", testChannel, DateTime.Now.ToString("HH:mm:ss.fff")), DateTime.Now, testChannel);
+			this.m_MainUI.TestCount++;
+		}
+		private Brush m_LastGroupBr;
+		private Rectangle m_LastRectangle;
+		private RecordStatuss m_SelectFilter;
+		private void Rectangle_hdd_full_MouseDown(object sender, MouseButtonEventArgs e)
+		{
+			Rectangle rectangle = sender as Rectangle;
+			if (this.m_LastRectangle == null)
+			{
+				int value = int.Parse(rectangle.Tag.ToString());
+				this.m_SelectFilter = (RecordStatuss)value;
+				this.m_LastGroupBr = rectangle.Fill;
+				this.m_LastRectangle = rectangle;
+				this.GetBrush(this.m_SelectFilter, rectangle);
+			}
+			else if (this.m_LastRectangle == rectangle)
+			{
+				this.m_LastRectangle.Fill = this.m_LastGroupBr;
+				this.m_LastGroupBr = null;
+				this.m_LastRectangle = null;
+			}
+			else
+			{
+				this.m_LastRectangle.Fill = this.m_LastGroupBr;
+				this.m_LastGroupBr = null;
+				this.m_LastRectangle = null;
+				int value2 = int.Parse(rectangle.Tag.ToString());
+				this.m_SelectFilter = (RecordStatuss)value2;
+				this.m_LastGroupBr = rectangle.Fill;
+				this.m_LastRectangle = rectangle;
+				this.GetBrush(this.m_SelectFilter, rectangle);
+			}
+			if (this.m_LastRectangle != null)
+			{
+				this.listbox_camera_filter.Visibility = Visibility.Visible;
+				this.SelectFilter();
+				return;
+			}
+			this.listbox_camera_filter.Visibility = Visibility.Hidden;
+			this.m_MainUI.Cameras_Filter.Clear();
+		}
+		private void SelectFilter()
+		{
+			this.m_MainUI.Cameras_Filter.Clear();
+			for (int i = 0; i < this.m_MainUI.Cameras.Count; i++)
+			{
+				if (this.m_MainUI.Cameras[i].Streams.Any((CameraStreamData x) => x.RecordStatus == this.m_SelectFilter))
+				{
+					CameraData cameraData = new CameraData(this.m_MainUI.Cameras[i]);
+					List<CameraStreamData> list = (from x in cameraData.Streams
+					where x.RecordStatus != this.m_SelectFilter
+					select x).ToList<CameraStreamData>();
+					for (int j = 0; j < list.Count; j++)
+					{
+						cameraData.Streams.Remove(list[j]);
+					}
+					this.m_MainUI.Cameras_Filter.Add(cameraData);
+				}
+			}
+		}
+		private void GetBrush(RecordStatuss type, Rectangle rectangle)
+		{
+			switch (type)
+			{
+			case RecordStatuss.Standby:
+				rectangle.Fill = this.border_state_standby.Background;
+				break;
+			case RecordStatuss.Record:
+				rectangle.Fill = this.border_state_record.Background;
+				break;
+			case RecordStatuss.Error:
+				rectangle.Fill = this.border_state_error.Background;
+				break;
+			case RecordStatuss.Stop:
+				rectangle.Fill = this.border_state_idle.Background;
+				break;
+			case RecordStatuss.HDDFull:
+				rectangle.Fill = this.border_state_hddfull.Background;
+				break;
+			case RecordStatuss.Connect:
+				rectangle.Fill = this.border_state_init.Background;
+				break;
+			}
+		}
+	}
+}

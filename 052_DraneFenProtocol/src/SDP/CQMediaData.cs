@@ -1,0 +1,20 @@
+namespace DraneFen.Protocol.SDP
+{
+    /// <summary>
+    /// Media entry whose RTPmap starts non-null, so callers can set its fields directly.
+    /// </summary>
+    public class CQMediaData
+    {
+        public CQMediaData()
+        {
+            RTPmap = new CQrtpmap_data();
+        }
+        public CQrtpmap_data RTPmap
+        {
+            get;
+            set;
+        }
+
+
+    }
+}

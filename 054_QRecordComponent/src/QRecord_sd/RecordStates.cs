@@ -1,0 +1,4 @@
+namespace QRecord_sd
+{
+    public enum RecordStates { Stop, Open,Connect, Record,Error }
+}

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data.SQLite;
+using System.IO;
+using System.Diagnostics;
+
+namespace QReocrdDB.Fix
+{
+    public class CQSQLite_Fix
+    {
+        /// <summary>
+        /// Returns false only if listing fails; dbs is then empty, never null, and the search
+        /// includes every subfolder.
+        /// </summary>
+        public bool SearchDB(string dir, out List<string> dbs, string extention = ".db")
+        {
+            bool ret = true;
+            dbs = new List<string>();
+            try
+            {
+                string[] sdbs = Directory.GetFiles(dir, string.Format("*{0}", extention), SearchOption.AllDirectories);
+                dbs.AddRange(sdbs);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex.Message);
+                Trace.WriteLine(ex.StackTrace);
+                ret = false;
+            }
+
+            return ret;
+        }
+        /// <summary>
+        /// A missing file returns true without opening anything, so only a file that exists can be
+        /// reported as damaged.
+        /// </summary>
+        public bool CheckDB(string fullname)
+        {
+            bool ret = true;
+            if (File.Exists(fullname))
+            {
+                SQLiteCommand query = null;
+                try
+                {
+                    List<string> tables = new List<string>();
+                    SQLiteConnectionStringBuilder connstr = new SQLiteConnectionStringBuilder();
+
+                    connstr.DataSource = fullname;
+                    connstr.Version = 3;
+                    // Sync and journal off keep the check from writing journal files beside the
+                    // database while it is being read.
+                    connstr.SyncMode = SynchronizationModes.Off;
+                    connstr.JournalMode = SQLiteJournalModeEnum.Off;
+                    connstr.CacheSize = 8000;
+                    using (SQLiteConnection conn = new SQLiteConnection(connstr.ToString()))
+                    {
+                        conn.Open();
+                        query = new SQLiteCommand(conn);
+                        query.CommandText = "SELECT * FROM sqlite_master WHERE type='table'";
+                        SQLiteDataReader sqlitedatareader = null;
+                        sqlitedatareader = query.ExecuteReader();
+                        while (sqlitedatareader.Read())
+                        {
+                            tables.Add(sqlitedatareader["name"].ToString());
+                        }
+                        sqlitedatareader.Close();
+                        sqlitedatareader.Dispose();
+                        sqlitedatareader = null;
+                        query.Dispose();
+                        query = null;
+
+                        //检查每张表是否有问题
+                        foreach (string tbname in tables)
+                        {
+                            query = new SQLiteCommand(conn);
+                            // Double quotes inside a name are doubled so names with quotes or
+                            // spaces still form a valid identifier.
+                            query.CommandText = string.Format("SELECT * FROM \"{0}\"", tbname.Replace("\"", "\"\""));
+                            sqlitedatareader = query.ExecuteReader();
+                            // Reading one row per table is enough to make SQLite touch the table's
+                            // root page and fail on a damaged one.
+                            sqlitedatareader.Read();
+                            sqlitedatareader.Close();
+                            sqlitedatareader.Dispose();
+                            sqlitedatareader = null;
+                            query.Dispose();
+                            query = null;
+                        }
+
+                        conn.Close();
+                        conn.Dispose();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine(ex.Message);
+                    Trace.WriteLine(ex.StackTrace);
+                    ret = false;
+                }
+                if (query != null)
+                {
+                    query.Dispose();
+                    query = null;
+                }
+            }
+            // Forced collection releases the file handle held by the connection so the file can be
+            // deleted or moved afterwards.
+            GC.Collect();
+            GC.WaitForFullGCComplete();
+            return ret;
+        }
+        /// <summary>
+        /// Rebuilds the file from a text dump; the original is deleted before the rebuilt copy
+        /// replaces it, so a failure after that point leaves no database at that path.
+        /// </summary>
+        public bool FixDB(string fullname_err)
+        {
+            bool ret = true;
+            Process p = new Process();
+
+            string sqlite3_fullname = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "sqlite3.exe";
+            SQLiteCommand query = null;
+            try
+            {
+                // The path is quoted so folders with spaces reach sqlite3 as one argument.
+                p.StartInfo.Arguments = "\"" + fullname_err + "\"";
+                // sqlite3.exe is looked up relative to the working directory, and _temp.tmp and
+                // aa.db are written there too.
+                p.StartInfo.FileName = "sqlite3.exe";
+                p.StartInfo.CreateNoWindow = true; //不显示窗口
+                p.StartInfo.UseShellExecute = false;   //是否使用操作系统shell启动程序
+                p.StartInfo.RedirectStandardInput = true;  //接受来自调用程序的输入信息    
+                p.Start();
+                p.StandardInput.WriteLine(".output \"_temp.tmp\"");
+                p.StandardInput.WriteLine(".dump");
+                p.StandardInput.WriteLine(".quit");
+                p.WaitForExit();
+                p.Close();
+
+                p.Dispose();
+                p = null;
+
+                string[] content = File.ReadAllLines("_temp.tmp");
+                // A dump of a damaged file usually ends with a ROLLBACK line; overwriting the last
+                // line with COMMIT makes the reload keep the rows that were recovered. An empty
+                // dump throws here and the method returns false.
+                content[content.Length - 1] = "COMMIT;";
+                File.WriteAllLines("_temp.tmp", content);
+
+                p = new Process();
+                // aa.db must not already exist, otherwise the dump is appended to old tables and
+                // File.Move below fails.
+                p.StartInfo.Arguments = "aa.db";
+                p.StartInfo.FileName = "sqlite3.exe";
+                p.StartInfo.CreateNoWindow = true; //不显示窗口
+                p.StartInfo.UseShellExecute = false;   //是否使用操作系统shell启动程序
+                p.StartInfo.RedirectStandardInput = true;  //接受来自调用程序的输入信息    
+                p.Start();
+                p.StandardInput.WriteLine(".read \"_temp.tmp\"");
+                p.StandardInput.WriteLine(".quit");
+                p.WaitForExit();
+                p.Close();
+                p.Dispose();
+                p = null;
+
+                File.Delete(fullname_err);
+                File.Move("aa.db", fullname_err);
+
+                //delete incomplete rows
+                SQLiteConnectionStringBuilder connstr = new SQLiteConnectionStringBuilder();
+                connstr.DataSource = fullname_err;
+                connstr.Version = 3;
+                using (SQLiteConnection conn = new SQLiteConnection(connstr.ToString()))
+                {
+                    conn.Open();
+                    query = new SQLiteCommand(conn);
+                    // Rows cut short by the damage can come back with NULL columns; a recording
+                    // entry needs all five fields, so such rows are dropped.
+                    query.CommandText = "delete from FileList where StreamKey IS NULL or BeginDateTime IS NULL or EndDateTime is NULL or File IS NULL or PreviewSnapshot is NULL";
+                    query.ExecuteNonQuery();
+                    query.Dispose();
+                    query = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex.Message);
+                Trace.WriteLine(ex.StackTrace);
+                ret = false;
+            }
+            if (query != null)
+            {
+                query.Dispose();
+                query = null;
+            }
+            return ret;
+        }
+    }
+}
