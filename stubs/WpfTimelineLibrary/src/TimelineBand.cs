@@ -90,13 +90,12 @@ namespace TimelineLibrary
             }
 
             // The marks, one lane per RowOverride in use.
-            List<int> rows = Tray.Events.Select(e => e.RowOverride).Distinct().OrderBy(r => r).ToList();
-            double laneHeight = Math.Max(1, (ActualHeight - ScaleHeight) / Math.Max(1, rows.Count));
+            List<int> rows = Rows();
             foreach (TimelineEvent te in Tray.Events)
             {
                 if (te.EndDate < start || te.StartDate > end)
                     continue;
-                Rect rect = Place(te, rows.IndexOf(te.RowOverride), laneHeight);
+                Rect rect = Place(te, rows);
                 Brush brush = Brushes.Gray;
                 try { brush = (Brush)Colours.ConvertFromInvariantString(te.EventColor); } catch (Exception) { }
                 dc.DrawRectangle(brush, null, rect);
@@ -109,8 +108,15 @@ namespace TimelineLibrary
                             new Point(now + 3, ActualHeight - ScaleHeight));
         }
 
-        private Rect Place(TimelineEvent te, int lane, double laneHeight)
+        private List<int> Rows()
         {
+            return Tray.Events.Select(e => e.RowOverride).Distinct().OrderBy(r => r).ToList();
+        }
+
+        private Rect Place(TimelineEvent te, List<int> rows)
+        {
+            int lane = rows.IndexOf(te.RowOverride);
+            double laneHeight = Math.Max(1, (ActualHeight - ScaleHeight) / Math.Max(1, rows.Count));
             double x = ToX(te.StartDate);
             double width = te.IsDuration ? ToX(te.EndDate) - x : 0;
             if (te.WidthOverride > 0)
@@ -157,9 +163,8 @@ namespace TimelineLibrary
             }
             else if (Tray != null)
             {
-                List<int> rows = Tray.Events.Select(te => te.RowOverride).Distinct().OrderBy(r => r).ToList();
-                double laneHeight = Math.Max(1, (ActualHeight - ScaleHeight) / Math.Max(1, rows.Count));
-                TimelineEvent hit = Tray.Events.LastOrDefault(te => Place(te, rows.IndexOf(te.RowOverride), laneHeight).Contains(p));
+                List<int> rows = Rows();
+                TimelineEvent hit = Tray.Events.LastOrDefault(te => Place(te, rows).Contains(p));
                 ToolTip = hit == null ? null : hit.Title + "\r\n" + hit.Description;
             }
         }
