@@ -257,9 +257,8 @@ namespace RenraFen.Manitou.FepClasses
 
             try
             {
-                // The check passes if either value is non-empty, so an empty one still reaches
-                // Int32.Parse or BeginConnect and fails there.
-                if (hostName.Length > 0 || portNumber.Length > 0)
+                // Both the host and the port must be given.
+                if (hostName.Length > 0 && portNumber.Length > 0)
                 {
                     if (this.m_TcpClient == null)
                     {
