@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -200,7 +201,10 @@ namespace QMelbetraDeviceSearch
 
                 byte[] data = BuildSendData();
                 // Queries go to port 7777, and replies come back to port 3332, which Open binds.
-                IPEndPoint epSend = new IPEndPoint(IPAddress.Broadcast, 7777);
+                // The setting DeviceSearchAddress (appSettings) sends it to one address, such as 127.0.0.1,
+                // instead of the broadcast.
+                string address = ConfigurationManager.AppSettings["DeviceSearchAddress"];
+                IPEndPoint epSend = new IPEndPoint(string.IsNullOrEmpty(address) ? IPAddress.Broadcast : IPAddress.Parse(address), 7777);
                 m_Socket_Send.SendTo(data, epSend);
 
                 byte[] buf = new byte[512];
@@ -286,12 +290,15 @@ namespace QMelbetraDeviceSearch
                                         case "DEVICE_TYPE":
                                             new_data.Type = parameters[1]; 
                                             break;
+                                        case "GATEWAY":
+                                            new_data.Gateway = parameters[1];
+                                            break;
+                                        case "NETMASK":
+                                            new_data.Netmask = parameters[1];
+                                            break;
                                     }
                                 }
                             }
-
-                            new_data.Gateway = string.Format("{0}.{1}.{2}.{3}", recv_data.bGateway[0], recv_data.bGateway[1], recv_data.bGateway[2], recv_data.bGateway[3]);
-                            new_data.Netmask = string.Format("{0}.{1}.{2}.{3}", recv_data.bNetmask[0], recv_data.bNetmask[1], recv_data.bNetmask[2], recv_data.bNetmask[3]);
 
 
                             break;

@@ -10,6 +10,18 @@ public class SearchDevice : IDisposable
 {
     private unsafe CSearchDevice* m_Impl;
 
+    public unsafe SearchDevice()
+    {
+        CSearchDevice* ptr = (CSearchDevice*)Module1.malloc((uint)sizeof(CSearchDevice));
+        *ptr = default(CSearchDevice);
+        this.m_Impl = ptr;
+    }
+
+    ~SearchDevice()
+    {
+        this.Dispose(false);
+    }
+
     private unsafe void DestroyImpl()
     {
         CSearchDevice* ptr = this.m_Impl;
@@ -60,9 +72,9 @@ public class SearchDevice : IDisposable
                 return new DEVICE_INFO[0];
             }
 
-            // The array length follows nDeviceCount, not the count the native call reports.
-            array = new DEVICE_INFO[nDeviceCount];
-            for (int num = 0; num < nDeviceCount; num++)
+            // The array holds the records the native call filled.
+            array = new DEVICE_INFO[found];
+            for (int num = 0; num < found; num++)
             {
                 // Record n starts at n * 200, so entry 2 starts at byte 400. Within a record: IP
                 // at 0, MAC 32, mask 64, gateway 96, DNS 128, user 160, password 176, ID 192, port
