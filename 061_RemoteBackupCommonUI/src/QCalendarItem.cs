@@ -8,6 +8,7 @@ namespace RemoteBackupCommon.UI
         #region DependencyProperties
         public static DependencyProperty IsSelectedProperty;
         public static DependencyProperty IsTodayProeprty;
+        public static DependencyProperty IsHasSomethingProperty;
         #endregion
 
         static QCalendarItem()
@@ -22,6 +23,9 @@ namespace RemoteBackupCommon.UI
             IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(QCalendarItem),
                 new PropertyMetadata(false));
             IsTodayProeprty = DependencyProperty.Register("IsToday", typeof(bool), typeof(QCalendarItem),
+                new PropertyMetadata(false));
+            // Marks a day that has entries in QCalendar's BlockoutMode Normal_1.
+            IsHasSomethingProperty = DependencyProperty.Register("IsHasSomething", typeof(bool), typeof(QCalendarItem),
                 new PropertyMetadata(false));
         }
 
@@ -39,6 +43,12 @@ namespace RemoteBackupCommon.UI
         {
             get { return (bool)GetValue(IsTodayProeprty); }
             set { SetValue(IsTodayProeprty, value); }
+        }
+        [System.ComponentModel.Category("QCalendarItem")]
+        public bool IsHasSomething
+        {
+            get { return (bool)GetValue(IsHasSomethingProperty); }
+            set { SetValue(IsHasSomethingProperty, value); }
         }
         #endregion
 

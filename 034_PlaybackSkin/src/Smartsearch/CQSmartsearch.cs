@@ -58,13 +58,13 @@ namespace PlaybackSkin.Smartsearch
                     CQSmartSearchData data = new CQSmartSearchData();
 
                     data.Type = el.Element("type").Value;
-                    data.Channel = Convert.ToInt32(el.Element("channel").Value);
-                    data.Like = Convert.ToInt32(el.Element("likelihood").Value);
+                    data.Channel = System.Convert.ToInt32(el.Element("channel").Value);
+                    data.Like = System.Convert.ToInt32(el.Element("likelihood").Value);
                     // Rect takes x, y, width and height, so right and bottom land in the width and
                     // height slots as given.
-                    data.RC = new Rect(Convert.ToDouble(el.Element("left").Value), Convert.ToDouble(el.Element("top").Value), 
-                        Convert.ToDouble(el.Element("right").Value), Convert.ToDouble(el.Element("bottom").Value));
-                    data.LocalTime = Convert.ToDateTime(el.Element("localtime").Value);
+                    data.RC = new Rect(System.Convert.ToDouble(el.Element("left").Value), System.Convert.ToDouble(el.Element("top").Value), 
+                        System.Convert.ToDouble(el.Element("right").Value), System.Convert.ToDouble(el.Element("bottom").Value));
+                    data.LocalTime = System.Convert.ToDateTime(el.Element("localtime").Value);
 
                     datas.Add(data);
                 }

@@ -9,7 +9,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 
+#if REMOTEBACKUPCOMMON
+namespace RemoteBackupCommon.UI
+#else
 namespace QEagleEyesPlaybackCommon.UI
+#endif
 {
     public class QCalendar : Control
     {
@@ -389,6 +393,7 @@ namespace QEagleEyesPlaybackCommon.UI
             m_ShowDate = this.GetTemplateChild("PART_ShowDate") as FrameworkElement;
             // This DataContext holds the date at the time the template is applied.
             m_ShowDate.DataContext = CurrentDate;
+            m_ShowDate.PreviewMouseLeftButtonUp += m_ShowDate_PreviewMouseLeftButtonUp;
 
             m_Header = this.GetTemplateChild("PART_Header") as Border;
             m_Header.MouseDown += m_Header_MouseDown;

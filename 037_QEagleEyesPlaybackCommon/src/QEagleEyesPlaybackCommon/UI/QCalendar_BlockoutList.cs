@@ -2,7 +2,11 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
+#if REMOTEBACKUPCOMMON
+namespace RemoteBackupCommon.UI
+#else
 namespace QEagleEyesPlaybackCommon.UI
+#endif
 {
     /// <summary>
     /// Date collection that makes the owning calendar recompute its blocked-out days after every
