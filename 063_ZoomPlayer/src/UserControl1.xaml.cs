@@ -417,6 +417,7 @@ namespace ZoomPlayer
                     mediaelement_org.Play();
 
                     mediaelement_org.SpeedRatio = 2;
+                    RaiseEvent(new PlayDirectionEventArgs(PlayDirectionChangeEvent, PlayDirectionEventArgs.Directions.FF));
                 }
                 else
                 {
@@ -470,6 +471,7 @@ namespace ZoomPlayer
                     {
                         m_ThreadRewind.RunWorkerAsync();
                     }
+                    RaiseEvent(new PlayDirectionEventArgs(PlayDirectionChangeEvent, PlayDirectionEventArgs.Directions.RR));
                 }
                 else
                 {
