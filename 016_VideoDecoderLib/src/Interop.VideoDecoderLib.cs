@@ -16,9 +16,17 @@ namespace VideoDecoderLib
     public interface IVideoDecoderObj
     {
         /// <summary>
-        /// DispIds start at 2 and must match the type library exactly. Late-bound callers dispatch
-        /// by these numbers, not by member name.
+        /// DispIds must match the type library exactly. Late-bound callers dispatch by these
+        /// numbers, not by member name.
         /// </summary>
+        [System.Runtime.InteropServices.DispIdAttribute(1)]
+        int get_LiveOpen([System.Runtime.InteropServices.In()]int theUid, [System.Runtime.InteropServices.In()]
+         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string theIp, [System.Runtime.InteropServices.In()]int thePort, 
+                 [System.Runtime.InteropServices.In()]
+         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string theUsername, 
+                 [System.Runtime.InteropServices.In()]
+         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string thePassword);
+        
         [System.Runtime.InteropServices.DispIdAttribute(2)]
         int get_LiveClose([System.Runtime.InteropServices.In()]int theUid);
         

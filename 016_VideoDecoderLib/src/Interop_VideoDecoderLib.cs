@@ -46,6 +46,15 @@ namespace VideoDecoderLib
     [ComVisible(false)]
     public delegate void _IVideoDecoderObjEvents_OnRButtonDblClkEventHandler([System.Runtime.InteropServices.InAttribute()] int theButton, [System.Runtime.InteropServices.InAttribute()] int theXPos, [System.Runtime.InteropServices.InAttribute()] int theYPos);
 
+    [ComVisible(false)]
+    public delegate void _IVideoDecoderObjEvents_OnRButtonDownEventHandler([System.Runtime.InteropServices.InAttribute()] int theButton, [System.Runtime.InteropServices.InAttribute()] int theXPos, [System.Runtime.InteropServices.InAttribute()] int theYPos);
+
+    [ComVisible(false)]
+    public delegate void _IVideoDecoderObjEvents_OnRButtonUpEventHandler([System.Runtime.InteropServices.InAttribute()] int theButton, [System.Runtime.InteropServices.InAttribute()] int theXPos, [System.Runtime.InteropServices.InAttribute()] int theYPos);
+
+    [ComVisible(false)]
+    public delegate void _IVideoDecoderObjEvents_OnRealTimeInfoEventHandler([System.Runtime.InteropServices.InAttribute()] int theUid, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] string theInfo);
+
     /// <summary>
     /// Runtime-callable wrapper for the COM control. The Guid must match the registered class
     /// exactly, or creation fails with "class not registered". ComSourceInterfaces wires the
@@ -66,6 +75,11 @@ namespace VideoDecoderLib
         /// the stream's uid first, and the int it returns is the control's own result code, not a
         /// .NET exception.
         /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [SpecialName]
+        [DispId(1)]
+        public virtual extern int get_LiveOpen([In()] int theUid, [In()] [MarshalAs(UnmanagedType.BStr)] string theIp, [In()] int thePort, [In()] [MarshalAs(UnmanagedType.BStr)] string theUsername, [In()] [MarshalAs(UnmanagedType.BStr)] string thePassword);
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [SpecialName]
         [DispId(2)]
@@ -345,6 +359,17 @@ namespace VideoDecoderLib
         [SpecialName]
         [DispId(49)]
         public virtual extern int get_AudioOutOff([In()] int theUid);
+
+        public virtual extern event _IVideoDecoderObjEvents_OnLiveInfoEventHandler OnLiveInfo;
+        public virtual extern event _IVideoDecoderObjEvents_OnLButtonDownEventHandler OnLButtonDown;
+        public virtual extern event _IVideoDecoderObjEvents_OnLButtonDblClkEventHandler OnLButtonDblClk;
+        public virtual extern event _IVideoDecoderObjEvents_OnLButtonUpEventHandler OnLButtonUp;
+        public virtual extern event _IVideoDecoderObjEvents_OnMouseMoveEventHandler OnMouseMove;
+        public virtual extern event _IVideoDecoderObjEvents_OnRButtonDownEventHandler OnRButtonDown;
+        public virtual extern event _IVideoDecoderObjEvents_OnRButtonDblClkEventHandler OnRButtonDblClk;
+        public virtual extern event _IVideoDecoderObjEvents_OnRButtonUpEventHandler OnRButtonUp;
+        public virtual extern event _IVideoDecoderObjEvents_OnNattInfoEventHandler OnNattInfo;
+        public virtual extern event _IVideoDecoderObjEvents_OnRealTimeInfoEventHandler OnRealTimeInfo;
     }
 
     /// <summary>
@@ -386,10 +411,6 @@ namespace VideoDecoderLib
         [DispId(5)]
         void OnMouseMove([In()] int theButton, [In()] int theXPos, [In()] int theYPos);
 
-        /// <summary>
-        /// This event, along with OnRButtonUp and OnRealTimeInfo, has no matching delegate among
-        /// those declared above.
-        /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(6)]
         void OnRButtonDown([In()] int theButton, [In()] int theXPos, [In()] int theYPos);
