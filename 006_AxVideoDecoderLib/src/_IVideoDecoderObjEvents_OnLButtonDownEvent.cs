@@ -1,0 +1,19 @@
+namespace AxVideoDecoderLib
+{
+    /// <summary>
+    /// Left button-down data: the buttons held and the position in the control's pixels.
+    /// </summary>
+    public class _IVideoDecoderObjEvents_OnLButtonDownEvent
+    {
+        public int theButton;
+        public int theXPos;
+        public int theYPos;
+
+        public _IVideoDecoderObjEvents_OnLButtonDownEvent(int theButton, int theXPos, int theYPos)
+        {
+            this.theButton = theButton;
+            this.theXPos = theXPos;
+            this.theYPos = theYPos;
+        }
+    }
+}
