@@ -56,17 +56,17 @@ namespace PlayBack
           if (m_CurrentDownload == null && m_Backup_1UI.BackupList.Count > 0)
           {
             m_CurrentDownload = m_Backup_1UI.BackupList.First();
-            ax.SetDownloadPBConfig(0, 1, 1920, 1080, 0);
+            ax.get_SetDownloadPBConfig(0, 1, 1920, 1080, 0);
             System.IO.FileInfo info = new System.IO.FileInfo(m_CurrentDownload.File);
             // The control takes the directory, with a trailing backslash, and the file name as
             // separate arguments.
-            ax.SetFilePathName(0, 3, info.DirectoryName + @"\", info.Name);
+            ax.get_SetFilePathName(0, 3, info.DirectoryName + @"\", info.Name);
             // Builds a one-bit channel mask: channel 1 gives 1 and channel 3 gives 4.
             int channel = (int)Math.Pow(2, m_CurrentDownload.Channel - 1);
-            ax.SetDownloadPBConfig(0, 4, 1, 0, 0);
+            ax.get_SetDownloadPBConfig(0, 4, 1, 0, 0);
             // Invariant formatting keeps the date separators as "/" whatever the user's culture
             // is.
-            ax.BackupDataOpen(0, m_CurrentDownload.Account, m_CurrentDownload.Password, m_CurrentDownload.IP, m_CurrentDownload.Port, channel, 0xFF,
+            ax.get_BackupDataOpen(0, m_CurrentDownload.Account, m_CurrentDownload.Password, m_CurrentDownload.IP, m_CurrentDownload.Port, channel, 0xFF,
               m_CurrentDownload.Begin.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo),
               m_CurrentDownload.End.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo), 0);
           }
@@ -76,11 +76,11 @@ namespace PlayBack
             // state.
             if (m_CurrentDownload.State == CQBackupListData.States.Download)
             {
-              m_CurrentDownload.DownloadProgress = ax.BackupDataPercent(0);
+              m_CurrentDownload.DownloadProgress = ax.get_BackupDataPercent(0);
             }
             if (m_CurrentDownload.DownloadProgress == 100)
             {
-              ax.BackupDataClose(0);
+              ax.get_BackupDataClose(0);
               // BackupList is bound to the UI, so it is changed on the dispatcher. Invoke waits,
               // so the entry is gone before the reference is cleared.
               this.Dispatcher.Invoke(new Action(() => { m_Backup_1UI.BackupList.Remove(m_CurrentDownload); }));
