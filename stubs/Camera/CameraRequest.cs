@@ -64,7 +64,8 @@ namespace Camera
         }
 
         /// <summary>
-        /// Writes the reply (status, the extra header lines, a text body) and one log line.
+        /// Writes the reply (status, the extra header lines, a body: text unless a Content-Type line is given) and one
+        /// log line. An HTTP reply closes the connection; an RTSP one keeps it.
         /// </summary>
         public void Reply(int status, string body, params string[] headers)
         {
@@ -73,7 +74,10 @@ namespace Camera
             reply.Append(Protocol).Append(' ').Append(status).Append(' ').Append(reason).Append("\r\n");
             foreach (string header in headers) reply.Append(header).Append("\r\n");
             byte[] content = Encoding.UTF8.GetBytes(body);
-            reply.Append("Content-Type: text/plain\r\nContent-Length: ").Append(content.Length).Append("\r\nConnection: close\r\n\r\n");
+            if (!Array.Exists(headers, h => h.StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase))) reply.Append("Content-Type: text/plain\r\n");
+            reply.Append("Content-Length: ").Append(content.Length).Append("\r\n");
+            if (Protocol.StartsWith("HTTP", StringComparison.Ordinal)) reply.Append("Connection: close\r\n");
+            reply.Append("\r\n");
             byte[] head = Encoding.ASCII.GetBytes(reply.ToString());
             Stream.Write(head, 0, head.Length);
             Stream.Write(content, 0, content.Length);
