@@ -66,6 +66,18 @@ namespace DataAccessLibrary
         private OdbcConnection UpdateInfoConn = null;
         private OdbcConnection UpdateRemoteInfoConn = null;
         //End : 不要有subthread,避免DB exception
+        private string strRemoteAddInfoConn, strRemoteConn, strUpdateRemoteInfoConn;
+
+        /// <summary>
+        /// A kept remote connection serves only the server it was opened for; another ip or port gets a new one.
+        /// </summary>
+        private static void KeepConn(ref OdbcConnection conn, ref string strKept, string strConnString)
+        {
+            if (conn != null && strKept == strConnString) return;
+            if (conn != null) conn.Close();
+            conn = new OdbcConnection(strConnString);
+            strKept = strConnString;
+        }
 
         public System.Configuration.Configuration config;
         
@@ -436,7 +448,7 @@ namespace DataAccessLibrary
             {
                 string strConnString = GetOdbcConnStr(strIp, strPort);
                 int iLastID = 0;
-                if (RemoteAddInfoConn == null) RemoteAddInfoConn = new OdbcConnection(strConnString);
+                KeepConn(ref RemoteAddInfoConn, ref strRemoteAddInfoConn, strConnString);
                 OdbcCommand Comm = new OdbcCommand(strSQL, RemoteAddInfoConn);
                 
                 try
@@ -901,7 +913,7 @@ namespace DataAccessLibrary
                 DataSet myDataSet = new DataSet();
                 try
                 {
-                    if (RemoteConn == null) RemoteConn = new OdbcConnection(strConnString);
+                    KeepConn(ref RemoteConn, ref strRemoteConn, strConnString);
                     if (RemoteConn.State == ConnectionState.Closed) RemoteConn.Open();
                     OdbcDataAdapter adapter = new OdbcDataAdapter(strSQL, RemoteConn);
                     adapter.Fill(myDataSet, "Clerks");
@@ -1001,7 +1013,7 @@ namespace DataAccessLibrary
             {
                 string strConnString = GetOdbcConnStr(strIp, strPort);
                 bool bRt = true;
-                if (UpdateRemoteInfoConn == null) UpdateRemoteInfoConn = new OdbcConnection(strConnString);
+                KeepConn(ref UpdateRemoteInfoConn, ref strUpdateRemoteInfoConn, strConnString);
                 try
                 {
                     OdbcCommand Comm = new OdbcCommand(strSQL, UpdateRemoteInfoConn);
@@ -1634,7 +1646,7 @@ namespace DataAccessLibrary
         {
             bool bRt = false;
 
-            string strConnString = ReturnConnStr();
+            string strConnString = GetMyConnStr();
 
             try
             {

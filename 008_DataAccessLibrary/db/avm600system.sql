@@ -1,0 +1,288 @@
+-- The CMS database avm600system: the tables and columns that the parts' queries use, and the sample rows a start
+-- needs. This MariaDB script is the source of truth; make_db3.py builds avm600system.db3 (SQLite) from it at every
+-- build of DataAccessLibrary, so both stay in step.
+-- To extend: add a DROP/CREATE pair (and rows) below. Keep to what both engines read: INTEGER PRIMARY KEY
+-- AUTO_INCREMENT for generated ids (make_db3.py drops AUTO_INCREMENT, leaving SQLite's rowid alias), no table options,
+-- no backslashes in strings. Tables whose queries use rowid declare it, as MySQL has no implicit rowid.
+
+-- Users (user_controller_id is the user id the programs take) and their live layout, window and OSD settings.
+DROP TABLE IF EXISTS privilege_controller_user;
+CREATE TABLE privilege_controller_user (
+  user_controller_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  layoutchannels INT NOT NULL DEFAULT 4,
+  layout_pos VARCHAR(64) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS display_config;
+CREATE TABLE display_config (
+  user_id INT PRIMARY KEY,
+  osd_colors VARCHAR(32) NOT NULL DEFAULT 'FFFFFF,A0A0A0,000000',
+  osd_info VARCHAR(16) NOT NULL DEFAULT '1,1,1',
+  ptz_osd_colors VARCHAR(32) NOT NULL DEFAULT 'FFFFFF,0000FF,0000FF',
+  ptz_osd_info VARCHAR(16) NOT NULL DEFAULT '1,1,1'
+);
+DROP TABLE IF EXISTS privilege_user_device_permission;
+CREATE TABLE privilege_user_device_permission (
+  UserId INT NOT NULL,
+  deviceId INT NOT NULL,
+  live TINYINT NOT NULL DEFAULT 1,
+  playback TINYINT NOT NULL DEFAULT 1,
+  backup TINYINT NOT NULL DEFAULT 1,
+  record TINYINT NOT NULL DEFAULT 1,
+  PRIMARY KEY (UserId, deviceId)
+);
+-- A user's stored live layouts (layout_id = layoutchannels) and device groups: comma lists of device ids.
+DROP TABLE IF EXISTS device_live;
+CREATE TABLE device_live (
+  layout_id INT NOT NULL,
+  user_id INT NOT NULL,
+  device_ids TEXT,
+  PRIMARY KEY (layout_id, user_id)
+);
+DROP TABLE IF EXISTS device_group;
+CREATE TABLE device_group (
+  group_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  mapping_group_id INT NOT NULL DEFAULT 0,
+  device_ids TEXT
+);
+
+-- Devices: one privilege_device row per camera or channel, its type in privilege_device_group, its stream source in
+-- avmediaserver (DeviceId = device_id; SourceCh '/ch0' is a DVR or NVR as a whole).
+DROP TABLE IF EXISTS privilege_device_group;
+CREATE TABLE privilege_device_group (
+  device_group_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  device_group_name VARCHAR(64) NOT NULL DEFAULT '',
+  device_group_info VARCHAR(64) NOT NULL DEFAULT '',
+  is_NVR TINYINT NOT NULL DEFAULT 0,
+  is_DVR TINYINT NOT NULL DEFAULT 0,
+  is_PTZ TINYINT NOT NULL DEFAULT 0,
+  is_joystick TINYINT NOT NULL DEFAULT 0,
+  is_Melvarel TINYINT NOT NULL DEFAULT 0,
+  is_Zoom TINYINT NOT NULL DEFAULT 0,
+  best_quality VARCHAR(16) NOT NULL DEFAULT '',
+  ocx_format VARCHAR(16) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS privilege_device;
+CREATE TABLE privilege_device (
+  device_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  device_name VARCHAR(64) NOT NULL DEFAULT '',
+  device_info VARCHAR(64) NOT NULL DEFAULT '',
+  device_group_id INT NOT NULL DEFAULT 0,
+  device_company_id INT NOT NULL DEFAULT 0,
+  device_args VARCHAR(255) NOT NULL DEFAULT '',
+  device_path VARCHAR(255) NOT NULL DEFAULT '0',
+  device_status TINYINT NOT NULL DEFAULT 1,
+  device_channels INT NOT NULL DEFAULT 1,
+  dvrch_group_id INT NOT NULL DEFAULT 0,
+  is_multicast TINYINT NOT NULL DEFAULT 0,
+  is_allinone TINYINT NOT NULL DEFAULT 0,
+  is_osdmenu TINYINT NOT NULL DEFAULT 0,
+  status VARCHAR(32) NOT NULL DEFAULT '',
+  cms_id INT NOT NULL DEFAULT 0,
+  cms_device_id INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS privilege_device_additional;
+CREATE TABLE privilege_device_additional (
+  device_id INT PRIMARY KEY,
+  live_framerate INT NOT NULL DEFAULT 1,
+  device_mac VARCHAR(32) NOT NULL DEFAULT '',
+  recording_id INT NOT NULL DEFAULT 1,
+  schedule_id INT NOT NULL DEFAULT 1,
+  record_format VARCHAR(16) NOT NULL DEFAULT '',
+  live_format VARCHAR(16) NOT NULL DEFAULT '',
+  high_fr INT NOT NULL DEFAULT 0,
+  middle_fr INT NOT NULL DEFAULT 0,
+  remote_fr INT NOT NULL DEFAULT 0,
+  high_maxbr INT NOT NULL DEFAULT 0,
+  middle_maxbr INT NOT NULL DEFAULT 0,
+  remote_maxbr INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS avmediaserver;
+CREATE TABLE avmediaserver (
+  DeviceId INT PRIMARY KEY,
+  SourceIp VARCHAR(64) NOT NULL DEFAULT '',
+  SourcePort INT NOT NULL DEFAULT 80,
+  SourceCh VARCHAR(16) NOT NULL DEFAULT '/ch1',
+  SourceUserId VARCHAR(64) NOT NULL DEFAULT '',
+  SourceUserPw VARCHAR(64) NOT NULL DEFAULT '',
+  SourceMRL VARCHAR(64) NOT NULL DEFAULT '',
+  StreamingIp VARCHAR(64) NOT NULL DEFAULT '',
+  StreamingPort INT NOT NULL DEFAULT 0,
+  UnicastPort INT NOT NULL DEFAULT 0,
+  StreamingState VARCHAR(16) NOT NULL DEFAULT '',
+  StreamingURL VARCHAR(255),
+  ScaledSourceCh VARCHAR(16) NOT NULL DEFAULT '',
+  ScaledStreamingState VARCHAR(16) NOT NULL DEFAULT '',
+  TriggerInfoCh VARCHAR(16) NOT NULL DEFAULT '',
+  mapping_ch_id INT NOT NULL DEFAULT 0,
+  back_id INT NOT NULL DEFAULT 0,
+  multicastIp_pc VARCHAR(64) NOT NULL DEFAULT '',
+  multicastPort_pc INT NOT NULL DEFAULT 0,
+  FlagEnabled TINYINT NOT NULL DEFAULT 1
+);
+-- Devices reached directly (PTZ cameras and DVR/NVR channels on their own ports).
+DROP TABLE IF EXISTS privilege_device_camera_direct;
+CREATE TABLE privilege_device_camera_direct (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  DeviceId INT NOT NULL,
+  SourceIp VARCHAR(64) NOT NULL DEFAULT '',
+  SourcePort INT NOT NULL DEFAULT 80,
+  SourceUserId VARCHAR(64) NOT NULL DEFAULT '',
+  SourceUserPw VARCHAR(64) NOT NULL DEFAULT '',
+  device_group_id INT NOT NULL DEFAULT 0,
+  device_name VARCHAR(64) NOT NULL DEFAULT ''
+);
+-- Media-server proxies of a device and their streams (Resolution_level 0 record, 1 pc, 2 mobile).
+DROP TABLE IF EXISTS proxy_server;
+CREATE TABLE proxy_server (
+  `Key` INTEGER PRIMARY KEY AUTO_INCREMENT,
+  DeviceID INT NOT NULL,
+  Proxy_IP VARCHAR(64) NOT NULL DEFAULT '',
+  Proxy_Port INT NOT NULL DEFAULT 0,
+  DeviceCache VARCHAR(255) NOT NULL DEFAULT '',
+  AdapterStartMode VARCHAR(16) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS proxy_stream;
+CREATE TABLE proxy_stream (
+  ServerKey INT NOT NULL,
+  DeviceID INT NOT NULL,
+  Resolution_level INT NOT NULL DEFAULT 0,
+  UDPBufferSize_Source VARCHAR(16) NOT NULL DEFAULT '',
+  OverType_Source VARCHAR(16) NOT NULL DEFAULT '',
+  Suffix_Source VARCHAR(255) NOT NULL DEFAULT '',
+  Proxy_AuthType VARCHAR(16) NOT NULL DEFAULT '',
+  Proxy_Account VARCHAR(64) NOT NULL DEFAULT '',
+  Proxy_Password VARCHAR(64) NOT NULL DEFAULT '',
+  Proxy_Suffix VARCHAR(255) NOT NULL DEFAULT '',
+  IsSnapshotRaw VARCHAR(16) NOT NULL DEFAULT ''
+);
+
+-- NVR outputs: play_path is a comma list of channel counts per area, taken from nvr_camera_mapping in rowid order.
+DROP TABLE IF EXISTS nvr_setting;
+CREATE TABLE nvr_setting (
+  nvr_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  play_path VARCHAR(255) NOT NULL DEFAULT '',
+  play_args VARCHAR(255) NOT NULL DEFAULT '',
+  nvr_info VARCHAR(255),
+  block_duration INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS nvr_camera_mapping;
+CREATE TABLE nvr_camera_mapping (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  nvr_id INT NOT NULL,
+  device_id INT NOT NULL
+);
+
+-- Sites: building > floor > area, and the devices of an area.
+DROP TABLE IF EXISTS privilege_building;
+CREATE TABLE privilege_building (
+  building_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  building_name VARCHAR(64) NOT NULL DEFAULT '',
+  building_info VARCHAR(255) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS privilege_floor;
+CREATE TABLE privilege_floor (
+  floor_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  floor_name VARCHAR(64) NOT NULL DEFAULT '',
+  building_id INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS privilege_area;
+CREATE TABLE privilege_area (
+  area_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  area_name VARCHAR(64) NOT NULL DEFAULT '',
+  floor_id INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS privilege_device_area_mapping;
+CREATE TABLE privilege_device_area_mapping (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  area_id INT NOT NULL,
+  device_id INT NOT NULL
+);
+
+-- Events: the log, the trigger types with their icons, I/O to preset mapping, recording schedules per weekday.
+DROP TABLE IF EXISTS av_status_log;
+CREATE TABLE av_status_log (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  log_id INT NOT NULL DEFAULT 0,
+  event_type_id INT NOT NULL DEFAULT 0,
+  area_id INT NOT NULL DEFAULT 0,
+  device_id INT NOT NULL DEFAULT 0,
+  device_name VARCHAR(64) NOT NULL DEFAULT '',
+  user_name VARCHAR(64) NOT NULL DEFAULT '',
+  media_path VARCHAR(255) NOT NULL DEFAULT '',
+  memo VARCHAR(255) NOT NULL DEFAULT '',
+  status_time DATETIME,
+  db_time DATETIME
+);
+DROP TABLE IF EXISTS trigger_type;
+CREATE TABLE trigger_type (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  trigger_name VARCHAR(64) NOT NULL DEFAULT '',
+  trigger_content MEDIUMBLOB
+);
+DROP TABLE IF EXISTS iomapping;
+CREATE TABLE iomapping (
+  source_device_id INT NOT NULL,
+  preset_id INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS av_recording_schedule;
+CREATE TABLE av_recording_schedule (
+  schedule_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  sun VARCHAR(255) NOT NULL DEFAULT '',
+  mon VARCHAR(255) NOT NULL DEFAULT '',
+  tue VARCHAR(255) NOT NULL DEFAULT '',
+  wed VARCHAR(255) NOT NULL DEFAULT '',
+  thu VARCHAR(255) NOT NULL DEFAULT '',
+  fri VARCHAR(255) NOT NULL DEFAULT '',
+  sat VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- One-row settings: the system, the current selection shared between the programs, the snapshot folder.
+DROP TABLE IF EXISTS system_config;
+CREATE TABLE system_config (
+  use_ms_stream TINYINT NOT NULL DEFAULT 0,
+  soft_decoding TINYINT NOT NULL DEFAULT 0,
+  max_multipalyback_count INT NOT NULL DEFAULT 4,
+  maxDevicesInRecord INT NOT NULL DEFAULT 64
+);
+DROP TABLE IF EXISTS selections;
+CREATE TABLE selections (
+  deviceid INT NOT NULL DEFAULT 0,
+  groupid INT NOT NULL DEFAULT 0,
+  ptz TINYINT NOT NULL DEFAULT 0,
+  mousehover INT NOT NULL DEFAULT 0,
+  eventid INT NOT NULL DEFAULT 0,
+  eventlimit INT NOT NULL DEFAULT 10,
+  level INT NOT NULL DEFAULT 1,
+  EmapLiveStatus TINYINT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS remote_setting;
+CREATE TABLE remote_setting (
+  snap_path VARCHAR(255) NOT NULL DEFAULT ''
+);
+
+-- Sample rows: user 1 with a 4-channel layout of two cameras on the camera stand-in at 127.0.0.1:8081, NVR output 1
+-- and area 1 holding both.
+INSERT INTO system_config (use_ms_stream) VALUES (0);
+INSERT INTO selections (deviceid) VALUES (0);
+INSERT INTO remote_setting (snap_path) VALUES ('snapshot');
+INSERT INTO privilege_controller_user (user_controller_id, layoutchannels) VALUES (1, 4);
+INSERT INTO display_config (user_id) VALUES (1);
+INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info, best_quality, ocx_format)
+  VALUES (1, 'IP Camera', 'IP Camera', 'HD1080P', 'H264');
+INSERT INTO privilege_device (device_id, device_name, device_info, device_group_id) VALUES
+  (1, 'Camera 1', 'IP Camera', 1),
+  (2, 'Camera 2', 'IP Camera', 1);
+INSERT INTO privilege_device_additional (device_id) VALUES (1), (2);
+INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh, SourceUserId, SourceUserPw, StreamingState,
+    ScaledStreamingState, TriggerInfoCh, mapping_ch_id) VALUES
+  (1, '127.0.0.1', 8081, '/ch1', 'admin', 'admin', 'TCP', 'D1', '/ch1', 1),
+  (2, '127.0.0.1', 8081, '/ch2', 'admin', 'admin', 'TCP', 'D1', '/ch2', 2);
+INSERT INTO privilege_user_device_permission (UserId, deviceId) VALUES (1, 1), (1, 2);
+INSERT INTO device_live (layout_id, user_id, device_ids) VALUES (4, 1, '1,2');
+INSERT INTO device_group (group_id, mapping_group_id, device_ids) VALUES (1, 1, '1,2');
+INSERT INTO nvr_setting (nvr_id, play_path, play_args) VALUES (1, '2', '0');
+INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (1, 1), (1, 2);
+INSERT INTO privilege_building (building_id, building_name) VALUES (1, 'Building 1');
+INSERT INTO privilege_floor (floor_id, floor_name, building_id) VALUES (1, 'Floor 1', 1);
+INSERT INTO privilege_area (area_id, area_name, floor_id) VALUES (1, 'Area 1', 1);
+INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES (1, 1), (1, 2);

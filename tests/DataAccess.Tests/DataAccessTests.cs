@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.IO;
+using DataAccessLibrary;
+using Xunit;
+
+namespace DataAccess.Tests
+{
+    /// <summary>
+    /// DataAccessLibrary on both backends: SQLite on a copy of the shipped avm600system.db3, MySQL on this machine's
+    /// MariaDB as db/setup-mariadb.sh sets it up (ODBC and MySql.Data, config MainControlPanel.exe.config).
+    /// </summary>
+    public class DataAccessTests
+    {
+        private static readonly string BaseDir = Path.GetDirectoryName(typeof(DataAccessTests).Assembly.Location);
+        private static readonly string Config = Path.Combine(BaseDir, "MainControlPanel.exe.config");
+
+        private static DataAccessLibrary.DataAccess Open(string backend)
+        {
+            if (backend == "MySQL") return new DataAccessLibrary.DataAccess("MySQL", Config);
+            return new DataAccessLibrary.DataAccess("SQLite", CopyDb3());
+        }
+
+        private static string CopyDb3()
+        {
+            string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
+            File.Copy(Path.Combine(BaseDir, "avm600system.db3"), copy);
+            return copy;
+        }
+
+        private static int Count(DataAccessLibrary.DataAccess da, string where)
+        {
+            return Convert.ToInt32(da.GetInfoData("SELECT COUNT(*) FROM nvr_camera_mapping WHERE " + where).Tables["Clerks"].Rows[0][0]);
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("MySQL")]
+        public void GetInfoData_ReadsTheSampleCameras(string backend)
+        {
+            DataTable dt = Open(backend).GetInfoData("SELECT * FROM nvr_camera_mapping AS A LEFT JOIN avmediaserver AS D ON A.device_id = D.DeviceId WHERE A.nvr_id='1' ORDER BY A.rowid ASC LIMIT 0, 2").Tables["Clerks"];
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal("127.0.0.1", dt.Rows[1]["SourceIp"].ToString());
+            Assert.Equal("/ch2", dt.Rows[1]["SourceCh"].ToString());
+            Assert.Empty(Open(backend).GetInfoData("SELECT * FROM no_such_table").Tables);
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("MySQL")]
+        public void UpdateInfoData_WritesAndReportsFailure(string backend)
+        {
+            var da = Open(backend);
+            Assert.True(da.UpdateInfoData("UPDATE selections SET ptz='1'"));
+            Assert.Equal("1", da.GetInfoData("SELECT ptz FROM selections").Tables[0].Rows[0][0].ToString());
+            Assert.True(da.UpdateInfoData("UPDATE selections SET ptz='0'"));
+            Assert.False(da.UpdateInfoData("UPDATE no_such_table SET ptz='0'"));
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("MySQL")]
+        public void AddInfoData_InsertsAndMySQLReturnsTheNewId(string backend)
+        {
+            var da = Open(backend);
+            int id = da.AddInfoData("INSERT INTO av_status_log (device_id, device_name) VALUES (1, 'add test')");
+            DataTable dt = da.GetInfoData("SELECT rowid FROM av_status_log WHERE device_name = 'add test'").Tables[0];
+            Assert.Single(dt.Rows);
+            // SQLite always answers 0; MySQL answers the new row's id.
+            Assert.Equal(backend == "MySQL" ? Convert.ToInt32(dt.Rows[0][0]) : 0, id);
+            Assert.NotEqual(0, backend == "MySQL" ? id : 1);
+            da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'add test'");
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("MySQL")]
+        public void Batch_RunsInOneTransaction(string backend)
+        {
+            var da = Open(backend);
+            var batch = new List<string> { "INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (99, 1)", "INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (99, 2)" };
+            Assert.False(da.AddBatchInfoData(new List<string>(batch) { "INSERT INTO no_such_table VALUES (1)" }));
+            Assert.Equal(0, Count(da, "nvr_id = 99"));
+            Assert.True(da.AddBatchInfoData(batch));
+            Assert.Equal(2, Count(da, "nvr_id = 99"));
+            Assert.True(da.UpdateBatchInfoData(new List<string> { "UPDATE nvr_camera_mapping SET nvr_id = 98 WHERE nvr_id = 99", "DELETE FROM nvr_camera_mapping WHERE nvr_id = 98" }));
+            Assert.Equal(0, Count(da, "nvr_id IN (98, 99)"));
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("MySQL")]
+        public void RemoteVariants_WorkAgainstThisMachine(string backend)
+        {
+            var da = Open(backend);
+            Assert.Equal(2, da.GetRemoteInfoData("SELECT * FROM avmediaserver", "127.0.0.1", "3306").Tables[0].Rows.Count);
+            Assert.True(da.UpdateRemoteInfoData("UPDATE selections SET deviceId='2'", "127.0.0.1", "3306"));
+            Assert.True(da.AddRemoteBatchInfoData(new List<string> { "INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (97, 1)" }, "127.0.0.1", "3306"));
+            Assert.True(da.UpdateRemoteBatchInfoData(new List<string> { "DELETE FROM nvr_camera_mapping WHERE nvr_id = 97" }, "127.0.0.1", "3306"));
+            int id = da.AddRemoteInfoData("INSERT INTO av_status_log (device_name) VALUES ('remote test')", "127.0.0.1", "3306");
+            Assert.Equal(backend == "MySQL", id > 0);
+            Assert.Equal("2", da.GetInfoData("SELECT deviceid FROM selections").Tables[0].Rows[0][0].ToString());
+            da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'remote test'");
+            da.UpdateInfoData("UPDATE selections SET deviceId='0'");
+        }
+
+        [Fact]
+        public void RemoteConnections_GoToTheServerAsked()
+        {
+            var my = new MySQL_DataAccess(Config);
+            Assert.NotNull(my.GetRemoteInfoData("SELECT * FROM selections", "127.0.0.1", "3306"));
+            Assert.True(my.UpdateRemoteInfoData("UPDATE selections SET ptz='0'", "127.0.0.1", "3306"));
+            Assert.NotEqual(0, my.AddRemoteInfoData("INSERT INTO av_status_log (device_name) VALUES ('slip test')", "127.0.0.1", "3306"));
+            // Nothing listens on port 1: a connection kept for the first server must not answer for it.
+            Assert.Null(my.GetRemoteInfoData("SELECT * FROM selections", "127.0.0.1", "1"));
+            Assert.False(my.UpdateRemoteInfoData("UPDATE selections SET ptz='0'", "127.0.0.1", "1"));
+            Assert.Equal(0, my.AddRemoteInfoData("INSERT INTO av_status_log (device_name) VALUES ('slip test')", "127.0.0.1", "1"));
+            Assert.Single(my.GetInfoData("SELECT * FROM av_status_log WHERE device_name = 'slip test'").Tables[0].Rows);
+            my.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'slip test'");
+        }
+
+        [Fact]
+        public void DefaultPaths_FindTheShippedFilesBesideTheProgram()
+        {
+            // A program's base directory ends with a separator, the test runner's does not: look from one that does.
+            AppDomain program = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = BaseDir + Path.DirectorySeparatorChar });
+            try
+            {
+                program.DoCallBack(OpenWithDefaultPaths);
+                Assert.Equal("2 devices in avm600system", program.GetData("result"));
+            }
+            finally
+            {
+                AppDomain.Unload(program);
+            }
+        }
+
+        private static void OpenWithDefaultPaths()
+        {
+            int devices = new SQLite_DataAccess().GetInfoData("SELECT * FROM privilege_device").Tables[0].Rows.Count;
+            var my = new MySQL_DataAccess();
+            AppDomain.CurrentDomain.SetData("result", devices + " devices in " + my.GetInfoData("SELECT DATABASE()").Tables[0].Rows[0][0]);
+        }
+
+        [Fact]
+        public void ShippedDb3_OpensWithItsPasswordAndNotWithout()
+        {
+            string db3 = CopyDb3();
+            Assert.Equal(2, new SQLite_DataAccess(db3).GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            using (var con = new SQLiteConnection("Data Source=" + db3 + "; Version=3;"))
+            {
+                con.Open();
+                Assert.Throws<SQLiteException>(() => new SQLiteCommand("SELECT deviceid FROM selections", con).ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void ConfigValues_RoundTripEncrypted()
+        {
+            var my = new MySQL_DataAccess(Config);
+            string cipher = my.EncryptString("avm600system");
+            Assert.NotEqual("avm600system", cipher);
+            Assert.Equal("avm600system", my.DecryptString(cipher));
+            Assert.Equal("", my.DecryptString(""));
+            Assert.Equal(cipher, my.config.AppSettings.Settings["Database"].Value);
+        }
+
+        [Fact]
+        public void MySqlBackup_ExportsForSQLiteAndImportsBack()
+        {
+            var my = new MySQL_DataAccess(Config);
+            string dataDump = Path.GetTempFileName(), fullDump = Path.GetTempFileName();
+            Assert.True(my.ExportSQLFile(dataDump, new List<string> { "avmediaserver" }));
+            var lite = new SQLite_DataAccess(CopyDb3());
+            lite.ClearTables(new List<string> { "avmediaserver" });
+            Assert.True(lite.SyncFromMySQL(dataDump));
+            Assert.Equal(2, lite.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            Assert.True(my.ExportSQLFile(fullDump));
+            Assert.True(my.ImportSQLFile(fullDump));
+            Assert.Equal(2, my.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+        }
+    }
+}
