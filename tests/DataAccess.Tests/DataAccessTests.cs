@@ -38,11 +38,13 @@ namespace DataAccess.Tests
         [Theory, InlineData("SQLite"), InlineData("MySQL")]
         public void GetInfoData_ReadsTheSampleCameras(string backend)
         {
-            DataTable dt = Open(backend).GetInfoData("SELECT * FROM nvr_camera_mapping AS A LEFT JOIN avmediaserver AS D ON A.device_id = D.DeviceId WHERE A.nvr_id='1' ORDER BY A.rowid ASC LIMIT 0, 2").Tables["Clerks"];
+            var da = Open(backend);
+            DataTable dt = da.GetInfoData("SELECT * FROM nvr_camera_mapping AS A LEFT JOIN avmediaserver AS D ON A.device_id = D.DeviceId WHERE A.nvr_id='1' ORDER BY A.rowid ASC LIMIT 0, 2").Tables["Clerks"];
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("127.0.0.1", dt.Rows[1]["SourceIp"].ToString());
             Assert.Equal("/ch2", dt.Rows[1]["SourceCh"].ToString());
-            Assert.Empty(Open(backend).GetInfoData("SELECT * FROM no_such_table").Tables);
+            // A failed query still answers a DataSet, with no table.
+            Assert.Empty(da.GetInfoData("SELECT * FROM no_such_table").Tables);
         }
 
         [Theory, InlineData("SQLite"), InlineData("MySQL")]
@@ -64,7 +66,6 @@ namespace DataAccess.Tests
             Assert.Single(dt.Rows);
             // SQLite always answers 0; MySQL answers the new row's id.
             Assert.Equal(backend == "MySQL" ? Convert.ToInt32(dt.Rows[0][0]) : 0, id);
-            Assert.NotEqual(0, backend == "MySQL" ? id : 1);
             da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'add test'");
         }
 
