@@ -18,6 +18,7 @@ namespace JalbeRen
         public TimeSpan GOP_Duration { get; set; }
         public int GOP_Count { get; set; }
         public DateTime FrameDateTime { get; set; }
+        public VideoCodecs VideoCodec { get; set; }
         public CQMediaSampleIndex()
         {
 
@@ -35,6 +36,7 @@ namespace JalbeRen
             GOP_Duration = data.GOP_Duration;
             GOP_Count = data.GOP_Count;
             FrameDateTime = data.FrameDateTime;
+            VideoCodec = data.VideoCodec;
         }
         public override string ToString()
         {

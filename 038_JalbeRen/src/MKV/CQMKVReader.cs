@@ -224,6 +224,7 @@ namespace JalbeRen.MKV
                                     if (tracks1.First().CodecID.Value.ToUpperInvariant().Contains("V_") == true)
                                     {
                                         index.SampleType = QSampleTypes.Video;
+                                        index.VideoCodec = tracks1.First().CodecID.Value.ToUpperInvariant().Contains("HEVC") ? VideoCodecs.Hevc : VideoCodecs.H264;
                                     }
                                     else if (tracks1.First().CodecID.Value.ToUpperInvariant().Contains("A_") == true)
                                     {

@@ -282,7 +282,7 @@ namespace JalbeRen.MKV
             track.AudioSettings.SamplingFrequency.Value = samplerate;
             track.AudioSettings.BitDepth.Value = bit;
 
-            WAVEFORMATEX fmt = new WAVEFORMATEX();
+            Spec.CQWAVEFORMATEX fmt = new Spec.CQWAVEFORMATEX();
             fmt.wFormatTag = 7;
             fmt.nChannels = channel;
             fmt.wBitsPerSample = bit;

@@ -146,7 +146,7 @@ namespace JalbeRen.MP4
                         Parse_moof(boxmoof);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
             BuildSeekTable();
             #region 设置GOP时长，数量
@@ -207,6 +207,7 @@ namespace JalbeRen.MP4
             {
                 if (trak.mdia.hdlr.HandlerType == "vide")
                 {
+                    var codec = trak.mdia.minf.stbl.stsd.hvc1 != null ? VideoCodecs.Hevc : VideoCodecs.H264;
                     if (trak.mdia.minf.stbl.stsz.SampleSize > 0)
                     {
                         if ((ulong)trak.mdia.minf.stbl.stsz.Entries * (ulong)trak.mdia.minf.stbl.stsz.SampleSize > (ulong)m_Reader.BaseStream.Length)
@@ -217,6 +218,8 @@ namespace JalbeRen.MP4
                         {
                             var item = new CQMediaSampleIndex();
                             item.Size = (int)trak.mdia.minf.stbl.stsz.SampleSize;
+                            item.SampleType = QSampleTypes.Video;
+                            item.VideoCodec = codec;
                             MediaIndexs.Add(item);
                         }
                     }
@@ -226,6 +229,8 @@ namespace JalbeRen.MP4
                         {
                             var item = new CQMediaSampleIndex();
                             item.Size = (int)sample;
+                            item.SampleType = QSampleTypes.Video;
+                            item.VideoCodec = codec;
                             MediaIndexs.Add(item);
                         }
                     }
@@ -385,7 +390,7 @@ namespace JalbeRen.MP4
                         Parse_mvex(m_Box_moov.mvex);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_mvhd(CQMP4Box_mvhd data)
@@ -449,7 +454,7 @@ namespace JalbeRen.MP4
                         Parse_mdia(data.mdia);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_tkhd(CQMP4Box_tkhd data)
@@ -517,7 +522,7 @@ namespace JalbeRen.MP4
                         Parse_minf(data.minf);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_mdhd(CQMP4Box_mdhd data)
@@ -579,7 +584,7 @@ namespace JalbeRen.MP4
                         Parse_stbl(data.stbl);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_dinf(CQMP4Box_dinf data)
@@ -670,7 +675,7 @@ namespace JalbeRen.MP4
                         Parse_co64(data.co64);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_stsd(CQMP4Box_stsd data)
@@ -698,7 +703,7 @@ namespace JalbeRen.MP4
                         Parse_mp4a(data.mp4a);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_avc1(CQMP4Box_avc1 data)
@@ -733,7 +738,7 @@ namespace JalbeRen.MP4
                         Parse_avcC(data.avcC);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_hvc1(CQMP4Box_hvc1 data)
@@ -768,7 +773,7 @@ namespace JalbeRen.MP4
                         Parse_hvcC(data.hvcC);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_hvcC(CQMP4Box_hvcC data)
@@ -885,7 +890,7 @@ namespace JalbeRen.MP4
                         Parse_esds(data.esds);
                         break;
                 }
-                m_Reader.BaseStream.Position = box.Offset + (box.Size == 1 ? box.Largesize : box.Size);
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         public void Parse_esds(CQMP4Box_esds data)
@@ -1286,6 +1291,12 @@ namespace JalbeRen.MP4
                     VideoIndex++;
                 }
             }
+            else if (VideoIndex < MediaIndexs.Count)
+            {
+                // 只读取关键帧时跳到下一个关键帧
+                int next = MediaIndexs.FindIndex(VideoIndex + 1, x => x.IsKeyFrame);
+                VideoIndex = next < 0 ? MediaIndexs.Count : next;
+            }
             return length;
         }
         /// <summary>
@@ -1304,6 +1315,24 @@ namespace JalbeRen.MP4
                 ts = MediaIndexs[VideoIndex - 1].Duration;
             }
             return len;
+        }
+        /// <summary>
+        /// 获取下一帧视频数据及其索引，返回数据长度
+        /// </summary>
+        /// <param name="data">视频数据</param>
+        /// <returns>数据长度</returns>
+        public int GetNextSample(CQMediaSample data)
+        {
+            data.Frame.SetLength(0);
+            int index = VideoIndex;
+            bool key;
+            int length = GetNextVideo(data.Frame, out key);
+            if (length > 0)
+            {
+                data.Index = MediaIndexs[index];
+            }
+            data.Frame.Position = 0;
+            return length;
         }
         #endregion
         /// <summary>

@@ -12,7 +12,7 @@ namespace JalbeRen.MP4.hvcC
 		{
 		}
 		NALUnitType processNALUnitHeader (CQBitstreamReader bs) {
-			int forbidden_zero_bit = bs.getBit ();
+			bool forbidden_zero_bit = bs.getBit ();
 			uint nal_unit_type = bs.getBits (6);
 			uint nuh_layer_id = bs.getBits (6);
 			uint nuh_temporal_id_plus1 = bs.getBits (3);

@@ -96,14 +96,14 @@ namespace QRecordService.HTTP.MELBETRA
                         if (m_RecordFile.m_GOPs1[i].IsAddStartCode == false)
                         {
                             m_RecordFile.m_GOPs1[i].IsAddStartCode = true;
-                            if (m_RecordFile.m_GOPs1[i].Index.SampleType == QSampleTypes.stVIDEO)
+                            if (m_RecordFile.m_GOPs1[i].Index.SampleType == QSampleTypes.Video)
                                 m_RecordFile.m_GOPs1[i].AddStartCode(m_RecordFile.m_GOPs1[i].Frame);
                         }
                         if (isfirst)
                         {
                             m_SeekTime = m_RecordFile.m_GOPs1[i].Index.FrameDateTime; isfirst = false;
                         }
-                        if (m_RecordFile.m_GOPs1[i].Index.SampleType == QSampleTypes.stVIDEO)
+                        if (m_RecordFile.m_GOPs1[i].Index.SampleType == QSampleTypes.Video)
                         {
                             Int16 width = (Int16)m_RecordFile.Width;
                             Int16 height = (Int16)m_RecordFile.Height;
@@ -111,7 +111,7 @@ namespace QRecordService.HTTP.MELBETRA
                             Build_VideoHeader(fs, m_RecordFile.m_GOPs1[i].Index, m_RecordFile.m_GOPs1[i].Index.FrameDateTime,
                               m_Channel, width, height, PLAY_MODE_TYPE.PLAY_MODE_NORMAL, 1);
                         }
-                        else if (m_RecordFile.m_GOPs1[i].Index.SampleType == QSampleTypes.stAUDIO)
+                        else if (m_RecordFile.m_GOPs1[i].Index.SampleType == QSampleTypes.Audio)
                         {
                             Build_AudioHeader(fs, m_RecordFile.m_GOPs1[i].Index, m_RecordFile.m_GOPs1[i].Index.FrameDateTime, m_Channel);
                         }
@@ -219,7 +219,7 @@ namespace QRecordService.HTTP.MELBETRA
                         if (m_RecordFile.Frame.IsAddStartCode == false)
                         {
                             m_RecordFile.Frame.IsAddStartCode = true;
-                            if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.stVIDEO)
+                            if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Video)
                                 m_RecordFile.Frame.AddStartCode(m_RecordFile.Frame.Frame);
                         }
                         if (isfirst)
@@ -228,7 +228,7 @@ namespace QRecordService.HTTP.MELBETRA
                         }
                         m_LastNVRTime = DateTime.Now;
 
-                        if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.stVIDEO)
+                        if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Video)
                         {
                             m_Width = (Int16)m_RecordFile.Width;
                             m_Height = (Int16)m_RecordFile.Height;
@@ -238,7 +238,7 @@ namespace QRecordService.HTTP.MELBETRA
                             if (playmode == PLAY_MODE_TYPE.PLAY_MODE_PAUSE)
                                 m_LastIndex = new CQMediaSampleIndex(m_RecordFile.Frame.Index);
                         }
-                        else if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.stAUDIO)
+                        else if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Audio)
                         {
                             Build_AudioHeader(fs, m_RecordFile.Frame.Index, m_RecordFile.FrameTime, m_Channel);
                         }
@@ -770,7 +770,7 @@ namespace QRecordService.HTTP.MELBETRA
                                 m_DelayCtrl += left;
                                 break;
                             case "FORWARD":
-                                m_Oretetion = Oretetions.FF;
+                                m_Oretetion = Oretetions.Forward;
                                 switch (m_PlayMode)
                                 {
                                     case PLAY_MODE_TYPE.PLAY_MODE_NORMAL:
@@ -809,7 +809,7 @@ namespace QRecordService.HTTP.MELBETRA
                                 }
                                 break;
                             case "REWIND":
-                                m_Oretetion = Oretetions.REW;
+                                m_Oretetion = Oretetions.Rewind;
                                 switch (m_PlayMode)
                                 {
                                     case PLAY_MODE_TYPE.PLAY_MODE_NORMAL:

@@ -194,7 +194,7 @@ namespace QRecordService.HTTP.Playback2
                 ms.SetLength(0);
 
                 m_RecordFile.GetMediaData(m_IsOnlyKeyFrame, m_NoAudio);
-                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.VIDEO &&
+                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Video &&
                     !m_RecordFile.Frame.IsAddStartCode)
                 {
                     m_RecordFile.Frame.IsAddStartCode = true;
@@ -211,7 +211,7 @@ namespace QRecordService.HTTP.Playback2
                     first = false;
                 }
 
-                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.VIDEO)
+                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Video)
                 {
                     short width = (short)m_RecordFile.Width;
                     short height = (short)m_RecordFile.Height;
@@ -223,7 +223,7 @@ namespace QRecordService.HTTP.Playback2
                     Build_VideoHeader(ms, m_RecordFile.Frame.Index, m_RecordFile.FrameTime, m_Channel, width, height);
 
                 }
-                else if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.AUDIO)
+                else if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Audio)
                 {
 
                     Build_AudioHeader(ms, m_RecordFile.Frame.Index, m_RecordFile.FrameTime, m_Channel);
@@ -285,7 +285,7 @@ namespace QRecordService.HTTP.Playback2
                 ms.SetLength(0);
 
                 m_RecordFile.GetMediaData(m_IsOnlyKeyFrame, m_NoAudio);
-                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.VIDEO &&
+                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Video &&
                     !m_RecordFile.Frame.IsAddStartCode)
                 {
                     m_RecordFile.Frame.IsAddStartCode = true;
@@ -302,7 +302,7 @@ namespace QRecordService.HTTP.Playback2
                     first = false;
                 }
 
-                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.VIDEO)
+                if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Video)
                 {
 
                     short width = (short)m_RecordFile.Width;
@@ -314,7 +314,7 @@ namespace QRecordService.HTTP.Playback2
 
                     Build_VideoHeader(ms, m_RecordFile.Frame.Index, m_RecordFile.FrameTime, m_Channel, width, height);
                 }
-                else if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.AUDIO)
+                else if (m_RecordFile.Frame.Index.SampleType == QSampleTypes.Audio)
                 {
 
                     Build_AudioHeader(ms, m_RecordFile.Frame.Index, m_RecordFile.FrameTime, m_Channel);
