@@ -581,6 +581,17 @@ namespace JalbeRen.AVI
                             }
                         }
 
+                        // Without an OpenDML index, idx1 gives the samples.
+                        foreach (var data in idx1)
+                        {
+                            CQMediaSampleIndex sindex = new CQMediaSampleIndex();
+                            sindex.SampleType = data.MediaType == MediaTypes.Video ? QSampleTypes.Video : QSampleTypes.Audio;
+                            sindex.Pos = data.Pos;
+                            sindex.Size = (int)data.Size;
+                            sindex.IsKeyFrame = data.IsKeyFrame;
+                            m_Seeks.Add(sindex);
+                        }
+
                         // Sorting by file position keeps samples in file order for sequential
                         // reading.
                         m_Seeks = m_Seeks.OrderBy(x => x.Pos).ToList();

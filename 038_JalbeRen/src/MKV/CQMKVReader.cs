@@ -1278,7 +1278,6 @@ namespace JalbeRen.MKV
                     }
                     else
                     {
-                        count = 0;
                         MediaIndex = -1;
                     }
                 }
@@ -1299,7 +1298,6 @@ namespace JalbeRen.MKV
                     }
                     else
                     {
-                        count = 0;
                         MediaIndex = -1;
                     }
                 }

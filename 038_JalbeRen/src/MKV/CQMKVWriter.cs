@@ -481,7 +481,7 @@ namespace JalbeRen.MKV
             {
                 this.m_Cluster = new CQCluster();
                 this.m_Segment.Clusters.Add(this.m_Cluster);
-                this.m_Cluster.Timecode.Value = (uint)this.m_StreamTime[data.Index.StreamIndex].TotalMilliseconds;
+                this.m_Cluster.Timecode.Value = (uint)m_Duration.TotalMilliseconds;
                 this.m_ClusterTime = this.m_Duration;
             }
 
