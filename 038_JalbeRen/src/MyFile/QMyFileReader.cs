@@ -183,9 +183,7 @@ namespace JalbeRen.MyFile
 			{
 				System.Diagnostics.Trace.WriteLine("");
 			}
-			// Reports the end one record early, so the final indexed sample is never reached
-			// through this check.
-			return m_Index >= m_Headers.Count-1;
+			return m_Index >= m_Headers.Count;
 		}
 
 		public bool Seek(TimeSpan data)

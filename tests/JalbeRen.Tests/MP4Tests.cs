@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using JalbeRen.MP4;
+using Xunit;
+
+namespace JalbeRen.Tests
+{
+    public class MP4Tests
+    {
+        /// <summary>
+        /// Boxes holding boxes, and the bytes of fields before their first child.
+        /// </summary>
+        static readonly Dictionary<string, int> Containers = new Dictionary<string, int>
+        {
+            { "moov", 0 }, { "trak", 0 }, { "mdia", 0 }, { "minf", 0 }, { "dinf", 0 }, { "stbl", 0 },
+            { "dref", 8 }, { "stsd", 8 }, { "avc1", 78 },
+        };
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WritesH264WhoseBoxSizesAreTheBytesWrittenAndReadsItBack(bool quickstart)
+        {
+            var frames = Media.H264Frames();
+            string dir = Media.NewFolder();
+            string file = Path.Combine(dir, "test.mp4");
+            var writer = new CQMP4Writer();
+            writer.SPS = Media.Nal(7);
+            writer.PPS = Media.Nal(8);
+            // Quick start keeps the moov in front of the data and rewrites it after every frame.
+            writer.IsQuickStart = writer.IsRealUpdate = quickstart;
+            writer.AddVideoStream(TimeSpan.FromSeconds(2), Media.Width, Media.Height, "H264");
+            using (var stream = new FileStream(file, FileMode.Create))
+            {
+                writer.Open(stream);
+                foreach (var frame in frames)
+                {
+                    writer.WriteVideo(new MemoryStream(frame.Avcc()), frame.IsKey, Media.FrameDuration);
+                }
+                writer.Close();
+            }
+            byte[] data = File.ReadAllBytes(file);
+            Assert.Equal(data.Length, CheckBoxes(data, 0, data.Length));
+            Assert.Equal(frames.Count, Media.DecodedFrames(file));
+
+            var reader = new CQMP4Reader();
+            reader.Open(file);
+            Assert.Equal(TimeSpan.FromSeconds(2), reader.Duration);
+            Assert.Equal((uint)Media.Width, reader.VideoForamt.biWidth);
+            Assert.Equal(Media.Nal(7), reader.avcC.SPSs[0]);
+            var sample = new CQMediaSample();
+            foreach (var frame in frames)
+            {
+                Assert.False(reader.IsEnd());
+                reader.GetNextSample(sample);
+                Assert.Equal(frame.Avcc(), sample.Frame.ToArray());
+                Assert.Equal(frame.IsKey, sample.Index.IsKeyFrame);
+            }
+            Assert.True(reader.IsEnd());
+
+            reader.Seek(TimeSpan.FromSeconds(0.5));
+            reader.IsOnlyKey = true;
+            var keys = new List<int>();
+            while (!reader.IsEnd())
+            {
+                reader.GetNextSample(sample);
+                keys.Add(frames.FindIndex(x => x.Avcc().SequenceEqual(sample.Frame.ToArray())));
+            }
+            Assert.Equal(new[] { 10, 20, 30, 40 }, keys);
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// Walks the boxes from pos to end, checking that each box's size holds exactly its
+        /// children; returns where the last box ends.
+        /// </summary>
+        static long CheckBoxes(byte[] data, long pos, long end)
+        {
+            while (pos < end)
+            {
+                long size = (long)Number(data, pos, 4);
+                int header = 8;
+                if (size == 1)
+                {
+                    size = (long)Number(data, pos + 8, 8);
+                    header = 16;
+                }
+                Assert.InRange(size, header, end - pos);
+                int skip;
+                if (Containers.TryGetValue(Encoding.ASCII.GetString(data, (int)pos + 4, 4), out skip))
+                {
+                    Assert.Equal(pos + size, CheckBoxes(data, pos + header + skip, pos + size));
+                }
+                pos += size;
+            }
+            return pos;
+        }
+
+        static ulong Number(byte[] data, long pos, int count)
+        {
+            ulong n = 0;
+            for (int i = 0; i < count; i++)
+            {
+                n = (n << 8) | data[pos + i];
+            }
+            return n;
+        }
+    }
+}
