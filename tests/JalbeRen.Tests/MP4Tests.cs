@@ -16,7 +16,7 @@ namespace JalbeRen.Tests
         static readonly Dictionary<string, int> Containers = new Dictionary<string, int>
         {
             { "moov", 0 }, { "trak", 0 }, { "mdia", 0 }, { "minf", 0 }, { "dinf", 0 }, { "stbl", 0 },
-            { "dref", 8 }, { "stsd", 8 }, { "avc1", 78 },
+            { "dref", 8 }, { "stsd", 8 }, { "avc1", 78 }, { "hvc1", 78 },
         };
 
         [Theory]
@@ -51,6 +51,7 @@ namespace JalbeRen.Tests
             Assert.Equal(TimeSpan.FromSeconds(2), reader.Duration);
             Assert.Equal((uint)Media.Width, reader.VideoForamt.biWidth);
             Assert.Equal(Media.Nal(7), reader.avcC.SPSs[0]);
+            AssertWritesTheMoovAgain(reader, data);
             var sample = new CQMediaSample();
             foreach (var frame in frames)
             {
@@ -72,6 +73,65 @@ namespace JalbeRen.Tests
             Assert.Equal(new[] { 10, 20, 30, 40 }, keys);
             reader.Close();
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void WritesH265WithTheHvcCOfItsParameterSetsAndReadsItBack()
+        {
+            var frames = Media.HevcFrames();
+            var sets = frames[0].Nals.Take(3).ToList();
+            Assert.Equal(new[] { 32, 33, 34 }, sets.Select(x => x[0] >> 1));
+            string dir = Media.NewFolder();
+            string file = Path.Combine(dir, "test.mp4");
+            var writer = new CQMP4Writer();
+            writer.VPS = sets[0];
+            writer.SPS = sets[1];
+            writer.PPS = sets[2];
+            writer.AddVideoStream(TimeSpan.FromSeconds(2), Media.Width, Media.Height, "H265");
+            using (var stream = new FileStream(file, FileMode.Create))
+            {
+                writer.Open(stream);
+                foreach (var frame in frames)
+                {
+                    writer.WriteVideo(new MemoryStream(frame.Avcc()), frame.IsKey, Media.FrameDuration);
+                }
+                writer.Close();
+            }
+            byte[] data = File.ReadAllBytes(file);
+            Assert.Equal(data.Length, CheckBoxes(data, 0, data.Length));
+            Assert.Equal(frames.Count, Media.DecodedFrames(file));
+
+            var reader = new CQMP4Reader();
+            reader.Open(file);
+            Assert.Equal("H265", reader.VideoForamt.biCompression);
+            Assert.Equal(new[] { 32, 33, 34 }, reader.hvcC.NalInfos.Select(x => x.nal_unit_type));
+            Assert.Equal(sets, reader.hvcC.NalInfos.Select(x => x.nalUnits[0]));
+            // x265 marks its frames progressive and frame only.
+            Assert.True(reader.hvcC.progressive_source_flag);
+            Assert.True(reader.hvcC.frame_only_constraint_flag);
+            Assert.False(reader.hvcC.interlaced_source_flag);
+            AssertWritesTheMoovAgain(reader, data);
+            var sample = new CQMediaSample();
+            foreach (var frame in frames)
+            {
+                reader.GetNextSample(sample);
+                Assert.Equal(frame.Avcc(), sample.Frame.ToArray());
+                Assert.Equal(VideoCodecs.Hevc, sample.Index.VideoCodec);
+            }
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// The moov a reader read, written again as the merge does, is the moov in the file.
+        /// </summary>
+        static void AssertWritesTheMoovAgain(CQMP4Reader reader, byte[] data)
+        {
+            long offset = reader.moov.Offset;
+            uint size = reader.moov.Size;
+            var moov = new MemoryStream();
+            CQMP4Writer.Write_moov(reader.moov, new BinaryWriter(moov));
+            Assert.Equal(data.Skip((int)offset).Take((int)size), moov.ToArray());
         }
 
         /// <summary>

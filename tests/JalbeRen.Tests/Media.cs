@@ -39,7 +39,7 @@ namespace JalbeRen.Tests
         public const int Width = 320, Height = 180, FrameCount = 50;
         public static readonly TimeSpan FrameDuration = TimeSpan.FromMilliseconds(40);
 
-        static List<H264Frame> s_Frames;
+        static List<H264Frame> s_Frames, s_HevcFrames;
 
         public static string NewFolder()
         {
@@ -65,29 +65,37 @@ namespace JalbeRen.Tests
         /// </summary>
         public static List<H264Frame> H264Frames()
         {
-            if (s_Frames == null)
+            return s_Frames ?? (s_Frames = Encode("libx264 -g 10 -sc_threshold 0 -bf 0 -threads 1 -f h264", nal => nal[0] & 0x1f, type => type == 1 || type == 5, type => type == 5));
+        }
+
+        /// <summary>
+        /// The same as H.265.
+        /// </summary>
+        public static List<H264Frame> HevcFrames()
+        {
+            return s_HevcFrames ?? (s_HevcFrames = Encode("libx265 -x265-params keyint=10:min-keyint=10:scenecut=0:bframes=0:open-gop=0:log-level=error -f hevc", nal => (nal[0] >> 1) & 0x3f, type => type < 32, type => type >= 16));
+        }
+
+        static List<H264Frame> Encode(string codec, Func<byte[], int> naltype, Func<int, bool> isslice, Func<int, bool> iskey)
+        {
+            string file = Path.Combine(NewFolder(), "test.es");
+            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=320x180:rate=25 -frames:v 50 -pix_fmt yuv420p -c:v " + codec + " \"" + file + "\"");
+            List<byte[]> nals;
+            new CQH264Tool().Split(new MemoryStream(File.ReadAllBytes(file)), out nals);
+            var frames = new List<H264Frame>();
+            var frame = new H264Frame();
+            foreach (var nal in nals)
             {
-                string file = Path.Combine(NewFolder(), "test.h264");
-                Run("ffmpeg", "-v error -f lavfi -i testsrc=size=320x180:rate=25 -frames:v 50 -c:v libx264 -g 10 -sc_threshold 0 -bf 0 -threads 1 -f h264 \"" + file + "\"");
-                List<byte[]> nals;
-                new CQH264Tool().Split(new MemoryStream(File.ReadAllBytes(file)), out nals);
-                var frames = new List<H264Frame>();
-                var frame = new H264Frame();
-                foreach (var nal in nals)
+                frame.Nals.Add(nal);
+                if (isslice(naltype(nal)))
                 {
-                    int type = nal[0] & 0x1f;
-                    frame.Nals.Add(nal);
-                    if (type == 1 || type == 5)
-                    {
-                        frame.IsKey = type == 5;
-                        frames.Add(frame);
-                        frame = new H264Frame();
-                    }
+                    frame.IsKey = iskey(naltype(nal));
+                    frames.Add(frame);
+                    frame = new H264Frame();
                 }
-                Directory.Delete(Path.GetDirectoryName(file), true);
-                s_Frames = frames;
             }
-            return s_Frames;
+            Directory.Delete(Path.GetDirectoryName(file), true);
+            return frames;
         }
 
         public static byte[] Nal(int type)

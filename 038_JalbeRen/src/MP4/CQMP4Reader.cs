@@ -753,7 +753,7 @@ namespace JalbeRen.MP4
             data.Height = Bytes2ushort(m_Reader.ReadBytes(2));
             data.HorizontalResolution = Bytes2uint(m_Reader.ReadBytes(4));
             data.VerticalResolution = Bytes2uint(m_Reader.ReadBytes(4));
-            data.PreDefined2 = m_Reader.ReadBytes(4);
+            data.Reserved2 = m_Reader.ReadBytes(4);
             data.FramesCount = Bytes2ushort(m_Reader.ReadBytes(2));
             data.CompressorName = Encoding.UTF8.GetString(m_Reader.ReadBytes(33));
             data.Depth = m_Reader.ReadByte();
@@ -787,8 +787,7 @@ namespace JalbeRen.MP4
 
             data.general_profile_compatibility_flags = Bytes2uint(m_Reader.ReadBytes(4));
 
-            m_Reader.ReadUInt32();
-            m_Reader.ReadUInt16();
+            data.general_constraint_indicator_flags = ((long)Bytes2uint(m_Reader.ReadBytes(4)) << 16) | Bytes2ushort(m_Reader.ReadBytes(2));
             data.frame_only_constraint_flag = (data.general_constraint_indicator_flags >> 44 & 8) > 0;
             data.non_packed_constraint_flag = (data.general_constraint_indicator_flags >> 44 & 4) > 0;
             data.interlaced_source_flag = (data.general_constraint_indicator_flags >> 44 & 2) > 0;

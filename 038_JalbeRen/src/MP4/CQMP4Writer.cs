@@ -222,7 +222,7 @@ namespace JalbeRen.MP4 {
                             CQMP4Box_hvcC.CQNalInfo nal_vps = new CQMP4Box_hvcC.CQNalInfo();
                             // HEVC NAL unit types 32, 33 and 34 are VPS, SPS and PPS. The arrays
                             // are added in that order.
-                            nal_vps.nal_unit_type = 0x32;
+                            nal_vps.nal_unit_type = 32;
                             nal_vps.nalUnits.Add(VPS);
                             hvcC.NalInfos.Add(nal_vps);
 
@@ -247,7 +247,7 @@ namespace JalbeRen.MP4 {
 
                         if (SPS != null) {
                             CQMP4Box_hvcC.CQNalInfo nal_sps = new CQMP4Box_hvcC.CQNalInfo();
-                            nal_sps.nal_unit_type = 0x33;
+                            nal_sps.nal_unit_type = 33;
                             nal_sps.nalUnits.Add(SPS);
                             hvcC.NalInfos.Add(nal_sps);
 
@@ -259,12 +259,14 @@ namespace JalbeRen.MP4 {
 
                         if (PPS != null) {
                             CQMP4Box_hvcC.CQNalInfo nal_pps = new CQMP4Box_hvcC.CQNalInfo();
-                            nal_pps.nal_unit_type = 0x34;
+                            nal_pps.nal_unit_type = 34;
                             nal_pps.nalUnits.Add(PPS);
                             hvcC.NalInfos.Add(nal_pps);
                             info.Parse(new CQBitstreamReader(PPS));
                         }
 
+                        hvcC.configurationVersion = 1;
+                        hvcC.lengthSizeMinusOne = 3;
                         m_VideoTrack.mdia.minf.stbl.stsd.hvc1 = new CQMP4Box_hvc1();
                         // Dimensions parsed from the SPS take precedence over the arguments. The
                         // arguments are used only when the parsed value is 0.
@@ -916,10 +918,8 @@ namespace JalbeRen.MP4 {
             if (data.progressive_source_flag) {
                 tmp |= 0x100000000000;
             }
-            // The 6-byte constraint indicator field is written as zeros.
-            for (int i = 0; i < 6; i++) {
-                writer.Write((byte)0x00);
-            }
+            // The 6-byte constraint indicator field is the low 48 bits of tmp.
+            writer.Write(ToBytes((ulong)tmp), 2, 6);
             writer.Write(data.general_level_idc);
             writer.Write(ToBytes((ushort)((data.reserved1 << 12) + data.min_spatial_segmentation_idc)));
             writer.Write((byte)((data.reserved2 << 2) + data.parallelismType));
