@@ -5,8 +5,8 @@ namespace JalbeRen.MP4.Define
 {
     /// <summary>
     /// The fields that avc1 and hvc1 sample entries share, in the order the writer puts them out:
-    /// 78 bytes, the 32-byte compressor name written as 33 zero bytes with Depth's low byte after
-    /// them.
+    /// 78 bytes, where the 32-byte compressor name and the high byte of the depth are 33 zero bytes
+    /// and Depth is its low byte.
     /// </summary>
     public class CQMP4Box_VisualSample : CQMP4Box
     {
