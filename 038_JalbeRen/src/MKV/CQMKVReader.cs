@@ -224,6 +224,7 @@ namespace JalbeRen.MKV
                                     if (tracks1.First().CodecID.Value.ToUpperInvariant().Contains("V_") == true)
                                     {
                                         index.SampleType = QSampleTypes.Video;
+                                        index.VideoCodec = tracks1.First().CodecID.Value.ToUpperInvariant().Contains("HEVC") ? VideoCodecs.Hevc : VideoCodecs.H264;
                                     }
                                     else if (tracks1.First().CodecID.Value.ToUpperInvariant().Contains("A_") == true)
                                     {
@@ -1277,7 +1278,6 @@ namespace JalbeRen.MKV
                     }
                     else
                     {
-                        count = 0;
                         MediaIndex = -1;
                     }
                 }
@@ -1298,7 +1298,6 @@ namespace JalbeRen.MKV
                     }
                     else
                     {
-                        count = 0;
                         MediaIndex = -1;
                     }
                 }
