@@ -28,8 +28,7 @@ namespace DraneFen.Protocol.Http
 		}
 
 		/// <summary>
-		/// Returns true even when setup fails. Failures are reported only through the log and
-		/// OnError.
+		/// Returns false when setup fails; the failure also goes to the log and OnError.
 		/// </summary>
 		public Boolean Open()
 		{
@@ -56,6 +55,7 @@ namespace DraneFen.Protocol.Http
 			}
 			catch (Exception ex)
 			{
+				status = false;
 				QCommon.Log.ErrorLog.WriteErrorLog(ex, "");
 				if (OnError != null)
 				{
@@ -79,15 +79,25 @@ namespace DraneFen.Protocol.Http
 				if (e.SocketError == SocketError.Success)
 				{
 					Http.CQHttpRequest req = new Http.CQHttpRequest();
+					// Mono completes the accept at connect, with nothing received: the first block
+					// is read from the accepted socket then.
+					int size = e.BytesTransferred;
+					if (size == 0)
+					{
+						size = e.AcceptSocket.Receive(m_AcceptBuf);
+					}
+					byte[] raw = new byte[size];
+					Array.Copy(m_AcceptBuf, raw, size);
 					// A multibyte UTF-8 character cut at the buffer end decodes as a replacement
 					// character.
-					String data = Encoding.UTF8.GetString(e.Buffer, 0, e.BytesTransferred);
+					String data = Encoding.UTF8.GetString(raw);
 					System.Diagnostics.Trace.WriteLine(data);
 					req.Parse(data);
 
 					if (OnNewSession != null)
 					{
 						Http.Define.CQHttpListenData obj = new Http.Define.CQHttpListenData(req, e.AcceptSocket);
+						obj.Raw = raw;
 						OnNewSession(obj);
 					}
 				}

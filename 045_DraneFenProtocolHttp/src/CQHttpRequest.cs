@@ -22,6 +22,7 @@ namespace DraneFen.Protocol.Http
 		public CQContentRange Range { get; set; }
 		public CQEncoding Encoding { get; set; }
 		public Stream Content { get; set; }
+		public long ConentLength { get; set; }
 		#endregion
 
 		public CQHttpRequest()
@@ -30,7 +31,7 @@ namespace DraneFen.Protocol.Http
 			this.Range = new CQContentRange();
 			this.AuthBuild = new CQAuthBuilder();
 			this.Header = new CQReqHeader();
-			this.Headers = new Dictionary<string, string>();
+			this.Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			this.Content = new MemoryStream();
 		}
  
@@ -70,7 +71,9 @@ namespace DraneFen.Protocol.Http
 
 
 		/// <summary>
-		/// Parses request text: line 0 is the request line, later non-empty lines are headers.
+		/// Parses request text: line 0 is the request line, the lines up to the blank line are
+		/// headers, and what follows it is the body, written to Content. The headers, Range,
+		/// Encoding and body of an earlier request on the connection are dropped first.
 		/// Returns false only when an exception is logged; a request line that fails the regex
 		/// leaves Method, RawUrl and Protocol unchanged.
 		/// </summary>
@@ -79,7 +82,13 @@ namespace DraneFen.Protocol.Http
 			bool status = true;
 			try
 			{
-				String text = data;
+				Headers.Clear();
+				Range = new CQContentRange();
+				Encoding = new CQEncoding();
+				Content.SetLength(0);
+				ConentLength = 0;
+				int body = data.IndexOf("\r\n\r\n");
+				String text = (body < 0) ? data : data.Substring(0, body);
 
 				Match m;
 				String[] tmp = text.Split(new[] { "\r\n" }, StringSplitOptions.None);
@@ -116,8 +125,7 @@ namespace DraneFen.Protocol.Http
 							{
 								Headers[str[0]] = str[1];
 							}
-							// Range and Accept-Encoding are compared case-insensitively, but the
-							// Headers keys stay case-sensitive.
+							// Header names are compared case-insensitively, in Headers too.
 							if (str[0].ToUpper() == "Range".ToUpper())
 							{
 								Range.Parse(str[1]);
@@ -126,10 +134,20 @@ namespace DraneFen.Protocol.Http
 							{
 								Encoding.Parse(str[1]);
 							}
+							else if (str[0].ToUpper() == "Content-Length".ToUpper())
+							{
+								ConentLength = Convert.ToInt64(str[1]);
+							}
 						}
 					}
 				}
 				tmp = null;
+				if (body >= 0)
+				{
+					byte[] buf = System.Text.Encoding.UTF8.GetBytes(data.Substring(body + 4));
+					Content.Write(buf, 0, buf.Length);
+					Content.Position = 0;
+				}
 			}
 			catch (Exception ex)
 			{

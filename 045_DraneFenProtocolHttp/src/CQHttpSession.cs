@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using DraneFen.Protocol.Http.Define;
 using System.ComponentModel;
+using System.Threading;
 
 namespace DraneFen.Protocol.Http
 {
@@ -59,6 +60,7 @@ namespace DraneFen.Protocol.Http
             bool valid = false;
             bool st = false;
             Response.Headers.Clear();
+            Response.ClearContent();
             try
             {
                 if (HttpProcess == null)
@@ -169,17 +171,30 @@ namespace DraneFen.Protocol.Http
             else
             {
                 string dt = Encoding.UTF8.GetString(m_RecvBuf, 0, e.BytesTransferred);
-                if (!m_ThreadProcess.IsBusy)
-                {
-                    Request.Parse(dt);
-                    m_ThreadProcess.RunWorkerAsync();
-                }
+                // The worker that sent the last answer may not have finished yet.
+                SpinWait.SpinUntil(() => !m_ThreadProcess.IsBusy);
+                Request.Parse(dt);
+                m_ThreadProcess.RunWorkerAsync();
             }
         }
         private void SendResponse()
         {
             try
             {
+                // A Range asks for the bytes Begin..End (End included, or to the end when it is
+                // not given) of a 200 answer's content: they go out as 206 with Content-Range.
+                long tlength = Response.Content.Length;
+                if (Response.Code == 200 && Request.Range.Begin >= 0 && Request.Range.Begin < tlength)
+                {
+                    CQContentRange range = new CQContentRange() { Begin = Request.Range.Begin, TotalSize = tlength };
+                    range.End = (Request.Range.End == 0) ? tlength - 1 : Math.Min(Request.Range.End, tlength - 1);
+                    Response.Content.Position = range.Begin;
+                    tlength = range.End + 1;
+                    Response.Code = 206;
+                    Response.Message = "Partial Content";
+                    Response.ConentLength = tlength - range.Begin;
+                    Response.Headers[CQContentRange.Name_Response] = range.ToString();
+                }
                 #region Send Header
                 string hr = "";
                 Packet.SetLength(0);
@@ -190,11 +205,11 @@ namespace DraneFen.Protocol.Http
                 long tl = 0;
                 if (Response.Content != null)
                 {
-                    tl = m_SendBuf.Length - Packet.Length;
+                    tl = Math.Min(m_SendBuf.Length - Packet.Length, tlength - Response.Content.Position);
                     if (tl > 0)
                     {
-                        Response.Content.Read(m_SendBuf, 0, (int)tl);
-                        Packet.Write(m_SendBuf, 0, (int)tl);
+                        int rd = Response.Content.Read(m_SendBuf, 0, (int)tl);
+                        Packet.Write(m_SendBuf, 0, rd);
                     }
                 }
 
@@ -217,14 +232,11 @@ namespace DraneFen.Protocol.Http
                 if (Response.Content != null)
                 {
                     {
-                        long tlength = 0;
-                        tlength = Request.Range.End == 0 ? Response.Content.Length : Request.Range.End;
-
                         do
                         {
                             if (Response.Content.Position >= tlength) break;
                             Array.Clear(m_SendBuf, 0, m_SendBuf.Length);
-                            sz = Response.Content.Read(m_SendBuf, 0, m_SendBuf.Length);
+                            sz = Response.Content.Read(m_SendBuf, 0, (int)Math.Min(m_SendBuf.Length, tlength - Response.Content.Position));
                             m_Socket.Send(m_SendBuf, sz, SocketFlags.None);
                         }
                         while (sz == m_SendBuf.Length);

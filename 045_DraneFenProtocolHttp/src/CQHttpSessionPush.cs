@@ -39,6 +39,9 @@ namespace DraneFen.Protocol.Http
             Request = request;
             m_Lock = new object();
             m_WaitPackets = new List<CQHttpPushPacket>();
+            // Packets wait until the answer to the request has been sent; its send completion
+            // starts them.
+            m_IsSendPacket = true;
             Response = new CQHttpResponse();
             m_RecvBuf = new Byte[4096];
             m_SendBuf = new Byte[8192];

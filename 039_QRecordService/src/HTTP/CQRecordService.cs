@@ -1892,7 +1892,7 @@ namespace QRecordService.HTTP
                             }
                             else
                             {
-                                if (Caches.Process(request, response, d) == QHttpCacheResults.REJECT)
+                                if (Caches.Process(request, response, d) != QHttpCacheResults.OK)
                                 {
                                     Trace.WriteLine("");
                                 }

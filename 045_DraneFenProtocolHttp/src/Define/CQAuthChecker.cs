@@ -20,7 +20,7 @@ namespace DraneFen.Protocol.Http.Define
                             Auth_Type = AuthTypes.Basic;
                             q = ASCIIEncoding.Default.GetString(System.Convert.FromBase64String(vs[1]));
                             string[] ansbasic = q.Split(new string[] { ":" }, StringSplitOptions.None);
-                            if (vs.Length == 2)
+                            if (ansbasic.Length >= 2)
                             {
                                 this.UserName = ansbasic[0];
                                 this.Password = ansbasic[1];

@@ -20,5 +20,9 @@ namespace DraneFen.Protocol.Http.Define
 
 		public CQHttpRequest Request { get; set; }
 		public Socket ClientSocket { get; set; }
+		/// <summary>
+		/// The bytes of the first block received, from which Request was parsed.
+		/// </summary>
+		public byte[] Raw { get; set; }
 	}
 }

@@ -194,7 +194,7 @@ namespace QRecordService.HTTP.MELBETRA
 			if (pp.ContainsKey("ID") && pp["ID"] == m_ID)
 			{
 				BuildResponse(pp, response);
-				ret = QHttpCacheResults.Break;
+				ret = QHttpCacheResults.OK;
 			}
 			else
 			{

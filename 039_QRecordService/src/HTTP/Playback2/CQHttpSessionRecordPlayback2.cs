@@ -774,7 +774,7 @@ namespace QRecordService.HTTP.Playback2
 
         public QHttpCacheResults ProcessCache(CQHttpRequest request, CQHttpResponse response, object obj)
         {
-            QHttpCacheResults rst = QHttpCacheResults.RESULT_HTTP_CACHE_MISSED;
+            QHttpCacheResults rst = QHttpCacheResults.Continue;
 
             string args;
 

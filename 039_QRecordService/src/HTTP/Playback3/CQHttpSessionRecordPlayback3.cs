@@ -948,7 +948,7 @@ namespace QRecordService.HTTP.Playback3
         #region HTTP Cache
         public QHttpCacheResults ProcessCache(CQHttpRequest request, CQHttpResponse response, object obj)
         {
-            QHttpCacheResults result = QHttpCacheResults.continue_process_request;
+            QHttpCacheResults result = QHttpCacheResults.Continue;
             string content = "";
             Dictionary<string, string> argset;
 
