@@ -165,6 +165,37 @@ namespace DraneFen.Protocol.Http
             return true;
         }
 
+        /// <summary>
+        /// Reads a received answer: the status line into Protocol, Code and Message, the lines up
+        /// to the blank line into Headers. index is where the body starts. False when the status
+        /// line is not "protocol code message".
+        /// </summary>
+        public bool Parse(string data, out int index)
+        {
+            int end = data.IndexOf("\r\n\r\n");
+            index = (end < 0) ? data.Length : end + 4;
+            string[] lines = data.Substring(0, (end < 0) ? data.Length : end).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            string[] status = lines[0].Split(new[] { ' ' }, 3);
+            int code;
+            if (status.Length < 2 || !int.TryParse(status[1], out code))
+            {
+                return false;
+            }
+            Protocol = status[0];
+            Code = code;
+            Message = (status.Length > 2) ? status[2] : "";
+            Headers.Clear();
+            for (int i = 1; i < lines.Length; i++)
+            {
+                string[] h = lines[i].Split(new[] { ':' }, 2);
+                if (h.Length == 2)
+                {
+                    Headers[h[0].Trim()] = h[1].Trim();
+                }
+            }
+            return true;
+        }
+
         private void AppendHeaders(StringBuilder builder)
         {
             foreach (KeyValuePair<string, string> h in Headers)

@@ -22,10 +22,7 @@ namespace DraneFen.Tests
 
         public HttpServerTests()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            m_Port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            m_Port = FreePort();
             m_Listen.Address = new IPEndPoint(IPAddress.Loopback, m_Port);
             m_Listen.OnNewSession += data => m_OnSession(data);
             Assert.True(m_Listen.Open());
@@ -35,6 +32,15 @@ namespace DraneFen.Tests
         public void Dispose()
         {
             m_Listen.Close();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         // The recording server's part: the URL names the answer; a POST is echoed.

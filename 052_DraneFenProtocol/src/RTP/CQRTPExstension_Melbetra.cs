@@ -510,7 +510,8 @@ namespace DraneFen.Protocol.RTP
             }
             if (CameraInfo != null)
             {
-                var info = Encoding.ASCII.GetBytes(CameraInfo.CameraInfo);
+                // The text ends with a NUL, which Parse drops as it does the device's.
+                var info = Encoding.ASCII.GetBytes(CameraInfo.CameraInfo + "\0");
                 // 4 covers the two length bytes, the ID byte and the CameraInfo_ID byte written
                 // before the text.
                 CameraInfo.Length = (ushort)(info.Length + 4);

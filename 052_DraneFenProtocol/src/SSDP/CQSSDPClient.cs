@@ -11,6 +11,7 @@ namespace DraneFen.Protocol.SSDP
         public CQSSDPClient()
         {
             Locals = new List<IPEndPoint>();
+            Devices = new List<string>();
             WebRequest.DefaultWebProxy = null;
         }
         public IPEndPoint Multicast
@@ -25,11 +26,20 @@ namespace DraneFen.Protocol.SSDP
 
         }
         /// <summary>
+        /// The descriptions downloaded by the last Search, one per device that answered.
+        /// </summary>
+        public List<string> Devices
+        {
+            get;
+            set;
+        }
+        /// <summary>
         /// Multicasts an M-SEARCH from each local IPv4 endpoint, collects the replies, keeps those
-        /// with code 200 and downloads each LOCATION description.
+        /// with code 200 and downloads each LOCATION description into Devices.
         /// </summary>
         public void Search()
         {
+            Devices.Clear();
             // With no endpoints given, every IPv4 address of this host is used on port 1900; the
             // filled list stays for later calls.
             if (Locals.Count == 0)
@@ -79,11 +89,11 @@ namespace DraneFen.Protocol.SSDP
                         _search.AppendLine("ST:upnp:rootdevice");
                         // MX:1 asks devices to answer within one second of receiving the search.
                         _search.AppendLine("MX:1");
-                        // The blank line ends the header block; AppendLine uses CRLF on .NET
-                        // Framework.
+                        // The blank line ends the header block. AppendLine ends lines with the
+                        // system's newline (LF under Mono), so the lines are ended with CRLF here.
                         _search.AppendLine("");
 
-                        var _out = _search.ToString();
+                        var _out = _search.ToString().Replace(Environment.NewLine, "\r\n");
                         _udp_socket.SendTo(Encoding.UTF8.GetBytes(_out), SocketFlags.None, Multicast);
 
                         byte[] _buffer = new byte[1024];
@@ -159,6 +169,7 @@ namespace DraneFen.Protocol.SSDP
                 byte[] buf = _client.DownloadData(_location);
                 string _msg = Encoding.UTF8.GetString(buf);
                 System.Diagnostics.Trace.WriteLine(_msg);
+                Devices.Add(_msg);
 
                 if (!_msg.Contains("MELBETRA Corporation")  )
                 {

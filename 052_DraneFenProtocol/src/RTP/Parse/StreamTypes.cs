@@ -1,0 +1,8 @@
+namespace DraneFen.Protocol.RTP.Parse
+{
+    public enum StreamTypes
+    {
+        Video,
+        Audio
+    }
+}
