@@ -822,7 +822,7 @@ namespace QRecordUI_CMS
 						FileInfo fileInfo2 = new FileInfo(current2.File);
 						if (fileInfo2.Directory.Root.Name == partition)
 						{
-							cQPlayFileManager.UpdateCanDelete(current2.File, CQPlayFileMangerData.CanDeleteStates.True);
+							cQPlayFileManager.UpdateCanDelete(current2.File, CQPlayFileMangerData.CanDeleteStates.Yes);
 							bool flag;
 							this.DeletePlayFile(current2.File, out flag);
 							if (flag)
@@ -1275,7 +1275,7 @@ namespace QRecordUI_CMS
 					select x;
 					if (matchingDisks.Count<HDDStatus>() > 0)
 					{
-						if (matchingDisks.First<HDDStatus>().HDDState == HDDStatus.HDDStates.DiskFull)
+						if (matchingDisks.First<HDDStatus>().HDDState == HDDStatus.HDDStates.HDDFull)
 						{
 							foreach (CameraStreamData current in data.Streams)
 							{
@@ -1292,7 +1292,7 @@ namespace QRecordUI_CMS
 						}
 						for (int i = 0; i < data.Streams.Count; i++)
 						{
-							bool iseventsnapshot = num == i | data.Streams[i].RecordRecipe.RecordMode == RecordRecipeData.RecordModes.Trigger;
+							bool iseventsnapshot = num == i | data.Streams[i].RecordRecipe.RecordMode == RecordRecipeData.RecordModes.EventRecord;
 							this.RecordManager.AddRecord(data.Streams[i], iseventsnapshot, false, data.IsEdgeRecord);
 							data.Streams[i].IsAlreadyAddRecord = true;
 							data.Streams[i].RecordErrInfo = "";

@@ -19,7 +19,10 @@ namespace QRecordComponent.DB
         {
             Current=0,
             Previous,
-            Next
+            Next,
+            FrameTimeIn,
+            NextDay,
+            PreviousDay
         }
         public override bool Open(string filename)
         {
@@ -219,11 +222,11 @@ namespace QRecordComponent.DB
                 {
                     if (less)
                     {
-                        sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<='{1}'", BuildFleid(candelete), time.AddSeconds(1)); //초 최소한도 만큼 sec 넉넉하게.
+                        sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<={1}", BuildFleid(candelete), BuildFleid(time.AddSeconds(1), true)); //초 최소한도 만큼 sec 넉넉하게.
                     }
                     else
                     {
-                        sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<='{1}'", BuildFleid(candelete), time.AddSeconds(1)); //초 최소한도 만큼 sec 넉넉하게.
+                        sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<={1}", BuildFleid(candelete), BuildFleid(time.AddSeconds(1), true)); //초 최소한도 만큼 sec 넉넉하게.
                     }
                     sqlCreateCommand.ExecuteNonQuery();
                 }

@@ -107,7 +107,7 @@ namespace QReocrdDB.Fix
             // Forced collection releases the file handle held by the connection so the file can be
             // deleted or moved afterwards.
             GC.Collect();
-            GC.WaitForFullGCComplete();
+            GC.WaitForPendingFinalizers();
             return ret;
         }
         /// <summary>
@@ -119,15 +119,15 @@ namespace QReocrdDB.Fix
             bool ret = true;
             Process p = new Process();
 
-            string sqlite3_fullname = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "sqlite3.exe";
+            string sqlite3_fullname = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "sqlite3.exe");
             SQLiteCommand query = null;
             try
             {
                 // The path is quoted so folders with spaces reach sqlite3 as one argument.
                 p.StartInfo.Arguments = "\"" + fullname_err + "\"";
-                // sqlite3.exe is looked up relative to the working directory, and _temp.tmp and
-                // aa.db are written there too.
-                p.StartInfo.FileName = "sqlite3.exe";
+                // sqlite3.exe is started from the program's folder; _temp.tmp and aa.db are written
+                // to the working directory.
+                p.StartInfo.FileName = sqlite3_fullname;
                 p.StartInfo.CreateNoWindow = true; //不显示窗口
                 p.StartInfo.UseShellExecute = false;   //是否使用操作系统shell启动程序
                 p.StartInfo.RedirectStandardInput = true;  //接受来自调用程序的输入信息    
@@ -152,7 +152,7 @@ namespace QReocrdDB.Fix
                 // aa.db must not already exist, otherwise the dump is appended to old tables and
                 // File.Move below fails.
                 p.StartInfo.Arguments = "aa.db";
-                p.StartInfo.FileName = "sqlite3.exe";
+                p.StartInfo.FileName = sqlite3_fullname;
                 p.StartInfo.CreateNoWindow = true; //不显示窗口
                 p.StartInfo.UseShellExecute = false;   //是否使用操作系统shell启动程序
                 p.StartInfo.RedirectStandardInput = true;  //接受来自调用程序的输入信息    
