@@ -169,10 +169,11 @@ namespace QRecordDB.Tests
                 List<CQEventManagerData> events;
                 Assert.True(pm.GetAllEvents(out events));
                 Assert.Equal(new[] { "e1_L.jpg" }, events.Select(x => x.ImageL));
+                // The rows of the broken page are lost; the repaired file takes new ones.
                 Add(pm, 1, T(10, 8, 0), T(10, 8, 10), "c1.mkv");
-                CQPlayFileMangerData last;
-                Assert.True(pm.GetLastFile(1, out last));
-                Assert.Equal("c1.mkv", last.File);
+                List<CQPlayFileMangerData> files;
+                Assert.True(pm.GetAllPlayFile(out files));
+                Assert.Equal(new[] { "c1.mkv" }, files.Select(x => x.File));
             }
         }
 
