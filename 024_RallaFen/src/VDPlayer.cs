@@ -30,7 +30,7 @@ namespace RallaFen
         /// One entry per decoder on screen, in the order they were created. Lookups match on
         /// strDeviceId.
         /// </summary>
-        private List<ChannelVDPlay> lstVDChannelPlay;
+        private List<ChannelVDPlay> lstVDChannelPlay = new List<ChannelVDPlay>();
 
         public int iChannels_ = 0;
 
@@ -170,8 +170,12 @@ namespace RallaFen
 
         private void VDPlayer_Load(object sender, EventArgs e)
         {
+            // Load runs once. Under Mono a window handle made again (FormClosing changes
+            // FormBorderStyle) raises Load again, which would build and open the grid anew.
+            Load -= VDPlayer_Load;
+
             // The layout is built and playback starts before the pipe connects. Only liveType 0
-            // connects, and every handler that sends through messageService relies on that.
+            // connects; the other live types send nothing.
             DoPlayPreSettingDevice();
 
             if (liveType == 0)
@@ -194,11 +198,11 @@ namespace RallaFen
         {
             if (e.KeyCode == Keys.F11)
             {
-                messageService.SendMessage(string.Format("OnKeyUp={0},1", livePage));
+                messageService?.SendMessage(string.Format("OnKeyUp={0},1", livePage));
             }
             else if (e.KeyCode == Keys.Escape)
             {
-                messageService.SendMessage(string.Format("OnKeyUp={0},0", livePage));
+                messageService?.SendMessage(string.Format("OnKeyUp={0},0", livePage));
             }
         }
 
@@ -429,7 +433,7 @@ namespace RallaFen
 
                 if (cpDevice != null)
                 {
-                    messageService.SendMessage(string.Format("OnChannelMedRes={0},{1}", deviceId, livePage));
+                    messageService?.SendMessage(string.Format("OnChannelMedRes={0},{1}", deviceId, livePage));
 
                     MedResAction(cpDevice, isScaleToOrigin);
 
@@ -446,8 +450,7 @@ namespace RallaFen
         }
 
         /// <summary>
-        /// deviceId must be in the list. OnChannelLowRes is raised before IndexLD is looked up, and
-        /// it needs a subscriber.
+        /// deviceId must be in the list. OnChannelLowRes is raised before IndexLD is looked up.
         /// </summary>
         public void LowResActionByDeviceId(string deviceId)
         {
@@ -460,7 +463,7 @@ namespace RallaFen
                 }
             );
 
-            OnChannelLowRes();
+            OnChannelLowRes?.Invoke();
             IndexLD = this.lstVDChannelPlay.FindIndex(
                 delegate (ChannelVDPlay cvdp)
                 {
@@ -567,6 +570,14 @@ namespace RallaFen
                 if (dr["is_PTZ"].ToString() == "1")
                     vd.get_SetCacheTime(0, 0);
 
+                // A replay subscribes again, so the handlers of the previous play are taken off
+                // first; each event then runs its handler once.
+                vd.OnLButtonDblClk -= vdobj_OnLButtonDblClk;
+                vd.OnLButtonDown -= vdobj_OnLButtonDown;
+                vd.OnLButtonUp -= vdobj_OnLButtonUp;
+                vd.OnMouseMove -= vdobj_OnMouseMove;
+                vd.OnRButtonUp -= vdobj_OnRButtonUp;
+                vd.OnLiveInfo -= vdobj_OnLiveInfo;
                 vd.OnLButtonDblClk += vdobj_OnLButtonDblClk;
                 vd.OnLButtonDown += vdobj_OnLButtonDown;
                 vd.OnLButtonUp += vdobj_OnLButtonUp;
@@ -750,9 +761,8 @@ namespace RallaFen
 
                 NewDiedDeviceId = cvd.strDeviceId;
 
-                // OnChannelDead and OnChannelLive are raised only when liveAudioOut is non-zero,
-                // so a handler must be attached in that case.
-                if (liveAudioOut != 0) OnChannelDead();
+                // OnChannelDead and OnChannelLive are raised only when liveAudioOut is non-zero.
+                if (liveAudioOut != 0) OnChannelDead?.Invoke();
 
                 return;
             }
@@ -768,7 +778,7 @@ namespace RallaFen
 
                 NewLiveDeviceId = cvd.strDeviceId;
 
-                if (liveAudioOut != 0) OnChannelLive();
+                if (liveAudioOut != 0) OnChannelLive?.Invoke();
 
                 return;
             }
@@ -782,7 +792,7 @@ namespace RallaFen
             {
                 DraggedVD = (AxVideoDecoderObj)sender;
                 DraggedDeviceId = DraggedVD.Name;
-                messageService.SendMessage(string.Format("OnLMouseButtonDown={0},{1}", DraggedDeviceId, livePage));
+                messageService?.SendMessage(string.Format("OnLMouseButtonDown={0},{1}", DraggedDeviceId, livePage));
             }
             else
             {
@@ -806,7 +816,7 @@ namespace RallaFen
                     }
                 );
 
-                messageService.SendMessage(string.Format("OnMouseMove={0},{1},{2},{3}", DraggedDeviceId, livePage, cvd.iTableX, cvd.iTableY));
+                messageService?.SendMessage(string.Format("OnMouseMove={0},{1},{2},{3}", DraggedDeviceId, livePage, cvd.iTableX, cvd.iTableY));
             }
             else
             {
@@ -827,7 +837,7 @@ namespace RallaFen
                     if ((baseX - e.theXPos) <= 32 && e.theYPos <= 16)
                     {
                         HoveredDeviceId = (sender as AxVideoDecoderObj).Name;
-                        messageService.SendMessage(string.Format("OnCloseHover={0},{1}", HoveredDeviceId, livePage));
+                        messageService?.SendMessage(string.Format("OnCloseHover={0},{1}", HoveredDeviceId, livePage));
                     }
                 }
             }
@@ -864,7 +874,7 @@ namespace RallaFen
                 }
 
                 ClickedDeviceId = vdobj.Name;
-                messageService.SendMessage(string.Format("OnLMouseButtonUp={0},{1}", ClickedDeviceId, livePage));
+                messageService?.SendMessage(string.Format("OnLMouseButtonUp={0},{1}", ClickedDeviceId, livePage));
             }
         }
 
@@ -872,7 +882,7 @@ namespace RallaFen
         {
             AxVideoDecoderObj vdobj = (AxVideoDecoderObj)sender;
             ContextDeviceId = vdobj.Name;
-            messageService.SendMessage(string.Format("OnRMouseButtonUp={0},{1}", ContextDeviceId, livePage));
+            messageService?.SendMessage(string.Format("OnRMouseButtonUp={0},{1}", ContextDeviceId, livePage));
         }
 
         private void vdobj_OnLButtonDblClk(object sender, _IVideoDecoderObjEvents_OnLButtonDblClkEvent e)
@@ -897,12 +907,12 @@ namespace RallaFen
                     if (!IsScaled)
                     {
                         SelectedDeviceId = vdobj.Name;
-                        messageService.SendMessage(string.Format("OnChannelHighRes={0},{1}", vdobj.Name, livePage));
+                        messageService?.SendMessage(string.Format("OnChannelHighRes={0},{1}", vdobj.Name, livePage));
                         Debug.WriteLine("Message Sent..");
                     }
                     else
                     {
-                        messageService.SendMessage(string.Format("OnChannelMedRes={0},{1}", vdobj.Name, livePage));
+                        messageService?.SendMessage(string.Format("OnChannelMedRes={0},{1}", vdobj.Name, livePage));
                     }
 
                     IndexHD = this.lstVDChannelPlay.FindIndex(
@@ -933,7 +943,7 @@ namespace RallaFen
                 if (cpDevice != null && cpDevice.bIsAlive)
                 {
                     SelectedDeviceId = deviceId;
-                    messageService.SendMessage(string.Format("OnChannelHighRes={0},{1}", deviceId, livePage));
+                    messageService?.SendMessage(string.Format("OnChannelHighRes={0},{1}", deviceId, livePage));
                     IndexHD = this.lstVDChannelPlay.FindIndex(
                         delegate (ChannelVDPlay cvdp)
                         {
@@ -1867,7 +1877,7 @@ namespace RallaFen
 
             if (deviceIds != "")
             {
-                // Created only here, and only when ids were found. With no ids it stays null.
+                // Created anew only when ids were found. With no ids the list stays empty.
                 lstVDChannelPlay = new List<ChannelVDPlay>();
 
                 UIThreadWork(this, delegate () {
@@ -2276,7 +2286,7 @@ namespace RallaFen
         private void TlpSubLive_MouseUp(object sender, MouseEventArgs e)
         {
             ContextDeviceId = "";
-            messageService.SendMessage(string.Format("OnRMouseButtonUp={0},{1}", ContextDeviceId, livePage));
+            messageService?.SendMessage(string.Format("OnRMouseButtonUp={0},{1}", ContextDeviceId, livePage));
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace Camera
         /// </summary>
         public void Reply(int status, string body, params string[] headers)
         {
-            string reason = status == 200 ? "OK" : status == 401 ? "Unauthorized" : status == 404 ? "Not Found" : "Bad Request";
+            string reason = status == 200 ? "OK" : status == 401 ? "Unauthorized" : status == 404 ? "Not Found" : status == 503 ? "Service Unavailable" : "Bad Request";
             StringBuilder reply = new StringBuilder();
             reply.Append(Protocol).Append(' ').Append(status).Append(' ').Append(reason).Append("\r\n");
             foreach (string header in headers) reply.Append(header).Append("\r\n");

@@ -3,8 +3,9 @@
 //     mono Camera.exe <port> [Name=Value ...]
 // Port 0 takes a free port; the first line written says which. Each Name=Value sets one of the camera's settings
 // (User and Password make it ask for those credentials; Supervisor-Covert-Unlock=ON is what the Login.cgi probe reads).
-// It accepts the decoder's connection and keeps it while the decoder holds it, and answers the HTTP requests that
-// the handlers in this folder accept (one CameraHandler per file), writing one line per request.
+// It keeps the decoder's stream session while the decoder holds it, and answers the HTTP requests that
+// the handlers in this folder accept (one CameraHandler per file), writing one line per request. MaxUsers=N makes it
+// refuse a decoder's stream session while N are open.
 using System;
 using System.Threading;
 

@@ -80,7 +80,7 @@ namespace AxValteNex
 
         public virtual int get_LiveOpen(int uid, string ip, int port, string user, string password)
         {
-            return engine.Open(uid, new OcxStream(), ip, port, Timeout, "Status=Login success;", "Status=Login fail;",
+            return engine.Open(uid, new OcxStream { User = user, Password = password }, ip, port, Timeout, "Status=Login success;", "Status=Login fail;",
                 (u, info) => events.OnLiveInfo(u + 1, info), OcxEngine.LiveTime);
         }
 
@@ -111,7 +111,7 @@ namespace AxValteNex
         /// </summary>
         public virtual int get_CGIDownloadPBOpen(int uid, string account, string password, string ip, int port, int channel, int mask, string begin, string end, int mode)
         {
-            return OpenRange(uid, ip, port, begin, end, "Status=Playback success;", "Status=Playback fail;", "Status=No record data;", OcxEngine.PlaybackTime);
+            return OpenRange(uid, account, password, ip, port, begin, end, "Status=Playback success;", "Status=Playback fail;", "Status=No record data;", OcxEngine.PlaybackTime);
         }
 
         public virtual int get_CGIDownloadPBClose(int uid) { return engine.Close(uid); }
@@ -130,7 +130,7 @@ namespace AxValteNex
         /// </summary>
         public virtual int get_BackupDataOpen(int uid, string account, string password, string ip, int port, int channel, int mask, string begin, string end, int mode)
         {
-            return OpenRange(uid, ip, port, begin, end, "Status=Backup success;", "Status=Backup fail;", "Status=Backup No record data;", stream => null);
+            return OpenRange(uid, account, password, ip, port, begin, end, "Status=Backup success;", "Status=Backup fail;", "Status=Backup No record data;", stream => null);
         }
 
         public virtual int get_BackupDataClose(int uid) { return engine.Close(uid); }
@@ -141,9 +141,9 @@ namespace AxValteNex
             return stream != null && stream.Connected ? 100 : 0;
         }
 
-        private int OpenRange(int uid, string ip, int port, string begin, string end, string success, string fail, string noData, System.Func<OcxStream, string> tick)
+        private int OpenRange(int uid, string account, string password, string ip, int port, string begin, string end, string success, string fail, string noData, System.Func<OcxStream, string> tick)
         {
-            OcxStream stream = new OcxStream();
+            OcxStream stream = new OcxStream { User = account, Password = password };
             if (!OcxEngine.Range(stream, begin, end))
             {
                 engine.Close(uid);

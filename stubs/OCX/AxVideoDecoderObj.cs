@@ -51,7 +51,7 @@ namespace AxVideoDecoderLib
 
         public virtual int get_LiveOpen(int theUid, string theIp, int thePort, string theUsername, string thePassword)
         {
-            return engine.Open(theUid, new OcxStream(), theIp, thePort, engine.Get(theUid, "Timeout1", 5000),
+            return engine.Open(theUid, new OcxStream { User = theUsername, Password = thePassword }, theIp, thePort, engine.Get(theUid, "Timeout1", 5000),
                 "Status=Login success;", "Status=Login fail;", events.OnLiveInfo, OcxEngine.LiveTime);
         }
 

@@ -1,7 +1,9 @@
 // Stand-in (stubs/OCX): the engine shared by the stand-ins of the two ActiveX controls, AxVideoDecoderObj (the live
 // decoder and renderer) and AxAMCCtrl (the live and playback player), which cannot be had here (no COM, and AxHost
 // cannot be shown under Mono). It keeps what the callers set per uid; opens a stream by connecting to the source's
-// ip:port within the timeout and keeps that connection until the stream is closed; reports the status texts and, each
+// ip:port within the timeout and asking it for the stream as an RTSP client does (DESCRIBE of the stream's path with the
+// user's credentials; TEARDOWN when the stream is closed), and keeps that connection until the stream is closed; reports
+// the status texts (a refusal adds the source's reason to the fail text) and, each
 // second while a stream is open, its time through the control's events on the control's thread; sends the HTTP
 // requests that the controls pass on to devices; and paints and saves the picture: black, with the channel title. It
 // decodes no video. Compiled into AxInterop.VideoDecoderLib (006) and AxInterop.ValteNex (005).
@@ -22,12 +24,17 @@ using System.Windows.Forms;
 namespace OcxStandIn
 {
     /// <summary>
-    /// One open stream of a uid: the connection to its source, its one-second report timer and, for playback, the clock
-    /// that runs from the begin to the end of the asked range at Speed (0 pauses, a negative speed rewinds).
+    /// One open stream of a uid: the credentials and path it asks its source for, the connection to the source, its
+    /// one-second report timer and, for playback, the clock that runs from the begin to the end of the asked range at
+    /// Speed (0 pauses, a negative speed rewinds).
     /// </summary>
     internal sealed class OcxStream
     {
+        public string User;
+        public string Password;
+        public string Path;
         public TcpClient Client;
+        public StreamReader Reader;
         public System.Threading.Timer Timer;
         public DateTime Clock;
         public DateTime Begin;
@@ -39,7 +46,55 @@ namespace OcxStandIn
         public void Close()
         {
             if (Timer != null) Timer.Dispose();
-            if (Client != null) Client.Close();
+            if (Client == null) return;
+            try
+            {
+                Client.GetStream().ReadTimeout = 1000;
+                Request("TEARDOWN", 2);
+                Reader.ReadLine();
+            }
+            catch (Exception ex) { Debug.WriteLine(ex.Message); }
+            Client.Close();
+        }
+
+        /// <summary>
+        /// Sends an RTSP request for the stream's path, with the user's Basic credentials.
+        /// </summary>
+        public void Request(string method, int sequence)
+        {
+            string request = string.Format("{0} {1} RTSP/1.0\r\nCSeq: {2}\r\nAuthorization: Basic {3}\r\n\r\n", method, Path, sequence,
+                Convert.ToBase64String(Encoding.UTF8.GetBytes(User + ":" + Password)));
+            byte[] bytes = Encoding.ASCII.GetBytes(request);
+            Client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>
+        /// Logs in: asks for the stream (DESCRIBE) and reads the answer within the timeout. True when it is 200;
+        /// otherwise reason is the answer's text, if any.
+        /// </summary>
+        public bool Login(int timeout, out string reason)
+        {
+            reason = "";
+            try
+            {
+                Client.GetStream().ReadTimeout = timeout;
+                Request("DESCRIBE", 1);
+                Reader = new StreamReader(Client.GetStream(), Encoding.ASCII);
+                string[] status = (Reader.ReadLine() ?? "").Split(' ');
+                int length = 0;
+                string line;
+                while (!string.IsNullOrEmpty(line = Reader.ReadLine()))
+                    if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(line.Substring(15).Trim());
+                char[] body = new char[length];
+                for (int read = 0, count = 1; read < length && count > 0; read += count) count = Reader.Read(body, read, length - read);
+                reason = new string(body).Trim();
+                return status.Length > 1 && status[1] == "200";
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine(ex.Message);
+                return false;
+            }
         }
     }
 
@@ -88,7 +143,8 @@ namespace OcxStandIn
         }
 
         /// <summary>
-        /// Connects to ip:port on a worker within the timeout (ms), then reports success or fail for the uid. While the
+        /// Connects to ip:port on a worker and logs in, each within the timeout (ms), then reports success or fail for
+        /// the uid. While the
         /// connection stands, tick is asked each second for a text to report (null reports nothing).
         /// </summary>
         public int Open(int uid, OcxStream stream, string ip, int port, int timeout, string success, string fail,
@@ -100,15 +156,18 @@ namespace OcxStandIn
             {
                 TcpClient client = new TcpClient();
                 bool connected;
+                string reason = "";
+                stream.Path = Get(uid, "RtspPath", string.Format("rtsp://{0}:{1}/", ip, port));
                 try { connected = client.ConnectAsync(ip, port).Wait(timeout) && client.Connected; }
                 catch (Exception ex) { Debug.WriteLine(ex.Message); connected = false; }
+                stream.Client = client;
+                if (connected) connected = stream.Login(timeout, out reason);
                 lock (streams)
                 {
                     // Closed or opened again while connecting: this attempt no longer counts.
                     if (Stream(uid) != stream) { client.Close(); return; }
                     if (connected)
                     {
-                        stream.Client = client;
                         stream.Timer = new System.Threading.Timer(delegate
                         {
                             string text = stream.Connected ? tick(stream) : null;
@@ -121,7 +180,7 @@ namespace OcxStandIn
                         streams.Remove(uid);
                     }
                 }
-                Post(() => report(uid, connected ? success : fail));
+                Post(() => report(uid, connected ? success : reason == "" ? fail : fail + " " + reason));
             });
             return 0;
         }
