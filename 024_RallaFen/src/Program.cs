@@ -16,7 +16,11 @@ namespace RallaFen
 
             Application.SetCompatibleTextRenderingDefault(false);
 
-            Application.Run(new VDPlayer(arr));
+            VDPlayer player = new VDPlayer(arr);
+            // Under Mono the loop may miss the end of a window whose handle FormClosing makes again
+            // (FormBorderStyle), so the loop ends when the window has closed.
+            player.FormClosed += delegate { Application.ExitThread(); };
+            Application.Run(player);
         }
     }
 }

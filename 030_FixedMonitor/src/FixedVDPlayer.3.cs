@@ -43,6 +43,8 @@ namespace FixedMonitor
                 if (drTarget != null)
                 {
                     drTargetCh = drTarget;
+                    // The event's device is what the cell now shows; a double-click acts on it.
+                    cvdp.drOriginChInfo = drTarget;
                     cvdp.strDeviceName = "Event Trigger! ";
                     // 直接於 Thread 中加入 Control 會有問題，所以使用 this.Invoke 的方式
                     UIThreadWork(this, () => {
@@ -121,6 +123,9 @@ namespace FixedMonitor
                 if (drTargetCh["is_PTZ"].ToString() == "1")
                     vdobj.get_SetCacheTime(0, 0);
                 // 訂閱 Double Click
+                // A replay subscribes again, so the handlers of the previous play are taken off first.
+                vdobj.OnLButtonDblClk -= vdobj_OnLButtonDblClk;
+                vdobj.OnLiveInfo -= vdobj_OnLiveInfo;
                 if (iChannels_ > 1)
                     vdobj.OnLButtonDblClk += new _IVideoDecoderObjEvents_OnLButtonDblClkEventHandler(vdobj_OnLButtonDblClk);
                 vdobj.get_SetOverlayFlag(0, 1);

@@ -1608,8 +1608,8 @@ namespace FixedMonitor
 
         /// <summary>
         /// Duplex named-pipe channel to the local message service. MoveSelectedOne,
-        /// AddHighResStream, RemoveHighResStream and FormClosing send through messageService, so
-        /// Connect must have run before any of them.
+        /// AddHighResStream, RemoveHighResStream and FormClosing send through messageService when
+        /// Load has connected it.
         /// </summary>
         private void ConnectMessageService()
         {
@@ -1834,7 +1834,7 @@ namespace FixedMonitor
         {
             // The decoder is hidden and a picture is shown in its cell. too_many_users is used
             // when the status contains "Too many user login", and vloss otherwise.
-            ChannelVDPlay cvd = lstVDChannelPlay.Find(cvdp => { return cvdp.strDeviceId == vdobj.Name; });
+            ChannelVDPlay cvd = lstVDChannelPlay.Find(cvdp => { return cvdp.strDeviceId == vdobj.Name; }) ?? lstVDEventPlay.Find(cvdp => cvdp.DVObj == vdobj);
 
             UIThreadWork(this, () => {
                 vdobj.Visible = false;
@@ -1866,7 +1866,7 @@ namespace FixedMonitor
         private void vdobj_OnLButtonDblClk(object sender, _IVideoDecoderObjEvents_OnLButtonDblClkEvent e)
         {
             AxVideoDecoderObj vdobj = (AxVideoDecoderObj)sender;
-            ChannelVDPlay cpDevice = lstVDChannelPlay.Find(cvdp => { return cvdp.strDeviceId == vdobj.Name; });
+            ChannelVDPlay cpDevice = lstVDChannelPlay.Find(cvdp => { return cvdp.strDeviceId == vdobj.Name; }) ?? lstVDEventPlay.Find(cvdp => cvdp.DVObj == vdobj);
 
             DataRow dr = cpDevice.drOriginChInfo;
             if (isMediaServer && DictProxy[dr["device_id"].ToString()] != null && dr["is_NVR"].ToString() == "0" && dr["is_DVR"].ToString() == "0")
@@ -1896,7 +1896,7 @@ namespace FixedMonitor
                 strCurrentHDDeviceId = cpDevice.strDeviceId;
 
                 // 通知前端
-                messageService.SendMessage(string.Format("OnChannelHighRes={0}", cpDevice.strDeviceId));
+                messageService?.SendMessage(string.Format("OnChannelHighRes={0}", cpDevice.strDeviceId));
             }
             else if (bIsOne)
             {
@@ -1907,7 +1907,7 @@ namespace FixedMonitor
                 bIsOne = false;
 
                 // 通知前端
-                messageService.SendMessage(string.Format("OnChannelMedRes={0}", cpDevice.strDeviceId));
+                messageService?.SendMessage(string.Format("OnChannelMedRes={0}", cpDevice.strDeviceId));
             }
 
             // Runs after bIsOne has flipped, so SetHighMedRes picks the value for the new state.
@@ -1950,7 +1950,7 @@ namespace FixedMonitor
             bIsOne = true;
 
             // 通知前端
-            messageService.SendMessage(string.Format("OnChannelHighRes={0}", cpDevice.strDeviceId));
+            messageService?.SendMessage(string.Format("OnChannelHighRes={0}", cpDevice.strDeviceId));
         }
 
         /// <summary>
@@ -1970,7 +1970,7 @@ namespace FixedMonitor
             cpDevice.pVD.Controls.Add(cpDevice.DVObj);
 
             // 通知前端
-            messageService.SendMessage(string.Format("OnChannelMedRes={0}", cpDevice.strDeviceId));
+            messageService?.SendMessage(string.Format("OnChannelMedRes={0}", cpDevice.strDeviceId));
         }
 
         /// <summary>
@@ -2058,6 +2058,18 @@ namespace FixedMonitor
             // 直接開啟預設播放視窗
             DoPlayPreSettingDevice();
 
+            // The front end's message service. Without it (no front end, or Mono, which has no
+            // duplex named pipes) the window runs on and tells nobody.
+            try
+            {
+                ConnectMessageService();
+            }
+            catch (Exception exp)
+            {
+                messageService = null;
+                Debug.WriteLine(exp.Message);
+            }
+
             if (strWindowPos == "")
                 this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             else
@@ -2093,7 +2105,7 @@ namespace FixedMonitor
         {
             if (bIsOne)
             {
-                messageService.SendMessage(string.Format("OnChannelMedRes={0}", strCurrentHDDeviceId));
+                messageService?.SendMessage(string.Format("OnChannelMedRes={0}", strCurrentHDDeviceId));
             }
 
             this.SendToBack();

@@ -9,6 +9,10 @@ using System.Windows.Forms;
 using DataAccessLibrary;
 using Xunit;
 
+// One window thread at a time: Mono's X11 driver sets GTK up for every AppDomain that shows a window, and two set-ups at
+// once crash the process ("cannot register existing type 'GdkVisual'").
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WinForms.Tests
 {
     /// <summary>
