@@ -160,6 +160,9 @@ CREATE TABLE proxy_stream (
 DROP TABLE IF EXISTS nvr_setting;
 CREATE TABLE nvr_setting (
   nvr_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  nvr_name VARCHAR(255) NOT NULL DEFAULT '',
+  user_id INT,
+  flag INT NOT NULL DEFAULT 1,
   play_path VARCHAR(255) NOT NULL DEFAULT '',
   play_args VARCHAR(255) NOT NULL DEFAULT '',
   nvr_info VARCHAR(255),
@@ -280,7 +283,7 @@ INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh, SourceUserI
 INSERT INTO privilege_user_device_permission (UserId, deviceId) VALUES (1, 1), (1, 2);
 INSERT INTO device_live (layout_id, user_id, device_ids) VALUES (4, 1, '1,2');
 INSERT INTO device_group (group_id, mapping_group_id, device_ids) VALUES (1, 1, '1,2');
-INSERT INTO nvr_setting (nvr_id, play_path, play_args) VALUES (1, '2', '0');
+INSERT INTO nvr_setting (nvr_id, nvr_name, user_id, play_path, play_args) VALUES (1, 'Custom Live Layout', 1, '2', '0');
 INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (1, 1), (1, 2);
 INSERT INTO privilege_building (building_id, building_name) VALUES (1, 'Building 1');
 INSERT INTO privilege_floor (floor_id, floor_name, building_id) VALUES (1, 'Floor 1', 1);

@@ -100,6 +100,24 @@ namespace DataAccessLibrary
             if (IsLite) return LiteDataAccess.GetInfoData(strSQL);
             else return MyDataAccess.GetInfoData(strSQL);
         }        
+        /// <summary>
+        /// Parameterised forms for new SQL: each "?" in strSQL takes the next of values, in order.
+        /// </summary>
+        public DataSet GetInfoData(string strSQL, params object[] values)
+        {
+            if (IsLite) return LiteDataAccess.GetInfoData(strSQL, values);
+            else return MyDataAccess.GetInfoData(strSQL, values);
+        }
+        public bool UpdateInfoData(string strSQL, params object[] values)
+        {
+            if (IsLite) return LiteDataAccess.UpdateInfoData(strSQL, values);
+            else return MyDataAccess.UpdateInfoData(strSQL, values);
+        }
+        public int AddInfoData(string strSQL, params object[] values)
+        {
+            if (IsLite) return LiteDataAccess.AddInfoData(strSQL, values);
+            else return MyDataAccess.AddInfoData(strSQL, values);
+        }
         public DataSet GetRemoteInfoData(string strSQL,string strIp,string strPort)
         {
             if (IsLite) return LiteDataAccess.GetRemoteInfoData(strSQL, strIp, strPort);

@@ -899,6 +899,56 @@ namespace DataAccessLibrary
         }
 
         /// <summary>
+        /// Parameterised forms: each "?" in strSQL takes the next of values. As above, a failure is written to debug
+        /// output, and an insert answers the new record's id.
+        /// </summary>
+        public DataSet GetInfoData(string strSQL, params object[] values)
+        {
+            DataSet myDataSet = new DataSet();
+            Execute(strSQL, values, cmd => new OdbcDataAdapter(cmd).Fill(myDataSet, "Clerks"));
+            return myDataSet;
+        }
+        public bool UpdateInfoData(string strSQL, params object[] values)
+        {
+            return Execute(strSQL, values, cmd => cmd.ExecuteNonQuery());
+        }
+        public int AddInfoData(string strSQL, params object[] values)
+        {
+            int iLastID = 0;
+            Execute(strSQL, values, cmd =>
+            {
+                cmd.ExecuteNonQuery();
+                cmd.Parameters.Clear();
+                cmd.CommandText = "SELECT @@IDENTITY AS 'LastID'";
+                iLastID = Convert.ToInt32(cmd.ExecuteScalar());
+            });
+            return iLastID;
+        }
+        private bool Execute(string strSQL, object[] values, Action<OdbcCommand> action)
+        {
+            lock (syncRoot)
+            {
+                GetOdbcConnStr();
+                try
+                {
+                    using (OdbcConnection conn = new OdbcConnection(strConnString))
+                    using (OdbcCommand cmd = new OdbcCommand(strSQL, conn))
+                    {
+                        conn.Open();
+                        foreach (object value in values) cmd.Parameters.AddWithValue("", value);
+                        action(cmd);
+                    }
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    Debug.WriteLine(e.Message);
+                    return false;
+                }
+            }
+        }
+
+        /// <summary>
         /// Get the target table data based on the target SQL string for P2P CMS.
         /// </summary>
         /// <param name="strSQL"></param>

@@ -337,6 +337,47 @@ namespace DataAccessLibrary
                 return ds;
             }
         }
+        /// <summary>
+        /// Parameterised forms: each "?" in strSQL takes the next of values. As above, a failure is written to debug
+        /// output, and an insert answers 0.
+        /// </summary>
+        public DataSet GetInfoData(string strSQL, params object[] values)
+        {
+            DataSet ds = new DataSet();
+            Execute(strSQL, values, cmd => new SQLiteDataAdapter(cmd).Fill(ds, "Clerks"));
+            return ds;
+        }
+        public bool UpdateInfoData(string strSQL, params object[] values)
+        {
+            return Execute(strSQL, values, cmd => cmd.ExecuteNonQuery());
+        }
+        public int AddInfoData(string strSQL, params object[] values)
+        {
+            Execute(strSQL, values, cmd => cmd.ExecuteNonQuery());
+            return 0;
+        }
+        private bool Execute(string strSQL, object[] values, Action<SQLiteCommand> action)
+        {
+            lock (syncRoot)
+            {
+                try
+                {
+                    using (SQLiteConnection cnFin = new SQLiteConnection(strConnString))
+                    using (SQLiteCommand cmd = new SQLiteCommand(strSQL, cnFin))
+                    {
+                        cnFin.Open();
+                        foreach (object value in values) cmd.Parameters.Add(new SQLiteParameter { Value = value });
+                        action(cmd);
+                    }
+                    return true;
+                }
+                catch (Exception exc)
+                {
+                    Debug.WriteLine(exc.Message);
+                    return false;
+                }
+            }
+        }
         public DataSet GetRemoteInfoData(string strSQL, string strIp, string strPort)
         {
             return GetInfoData(strSQL);

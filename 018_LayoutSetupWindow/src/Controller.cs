@@ -12,7 +12,6 @@ namespace LayoutSetupWindow
     /// one the Custom Live Layout window (FixedMonitor) plays: play_path holds the split of each block ("4,1,4"),
     /// play_args the device of each slot over all blocks in order ("12,0,7", 0 = empty), flag whether it opens in a
     /// separate window (0) or not, and nvr_camera_mapping one row per slot in the same order.
-    /// Values enter the SQL text only as numbers parsed here, since DataAccess takes no parameters.
     /// </summary>
     public class Controller
     {
@@ -48,12 +47,12 @@ namespace LayoutSetupWindow
         public string GetUserLayoutSetting(string userId)
         {
             int iUserId = Convert.ToInt32(userId);
-            string strSql = string.Format("SELECT nvr_id, nvr_name, play_path, play_args, flag FROM nvr_setting WHERE user_id = {0} ORDER BY nvr_id", iUserId);
-            DataTable dt = DA.GetInfoData(strSql).Tables[0];
+            string strSql = "SELECT nvr_id, nvr_name, play_path, play_args, flag FROM nvr_setting WHERE user_id = ? ORDER BY nvr_id";
+            DataTable dt = DA.GetInfoData(strSql, iUserId).Tables[0];
             if (dt.Rows.Count == 0)
             {
-                DA.AddInfoData(string.Format("INSERT INTO nvr_setting (nvr_name, play_path, play_args, user_id, flag) VALUES ('{0}', '4', '0,0,0,0', {1}, 1)", DefaultLayoutName, iUserId));
-                dt = DA.GetInfoData(strSql).Tables[0];
+                DA.AddInfoData("INSERT INTO nvr_setting (nvr_name, play_path, play_args, user_id, flag) VALUES (?, '4', '0,0,0,0', ?, 1)", DefaultLayoutName, iUserId);
+                dt = DA.GetInfoData(strSql, iUserId).Tables[0];
             }
             DataRow dr = dt.Rows[0];
             StrLayoutName = dr["nvr_name"].ToString();
@@ -65,12 +64,12 @@ namespace LayoutSetupWindow
 
         public void SetUserLayoutSetting(int flag, string layoutId)
         {
-            DA.UpdateInfoData(string.Format("UPDATE nvr_setting SET flag = {0} WHERE nvr_id = {1}", flag, Convert.ToInt32(layoutId)));
+            DA.UpdateInfoData("UPDATE nvr_setting SET flag = ? WHERE nvr_id = ?", flag, Convert.ToInt32(layoutId));
             this.flag = flag;
         }
 
         /// <summary>
-        /// Writes the splits (strLayout) and the slot devices (strPlayArgs) in one transaction. The slots go to
+        /// Writes the splits (strLayout) and the slot devices (strPlayArgs). The slots go to
         /// nvr_camera_mapping only when deviceCount says some slot holds a device, so that an empty layout has no
         /// cameras for the live window to open.
         /// </summary>
@@ -79,19 +78,16 @@ namespace LayoutSetupWindow
             int iLayoutId = Convert.ToInt32(layoutId);
             string[] arrSplits = NumberList(strLayout);
             string[] arrDeviceIds = NumberList(strPlayArgs);
-            List<string> listSql = new List<string>();
-            listSql.Add(string.Format("UPDATE nvr_setting SET play_path = '{0}', play_args = '{1}' WHERE nvr_id = {2}", string.Join(",", arrSplits), string.Join(",", arrDeviceIds), iLayoutId));
-            listSql.Add(string.Format("DELETE FROM nvr_camera_mapping WHERE nvr_id = {0}", iLayoutId));
+            if (!DA.UpdateInfoData("UPDATE nvr_setting SET play_path = ?, play_args = ? WHERE nvr_id = ?", string.Join(",", arrSplits), string.Join(",", arrDeviceIds), iLayoutId))
+                return;
+            DA.UpdateInfoData("DELETE FROM nvr_camera_mapping WHERE nvr_id = ?", iLayoutId);
             if (deviceCount > 0)
             {
                 foreach (string deviceId in arrDeviceIds)
-                    listSql.Add(string.Format("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES ({0}, {1})", iLayoutId, deviceId));
+                    DA.AddInfoData("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (?, ?)", iLayoutId, Convert.ToInt32(deviceId));
             }
-            if (DA.UpdateBatchInfoData(listSql))
-            {
-                ArrPlayArgs = arrSplits;
-                ArrDeviceId = arrDeviceIds;
-            }
+            ArrPlayArgs = arrSplits;
+            ArrDeviceId = arrDeviceIds;
         }
 
         /// <summary>
@@ -102,15 +98,15 @@ namespace LayoutSetupWindow
         /// </summary>
         public void LoadDeviceList(string filter, string userId)
         {
-            string strSql = string.Format("SELECT DEV.device_id, DEV.device_name, DEV.device_info, DEV.device_channels, AVM.SourceIp, AVM.SourcePort, AVM.SourceCh, GRP.is_NVR, GRP.is_DVR, Permission.live, PARENT.DeviceId AS parent_id " +
+            string strSql = "SELECT DEV.device_id, DEV.device_name, DEV.device_info, DEV.device_channels, AVM.SourceIp, AVM.SourcePort, AVM.SourceCh, GRP.is_NVR, GRP.is_DVR, Permission.live, PARENT.DeviceId AS parent_id " +
                 "FROM privilege_device AS DEV " +
                 "LEFT JOIN avmediaserver AS AVM ON DEV.device_id = AVM.DeviceId " +
                 "LEFT JOIN privilege_device_group AS GRP ON DEV.device_group_id = GRP.device_group_id " +
-                "LEFT JOIN (SELECT * FROM privilege_user_device_permission WHERE UserId = {0}) AS Permission ON DEV.device_id = Permission.deviceId " +
+                "LEFT JOIN (SELECT * FROM privilege_user_device_permission WHERE UserId = ?) AS Permission ON DEV.device_id = Permission.deviceId " +
                 "LEFT JOIN (SELECT DeviceId, SourceIp, SourcePort FROM avmediaserver AS AVM_PARENT LEFT JOIN privilege_device AS DEV_PARENT ON AVM_PARENT.DeviceId = DEV_PARENT.device_id LEFT JOIN privilege_device_group AS GRP_PARENT ON DEV_PARENT.device_group_id = GRP_PARENT.device_group_id WHERE SourceCh = '/ch0' AND (is_DVR = 1 OR is_NVR = 1)) AS PARENT ON AVM.SourceIp = PARENT.SourceIp AND AVM.SourcePort = PARENT.SourcePort " +
-                "ORDER BY COALESCE(PARENT.DeviceId, DEV.device_id) + 0, CASE WHEN AVM.SourceCh = '/ch0' THEN 0 ELSE 1 END, DEV.device_id", Convert.ToInt32(userId));
+                "ORDER BY COALESCE(PARENT.DeviceId, DEV.device_id) + 0, CASE WHEN AVM.SourceCh = '/ch0' THEN 0 ELSE 1 END, DEV.device_id";
             ListDevice.Clear();
-            foreach (DataRow dr in DA.GetInfoData(strSql).Tables[0].Rows)
+            foreach (DataRow dr in DA.GetInfoData(strSql, Convert.ToInt32(userId)).Tables[0].Rows)
             {
                 Device dev = new Device();
                 dev.DeviceId = dr["device_id"].ToString();

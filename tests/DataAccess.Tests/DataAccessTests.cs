@@ -70,6 +70,19 @@ namespace DataAccess.Tests
         }
 
         [Theory, InlineData("SQLite"), InlineData("MySQL")]
+        public void ParameterisedForms_BindTheirValuesInOrder(string backend)
+        {
+            var da = Open(backend);
+            int id = da.AddInfoData("INSERT INTO av_status_log (device_id, device_name) VALUES (?, ?)", 1, "it's bound");
+            Assert.True(da.UpdateInfoData("UPDATE av_status_log SET device_id = ? WHERE device_name = ?", 2, "it's bound"));
+            DataTable dt = da.GetInfoData("SELECT rowid, device_id FROM av_status_log WHERE device_name = ?", "it's bound").Tables[0];
+            Assert.Equal("2", dt.Rows[0]["device_id"].ToString());
+            Assert.Equal(backend == "MySQL" ? Convert.ToInt32(dt.Rows[0]["rowid"]) : 0, id);
+            Assert.False(da.UpdateInfoData("DELETE FROM no_such_table WHERE device_name = ?", "x"));
+            da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = ?", "it's bound");
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("MySQL")]
         public void Batch_RunsInOneTransaction(string backend)
         {
             var da = Open(backend);

@@ -20,18 +20,13 @@ namespace LayoutSetupWindow.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "LayoutSetupTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllBytes(Path.Combine(dir, "avm600system.db3"), new byte[0]);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "avm600system.db3"), Path.Combine(dir, "avm600system.db3"));
             // Opened before the working folder changes: Mono finds the native SQLite beside the program from there.
             m_DA = new DataAccess("SQLite", Path.Combine(dir, "avm600system.db3"));
             Directory.SetCurrentDirectory(dir);
-            m_DA.UpdateBatchInfoData(new[] {
-                "CREATE TABLE selections (deviceid INTEGER)",
-                "CREATE TABLE nvr_setting (nvr_id INTEGER PRIMARY KEY, nvr_name TEXT, play_path TEXT, play_args TEXT, nvr_info TEXT, user_id INTEGER, flag INTEGER)",
-                "CREATE TABLE nvr_camera_mapping (nvr_id INTEGER, device_id INTEGER)",
-                "CREATE TABLE privilege_device (device_id INTEGER, device_name TEXT, device_info TEXT, device_group_id INTEGER, device_channels INTEGER)",
-                "CREATE TABLE privilege_device_group (device_group_id INTEGER, is_NVR INTEGER, is_DVR INTEGER)",
-                "CREATE TABLE avmediaserver (DeviceId TEXT, SourceIp TEXT, SourcePort INTEGER, SourceCh TEXT)",
-                "CREATE TABLE privilege_user_device_permission (UserId INTEGER, deviceId INTEGER, live INTEGER)" }.ToList());
+            // The shipped CMS database without its sample devices and layouts.
+            m_DA.UpdateBatchInfoData(new[] { "nvr_setting", "nvr_camera_mapping", "privilege_device", "privilege_device_group",
+                "avmediaserver", "privilege_user_device_permission" }.Select(t => "DELETE FROM " + t).ToList());
         }
 
         public void Dispose()
@@ -70,10 +65,10 @@ namespace LayoutSetupWindow.Tests
         public void DevicesAreGroupedUnderTheirRecorderWithTheUsersLivePermission()
         {
             m_DA.UpdateBatchInfoData(new[] {
-                "INSERT INTO privilege_device_group VALUES (1, 1, 0), (2, 0, 0)",
-                "INSERT INTO privilege_device VALUES (20, 'Cam Door', 'AVM591', 2, 1), (10, 'NVR', 'AVH516', 1, 16), (11, 'NVR ch1', 'AVH516', 1, 1)",
-                "INSERT INTO avmediaserver VALUES ('20', '10.0.0.9', 80, '/ch1'), ('10', '10.0.0.5', 80, '/ch0'), ('11', '10.0.0.5', 80, '/ch1')",
-                "INSERT INTO privilege_user_device_permission VALUES (1, 20, 1), (1, 10, 1), (1, 11, 0), (2, 11, 1)" }.ToList());
+                "INSERT INTO privilege_device_group (device_group_id, is_NVR, is_DVR) VALUES (1, 1, 0), (2, 0, 0)",
+                "INSERT INTO privilege_device (device_id, device_name, device_info, device_group_id, device_channels) VALUES (20, 'Cam Door', 'AVM591', 2, 1), (10, 'NVR', 'AVH516', 1, 16), (11, 'NVR ch1', 'AVH516', 1, 1)",
+                "INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh) VALUES ('20', '10.0.0.9', 80, '/ch1'), ('10', '10.0.0.5', 80, '/ch0'), ('11', '10.0.0.5', 80, '/ch1')",
+                "INSERT INTO privilege_user_device_permission (UserId, deviceId, live) VALUES (1, 20, 1), (1, 10, 1), (1, 11, 0), (2, 11, 1)" }.ToList());
 
             Controller con = new Controller();
             con.LoadDeviceList("", "1");
