@@ -98,11 +98,15 @@ namespace AVC2AVI_Interop
                     // do not mean "wait forever" here.
                     if (!proc.WaitForExit((int)timeout.TotalMilliseconds))
                     {
-                        // A timed-out converter is killed but the method still returns true, so
-                        // callers cannot tell a finished conversion from an aborted one by the
-                        // result.
+                        // A timed-out converter is killed and the conversion reported as failed.
                         proc.Kill();
+                        result = false;
 
+                    }
+                    else
+                    {
+                        // The converter has ended: its last output lines are read before returning.
+                        proc.WaitForExit();
                     }
                 }
 
@@ -122,9 +126,8 @@ namespace AVC2AVI_Interop
 
             }
 
-            // The exception is rethrown only after the process handle is released, so result is
-            // false only on paths that never return; any caught failure surfaces as an exception
-            // instead.
+            // The exception is rethrown only after the process handle is released; a caught
+            // failure surfaces as an exception, a timed-out converter as false.
             if (exception != null)
             {
                 throw exception;
@@ -205,7 +208,13 @@ namespace AVC2AVI_Interop
                     if (!proc.WaitForExit((int)timeout.TotalMilliseconds))
                     {
                         proc.Kill();
+                        result = false;
 
+                    }
+                    else
+                    {
+                        // The converter has ended: its last output lines are read before returning.
+                        proc.WaitForExit();
                     }
                 }
 
@@ -240,8 +249,7 @@ namespace AVC2AVI_Interop
         double m_OldPorgress = 0;
 
         /// <summary>
-        /// Runs on a thread-pool thread, so the progress events are raised off the caller's thread
-        /// and may overlap the final WaitForExit.
+        /// Runs on a thread-pool thread, so the progress events are raised off the caller's thread.
         /// </summary>
         void avitest_process_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
@@ -253,10 +261,10 @@ namespace AVC2AVI_Interop
                 if (index >= 0)
                 {
                     index += feed.Length;
-                    // Expects lines shaped like "progress=42.5;". A line with "progress=" but no
-                    // following ";" gives end = -1, a negative length, and an exception thrown on
-                    // the reader thread.
+                    // Expects lines shaped like "progress=42.5;"; without the ";" the value runs
+                    // to the end of the line.
                     int end = e.Data.IndexOf(";", index);
+                    if (end < 0) end = e.Data.Length;
                     string value=e.Data.Substring(index, end - index);
                     double dataValue;
                     // TryParse uses the current culture, so "42.5" fails to parse where the
