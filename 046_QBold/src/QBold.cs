@@ -71,12 +71,11 @@ namespace QBold
                         {
                             string line;
                             line = sr.ReadLine();
-                            // A missing or empty result file line also counts as failure, and
-                            // message becomes null.
+                            // An empty result file also counts as failure, as a missing one does.
                             if (line != "OK")
                             {
                                 okreturn = false;
-                                message = line;
+                                message = line ?? "Prcoess Something Wrong";
                             }
                         }
 
