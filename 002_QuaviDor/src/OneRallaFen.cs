@@ -163,13 +163,13 @@ namespace QuaviDor
             if (arr.Length > 5) strConnectionType = arr[5];
 
             string strFullPath = System.AppDomain.CurrentDomain.BaseDirectory + "avm600system.db3";
-            this.DA = new DataAccess(strConnectionType, strFullPath);
+            // The file path serves SQLite only; MySQL reads its settings from the config file beside the program.
+            this.DA = new DataAccess(strConnectionType, strConnectionType.Contains("MySQL") ? "" : strFullPath);
             this.DAL = new SQLite_DataAccess();
 
             #endregion init Initialize
 
             InitializeComponent();
-            this.FormClosing += new FormClosingEventHandler(OneRallaFen_FormClosing);
         }
 
         /// <summary>

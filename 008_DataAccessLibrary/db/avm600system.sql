@@ -286,3 +286,17 @@ INSERT INTO privilege_building (building_id, building_name) VALUES (1, 'Building
 INSERT INTO privilege_floor (floor_id, floor_name, building_id) VALUES (1, 'Floor 1', 1);
 INSERT INTO privilege_area (area_id, area_name, floor_id) VALUES (1, 'Area 1', 1);
 INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES (1, 1), (1, 2);
+-- NVR output 2 (QuaviDor): block 0 is camera 11 alone, block 1 the 2x2 grid of cameras 11 to 14; camera 13 has failed
+-- over to its backup, camera 15 (back_id), and camera 14 is on port 8082, where no camera answers.
+INSERT INTO privilege_device (device_id, device_name, device_info, device_group_id) VALUES
+  (11, 'Camera 11', 'IP Camera', 1), (12, 'Camera 12', 'IP Camera', 1), (13, 'Camera 13', 'IP Camera', 1),
+  (14, 'Camera 14', 'IP Camera', 1), (15, 'Camera 15', 'IP Camera', 1);
+INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh, SourceUserId, SourceUserPw, StreamingState,
+    ScaledStreamingState, mapping_ch_id, back_id) VALUES
+  (11, '127.0.0.1', 8081, '/ch11', 'admin', 'admin', 'TCP', 'D1', 1, 0),
+  (12, '127.0.0.1', 8081, '/ch12', 'admin', 'admin', 'TCP', 'D1', 2, 0),
+  (13, '127.0.0.1', 8081, '/ch13', 'admin', 'admin', 'TCP', 'D1', 3, 15),
+  (14, '127.0.0.1', 8082, '/ch14', 'admin', 'admin', 'TCP', 'D1', 4, 0),
+  (15, '127.0.0.1', 8081, '/ch15', 'admin', 'admin', 'TCP', 'D1', -1, 0);
+INSERT INTO nvr_setting (nvr_id, play_path, play_args) VALUES (2, '1,4', '0');
+INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (2, 11), (2, 11), (2, 12), (2, 13), (2, 14);

@@ -86,7 +86,7 @@ namespace DataAccess.Tests
         public void RemoteVariants_WorkAgainstThisMachine(string backend)
         {
             var da = Open(backend);
-            Assert.Equal(2, da.GetRemoteInfoData("SELECT * FROM avmediaserver", "127.0.0.1", "3306").Tables[0].Rows.Count);
+            Assert.Equal(7, da.GetRemoteInfoData("SELECT * FROM avmediaserver", "127.0.0.1", "3306").Tables[0].Rows.Count);
             Assert.True(da.UpdateRemoteInfoData("UPDATE selections SET deviceId='2'", "127.0.0.1", "3306"));
             Assert.True(da.AddRemoteBatchInfoData(new List<string> { "INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (97, 1)" }, "127.0.0.1", "3306"));
             Assert.True(da.UpdateRemoteBatchInfoData(new List<string> { "DELETE FROM nvr_camera_mapping WHERE nvr_id = 97" }, "127.0.0.1", "3306"));
@@ -120,7 +120,7 @@ namespace DataAccess.Tests
             try
             {
                 program.DoCallBack(OpenWithDefaultPaths);
-                Assert.Equal("2 devices in avm600system", program.GetData("result"));
+                Assert.Equal("7 devices in avm600system", program.GetData("result"));
             }
             finally
             {
@@ -139,7 +139,7 @@ namespace DataAccess.Tests
         public void ShippedDb3_OpensWithItsPasswordAndNotWithout()
         {
             string db3 = CopyDb3();
-            Assert.Equal(2, new SQLite_DataAccess(db3).GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            Assert.Equal(7, new SQLite_DataAccess(db3).GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
             using (var con = new SQLiteConnection("Data Source=" + db3 + "; Version=3;"))
             {
                 con.Open();
@@ -167,10 +167,10 @@ namespace DataAccess.Tests
             var lite = new SQLite_DataAccess(CopyDb3());
             lite.ClearTables(new List<string> { "avmediaserver" });
             Assert.True(lite.SyncFromMySQL(dataDump));
-            Assert.Equal(2, lite.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            Assert.Equal(7, lite.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
             Assert.True(my.ExportSQLFile(fullDump));
             Assert.True(my.ImportSQLFile(fullDump));
-            Assert.Equal(2, my.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            Assert.Equal(7, my.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
         }
     }
 }
