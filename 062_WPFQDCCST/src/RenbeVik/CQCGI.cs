@@ -816,6 +816,7 @@ namespace RenbeVik
             {
                 string url = string.Format("http://{0}:{1}/cgi-bin/supervisor/DVR.cgi", Device.IP, Device.Port);
                 string content = string.Format(PORT_STR, Device.Channel);
+                string res = Post(url, content);
             }
             catch (Exception ec)
             {
@@ -1053,6 +1054,7 @@ namespace RenbeVik
             WebResponse response = request.GetResponse();
             StreamReader reader = new StreamReader(response.GetResponseStream());
             string res = reader.ReadToEnd();
+            response.Close();
             return res;
         }
 

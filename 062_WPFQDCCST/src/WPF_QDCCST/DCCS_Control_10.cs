@@ -12,7 +12,7 @@ namespace WPF_QDCCST
         /// Every handler below calls through this gateway, so it must be set before the user can
         /// change a setting.
         /// </summary>
-        public CameraGateway m_CGI;
+        public CQCGI m_CGI;
 
         //UI控件當前數求
         private UIData.CQMainUI m_MainUI;

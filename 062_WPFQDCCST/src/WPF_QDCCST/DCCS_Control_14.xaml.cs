@@ -6,7 +6,7 @@ namespace WPF_QDCCST
 		/// Must be assigned before any handler runs, because every handler calls it without a null
 		/// check.
 		/// </summary>
-		public CameraGateway m_CGI;
+		public RenbeVik.CQCGI m_CGI;
 		private WPF_QDCCST.UIData.CQMainUI m_MainUI;
 		public DCCS_Control_14() => this.InitializeComponent();
 
@@ -94,7 +94,7 @@ namespace WPF_QDCCST
 		public bool AllHidden()
 		{
 			this.grid_advanceconfig_setting.Visibility = System.Windows.Visibility.Hidden;
-			this.grid_color_setting.Visibility = System.Windows.Visibility.Visible;
+			this.grid_color_setting.Visibility = System.Windows.Visibility.Hidden;
 			this.grid_dayandnight_setting_ver2.Visibility = System.Windows.Visibility.Hidden;
 			this.grid_imageenhance_setting_ver2.Visibility = System.Windows.Visibility.Hidden;
 			this.grid_lightingcontrol_setting_ver2.Visibility = System.Windows.Visibility.Hidden;
@@ -241,7 +241,7 @@ namespace WPF_QDCCST
 		{
 			var checkbox = sender as System.Windows.FrameworkElement;
 			var item = checkbox.Tag as RenbeVik.CQEzumItem;
-			m_CGI.SetEzum(item.Command, m_MainUI.BLC ? 1 : 0);
+			m_CGI.SetEzum(item.Command, m_MainUI.HLC ? 1 : 0);
 		}
 
 		private void checkbox_advancecondig_flip_Click(object sender, System.Windows.RoutedEventArgs e) => m_CGI.SetFlip(m_MainUI.Flip);

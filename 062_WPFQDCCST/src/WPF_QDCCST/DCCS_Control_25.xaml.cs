@@ -16,7 +16,7 @@ namespace WPF_QDCCST
         /// <summary>
         /// Must be assigned before any handler runs; every handler calls it without a null check.
         /// </summary>
-        public CameraGateway Gateway;
+        public CQCGI Gateway;
         private CQMainUI m_MainUI;
 
         public DCCS_Control_25()

@@ -26,7 +26,7 @@ namespace WPF_QDCCST
             FocusAuto
         };
 
-        private CameraGateway m_CGI;
+        private RenbeVik.CQCGI m_CGI;
         private UIData.CQMainUI m_MainUI;
         private BackgroundWorker m_Thread_PTZ;
         private BackgroundWorker m_Thread_Init;
@@ -44,7 +44,7 @@ namespace WPF_QDCCST
             m_Thread_PTZ.DoWork += new DoWorkEventHandler(m_Thread_PTZ_DoWork);
             m_Thread_Init = new BackgroundWorker();
             m_Thread_Init.DoWork += new DoWorkEventHandler(m_Thread_Init_DoWork);
-            m_CGI = new CameraGateway();
+            m_CGI = new RenbeVik.CQCGI();
         }
 
         void m_Thread_Init_DoWork(object sender, DoWorkEventArgs e)

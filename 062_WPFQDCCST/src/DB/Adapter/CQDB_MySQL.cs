@@ -39,6 +39,11 @@ namespace DB.Adapter
             return m_DB.GetInfoData(sql);
         }
 
+        public DataSet GetInfoData(string sql, params object[] values)
+        {
+            return m_DB.GetInfoData(sql, values);
+        }
+
         /// <summary>
         /// 遠端抓指定的Server請求資料庫之資訊指令
         /// </summary>

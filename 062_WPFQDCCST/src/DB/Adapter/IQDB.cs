@@ -13,6 +13,11 @@ namespace DB.Adapter
         /// <returns>DataSet</returns>
         DataSet GetInfoData(string sql);
 
+        /// <summary>
+        /// The same, each "?" in sql taking the next of values.
+        /// </summary>
+        DataSet GetInfoData(string sql, params object[] values);
+
         /// <param name="sql"></param>
         /// <param name="ip">指定的远程/服务器IP。eg：127.0.0.1</param>
         /// <returns>DataSet</returns>
