@@ -1,5 +1,5 @@
 // Stand-in (stubs/Camera): a request as the camera reads it (HTTP or RTSP alike: request line, headers, body), with
-// its query and Basic credentials, and the reply to it.
+// its query (and form body) and Basic credentials, and the reply to it.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -33,14 +33,7 @@ namespace Camera
             CameraRequest request = new CameraRequest { Reader = reader, Stream = stream, Method = parts[0], Target = parts.Length > 1 ? parts[1] : "/", Protocol = parts.Length > 2 ? parts[2] : "HTTP/1.0" };
             int question = request.Target.IndexOf('?');
             request.Path = question < 0 ? request.Target : request.Target.Substring(0, question);
-            if (question >= 0)
-            {
-                foreach (string pair in request.Target.Substring(question + 1).Split('&'))
-                {
-                    int equals = pair.IndexOf('=');
-                    if (equals > 0) request.Query[Uri.UnescapeDataString(pair.Substring(0, equals))] = Uri.UnescapeDataString(pair.Substring(equals + 1));
-                }
-            }
+            if (question >= 0) request.AddPairs(request.Target.Substring(question + 1));
             while (!string.IsNullOrEmpty(line = reader.ReadLine()))
             {
                 int colon = line.IndexOf(':');
@@ -52,6 +45,7 @@ namespace Camera
                 char[] body = new char[int.Parse(value)];
                 for (int read = 0; read < body.Length; ) read += reader.Read(body, read, body.Length - read);
                 request.Body = new string(body);
+                if (request.Headers.TryGetValue("Content-Type", out value) && value.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase)) request.AddPairs(request.Body);
             }
             if (request.Headers.TryGetValue("Authorization", out value) && value.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
             {
@@ -61,6 +55,18 @@ namespace Camera
                 request.Password = colon < 0 ? "" : credentials.Substring(colon + 1);
             }
             return request;
+        }
+
+        /// <summary>
+        /// Adds the pairs "name=value&amp;..." of a query or a form body to Query.
+        /// </summary>
+        private void AddPairs(string pairs)
+        {
+            foreach (string pair in pairs.Split('&'))
+            {
+                int equals = pair.IndexOf('=');
+                if (equals > 0) Query[Uri.UnescapeDataString(pair.Substring(0, equals))] = Uri.UnescapeDataString(pair.Substring(equals + 1));
+            }
         }
 
         /// <summary>
