@@ -263,6 +263,25 @@ CREATE TABLE remote_setting (
   snap_path VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- The video wall: what each screen shows (one of: a sequence or predefined NVR output, a group, one device, the event
+-- monitor, the e-map), and which machine (its processor id) holds a device's PTZ.
+DROP TABLE IF EXISTS matrix_config;
+CREATE TABLE matrix_config (
+  screen_id INT PRIMARY KEY,
+  sequence_id INT NOT NULL DEFAULT 0,
+  predefined_id INT NOT NULL DEFAULT 0,
+  group_id INT NOT NULL DEFAULT 0,
+  group_sequence INT NOT NULL DEFAULT 0,
+  advanced_live INT NOT NULL DEFAULT 0,
+  event_monitor TINYINT NOT NULL DEFAULT 0,
+  emap TINYINT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS ptz_occupied;
+CREATE TABLE ptz_occupied (
+  device_id INT NOT NULL,
+  processor_id VARCHAR(64) NOT NULL DEFAULT ''
+);
+
 -- Sample rows: user 1 with a 4-channel layout of two cameras on the camera stand-in at 127.0.0.1:8081, NVR output 1
 -- and area 1 holding both.
 INSERT INTO system_config (use_ms_stream) VALUES (0);

@@ -492,9 +492,7 @@ namespace QJoystickProcessCommon.DB
                 if (groupid > -1)
                 {
                     sql = string.Format("update selections set groupid='{0}'", groupid);
-                    // The selection goes to m_RemoteIP here, while reads of selections elsewhere
-                    // use m_LocalIP.
-                    ret = m_DB.UpdateRemoteInfoData(sql, m_RemoteIP, "3306");
+                    ret = m_DB.UpdateRemoteInfoData(sql, m_LocalIP, "3306");
 
                     if (screenid != -1)
                     {
@@ -604,9 +602,9 @@ namespace QJoystickProcessCommon.DB
             return ret;
         }
         /// <summary>
-        /// The bool is formatted into the SQL as "True" or "False", not as an ID number.
+        /// Shows the predefined NVR output id (one of GetPredefinedID's) on the screen.
         /// </summary>
-        public bool SetMatrix_Predefined(int screenid, bool id)
+        public bool SetMatrix_Predefined(int screenid, int id)
         {
             bool ret = true;
             try
@@ -652,7 +650,7 @@ namespace QJoystickProcessCommon.DB
                 if (id != -1)
                 {
                     sql = "update selections set deviceid='" + id + "'";
-                    ret = m_DB.UpdateRemoteInfoData(sql, m_RemoteIP, "3306");
+                    ret = m_DB.UpdateRemoteInfoData(sql, m_LocalIP, "3306");
                 }
             }
             catch (Exception error)
@@ -668,7 +666,7 @@ namespace QJoystickProcessCommon.DB
             }
             return ret;
         }
-        public bool SetMatrix_Sequence(int screenid, bool id)
+        public bool SetMatrix_Sequence(int screenid, int id)
         {
             bool ret = true;
             try
@@ -878,9 +876,8 @@ namespace QJoystickProcessCommon.DB
             return ret;
         }
         /// <summary>
-        /// With no ORDER BY, the first row returned is not guaranteed to be the nearest screen, so
-        /// it may skip screens. The wrap-around works like group stepping, and the method returns
-        /// false only when matrix_config is empty.
+        /// The nearest screen above (or below) screen_id; the wrap-around works like group stepping,
+        /// and the method returns false only when matrix_config is empty.
         /// </summary>
         public bool GetNextScreenID(int screen_id, out int new_screenid, bool inc = true)
         {
@@ -892,11 +889,11 @@ namespace QJoystickProcessCommon.DB
                 Monitor.Enter(m_Lock);
                 if (inc)
                 {
-                    sql = string.Format("select screen_id from matrix_config where screen_id > '{0}'", screen_id);
+                    sql = string.Format("select screen_id from matrix_config where screen_id > '{0}' order by screen_id limit 1", screen_id);
                 }
                 else
                 {
-                    sql = string.Format("select screen_id from matrix_config where screen_id < '{0}'", screen_id);
+                    sql = string.Format("select screen_id from matrix_config where screen_id < '{0}' order by screen_id desc limit 1", screen_id);
                 }
 
                 DataTable table = m_DB.GetInfoData(sql).Tables[0];
@@ -1062,14 +1059,23 @@ namespace QJoystickProcessCommon.DB
         }
 
         /// <summary>
-        /// Takes the first processor only; an empty collection returns an empty string, and a null
-        /// processorID value throws out of the constructor.
+        /// Takes the first processor only; an empty collection, or a system without WMI (Mono), returns an
+        /// empty string, and a null processorID value throws out of the constructor.
         /// </summary>
         private string GetProcessorId()
         {
             string data = string.Empty;
-            ManagementClass mc = new ManagementClass("win32_processor");
-            ManagementObjectCollection moc = mc.GetInstances();
+            ManagementObjectCollection moc;
+            try
+            {
+                ManagementClass mc = new ManagementClass("win32_processor");
+                moc = mc.GetInstances();
+            }
+            catch (NotImplementedException error)
+            {
+                Trace.WriteLine("JoystickMontior DB GetProcessorId " + error.Message);
+                return data;
+            }
             foreach (ManagementObject mo in moc)
             {
                 data = mo.Properties["processorID"].Value.ToString();
