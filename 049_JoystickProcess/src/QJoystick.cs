@@ -78,7 +78,7 @@ namespace JoystickProcess
             CenterZ = 6000;
             LastPanSpeed = LastTiltSpeed = LastZoomSpeed = 0;
             LastZoomDirection = Directions.None;
-            LastTiltDirection = LastTiltDirection = Directions.None;
+            LastPanDirection = LastTiltDirection = Directions.None;
             ButtonCount = m_Joystick.Capabilities.ButtonCount;
         }
 
@@ -91,7 +91,7 @@ namespace JoystickProcess
             IsStop = true;
             LastPanSpeed = LastTiltSpeed = LastZoomSpeed = 0;
             LastZoomDirection = Directions.None;
-            LastTiltDirection = LastTiltDirection = Directions.None;
+            LastPanDirection = LastTiltDirection = Directions.None;
         }
 
         public List<bool> ButtonStates { get; set; }

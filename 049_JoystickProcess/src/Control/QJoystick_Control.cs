@@ -86,9 +86,7 @@ namespace JoystickProcess.Control
                 // Tilt is capped at 75 rather than 100, so full vertical deflection yields a
                 // slower move than full pan.
                 JoystickControl.CalacSpeed(jj.SpeedY, 32767 - jj.CenterV, 75, 0, out double speedy);
-                // This compares the raw axis value just stored in LastSpeedY against the scaled
-                // speed, not against LastTiltSpeed.
-                if (jj.LastSpeedY != speedy || jj.LastTiltDirection != jj.DirectionY)
+                if (jj.LastTiltSpeed != speedy || jj.LastTiltDirection != jj.DirectionY)
                 {
                     jj.LastTiltDirection = jj.DirectionY;
 
@@ -160,10 +158,10 @@ namespace JoystickProcess.Control
             bool isReflash = false;
 
 
-            // Compares the scaled last speed with the raw axis value, so this branch runs on
-            // almost every call while the stick is off centre.
-            if (jj.LastPanSpeed != jj.SpeedX || jj.LastPanDirection != jj.DirectionX)
+            // Runs when the raw axis value or the direction changed since the last call.
+            if (jj.LastSpeedX != jj.SpeedX || jj.LastPanDirection != jj.DirectionX)
             {
+                jj.LastSpeedX = jj.SpeedX;
                 isReflash = true;
                 JoystickControl.CalacSpeed(jj.SpeedX, 32767 - jj.CenterH, 75, 0, out double speedx);
                 jj.LastPanDirection = jj.DirectionX;
@@ -181,8 +179,9 @@ namespace JoystickProcess.Control
                 }
             }
 
-            if (jj.LastTiltSpeed != jj.SpeedY || jj.LastTiltDirection != jj.DirectionY)
+            if (jj.LastSpeedY != jj.SpeedY || jj.LastTiltDirection != jj.DirectionY)
             {
+                jj.LastSpeedY = jj.SpeedY;
                 isReflash = true;
 
                 JoystickControl.CalacSpeed(jj.SpeedY, 32767 - jj.CenterV, 75, 0, out double speedy);
@@ -220,8 +219,9 @@ namespace JoystickProcess.Control
 
 
             // Zoom speed is stored unsigned; the direction selects zoom in or zoom out.
-            if (jj.LastZoomSpeed != jj.SpeedZ || jj.LastZoomDirection != jj.DirectionZ)
+            if (jj.LastSpeedZ != jj.SpeedZ || jj.LastZoomDirection != jj.DirectionZ)
             {
+                jj.LastSpeedZ = jj.SpeedZ;
                 JoystickControl.CalacSpeed(jj.SpeedZ, 32767 - jj.CenterZ, 100, 0, out double speedz);
                 jj.LastZoomSpeed = (int)speedz;
                 jj.LastZoomDirection = jj.DirectionZ;
@@ -266,7 +266,7 @@ namespace JoystickProcess.Control
                 // its speed table becomes the maximum.
                 double renbeVik_MaxPanSpeed = 6;
 
-                MELBETRA.PTZControl ppp = JoystickControl as MELBETRA.PTZControl;
+                CGICommand.MELBETRA.PTZControl ppp = JoystickControl as CGICommand.MELBETRA.PTZControl;
                 if (ppp != null)
                 {
                     // Last() throws when the table is empty.
@@ -300,7 +300,7 @@ namespace JoystickProcess.Control
                 jj.LastTiltSpeed = jj.SpeedY;
 
                 double renbeVik_MaxTiltSpeed = 6;
-                MELBETRA.PTZControl ppp = JoystickControl as MELBETRA.PTZControl;
+                CGICommand.MELBETRA.PTZControl ppp = JoystickControl as CGICommand.MELBETRA.PTZControl;
                 if (ppp != null)
                 {
                     var da = ppp.TiltSpeedTable.Last();

@@ -1,5 +1,4 @@
 using JoystickProcess.UIData;
-using JoystickProcessCommon.UIData;
 using System.Windows.Controls;
 
 namespace JoystickProcess.UI
