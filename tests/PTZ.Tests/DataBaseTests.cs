@@ -27,6 +27,8 @@ namespace PTZ.Tests
             m_DA = new SQLite_DataAccess(Path.Combine(dir, "avm600system.db3"));
             Assert.True(m_DA.UpdateBatchInfoData(new List<string>
             {
+                // Only the sample cameras 1 and 2 keep their channels: NVR output 2's would take channels 1 to 4.
+                "DELETE FROM avmediaserver WHERE DeviceId > 2",
                 "INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info, is_PTZ, is_joystick, is_Zoom) VALUES (2, 'PTZ Camera', 'Speed Dome', 1, 1, 1)",
                 "INSERT INTO privilege_device (device_id, device_name, device_group_id) VALUES (3, 'PTZ 3', 2)",
                 "INSERT INTO privilege_device_camera_direct (DeviceId, SourceIp, device_group_id) VALUES (3, '127.0.0.1', 2)",
@@ -77,8 +79,9 @@ namespace PTZ.Tests
             Assert.True(db.GetNextScreenID(3, out screen));
             Assert.Equal(1, screen);
 
+            // The sample NVR outputs 1 and 2 are live sequences (no block duration).
             Assert.True(db.GetSequenceLiveID(out List<int> sequences));
-            Assert.Equal(new[] { 1 }, sequences);
+            Assert.Equal(new[] { 1, 2 }, sequences);
             Assert.True(db.SetMatrix_Sequence(2, sequences[0]));
             Assert.Equal("1 0 0", Screen(2));
             Assert.True(db.SetGroupIDToSelections(1, 2));
