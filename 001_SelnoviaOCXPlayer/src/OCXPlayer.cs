@@ -329,6 +329,10 @@ namespace SelnoviaOCXPlayer
 		private void btnDPTZ_Click(object sender, EventArgs e)
 		{
 			DoDPTZAction();
+
+			// The zoom slider (2X to 10X) comes up with DPTZ; its OK button hides it.
+			if (bIsStartDPTZ && !dptzScale.Visible)
+				dptzScale.Show(this);
 		}
 
 		private void btnAudio_Click(object sender, EventArgs e)
@@ -338,7 +342,7 @@ namespace SelnoviaOCXPlayer
 			{
 				ocxCtrl.get_AudioOn(0);
 
-				tTips.SetToolTip(btnAudio, "Enable Audio");
+				tTips.SetToolTip(btnAudio, "Disable Audio");
 
 				btnAudio.BackgroundImage = Properties.Resources.audio_on;
 
@@ -348,7 +352,7 @@ namespace SelnoviaOCXPlayer
 			{
 				ocxCtrl.get_AudioOff(0);
 
-				tTips.SetToolTip(btnAudio, "Disable Audio");
+				tTips.SetToolTip(btnAudio, "Enable Audio");
 
 				btnAudio.BackgroundImage = Properties.Resources.audio_off;
 
@@ -362,7 +366,7 @@ namespace SelnoviaOCXPlayer
 			{
 				ocxCtrl.get_AudioOutOn(0);
 
-				tTips.SetToolTip(btnMIC, "Enable Microphone");
+				tTips.SetToolTip(btnMIC, "Disable Microphone");
 
 				btnMIC.BackgroundImage = Properties.Resources.microphone_on;
 
@@ -372,7 +376,7 @@ namespace SelnoviaOCXPlayer
 			{
 				ocxCtrl.get_AudioOutOff(0);
 
-				tTips.SetToolTip(btnMIC, "Disable Microphone");
+				tTips.SetToolTip(btnMIC, "Enable Microphone");
 
 				btnMIC.BackgroundImage = Properties.Resources.microphone_off;
 

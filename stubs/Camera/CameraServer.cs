@@ -1,6 +1,6 @@
 // Stand-in (stubs/Camera): the camera's listener. Each connection is served on its own thread: its first request is
 // read and handed to the first CameraHandler that accepts it (every CameraHandler in this program is asked, so a new
-// kind of request is one new file); a connection that sends nothing (the decoder's) is kept until its peer closes it.
+// kind of request is one new file); a connection that sends nothing is kept until its peer closes it.
 using System;
 using System.Collections.Concurrent;
 using System.IO;

@@ -1,7 +1,7 @@
 // Stand-in (stubs/OCX) for the AMCCtrl ActiveX control (live and playback player) in its AxHost wrapper: a Control
 // (AxHost cannot be shown under Mono) with the wrapper's events and the members its callers use, doing the work through
-// OcxEngine. It reports channels counting from 1 (uid 0 is channel 1). LiveOpen connects to the source and reports
-// "Status=Login success;" or "Status=Login fail;" through OnLiveInfo, then the time each second; playback connects to
+// OcxEngine. It reports channels counting from 1 (uid 0 is channel 1). LiveOpen connects to the source, asks it for the
+// stream with the user's credentials and reports "Status=Login success;" or "Status=Login fail;" through OnLiveInfo, then the time each second; playback connects to
 // the recorder and reports "Status=Playback success;" (or fail, or "Status=No record data;" for an empty range), then
 // its clock as "Time=yyyy/MM/dd HH:mm:ss"; a backup reports "Status=Backup success;" (or fail, or "Status=Backup No
 // record data;") and is complete once connected, as no recording comes from the stand-in. Compiled into
@@ -81,7 +81,7 @@ namespace AxValteNex
         public virtual int get_LiveOpen(int uid, string ip, int port, string user, string password)
         {
             return engine.Open(uid, new OcxStream(), ip, port, Timeout, "Status=Login success;", "Status=Login fail;",
-                (u, info) => events.OnLiveInfo(u + 1, info), OcxEngine.LiveTime);
+                (u, info) => events.OnLiveInfo(u + 1, info), OcxEngine.LiveTime, user, password);
         }
 
         public virtual int get_LiveClose(int uid) { return engine.Close(uid); }

@@ -1,7 +1,8 @@
 // Stand-in (stubs/OCX) for the VideoDecoderObj ActiveX control in its AxHost wrapper: a Control (AxHost cannot be
 // shown under Mono) with the wrapper's events and the members its callers use, doing the work through OcxEngine.
-// LiveOpen connects to the source and reports "Status=Login success;" or "Status=Login fail;" through OnLiveInfo;
-// mouse input raises the button events. Compiled into AxInterop.VideoDecoderLib (006).
+// LiveOpen connects to the source, asks it for the stream with the user's credentials and reports "Status=Login
+// success;" or "Status=Login fail;" through OnLiveInfo; mouse input raises the button events. Compiled into
+// AxInterop.VideoDecoderLib (006).
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -52,7 +53,7 @@ namespace AxVideoDecoderLib
         public virtual int get_LiveOpen(int theUid, string theIp, int thePort, string theUsername, string thePassword)
         {
             return engine.Open(theUid, new OcxStream(), theIp, thePort, engine.Get(theUid, "Timeout1", 5000),
-                "Status=Login success;", "Status=Login fail;", events.OnLiveInfo, OcxEngine.LiveTime);
+                "Status=Login success;", "Status=Login fail;", events.OnLiveInfo, OcxEngine.LiveTime, theUsername, thePassword);
         }
 
         public virtual int get_LiveClose(int theUid) { return engine.Close(theUid); }

@@ -1,10 +1,11 @@
 // Stand-in (stubs/OCX): the engine shared by the stand-ins of the two ActiveX controls, AxVideoDecoderObj (the live
 // decoder and renderer) and AxAMCCtrl (the live and playback player), which cannot be had here (no COM, and AxHost
 // cannot be shown under Mono). It keeps what the callers set per uid; opens a stream by connecting to the source's
-// ip:port within the timeout and keeps that connection until the stream is closed; reports the status texts and, each
+// ip:port within the timeout (a live stream also asks the source for its RTSP path with the user's credentials, so a
+// wrong password fails) and keeps that connection until the stream is closed; reports the status texts and, each
 // second while a stream is open, its time through the control's events on the control's thread; sends the HTTP
-// requests that the controls pass on to devices; and paints and saves the picture: black, with the channel title. It
-// decodes no video. Compiled into AxInterop.VideoDecoderLib (006) and AxInterop.ValteNex (005).
+// requests that the controls pass on to devices; and paints and saves the picture: black, with the channel title and
+// the last status. It decodes no video. Compiled into AxInterop.VideoDecoderLib (006) and AxInterop.ValteNex (005).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -88,11 +89,12 @@ namespace OcxStandIn
         }
 
         /// <summary>
-        /// Connects to ip:port on a worker within the timeout (ms), then reports success or fail for the uid. While the
-        /// connection stands, tick is asked each second for a text to report (null reports nothing).
+        /// Connects to ip:port on a worker within the timeout (ms), logs in there when a user is given, then reports
+        /// success or fail for the uid. While the connection stands, tick is asked each second for a text to report (null
+        /// reports nothing).
         /// </summary>
         public int Open(int uid, OcxStream stream, string ip, int port, int timeout, string success, string fail,
-            Action<int, string> report, Func<OcxStream, string> tick)
+            Action<int, string> report, Func<OcxStream, string> tick, string user = null, string password = null)
         {
             Close(uid);
             lock (streams) streams[uid] = stream;
@@ -100,7 +102,11 @@ namespace OcxStandIn
             {
                 TcpClient client = new TcpClient();
                 bool connected;
-                try { connected = client.ConnectAsync(ip, port).Wait(timeout) && client.Connected; }
+                try
+                {
+                    connected = client.ConnectAsync(ip, port).Wait(timeout) && client.Connected
+                        && (user == null || Login(client, Get(uid, "RtspPath", "rtsp://" + ip + ":" + port + "/"), user, password, timeout));
+                }
                 catch (Exception ex) { Debug.WriteLine(ex.Message); connected = false; }
                 lock (streams)
                 {
@@ -121,9 +127,26 @@ namespace OcxStandIn
                         streams.Remove(uid);
                     }
                 }
-                Post(() => report(uid, connected ? success : fail));
+                Post(() => { Set(uid, "Status", connected ? success : fail); report(uid, connected ? success : fail); });
             });
             return 0;
+        }
+
+        /// <summary>
+        /// Asks the source for the stream on the connection, an RTSP DESCRIBE of its path with the credentials as Basic
+        /// authorization, and waits within the timeout for the answer: true when the source answers 200.
+        /// </summary>
+        private static bool Login(TcpClient client, string path, string user, string password, int timeout)
+        {
+            NetworkStream net = client.GetStream();
+            net.ReadTimeout = timeout;
+            byte[] request = Encoding.ASCII.GetBytes("DESCRIBE " + path + " RTSP/1.0\r\nCSeq: 1\r\nAuthorization: Basic "
+                + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)) + "\r\n\r\n");
+            net.Write(request, 0, request.Length);
+            StreamReader reader = new StreamReader(net, Encoding.ASCII);
+            string[] status = (reader.ReadLine() ?? "").Split(' ');
+            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+            return status.Length > 1 && status[1] == "200";
         }
 
         public int Close(int uid)
@@ -203,7 +226,8 @@ namespace OcxStandIn
         }
 
         /// <summary>
-        /// The picture: black, with the title of the lowest uid that has one, in its font colour (kind 1).
+        /// The picture: black, with the title of the lowest uid that has one, in its font colour (kind 1), and the last
+        /// status of that uid under it.
         /// </summary>
         public void Paint(Graphics graphics, Rectangle bounds)
         {
@@ -212,11 +236,14 @@ namespace OcxStandIn
             lock (settings) uid = settings.Where(s => s.Value.ContainsKey("ChannelTitle")).Select(s => s.Key).DefaultIfEmpty(-1).Min();
             string title = Get(uid, "ChannelTitle", "");
             using (Brush brush = new SolidBrush(Get(uid, "RGBColor1", Color.White)))
+            {
                 graphics.DrawString(title, owner.Font, brush, bounds.X + 4, bounds.Y + 4);
+                graphics.DrawString(Get(uid, "Status", ""), owner.Font, brush, bounds.X + 4, bounds.Y + 4 + owner.Font.Height);
+            }
         }
 
         /// <summary>
-        /// Saves the picture as the control shows it (640x480 while it has no size) to path, a full path or a name in
+        /// Saves the picture as the control shows it (640x480 while it has no size) to path, a path or a bare name in
         /// the uid's folder (type 0). The format follows the extension: .bmp or .png, else JPEG.
         /// </summary>
         public int SaveImage(int uid, string path)
@@ -224,7 +251,7 @@ namespace OcxStandIn
             try
             {
                 path = path.Replace('\\', Path.DirectorySeparatorChar);
-                if (!Path.IsPathRooted(path)) path = Path.Combine(Get(uid, "FolderPath0", "").Replace('\\', Path.DirectorySeparatorChar), path);
+                if (Path.GetDirectoryName(path) == "") path = Path.Combine(Get(uid, "FolderPath0", "").Replace('\\', Path.DirectorySeparatorChar), path);
                 Size size = owner.ClientSize.IsEmpty ? new Size(640, 480) : owner.ClientSize;
                 string extension = Path.GetExtension(path).ToLowerInvariant();
                 ImageFormat format = extension == ".bmp" ? ImageFormat.Bmp : extension == ".png" ? ImageFormat.Png : ImageFormat.Jpeg;
