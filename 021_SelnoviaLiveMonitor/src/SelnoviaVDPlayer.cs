@@ -888,21 +888,22 @@ namespace SelnoviaLiveMonitor
         }
 
         /// <summary>
-        /// The Tag holds the button's state. The button flips even when the request fails, because
-        /// RequestCGI returns a string instead of throwing.
+        /// The Tag holds the button's state. The output is that of the one channel shown, the only
+        /// time the bar is there (a single device, or an area of one). The button flips even when
+        /// the request fails, because RequestCGI returns a string instead of throwing.
         /// </summary>
         private void BtnAlarm_Click(object sender, EventArgs e)
         {
             Button btn = sender as Button;
             if (btn.Tag.ToString() == "On")
             {
-                SetAlarmOut(strCurrentDeviceId, 0);
+                SetAlarmOut(lstVDChannelPlay[0].strDeviceId, 0);
                 btn.BackgroundImage = Properties.Resources.alarmoff;
                 btn.Tag = "Off";
             }
             else
             {
-                SetAlarmOut(strCurrentDeviceId, 1);
+                SetAlarmOut(lstVDChannelPlay[0].strDeviceId, 1);
                 btn.BackgroundImage = Properties.Resources.alarmon;
                 btn.Tag = "On";
             }
@@ -911,7 +912,7 @@ namespace SelnoviaLiveMonitor
         // used to turn on alaram output
         public void SetAlarmOut(string deviceId, int onoff)
         {
-            string query = string.Format("SELECT * FROM avmediaserver WHERE DeviceId = '{0}'", EscapeSql(strCurrentDeviceId));
+            string query = string.Format("SELECT * FROM avmediaserver WHERE DeviceId = '{0}'", EscapeSql(deviceId));
             DataTable dtResult = DA.GetInfoData(query).Tables[0];
             if (dtResult.Rows.Count > 0)
             {

@@ -244,7 +244,8 @@ namespace OcxStandIn
 
         /// <summary>
         /// Saves the picture as the control shows it (640x480 while it has no size) to path, a path or a bare name in
-        /// the uid's folder (type 0). The format follows the extension: .bmp or .png, else JPEG.
+        /// the uid's folder (type 0), making its folder where it is missing (callers make theirs with backslashes, which
+        /// are no separators here). The format follows the extension: .bmp or .png, else JPEG.
         /// </summary>
         public int SaveImage(int uid, string path)
         {
@@ -252,6 +253,7 @@ namespace OcxStandIn
             {
                 path = path.Replace('\\', Path.DirectorySeparatorChar);
                 if (Path.GetDirectoryName(path) == "") path = Path.Combine(Get(uid, "FolderPath0", "").Replace('\\', Path.DirectorySeparatorChar), path);
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
                 Size size = owner.ClientSize.IsEmpty ? new Size(640, 480) : owner.ClientSize;
                 string extension = Path.GetExtension(path).ToLowerInvariant();
                 ImageFormat format = extension == ".bmp" ? ImageFormat.Bmp : extension == ".png" ? ImageFormat.Png : ImageFormat.Jpeg;
