@@ -61,8 +61,9 @@ namespace WinForms.Tests
         /// </summary>
         public static void UseProgramFolder()
         {
+            if (AppDomain.CurrentDomain.BaseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString())) return;
             AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
-            if (!setup.ApplicationBase.EndsWith(Path.DirectorySeparatorChar.ToString())) setup.ApplicationBase += Path.DirectorySeparatorChar;
+            setup.ApplicationBase += Path.DirectorySeparatorChar;
         }
 
         public static int ClosedPort()
