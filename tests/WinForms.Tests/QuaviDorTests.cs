@@ -22,6 +22,7 @@ namespace WinForms.Tests
     /// grid, camera 13 failed over to its backup, camera 15. Two camera stand-ins: A holds cameras 11 to 13, B camera 15;
     /// camera 14's port refuses connections.
     /// </summary>
+    [Collection("avm600system")]
     public class QuaviDorTests : IDisposable
     {
         private sealed class Camera
