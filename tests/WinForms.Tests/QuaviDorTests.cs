@@ -25,28 +25,14 @@ namespace WinForms.Tests
     [Collection("avm600system")]
     public class QuaviDorTests : IDisposable
     {
-        private sealed class Camera
-        {
-            public Process Process;
-            public int Port;
-            public readonly List<string> Lines = new List<string>();
-
-            public bool Logged(string text) { lock (Lines) return Lines.Any(l => l.Contains(text)); }
-        }
-
-        private readonly Camera cameraA = StartCamera(), cameraB = StartCamera();
+        private readonly LiveTestKit.Camera cameraA = new LiveTestKit.Camera(), cameraB = new LiveTestKit.Camera();
         private readonly ProgramDomain program;
 
         public QuaviDorTests()
         {
-            TcpListener refusing = new TcpListener(IPAddress.Loopback, 0);
-            refusing.Start();
-            int refusedPort = ((IPEndPoint)refusing.LocalEndpoint).Port;
-            refusing.Stop();
-            SQLite_DataAccess db = new SQLite_DataAccess(Path.Combine(Path.GetDirectoryName(typeof(QuaviDorTests).Assembly.Location), "avm600system.db3"));
-            Assert.True(db.UpdateInfoData("UPDATE avmediaserver SET SourcePort = " + cameraA.Port + " WHERE DeviceId IN (11, 12, 13)"));
-            Assert.True(db.UpdateInfoData("UPDATE avmediaserver SET SourcePort = " + refusedPort + " WHERE DeviceId = 14"));
-            Assert.True(db.UpdateInfoData("UPDATE avmediaserver SET SourcePort = " + cameraB.Port + " WHERE DeviceId = 15"));
+            LiveTestKit.Execute("UPDATE avmediaserver SET SourcePort = " + cameraA.Port + " WHERE DeviceId IN (11, 12, 13)");
+            LiveTestKit.Execute("UPDATE avmediaserver SET SourcePort = " + LiveTestKit.ClosedPort() + " WHERE DeviceId = 14");
+            LiveTestKit.Execute("UPDATE avmediaserver SET SourcePort = " + cameraB.Port + " WHERE DeviceId = 15");
 
             program = new ProgramDomain(typeof(OneRallaFen).Assembly, "0", "1", "2", "1", "0,0,800,600");
             program.Domain.SetData("cameras", new[] { cameraA.Port, cameraB.Port });
@@ -55,11 +41,8 @@ namespace WinForms.Tests
         public void Dispose()
         {
             program.Dispose();
-            foreach (Camera camera in new[] { cameraA, cameraB })
-            {
-                camera.Process.Kill();
-                camera.Process.WaitForExit();
-            }
+            cameraA.Dispose();
+            cameraB.Dispose();
         }
 
         [Fact]
@@ -155,21 +138,6 @@ namespace WinForms.Tests
         {
             return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
                 .Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
-        }
-
-        private static Camera StartCamera()
-        {
-            Camera camera = new Camera();
-            string exe = Path.Combine(Path.GetDirectoryName(typeof(QuaviDorTests).Assembly.Location), "Camera.exe");
-            camera.Process = Process.Start(new ProcessStartInfo(exe, "0") { UseShellExecute = false, RedirectStandardOutput = true });
-            string first = camera.Process.StandardOutput.ReadLine();
-            camera.Port = int.Parse(first.Substring(first.LastIndexOf(':') + 1));
-            new Thread(() =>
-            {
-                string line;
-                while ((line = camera.Process.StandardOutput.ReadLine()) != null) lock (camera.Lines) camera.Lines.Add(line);
-            }) { IsBackground = true }.Start();
-            return camera;
         }
     }
 }
