@@ -34,12 +34,7 @@ namespace Camera
 
         public override void Answer(CameraRequest request)
         {
-            NameValueCollection query = new NameValueCollection(request.Query);
-            foreach (string pair in request.Body.Split('&'))
-            {
-                int equals = pair.IndexOf('=');
-                if (equals > 0) query[Uri.UnescapeDataString(pair.Substring(0, equals))] = Uri.UnescapeDataString(pair.Substring(equals + 1));
-            }
+            NameValueCollection query = request.Query;
             string device = "DVR.Device.CH" + query["channel"] + ".", ezum = "Ezum.CH" + query["channel"] + ".";
             StringBuilder reply = new StringBuilder();
             switch (request.Path.Substring(request.Path.LastIndexOf('/') + 1) + " " + query["action"] + " " + query["command"])
