@@ -9,7 +9,7 @@ using System.Linq;
 namespace QRecordService
 {
     /// <summary>
-    /// Names one source MP4 and a sample range in it. BeginIndex and EndIndex both at -1 mean the
+    /// Names one source recording and a sample range in it. BeginIndex and EndIndex both at -1 mean the
     /// whole file, with EndIndex exclusive.
     /// </summary>
     public class CQMP4Reader_MergeData
@@ -46,7 +46,7 @@ namespace QRecordService
     }
 
     /// <summary>
-    /// Presents several MP4 files as one virtual MP4 with a single video track. It rebuilds moov,
+    /// Presents several recordings (MKV, read as CQMP4Reader_MKV) as one virtual MP4 with a single video track. It rebuilds moov,
     /// and every sample read is passed to the source reader that owns it.
     /// </summary>
     public class CQMP4Reader_Merge : CQMP4Reader
@@ -138,7 +138,7 @@ namespace QRecordService
                 if (System.IO.File.Exists(MP4Files[i].FileName))
                 {
                     mergeDatas.Add(MP4Files[i]);
-                    CQMP4Reader mp4Reader = new CQMP4Reader();
+                    CQMP4Reader mp4Reader = new CQMP4Reader_MKV();
                     mp4Reader.Open(MP4Files[i].FileName);
                     m_MP4Readers.Add(mp4Reader);
                 }
@@ -228,6 +228,21 @@ namespace QRecordService
                     }
                     for (int i = begin; i < end; i++)
                     {
+                        // One video track: the sources' audio samples are left out.
+                        JalbeRen.CQMediaSampleIndex index = mp4rs[k].MediaIndexs[i];
+                        if (index.SampleType != JalbeRen.QSampleTypes.Video)
+                        {
+                            continue;
+                        }
+                        CQMP4Box_stbl stbl = box_trak_video.mdia.minf.stbl;
+                        stbl.stsz.Table.Add((uint)index.Size);
+                        if (index.IsKeyFrame)
+                        {
+                            stbl.stss.Table.Add((uint)stbl.stsz.Table.Count);
+                        }
+                        stbl.stts.Table.Add(new CQMP4Box_stts.TableData(1, (uint)(index.Duration.Ticks * box_trak_video.mdia.mdhd.TimeScale / TimeSpan.TicksPerSecond)));
+                        box_trak_video.tkhd.Duration += index.Duration;
+                        m_MergeIndexs.Add(new CQMerageIndex() { Src = mp4rs[k], SrcIndex = i });
                     }
                 }
             }

@@ -156,6 +156,20 @@ namespace DraneFen.Protocol.Http
 			}
 			return status;
 		}
+		/// <summary>
+		/// Parses the request held in data, whose bytes it takes (a body longer than ConentLength stays in
+		/// Content). False while data holds no whole header yet.
+		/// </summary>
+		public bool Parse(MemoryStream data)
+		{
+			String text = System.Text.Encoding.UTF8.GetString(data.ToArray());
+			if (text.IndexOf("\r\n\r\n") < 0)
+			{
+				return false;
+			}
+			data.SetLength(0);
+			return Parse(text);
+		}
 		#region IDisposable 成員
 
 		/// <summary>

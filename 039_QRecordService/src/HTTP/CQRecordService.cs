@@ -56,6 +56,10 @@ namespace QRecordService.HTTP
             set;
         }
 
+        public CQFOS_TargetData FOS_Target { get; set; }
+        public List<CQFos_Source> FOSs { get; set; }
+        public string EagleEyeMAC { get; set; }
+
         public CQRecordService()
         {
             this.LastUseTime = DateTime.Now;
@@ -85,6 +89,19 @@ namespace QRecordService.HTTP
                 }
             }
 
+            return result;
+        }
+
+        /// <summary>
+        /// As above; with toupper the values are upper-cased too, as the names are.
+        /// </summary>
+        public static bool Parseargs_MELBETRA(string src, out Dictionary<string, string> dst, bool toupper)
+        {
+            bool result = Parseargs_MELBETRA(src, out dst);
+            if (toupper)
+            {
+                dst = dst.ToDictionary(x => x.Key, x => x.Value.ToUpperInvariant());
+            }
             return result;
         }
 

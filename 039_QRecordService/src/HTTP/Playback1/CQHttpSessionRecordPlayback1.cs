@@ -343,7 +343,7 @@ namespace QRecordService.HTTP.Playback1
 				System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> dictionaries = null;
 				if (urlParts.Length > 1)
 				{
-					QRecordService.CQRecordService.Parseargs(urlParts[1], out dictionaries);
+					QRecordService.HTTP.CQRecordService.Parseargs(urlParts[1], out dictionaries);
 				}
 				string[] pathParts = urlParts[0].Split(new string[]
 				{

@@ -768,6 +768,9 @@ namespace QRecordService.HTTP.Playback2
             get;
         }
 
+        public CQFOS_TargetData FOS_Target { get; set; }
+        public List<CQFos_Source> FOSs { get; set; }
+
         #endregion
 
         #region IQHttpCache

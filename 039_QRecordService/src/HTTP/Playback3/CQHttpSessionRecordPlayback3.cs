@@ -984,6 +984,11 @@ namespace QRecordService.HTTP.Playback3
             }
             return result;
         }
+
+        public bool IsTimeOut()
+        {
+            return false;
+        }
         #endregion
     }
 }
