@@ -1265,7 +1265,7 @@ namespace QRecordService.HTTP
                     using (var pm = new CQPlayFileManager())
                     {
                         pm.Open(camera.DB_PlayFileManager);
-                        pm.GetSnapshotPlayFile(dt, stream == null ? camera.Streams.Min().Key : stream.Key , out f_video , out playfile_time);
+                        pm.GetSnapshotPlayFile(dt, stream == null ? camera.Streams.Min(x => x.Key) : stream.Key , out f_video , out playfile_time);
                     }
 
                     if (string.IsNullOrEmpty(f_video))
@@ -1878,11 +1878,6 @@ namespace QRecordService.HTTP
                                     }
                                 }
                             }
-                            for (int i = 0; i < channels.Count; ++i)
-                            {
-                                result.Append(string.Format("min=0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;&channel={0}\n", channels[i]));
-                            }
-
                             byte[] data = Encoding.ASCII.GetBytes(result.ToString());
                             response.Content.Write(data, 0, data.Length);
                             response.Content.Position = 0;
