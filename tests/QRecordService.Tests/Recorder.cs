@@ -82,12 +82,22 @@ namespace QRecordService.Tests
             Directory.Delete(Dir, true);
         }
 
+        private static List<H264Frame> s_Frames;
+
         /// <summary>
-        /// Video frame i of a recording: the test frames over and over.
+        /// Video frame i of a recording: the test frames over and over, each key frame with 160 KB of filler data (NAL
+        /// type 12), so that the sessions, which send as fast as the client reads, wait on the client after a few GOPs.
         /// </summary>
         public static H264Frame Frame(int i)
         {
-            return Media.H264Frames()[i % Media.FrameCount];
+            if (s_Frames == null)
+            {
+                byte[] filler = Enumerable.Repeat((byte)0xFF, 160 * 1024).ToArray();
+                filler[0] = 0x0C;
+                filler[filler.Length - 1] = 0x80;
+                s_Frames = Media.H264Frames().Select(x => x.IsKey ? new H264Frame() { IsKey = true, Nals = x.Nals.Concat(new[] { filler }).ToList() } : x).ToList();
+            }
+            return s_Frames[i % Media.FrameCount];
         }
 
         private static void WriteRecording(string file)

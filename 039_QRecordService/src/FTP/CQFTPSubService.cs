@@ -485,15 +485,6 @@ namespace QRecordService.FTP
                     {
                         _begin = data[i].Begin;
                         _end = data[i].End;
-
-                        var virutal_file = new CQVirtualFile();
-                        virutal_file.Begin = _begin;
-                        virutal_file.End = _end;
-                        virutal_file.Camera = camera;
-                        virutal_file.Stream = stream;
-                        dst.Add(virutal_file);
-                        _begin = data[i].Begin;
-                        _end = data[i].End;
                     }
                     else if (_end == data[i].Begin)
                     {
@@ -535,7 +526,11 @@ namespace QRecordService.FTP
                         _end = data[i].End;
                     }
                 }
-
+                // The span that the last record ends is listed too.
+                if (data.Count > 0)
+                {
+                    dst.Add(new CQVirtualFile() { Begin = _begin, End = _end, Camera = camera, Stream = stream });
+                }
             }
             return result;
         }

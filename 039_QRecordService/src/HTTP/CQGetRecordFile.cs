@@ -461,10 +461,10 @@ namespace QRecordService.HTTP
                             searchtype = CQPlayFileManager.SearchPlaybackTypes.PreviousDay;
                             timeseek = m_CurrentPlaybackRange.Begin;
                         }
-                        // Always true once the line above has run, so the search always starts
-                        // from the merged begin time.
+                        // Forward the search starts from the merged end, so that it finds the next range
+                        // and not the one that has just ended; rewinding, from the merged begin.
                         if (m_CurrentPlaybackRange != null)
-                            timeseek = m_CurrentPlaybackRange.Begin_Merge;
+                            timeseek = searchtype == CQPlayFileManager.SearchPlaybackTypes.NextDay ? m_CurrentPlaybackRange.End_Merge : m_CurrentPlaybackRange.Begin_Merge;
                         
                         OpenMP4(timeseek, searchtype);
                     }
@@ -477,7 +477,7 @@ namespace QRecordService.HTTP
                         // Frame times inside the file are offsets. Adding the range's Begin turns
                         // them into wall-clock times, for example a Begin of 08:00:00 plus an
                         // offset of 00:01:30 gives 08:01:30.
-                        m_GOPs1[x].Index.FrameDateTime = this.m_CurrentPlaybackRange.Begin + m_GOPs1[x].Index.Time;
+                        m_GOPs1[x].Index.FrameDateTime = this.FrameTime = this.m_CurrentPlaybackRange.Begin + m_GOPs1[x].Index.Time;
                     }
                 }
             }
@@ -565,7 +565,9 @@ namespace QRecordService.HTTP
                         OpenMP4(FrameTime, CQPlayFileManager.SearchPlaybackTypes.NextDay);
                     }
 
-                    if (this.m_MKVReader.IsEnd())
+                    // The reader is at its end once its last GOP is read: the next range is opened when that GOP
+                    // is played too.
+                    if (this.m_MKVReader.IsEnd() && this.m_GOPCount <= this.m_GOPIndex)
                     {
                         renew = true;
                     }
@@ -594,6 +596,7 @@ namespace QRecordService.HTTP
                     {
 
                         m_GOPIndex = 0;
+                        m_MKVReader.NoAudio = noaudio;
                         m_MKVReader.GetGOP(ref this.m_GOPs1, out this.m_GOPCount);
                     }
                     // In key-frame mode only the first frame of each group is delivered, and the
@@ -718,7 +721,7 @@ namespace QRecordService.HTTP
                             timeseek = m_CurrentPlaybackRange.Begin;
                         }
                         if (m_CurrentPlaybackRange != null)
-                            timeseek = m_CurrentPlaybackRange.Begin_Merge;
+                            timeseek = searchtype == CQPlayFileManager.SearchPlaybackTypes.NextDay ? m_CurrentPlaybackRange.End_Merge : m_CurrentPlaybackRange.Begin_Merge;
                         OpenMP4(timeseek, searchtype);
                     }
                 }

@@ -42,6 +42,7 @@ namespace JalbeRen.AVI.Define
 
         public _rifflist()
         {
+            cb = 4;
         }
 
         public _rifflist(string fcc, string listType)

@@ -718,7 +718,7 @@ namespace QRecordService.HTTP.MELBETRA
 
         public QHttpCacheResults ProcessCache(CQHttpRequest request, CQHttpResponse response, object obj)
         {
-            QHttpCacheResults ret = QHttpCacheResults.OK;
+            QHttpCacheResults ret = QHttpCacheResults.Continue;
 
             string body = obj as string;
             if(body==null)
@@ -744,6 +744,7 @@ namespace QRecordService.HTTP.MELBETRA
             {
                 if (m_ID == values["SESSION"])
                 {
+                    ret = QHttpCacheResults.OK;
                     var buf = Encoding.ASCII.GetBytes("0\nOK\n");
                     response.Content.Write(buf, 0, buf.Length);
                     response.Content.Position = 0;

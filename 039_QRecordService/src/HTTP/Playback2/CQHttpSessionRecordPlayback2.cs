@@ -93,7 +93,7 @@ namespace QRecordService.HTTP.Playback2
                 }
                 if (args.ContainsKey("NOAUDIO"))
                 {
-                    m_NOAudio = args["NOAUDIO"] == "1";
+                    m_NoAudio = args["NOAUDIO"] == "1";
                 }
                 if (args.ContainsKey("ORIENTATION"))
                 {

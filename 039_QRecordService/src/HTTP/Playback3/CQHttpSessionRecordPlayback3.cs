@@ -123,7 +123,7 @@ namespace QRecordService.HTTP.Playback3
                         }
                         if (arg.ContainsKey("NOAUDIO"))
                         {
-                            this.m_NOAudio = arg["NOAUDIO"] == "1" ? true : false;
+                            this.m_NoAudio = arg["NOAUDIO"] == "1" ? true : false;
                         }
                         if (arg.ContainsKey("ORIENTATION"))
                         {
@@ -818,6 +818,7 @@ namespace QRecordService.HTTP.Playback3
                     switch (cgi[0])
                     {
                         case "PLAYBACK1":
+                        case "PLAYBACK2":
                             {
                                 CameraStreamData stream = null;
                                 CameraData camera = null;
