@@ -56,6 +56,10 @@ namespace QRecordService.HTTP
             set;
         }
 
+        public CQFOS_TargetData FOS_Target { get; set; }
+        public List<CQFos_Source> FOSs { get; set; }
+        public string EagleEyeMAC { get; set; }
+
         public CQRecordService()
         {
             this.LastUseTime = DateTime.Now;
@@ -85,6 +89,19 @@ namespace QRecordService.HTTP
                 }
             }
 
+            return result;
+        }
+
+        /// <summary>
+        /// As above; with toupper the values are upper-cased too, as the names are.
+        /// </summary>
+        public static bool Parseargs_MELBETRA(string src, out Dictionary<string, string> dst, bool toupper)
+        {
+            bool result = Parseargs_MELBETRA(src, out dst);
+            if (toupper)
+            {
+                dst = dst.ToDictionary(x => x.Key, x => x.Value.ToUpperInvariant());
+            }
             return result;
         }
 
@@ -1248,7 +1265,7 @@ namespace QRecordService.HTTP
                     using (var pm = new CQPlayFileManager())
                     {
                         pm.Open(camera.DB_PlayFileManager);
-                        pm.GetSnapshotPlayFile(dt, stream == null ? camera.Streams.Min().Key : stream.Key , out f_video , out playfile_time);
+                        pm.GetSnapshotPlayFile(dt, stream == null ? camera.Streams.Min(x => x.Key) : stream.Key , out f_video , out playfile_time);
                     }
 
                     if (string.IsNullOrEmpty(f_video))
@@ -1861,11 +1878,6 @@ namespace QRecordService.HTTP
                                     }
                                 }
                             }
-                            for (int i = 0; i < channels.Count; ++i)
-                            {
-                                result.Append(string.Format("min=0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;&channel={0}\n", channels[i]));
-                            }
-
                             byte[] data = Encoding.ASCII.GetBytes(result.ToString());
                             response.Content.Write(data, 0, data.Length);
                             response.Content.Position = 0;
