@@ -49,7 +49,7 @@ namespace CMSDataModel
             D1 = new DensoCgiCommand(2, 1, 2, "http://127.0.0.1:3333/EVENT2", 0, "");
             CgiCommandList.Add(D1);
 
-            D1 = new DensoCgiCommand(3, 1, 3, "http://127.0.0.16:3333/EVENT3", 0, "");
+            D1 = new DensoCgiCommand(3, 1, 3, "http://127.0.0.1:3333/EVENT3", 0, "");
             CgiCommandList.Add(D1);
 
             D1 = new DensoCgiCommand(4, 1, 4, "http://127.0.0.1:3333/EVENT4", 0, "");
