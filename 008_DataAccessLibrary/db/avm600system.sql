@@ -263,11 +263,59 @@ CREATE TABLE remote_setting (
   snap_path VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- The recording server, as RecordSetting (041) sets it up and the recording server control (040) and FOSLibrary (031)
+-- read it, one row each: where its HTTP service is (record_remote: this machine unless it records remotely), what it
+-- does (record_function: failover server with at most max_fos sources saved in fos_dir, edge recording, CMS NVR, MR).
+-- fos_source: the recorders it backs up as a failover server; cn_push_status: the device on each of its channels 1 to
+-- system_config.maxDevicesInRecord (-1: none); record_overwrite: the drives whose oldest recordings may be overwritten.
+DROP TABLE IF EXISTS record_remote;
+CREATE TABLE record_remote (
+  is_remote TINYINT NOT NULL DEFAULT 0,
+  ip VARCHAR(64) NOT NULL DEFAULT '127.0.0.1',
+  port INT NOT NULL DEFAULT 33333
+);
+DROP TABLE IF EXISTS record_function;
+CREATE TABLE record_function (
+  max_fos INT NOT NULL DEFAULT 0,
+  fos_dir VARCHAR(255) NOT NULL DEFAULT '',
+  enable_fos TINYINT NOT NULL DEFAULT 0,
+  edge_record TINYINT NOT NULL DEFAULT 0,
+  cms_nvr TINYINT NOT NULL DEFAULT 0,
+  cms_nvr_port INT NOT NULL DEFAULT 0,
+  enable_mr TINYINT NOT NULL DEFAULT 0,
+  mr_port INT NOT NULL DEFAULT 0,
+  mr_username VARCHAR(64) NOT NULL DEFAULT '',
+  mr_password VARCHAR(64) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS fos_source;
+CREATE TABLE fos_source (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  Name VARCHAR(64) NOT NULL DEFAULT '',
+  Source_DB_Address VARCHAR(64) NOT NULL DEFAULT '',
+  Source_DB_Port INT NOT NULL DEFAULT 3306,
+  Source_cgi_Port INT NOT NULL DEFAULT 80,
+  SaveDir VARCHAR(255) NOT NULL DEFAULT '',
+  Fos_RAW TEXT,
+  is_start_fos TINYINT NOT NULL DEFAULT 0,
+  backup_index INT NOT NULL DEFAULT -1
+);
+DROP TABLE IF EXISTS cn_push_status;
+CREATE TABLE cn_push_status (
+  ch_id INT PRIMARY KEY,
+  device_id INT NOT NULL DEFAULT -1
+);
+DROP TABLE IF EXISTS record_overwrite;
+CREATE TABLE record_overwrite (
+  drive VARCHAR(64) PRIMARY KEY
+);
+
 -- Sample rows: user 1 with a 4-channel layout of two cameras on the camera stand-in at 127.0.0.1:8081, NVR output 1
 -- and area 1 holding both.
 INSERT INTO system_config (use_ms_stream) VALUES (0);
 INSERT INTO selections (deviceid) VALUES (0);
 INSERT INTO remote_setting (snap_path) VALUES ('snapshot');
+INSERT INTO record_remote (ip) VALUES ('127.0.0.1');
+INSERT INTO record_function (max_fos) VALUES (0);
 INSERT INTO privilege_controller_user (user_controller_id, layoutchannels) VALUES (1, 4);
 INSERT INTO display_config (user_id) VALUES (1);
 INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info, best_quality, ocx_format)

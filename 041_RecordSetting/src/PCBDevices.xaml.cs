@@ -4,6 +4,7 @@ namespace RecordSetting
     using System.Windows;
     using System.Windows.Controls;
     using Microsoft.Windows.Controls;
+    using DataGridRow = Microsoft.Windows.Controls.DataGridRow;
     using System.Windows.Controls.Primitives;
     using System.Collections.ObjectModel;
     using CMSDataModel;
@@ -351,7 +352,8 @@ namespace RecordSetting
                 {
                     // the target channel already holds another device, release it in the left side grid
                     Device target = m_WinUI.ListIPCAM.Where(x => x.ID == TargetDevice.ID).FirstOrDefault();
-                    target.IsDropped = false;
+                    if (target != null)
+                        target.IsDropped = false;
                 }
 
                 // A device may sit on only one channel, so any other channel holding it is
