@@ -160,6 +160,9 @@ CREATE TABLE proxy_stream (
 DROP TABLE IF EXISTS nvr_setting;
 CREATE TABLE nvr_setting (
   nvr_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  nvr_name VARCHAR(255) NOT NULL DEFAULT '',
+  user_id INT,
+  flag INT NOT NULL DEFAULT 1,
   play_path VARCHAR(255) NOT NULL DEFAULT '',
   play_args VARCHAR(255) NOT NULL DEFAULT '',
   nvr_info VARCHAR(255),
@@ -260,6 +263,25 @@ CREATE TABLE remote_setting (
   snap_path VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- The video wall: what each screen shows (one of: a sequence or predefined NVR output, a group, one device, the event
+-- monitor, the e-map), and which machine (its processor id) holds a device's PTZ.
+DROP TABLE IF EXISTS matrix_config;
+CREATE TABLE matrix_config (
+  screen_id INT PRIMARY KEY,
+  sequence_id INT NOT NULL DEFAULT 0,
+  predefined_id INT NOT NULL DEFAULT 0,
+  group_id INT NOT NULL DEFAULT 0,
+  group_sequence INT NOT NULL DEFAULT 0,
+  advanced_live INT NOT NULL DEFAULT 0,
+  event_monitor TINYINT NOT NULL DEFAULT 0,
+  emap TINYINT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS ptz_occupied;
+CREATE TABLE ptz_occupied (
+  device_id INT NOT NULL,
+  processor_id VARCHAR(64) NOT NULL DEFAULT ''
+);
+
 -- Sample rows: user 1 with a 4-channel layout of two cameras on the camera stand-in at 127.0.0.1:8081, NVR output 1
 -- and area 1 holding both.
 INSERT INTO system_config (use_ms_stream) VALUES (0);
@@ -280,9 +302,23 @@ INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh, SourceUserI
 INSERT INTO privilege_user_device_permission (UserId, deviceId) VALUES (1, 1), (1, 2);
 INSERT INTO device_live (layout_id, user_id, device_ids) VALUES (4, 1, '1,2');
 INSERT INTO device_group (group_id, mapping_group_id, device_ids) VALUES (1, 1, '1,2');
-INSERT INTO nvr_setting (nvr_id, play_path, play_args) VALUES (1, '2', '0');
+INSERT INTO nvr_setting (nvr_id, nvr_name, user_id, play_path, play_args) VALUES (1, 'Custom Live Layout', 1, '2', '0');
 INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (1, 1), (1, 2);
 INSERT INTO privilege_building (building_id, building_name) VALUES (1, 'Building 1');
 INSERT INTO privilege_floor (floor_id, floor_name, building_id) VALUES (1, 'Floor 1', 1);
 INSERT INTO privilege_area (area_id, area_name, floor_id) VALUES (1, 'Area 1', 1);
 INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES (1, 1), (1, 2);
+-- NVR output 2 (QuaviDor): block 0 is camera 11 alone, block 1 the 2x2 grid of cameras 11 to 14; camera 13 has failed
+-- over to its backup, camera 15 (back_id), and camera 14 is on port 8082, where no camera answers.
+INSERT INTO privilege_device (device_id, device_name, device_info, device_group_id) VALUES
+  (11, 'Camera 11', 'IP Camera', 1), (12, 'Camera 12', 'IP Camera', 1), (13, 'Camera 13', 'IP Camera', 1),
+  (14, 'Camera 14', 'IP Camera', 1), (15, 'Camera 15', 'IP Camera', 1);
+INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh, SourceUserId, SourceUserPw, StreamingState,
+    ScaledStreamingState, mapping_ch_id, back_id) VALUES
+  (11, '127.0.0.1', 8081, '/ch11', 'admin', 'admin', 'TCP', 'D1', 1, 0),
+  (12, '127.0.0.1', 8081, '/ch12', 'admin', 'admin', 'TCP', 'D1', 2, 0),
+  (13, '127.0.0.1', 8081, '/ch13', 'admin', 'admin', 'TCP', 'D1', 3, 15),
+  (14, '127.0.0.1', 8082, '/ch14', 'admin', 'admin', 'TCP', 'D1', 4, 0),
+  (15, '127.0.0.1', 8081, '/ch15', 'admin', 'admin', 'TCP', 'D1', -1, 0);
+INSERT INTO nvr_setting (nvr_id, play_path, play_args) VALUES (2, '1,4', '0');
+INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (2, 11), (2, 11), (2, 12), (2, 13), (2, 14);
