@@ -156,6 +156,70 @@ CREATE TABLE proxy_stream (
   IsSnapshotRaw VARCHAR(16) NOT NULL DEFAULT ''
 );
 
+-- Fail-over (FOS, 031): the NVRs this server backs up (each mirrored as devices with cms_id = its rowid, in the
+-- slot backup_index), the recording server (record_remote) and its FOS settings, the cameras and streams taken over;
+-- a recorder's own CGI port and channels (cn_setting, cn_push_status: read from the NVR's database), and the proxies
+-- of CMS recorders' devices (cms_recorder, cms_device).
+DROP TABLE IF EXISTS fos_source;
+CREATE TABLE fos_source (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  Name VARCHAR(64) NOT NULL DEFAULT '',
+  Source_DB_Address VARCHAR(64) NOT NULL DEFAULT '',
+  Source_DB_Port INT NOT NULL DEFAULT 3306,
+  Source_cgi_Port INT NOT NULL DEFAULT 80,
+  SaveDir VARCHAR(255) NOT NULL DEFAULT '',
+  is_start_fos TINYINT NOT NULL DEFAULT 0,
+  backup_index INT NOT NULL DEFAULT -1,
+  Fos_RAW TEXT
+);
+DROP TABLE IF EXISTS fos_device_mapping;
+CREATE TABLE fos_device_mapping (
+  fos_source_id INT NOT NULL,
+  fos_device_id INT NOT NULL
+);
+DROP TABLE IF EXISTS record_info_fos;
+CREATE TABLE record_info_fos (
+  device_id INT NOT NULL,
+  stream_id INT NOT NULL DEFAULT 0,
+  scaled_stream_id INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS record_stream_fos;
+CREATE TABLE record_stream_fos (
+  stream_id INT NOT NULL
+);
+DROP TABLE IF EXISTS record_remote;
+CREATE TABLE record_remote (
+  ip VARCHAR(64) NOT NULL DEFAULT '127.0.0.1',
+  port INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS record_function;
+CREATE TABLE record_function (
+  max_fos INT NOT NULL DEFAULT 0,
+  fos_dir VARCHAR(255) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS cn_setting;
+CREATE TABLE cn_setting (
+  cgi_port INT NOT NULL DEFAULT 80
+);
+DROP TABLE IF EXISTS cn_push_status;
+CREATE TABLE cn_push_status (
+  ch_id INT PRIMARY KEY,
+  device_id INT NOT NULL
+);
+DROP TABLE IF EXISTS cms_recorder;
+CREATE TABLE cms_recorder (
+  id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  ip VARCHAR(64) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS cms_device;
+CREATE TABLE cms_device (
+  device_id INT PRIMARY KEY,
+  proxy_ip VARCHAR(64) NOT NULL DEFAULT '',
+  proxy_port INT NOT NULL DEFAULT 0,
+  rtsp_high VARCHAR(255) NOT NULL DEFAULT '',
+  rtsp_normal VARCHAR(255) NOT NULL DEFAULT ''
+);
+
 -- NVR outputs: play_path is a comma list of channel counts per area, taken from nvr_camera_mapping in rowid order.
 DROP TABLE IF EXISTS nvr_setting;
 CREATE TABLE nvr_setting (
@@ -308,6 +372,13 @@ INSERT INTO privilege_building (building_id, building_name) VALUES (1, 'Building
 INSERT INTO privilege_floor (floor_id, floor_name, building_id) VALUES (1, 'Floor 1', 1);
 INSERT INTO privilege_area (area_id, area_name, floor_id) VALUES (1, 'Area 1', 1);
 INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES (1, 1), (1, 2);
+-- FOS: up to 4 NVRs backed up, recording into FOS_Record; as an NVR, this database's CGI port is the camera
+-- stand-in's and its channels 1 and 2 are cameras 1 and 2.
+INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info) VALUES
+  (10, 'CMS (PC Base NVR)', 'CMS (PC Base NVR)');
+INSERT INTO record_function (max_fos, fos_dir) VALUES (4, 'FOS_Record');
+INSERT INTO cn_setting (cgi_port) VALUES (8081);
+INSERT INTO cn_push_status (ch_id, device_id) VALUES (1, 1), (2, 2);
 -- NVR output 2 (QuaviDor): block 0 is camera 11 alone, block 1 the 2x2 grid of cameras 11 to 14; camera 13 has failed
 -- over to its backup, camera 15 (back_id), and camera 14 is on port 8082, where no camera answers.
 INSERT INTO privilege_device (device_id, device_name, device_info, device_group_id) VALUES

@@ -115,8 +115,8 @@ namespace DataAccessLibrary
         }
 
         /// <summary>
-        /// Serialised on syncRoot with the other locked methods of this instance. The return value
-        /// is 0 on success and on failure alike, so callers cannot use it to detect errors.
+        /// Serialised on syncRoot with the other locked methods of this instance. Returns the new
+        /// row's id (as MySQL does), or 0 when the statement fails.
         /// </summary>
         public int AddInfoData(string strSQL)
         {
@@ -135,6 +135,7 @@ namespace DataAccessLibrary
                             // Errors are written to debug output and swallowed; nothing is
                             // rethrown.
                             cmdIns.ExecuteNonQuery();
+                            iRet = (int)cnFin.LastInsertRowId;
                         }
                         cnFin.Close();
                     }
@@ -339,7 +340,7 @@ namespace DataAccessLibrary
         }
         /// <summary>
         /// Parameterised forms: each "?" in strSQL takes the next of values. As above, a failure is written to debug
-        /// output, and an insert answers 0.
+        /// output, and an insert answers the new row's id (0 on failure).
         /// </summary>
         public DataSet GetInfoData(string strSQL, params object[] values)
         {
@@ -353,8 +354,9 @@ namespace DataAccessLibrary
         }
         public int AddInfoData(string strSQL, params object[] values)
         {
-            Execute(strSQL, values, cmd => cmd.ExecuteNonQuery());
-            return 0;
+            int iRet = 0;
+            Execute(strSQL, values, cmd => { cmd.ExecuteNonQuery(); iRet = (int)cmd.Connection.LastInsertRowId; });
+            return iRet;
         }
         private bool Execute(string strSQL, object[] values, Action<SQLiteCommand> action)
         {

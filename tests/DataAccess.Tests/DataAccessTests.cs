@@ -58,14 +58,13 @@ namespace DataAccess.Tests
         }
 
         [Theory, InlineData("SQLite"), InlineData("MySQL")]
-        public void AddInfoData_InsertsAndMySQLReturnsTheNewId(string backend)
+        public void AddInfoData_InsertsAndReturnsTheNewId(string backend)
         {
             var da = Open(backend);
             int id = da.AddInfoData("INSERT INTO av_status_log (device_id, device_name) VALUES (1, 'add test')");
             DataTable dt = da.GetInfoData("SELECT rowid FROM av_status_log WHERE device_name = 'add test'").Tables[0];
             Assert.Single(dt.Rows);
-            // SQLite always answers 0; MySQL answers the new row's id.
-            Assert.Equal(backend == "MySQL" ? Convert.ToInt32(dt.Rows[0][0]) : 0, id);
+            Assert.Equal(Convert.ToInt32(dt.Rows[0][0]), id);
             da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'add test'");
         }
 
@@ -77,7 +76,7 @@ namespace DataAccess.Tests
             Assert.True(da.UpdateInfoData("UPDATE av_status_log SET device_id = ? WHERE device_name = ?", 2, "it's bound"));
             DataTable dt = da.GetInfoData("SELECT rowid, device_id FROM av_status_log WHERE device_name = ?", "it's bound").Tables[0];
             Assert.Equal("2", dt.Rows[0]["device_id"].ToString());
-            Assert.Equal(backend == "MySQL" ? Convert.ToInt32(dt.Rows[0]["rowid"]) : 0, id);
+            Assert.Equal(Convert.ToInt32(dt.Rows[0]["rowid"]), id);
             Assert.False(da.UpdateInfoData("DELETE FROM no_such_table WHERE device_name = ?", "x"));
             da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = ?", "it's bound");
         }
@@ -104,7 +103,7 @@ namespace DataAccess.Tests
             Assert.True(da.AddRemoteBatchInfoData(new List<string> { "INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (97, 1)" }, "127.0.0.1", "3306"));
             Assert.True(da.UpdateRemoteBatchInfoData(new List<string> { "DELETE FROM nvr_camera_mapping WHERE nvr_id = 97" }, "127.0.0.1", "3306"));
             int id = da.AddRemoteInfoData("INSERT INTO av_status_log (device_name) VALUES ('remote test')", "127.0.0.1", "3306");
-            Assert.Equal(backend == "MySQL", id > 0);
+            Assert.True(id > 0);
             Assert.Equal("2", da.GetInfoData("SELECT deviceid FROM selections").Tables[0].Rows[0][0].ToString());
             da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'remote test'");
             da.UpdateInfoData("UPDATE selections SET deviceId='0'");
