@@ -705,7 +705,7 @@ namespace FOSLibrary
                 string strUrl = string.Format("http://{0}:{1}/GetFOS.cgi?IP={2}&Port={3}", nvrIp, nvrPort, fosIp, fosPort);
                 Debug.WriteLine("[FOS Lib] " + strUrl);
                 WebRequest req = WebRequest.Create(strUrl);
-                WebResponse resp = req.GetResponse();
+                using WebResponse resp = req.GetResponse();
 
                 XmlSerializer serializer = new XmlSerializer(typeof(List<CQFosData_Camera>));
                 Stream responseStream = resp.GetResponseStream();
@@ -744,7 +744,7 @@ namespace FOSLibrary
                 string strUrl = string.Format("http://{0}:{1}/SetFOS.cgi?IP={2}&Port={3}&FOS_Source_ID={4}&Name={5}", nvrIp, nvrPort, fosIp, fosPort, fosSourceId, sourceName);
                 Debug.WriteLine("[FOS Lib] " + strUrl);
                 WebRequest req = WebRequest.Create(strUrl);
-                WebResponse resp = req.GetResponse();
+                using WebResponse resp = req.GetResponse();
 
                 XmlSerializer serializer = new XmlSerializer(typeof(List<CQFosData_Camera>));
                 Stream responseStream = resp.GetResponseStream();
@@ -763,11 +763,11 @@ namespace FOSLibrary
             bool isSuccess = true;
             try
             {
-                string strUrl = string.Format("http://{0}:{1}/ClearFOS.cgi?IP={0}&Port={1}", nvrIp, nvrPort);
+                string strUrl = string.Format("http://{0}:{1}/ClearFOS.cgi?IP={2}&Port={3}", nvrIp, nvrPort, fosIp, fosPort);
                 Debug.WriteLine("[FOS Lib] " + strUrl);
 
                 WebRequest req = WebRequest.Create(strUrl);
-                WebResponse resp = req.GetResponse();
+                using WebResponse resp = req.GetResponse();
 
                 Stream responseStream = resp.GetResponseStream();
                 StreamReader strmReader = new StreamReader(responseStream);
