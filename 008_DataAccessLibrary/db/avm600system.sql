@@ -309,7 +309,7 @@ CREATE TABLE system_config (
   use_ms_stream TINYINT NOT NULL DEFAULT 0,
   soft_decoding TINYINT NOT NULL DEFAULT 0,
   max_multipalyback_count INT NOT NULL DEFAULT 4,
-  maxDevicesInRecord INT NOT NULL DEFAULT 64
+  maxDevicesInRecord INT NOT NULL DEFAULT 24
 );
 DROP TABLE IF EXISTS selections;
 CREATE TABLE selections (
