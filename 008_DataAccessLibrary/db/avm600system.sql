@@ -156,6 +156,79 @@ CREATE TABLE proxy_stream (
   IsSnapshotRaw VARCHAR(16) NOT NULL DEFAULT ''
 );
 
+-- Fail-over (FOS, 031): the NVRs this server backs up (each mirrored as devices with cms_id = its rowid, in the
+-- slot backup_index), the recording server (record_remote) and its FOS settings, the cameras and streams taken over;
+-- a recorder's own CGI port and channels (cn_setting, cn_push_status: read from the NVR's database), and the proxies
+-- of CMS recorders' devices (cms_recorder, cms_device).
+DROP TABLE IF EXISTS fos_source;
+CREATE TABLE fos_source (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  Name VARCHAR(64) NOT NULL DEFAULT '',
+  Source_DB_Address VARCHAR(64) NOT NULL DEFAULT '',
+  Source_DB_Port INT NOT NULL DEFAULT 3306,
+  Source_cgi_Port INT NOT NULL DEFAULT 80,
+  SaveDir VARCHAR(255) NOT NULL DEFAULT '',
+  is_start_fos TINYINT NOT NULL DEFAULT 0,
+  backup_index INT NOT NULL DEFAULT -1,
+  Fos_RAW TEXT
+);
+DROP TABLE IF EXISTS fos_device_mapping;
+CREATE TABLE fos_device_mapping (
+  fos_source_id INT NOT NULL,
+  fos_device_id INT NOT NULL
+);
+DROP TABLE IF EXISTS record_info_fos;
+CREATE TABLE record_info_fos (
+  device_id INT NOT NULL,
+  stream_id INT NOT NULL DEFAULT 0,
+  scaled_stream_id INT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS record_stream_fos;
+CREATE TABLE record_stream_fos (
+  stream_id INT NOT NULL
+);
+DROP TABLE IF EXISTS record_remote;
+CREATE TABLE record_remote (
+  ip VARCHAR(64) NOT NULL DEFAULT '127.0.0.1',
+  port INT NOT NULL DEFAULT 33333,
+  is_remote TINYINT NOT NULL DEFAULT 0
+);
+DROP TABLE IF EXISTS record_function;
+CREATE TABLE record_function (
+  max_fos INT NOT NULL DEFAULT 0,
+  fos_dir VARCHAR(255) NOT NULL DEFAULT '',
+  enable_fos TINYINT NOT NULL DEFAULT 0,
+  edge_record TINYINT NOT NULL DEFAULT 0,
+  cms_nvr TINYINT NOT NULL DEFAULT 0,
+  cms_nvr_port INT NOT NULL DEFAULT 0,
+  enable_mr TINYINT NOT NULL DEFAULT 0,
+  mr_port INT NOT NULL DEFAULT 0,
+  mr_username VARCHAR(64) NOT NULL DEFAULT '',
+  mr_password VARCHAR(64) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS cn_setting;
+CREATE TABLE cn_setting (
+  cgi_port INT NOT NULL DEFAULT 80
+);
+DROP TABLE IF EXISTS cn_push_status;
+CREATE TABLE cn_push_status (
+  ch_id INT PRIMARY KEY,
+  device_id INT NOT NULL DEFAULT -1
+);
+DROP TABLE IF EXISTS cms_recorder;
+CREATE TABLE cms_recorder (
+  id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  ip VARCHAR(64) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS cms_device;
+CREATE TABLE cms_device (
+  device_id INT PRIMARY KEY,
+  proxy_ip VARCHAR(64) NOT NULL DEFAULT '',
+  proxy_port INT NOT NULL DEFAULT 0,
+  rtsp_high VARCHAR(255) NOT NULL DEFAULT '',
+  rtsp_normal VARCHAR(255) NOT NULL DEFAULT ''
+);
+
 -- NVR outputs: play_path is a comma list of channel counts per area, taken from nvr_camera_mapping in rowid order.
 DROP TABLE IF EXISTS nvr_setting;
 CREATE TABLE nvr_setting (
@@ -245,7 +318,7 @@ CREATE TABLE system_config (
   use_ms_stream TINYINT NOT NULL DEFAULT 0,
   soft_decoding TINYINT NOT NULL DEFAULT 0,
   max_multipalyback_count INT NOT NULL DEFAULT 4,
-  maxDevicesInRecord INT NOT NULL DEFAULT 64
+  maxDevicesInRecord INT NOT NULL DEFAULT 24
 );
 DROP TABLE IF EXISTS selections;
 CREATE TABLE selections (
@@ -263,47 +336,7 @@ CREATE TABLE remote_setting (
   snap_path VARCHAR(255) NOT NULL DEFAULT ''
 );
 
--- The recording server, as RecordSetting (041) sets it up and the recording server control (040) and FOSLibrary (031)
--- read it, one row each: where its HTTP service is (record_remote: this machine unless it records remotely), what it
--- does (record_function: failover server with at most max_fos sources saved in fos_dir, edge recording, CMS NVR, MR).
--- fos_source: the recorders it backs up as a failover server; cn_push_status: the device on each of its channels 1 to
--- system_config.maxDevicesInRecord (-1: none); record_overwrite: the drives whose oldest recordings may be overwritten.
-DROP TABLE IF EXISTS record_remote;
-CREATE TABLE record_remote (
-  is_remote TINYINT NOT NULL DEFAULT 0,
-  ip VARCHAR(64) NOT NULL DEFAULT '127.0.0.1',
-  port INT NOT NULL DEFAULT 33333
-);
-DROP TABLE IF EXISTS record_function;
-CREATE TABLE record_function (
-  max_fos INT NOT NULL DEFAULT 0,
-  fos_dir VARCHAR(255) NOT NULL DEFAULT '',
-  enable_fos TINYINT NOT NULL DEFAULT 0,
-  edge_record TINYINT NOT NULL DEFAULT 0,
-  cms_nvr TINYINT NOT NULL DEFAULT 0,
-  cms_nvr_port INT NOT NULL DEFAULT 0,
-  enable_mr TINYINT NOT NULL DEFAULT 0,
-  mr_port INT NOT NULL DEFAULT 0,
-  mr_username VARCHAR(64) NOT NULL DEFAULT '',
-  mr_password VARCHAR(64) NOT NULL DEFAULT ''
-);
-DROP TABLE IF EXISTS fos_source;
-CREATE TABLE fos_source (
-  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
-  Name VARCHAR(64) NOT NULL DEFAULT '',
-  Source_DB_Address VARCHAR(64) NOT NULL DEFAULT '',
-  Source_DB_Port INT NOT NULL DEFAULT 3306,
-  Source_cgi_Port INT NOT NULL DEFAULT 80,
-  SaveDir VARCHAR(255) NOT NULL DEFAULT '',
-  Fos_RAW TEXT,
-  is_start_fos TINYINT NOT NULL DEFAULT 0,
-  backup_index INT NOT NULL DEFAULT -1
-);
-DROP TABLE IF EXISTS cn_push_status;
-CREATE TABLE cn_push_status (
-  ch_id INT PRIMARY KEY,
-  device_id INT NOT NULL DEFAULT -1
-);
+-- The drives whose oldest recordings the recording server may overwrite (041 sets them, 040 reads them).
 DROP TABLE IF EXISTS record_overwrite;
 CREATE TABLE record_overwrite (
   drive VARCHAR(64) PRIMARY KEY
@@ -334,7 +367,6 @@ INSERT INTO system_config (use_ms_stream) VALUES (0);
 INSERT INTO selections (deviceid) VALUES (0);
 INSERT INTO remote_setting (snap_path) VALUES ('snapshot');
 INSERT INTO record_remote (ip) VALUES ('127.0.0.1');
-INSERT INTO record_function (max_fos) VALUES (0);
 INSERT INTO privilege_controller_user (user_controller_id, layoutchannels) VALUES (1, 4);
 INSERT INTO display_config (user_id) VALUES (1);
 INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info, best_quality, ocx_format)
@@ -356,6 +388,13 @@ INSERT INTO privilege_building (building_id, building_name) VALUES (1, 'Building
 INSERT INTO privilege_floor (floor_id, floor_name, building_id) VALUES (1, 'Floor 1', 1);
 INSERT INTO privilege_area (area_id, area_name, floor_id) VALUES (1, 'Area 1', 1);
 INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES (1, 1), (1, 2);
+-- FOS: up to 4 NVRs backed up, recording into FOS_Record; as an NVR, this database's CGI port is the camera
+-- stand-in's and its channels 1 and 2 are cameras 1 and 2.
+INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info) VALUES
+  (10, 'CMS (PC Base NVR)', 'CMS (PC Base NVR)');
+INSERT INTO record_function (max_fos, fos_dir) VALUES (4, 'FOS_Record');
+INSERT INTO cn_setting (cgi_port) VALUES (8081);
+INSERT INTO cn_push_status (ch_id, device_id) VALUES (1, 1), (2, 2);
 -- NVR output 2 (QuaviDor): block 0 is camera 11 alone, block 1 the 2x2 grid of cameras 11 to 14; camera 13 has failed
 -- over to its backup, camera 15 (back_id), and camera 14 is on port 8082, where no camera answers.
 INSERT INTO privilege_device (device_id, device_name, device_info, device_group_id) VALUES
