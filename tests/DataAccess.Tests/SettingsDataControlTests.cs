@@ -38,16 +38,18 @@ namespace DataAccess.Tests
             List<Device> cameras = dc.GetDeviceList(1, false, true, false);
             Assert.Equal(new[] { "Camera 1", "Camera 2" }, cameras.Select(x => x.Name));
             Assert.Empty(dc.GetDeviceList(1, true, false, true));
+            var da = new DataAccessLibrary.DataAccess("SQLite", db3);
+            int max = Convert.ToInt32(da.GetInfoData("SELECT maxDevicesInRecord FROM system_config").Tables[0].Rows[0][0]);
             List<PCBDevice> channels = dc.GetPCBDevices();
-            Assert.Equal(Enumerable.Range(1, 64), channels.Select(x => x.ChannelNum));
-            Assert.All(channels, x => Assert.Equal(-1, x.ID));
+            Assert.Equal(Enumerable.Range(1, max), channels.Select(x => x.ChannelNum));
+            // The sample server records cameras 1 and 2 on its channels 1 and 2.
+            Assert.Equal(new[] { 1, 2 }, channels.Where(x => x.ID > 0).Select(x => x.ID));
             channels[2].Set(cameras[1].ID, cameras[1].Name, cameras[1].ModelName, "", "", "");
             dc.SetPCBDevice(channels);
             channels = dc.GetPCBDevices();
             Assert.Equal(new[] { "Camera 2", "127.0.0.1", "8081", "/ch2" }, new[] { channels[2].Name, channels[2].IP, channels[2].Port, channels[2].SourceCh });
-            Assert.Single(channels, x => x.ID > 0);
-            var da = new DataAccessLibrary.DataAccess("SQLite", db3);
-            Assert.Equal(64, da.GetInfoData("SELECT * FROM cn_push_status").Tables[0].Rows.Count);
+            Assert.Equal(3, channels.Count(x => x.ID > 0));
+            Assert.Equal(max, da.GetInfoData("SELECT * FROM cn_push_status").Tables[0].Rows.Count);
 
             var config = dc.GetRecordConfig();
             Assert.Equal("127.0.0.1", config.RemoteIp);

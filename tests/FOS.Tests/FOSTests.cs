@@ -58,7 +58,7 @@ namespace FOS.Tests
             {
                 "UPDATE system_config SET maxDevicesInRecord = 3",
                 "UPDATE cn_setting SET cgi_port = " + Nvr.Port,
-                "INSERT INTO record_remote (ip, port) VALUES ('127.0.0.1', " + m_RecorderPort + ")",
+                "UPDATE record_remote SET ip = '127.0.0.1', port = " + m_RecorderPort,
                 "INSERT INTO proxy_server (DeviceID, Proxy_IP, Proxy_Port, DeviceCache, AdapterStartMode) VALUES (1, '127.0.0.1', 554, 'cache1', 'Auto')",
                 "INSERT INTO proxy_stream (ServerKey, DeviceID, Resolution_level, Proxy_Suffix) VALUES (1, 1, 0, '/live/video/record/ch1')",
             }));
