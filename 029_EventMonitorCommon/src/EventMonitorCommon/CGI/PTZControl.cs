@@ -394,7 +394,7 @@ namespace EventMonitorCommon.CGI
         public bool GotoPreset(string posname)
         {
             bool isPass = true;
-            string URL = "http://" + IP + ":" + Port + "/cgi-bin//user/PTZ.cgi";
+            string URL = "http://" + IP + ":" + Port + "/cgi-bin/user/PTZ.cgi";
             string buffer = "action=goto&preset_name=" + posname;
             string response = "";
             if (!HTTP_Post(URL, buffer, ref response))

@@ -10,6 +10,9 @@ using System.Threading;
 
 namespace EventMonitorCommon.DB
 {
+    // The folder's namespace EventMonitorCommon.Convert (the value converters) would hide System.Convert here.
+    using Convert = System.Convert;
+
     /// <summary>
     /// Most public readers serialize on m_Lock, return false on failure and leave their outputs
     /// with the defaults set at the start of the method.
@@ -386,9 +389,7 @@ namespace EventMonitorCommon.DB
                 temp_Datatable = m_DB.GetRemoteInfoData(command, this.m_RemoteIP, "3306").Tables[0];
                 if (temp_Datatable.Rows.Count > 0)
                 {
-                    // EventTypeID is read from the "eventid" column here, whereas the GetNewEvent
-                    // overloads read it from "event_type_id".
-                    data.EventTypeID = Convert.ToInt32(temp_Datatable.Rows[0]["eventid"]);
+                    data.EventTypeID = Convert.ToInt32(temp_Datatable.Rows[0]["event_type_id"]);
                     data.AreaID = Convert.ToInt32(temp_Datatable.Rows[0]["area_id"]);
                     data.DeviceID = Convert.ToInt32(temp_Datatable.Rows[0]["device_id"]);
                     data.SnapshotPath = temp_Datatable.Rows[0]["media_path"].ToString();

@@ -147,6 +147,7 @@ namespace EventMonitorCommon.Define
             set 
             {
                 m_SnapshotPath = value;
+                m_Image = null;
                 // Raises Image rather than SnapshotPath, so bindings re-read the thumbnail after a
                 // path change.
                 this.Update("Image");

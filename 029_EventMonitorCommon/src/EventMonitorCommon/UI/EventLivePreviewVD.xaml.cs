@@ -81,6 +81,8 @@ namespace EventMonitorCommon.UI
             if (File.Exists(m_FullFileName))
             {
                 NewLiveData.SnapshotPath = m_FullFileName;
+                if (OnSnapshotOK != null)
+                    OnSnapshotOK(this);
             }      
         }
 
