@@ -190,6 +190,8 @@ namespace HealthCheck
 
         private void panelTop_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            if (OnClick != null)
+                OnClick(this, ID);
         }
     }
 

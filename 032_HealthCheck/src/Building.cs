@@ -48,4 +48,19 @@ namespace HealthCheck
             ListArea = listArea;
         }
     }
+
+    /// <summary>
+    /// One area of a floor.
+    /// </summary>
+    public class Area
+    {
+        public int ID { get; set; }
+        public string Name { get; set; }
+
+        public Area(int id, string name)
+        {
+            ID = id;
+            Name = name;
+        }
+    }
 }
