@@ -212,7 +212,7 @@ CREATE TABLE av_status_log (
   device_name VARCHAR(64) NOT NULL DEFAULT '',
   user_name VARCHAR(64) NOT NULL DEFAULT '',
   media_path VARCHAR(255) NOT NULL DEFAULT '',
-  memo VARCHAR(255) NOT NULL DEFAULT '',
+  memo TEXT NOT NULL DEFAULT '',
   status_time DATETIME,
   db_time DATETIME
 );
@@ -263,11 +263,37 @@ CREATE TABLE remote_setting (
   snap_path VARCHAR(255) NOT NULL DEFAULT ''
 );
 
+-- ALPR (licence-plate) servers that report to the CMS, by address: their port and folders, and the cameras they read
+-- (alpr_ch: the camera's number on that server; device_id: the CMS device of that camera; rtsp: its address).
+DROP TABLE IF EXISTS alpr_config;
+CREATE TABLE alpr_config (
+  alpr_ip VARCHAR(64) PRIMARY KEY,
+  alpr_port INT NOT NULL DEFAULT 80,
+  snapshot_folder VARCHAR(255) NOT NULL DEFAULT '',
+  video_folder VARCHAR(255) NOT NULL DEFAULT '',
+  member_folder VARCHAR(255) NOT NULL DEFAULT '',
+  business_folder VARCHAR(255) NOT NULL DEFAULT '',
+  booked_folder VARCHAR(255) NOT NULL DEFAULT ''
+);
+DROP TABLE IF EXISTS alpr_camera;
+CREATE TABLE alpr_camera (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  alpr_ip VARCHAR(64) NOT NULL,
+  alpr_ch INT NOT NULL,
+  device_id INT NOT NULL,
+  description VARCHAR(255) NOT NULL DEFAULT '',
+  site VARCHAR(255) NOT NULL DEFAULT '',
+  rtsp VARCHAR(255) NOT NULL DEFAULT '',
+  full_rtsp VARCHAR(255) NOT NULL DEFAULT ''
+);
+
 -- Sample rows: user 1 with a 4-channel layout of two cameras on the camera stand-in at 127.0.0.1:8081, NVR output 1
 -- and area 1 holding both.
 INSERT INTO system_config (use_ms_stream) VALUES (0);
 INSERT INTO selections (deviceid) VALUES (0);
 INSERT INTO remote_setting (snap_path) VALUES ('snapshot');
+-- The licence-plate events' trigger type (its icon a blank placeholder).
+INSERT INTO trigger_type (trigger_name, trigger_content) VALUES ('LPR', X'89504E470D0A1A0A0000000D49484452000000010000000108060000001F15C4890000000B49444154789C6360000200000500017A5EAB3F0000000049454E44AE426082');
 INSERT INTO privilege_controller_user (user_controller_id, layoutchannels) VALUES (1, 4);
 INSERT INTO display_config (user_id) VALUES (1);
 INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info, best_quality, ocx_format)

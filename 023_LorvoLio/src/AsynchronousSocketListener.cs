@@ -75,11 +75,14 @@ namespace LorvoLio
                 // Create the state object.
                 StateObject state = new StateObject();
                 state.workSocket = handler;
-                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
 
                 //檢查是否有舊的通話紀錄
-                Socket soOlderSocket = ListClientSocket.FirstOrDefault(x => x.RemoteEndPoint == state.workSocket.RemoteEndPoint);
-                if (soOlderSocket == null) ListClientSocket.Add(state.workSocket);
+                lock (ListClientSocket)
+                {
+                    Socket soOlderSocket = ListClientSocket.FirstOrDefault(x => x.RemoteEndPoint.Equals(state.workSocket.RemoteEndPoint));
+                    if (soOlderSocket == null) ListClientSocket.Add(state.workSocket);
+                }
+                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
             }
             catch (Exception e)
             {
@@ -171,6 +174,7 @@ namespace LorvoLio
                 int bytesSent = handler.EndSend(ar);
                 System.Diagnostics.Debug.WriteLine(string.Format("Sent {0} bytes to client.", bytesSent));
 
+                lock (ListClientSocket) ListClientSocket.Remove(handler);
                 handler.Shutdown(SocketShutdown.Both);
                 handler.Close();
             }
