@@ -1,7 +1,8 @@
 // Stand-in (stubs/OCX) for the VideoDecoderObj ActiveX control in its AxHost wrapper: a Control (AxHost cannot be
 // shown under Mono) with the wrapper's events and the members its callers use, doing the work through OcxEngine.
-// LiveOpen connects to the source and reports "Status=Login success;" or "Status=Login fail;" through OnLiveInfo;
-// mouse input raises the button events. Compiled into AxInterop.VideoDecoderLib (006).
+// LiveOpen connects to the source (without an ip, the host of the RTSP path set) and reports "Status=Login success;"
+// or "Status=Login fail;" through OnLiveInfo; mouse input raises the button events. Compiled into
+// AxInterop.VideoDecoderLib (006).
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -51,6 +52,7 @@ namespace AxVideoDecoderLib
 
         public virtual int get_LiveOpen(int theUid, string theIp, int thePort, string theUsername, string thePassword)
         {
+            if (string.IsNullOrEmpty(theIp)) theIp = new System.Uri(engine.Get(theUid, "RtspPath", "rtsp://127.0.0.1/")).Host;
             return engine.Open(theUid, new OcxStream(), theIp, thePort, engine.Get(theUid, "Timeout1", 5000),
                 "Status=Login success;", "Status=Login fail;", events.OnLiveInfo, OcxEngine.LiveTime);
         }
