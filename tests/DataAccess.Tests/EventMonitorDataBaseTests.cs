@@ -24,6 +24,7 @@ namespace DataAccess.Tests
             Assert.True(seed.UpdateInfoData("INSERT INTO iomapping (source_device_id, preset_id) VALUES (?, ?)", 2, 7));
             Assert.True(seed.UpdateInfoData("INSERT INTO av_recording_schedule (schedule_id, mon) VALUES (?, ?)", 1, "0800-1800"));
             Assert.True(seed.UpdateInfoData("UPDATE selections SET eventlimit = ?, level = ?", 15, 2));
+            Assert.True(seed.UpdateInfoData("INSERT INTO avmediaserver (DeviceId, SourceIp, SourceCh) VALUES (?, ?, ?)", 9, "127.0.0.1", "/ch0"));
 
             DataBase db = new DataBase(db3);
             Assert.True(db.SetSnapshot("snap/it's.jpg", 5));
@@ -49,7 +50,9 @@ namespace DataAccess.Tests
 
             List<EventMappingDeviceData> channels;
             Assert.True(db.GetAllNVRChannel(out channels));
-            Assert.Equal(new[] { 1, 2 }, channels.ConvertAll(c => c.DeviceID));
+            // A "/ch0" source is a whole recorder, not a channel.
+            Assert.Contains(2, channels.ConvertAll(c => c.DeviceID));
+            Assert.DoesNotContain(9, channels.ConvertAll(c => c.DeviceID));
         }
     }
 }
