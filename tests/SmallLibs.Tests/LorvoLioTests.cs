@@ -14,8 +14,9 @@ namespace SmallLibs.Tests
 {
     /// <summary>
     /// 023's ALPR listener over loopback, on a copy of the shipped CMS database in the working folder where its
-    /// DataControl looks.
+    /// DataControl looks (so not beside QBold's tests, which set the working folder too).
     /// </summary>
+    [Collection("Working directory")]
     public class LorvoLioTests
     {
         private static string Send(int port, string request)

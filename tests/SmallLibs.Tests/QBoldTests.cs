@@ -12,6 +12,7 @@ namespace SmallLibs.Tests
 {
     // QBold starts the BoldDownload.exe stand-in by its bare name, so from the working directory, where the build puts
     // it beside the tests; the request and result files go there too.
+    [Collection("Working directory")]
     public class QBoldTests : IDisposable
     {
         /// <summary>
