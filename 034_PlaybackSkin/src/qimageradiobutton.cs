@@ -1,7 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+#if QEAGLEEYESPLAYBACKCOMMON
+namespace QEagleEyesPlaybackCommon.UI
+#else
 namespace PlaybackSkin
+#endif
 {
     /// <summary>
     /// RadioButton drawn from eight images: a checked set and an unchecked set, each with normal,

@@ -6,7 +6,11 @@ using System.Windows.Input;
 using System.ComponentModel;
 
 
+#if QEAGLEEYESPLAYBACKCOMMON
+namespace QEagleEyesPlaybackCommon.UI
+#else
 namespace PlaybackSkin
+#endif
 {
     /// <summary>
     /// 用來表達 NVR or NVSIP Player 所使用的影像按鈕。

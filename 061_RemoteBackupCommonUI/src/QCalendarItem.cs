@@ -1,7 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 
+#if QEAGLEEYESPLAYBACKCOMMON
+namespace QEagleEyesPlaybackCommon.UI
+#else
 namespace RemoteBackupCommon.UI
+#endif
 {
     public class QCalendarItem : ContentControl
     {

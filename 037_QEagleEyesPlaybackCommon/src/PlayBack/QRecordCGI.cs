@@ -340,10 +340,10 @@ namespace PlayBack
                     {
                         Stream resStream = response.GetResponseStream();
                         byte[] buf = new byte[8192];
-                        // The chosen extension is appended to fullname as given, so "clip.mp4" is
-                        // saved as "clip.mp4.mp4" and "clip" as "clip.avi". FileMode.Create
-                        // replaces an existing file of that name.
-                        string pp_fullname = string.Format("{0}.{1}", fullname, extension);
+                        // A name without an extension gets the chosen one, so "clip" is saved as
+                        // "clip.avi"; "clip.mp4" is kept as given. FileMode.Create replaces an
+                        // existing file of that name.
+                        string pp_fullname = fi.Extension.Length > 0 ? fullname : string.Format("{0}.{1}", fullname, extension);
                         FileStream fileStream = new FileStream(pp_fullname, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
                         int size = 0;
                         do

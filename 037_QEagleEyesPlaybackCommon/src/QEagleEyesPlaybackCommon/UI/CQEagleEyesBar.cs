@@ -1079,6 +1079,14 @@ namespace QEagleEyesPlaybackCommon.UI
             Hour,
             Min,
             Sec,
+            /// <summary>
+            /// 047's name for Hour.
+            /// </summary>
+            Hours = Hour,
+            /// <summary>
+            /// 047's list view shows one minute around the time, on the ten-second cells of Sec.
+            /// </summary>
+            List = Sec,
         }
     }
 }
