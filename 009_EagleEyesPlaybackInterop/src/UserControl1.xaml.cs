@@ -101,7 +101,6 @@ namespace EagleEyesPlayback_Interop
             remove { RemoveHandler(PlaybackEndEvent, value); }
         }
 
-        private DateTime m_FilSavedDateTime = new DateTime(1970, 1, 1);
         public delegate void DownloadMessageEventHandler(object sender, CQDownloadMessageEventArgs e);
         public static readonly RoutedEvent DownloadMessageEvent = EventManager.RegisterRoutedEvent("DownloadMessage", RoutingStrategy.Direct, typeof(DownloadMessageEventHandler), typeof(UserControl1));
         public event DownloadMessageEventHandler OnDownloadMessage
@@ -339,7 +338,7 @@ namespace EagleEyesPlayback_Interop
                 case 3:
                     {
                         // Codes 1 to 3 all mean end of playback. m_IsPlayEnd makes PlaybackEnd
-                        // fire once per open; OpenCGI resets it, but OpenDownload does not.
+                        // fire once per open; OpenCGI and OpenDownload reset it.
                         if (!m_IsPlayEnd)
                         {
                             m_IsPlayEnd = true;
@@ -349,41 +348,14 @@ namespace EagleEyesPlayback_Interop
                     }
                 default:
                     {
-                        Dictionary<string, string> an = new Dictionary<string, string>();
-                        if (!string.IsNullOrEmpty(message))
-                        {
-                            // The message is a list of key=value pairs separated by "; ", ";" or
-                            // newlines. Items without exactly one "=" are dropped, and a repeated
-                            // key keeps its last value.
-                            foreach (var item in message.Split(new string[] { "; ", ";", "\n" }, StringSplitOptions.None))
-                            {
-                                if (!string.IsNullOrEmpty(item))
-                                {
-                                    var arry = item.Split("=".ToArray(), StringSplitOptions.None);
-                                    if (arry.Length == 2)
-                                    {
-                                        if (!an.ContainsKey(arry[0]))
-                                        {
-                                            an.Add(arry[0], arry[1]);
-                                        }
-                                        else
-                                        {
-                                            an[arry[0]] = arry[1];
-                                        }
-                                    }
-                                }
-                            }
-                        }
+                        Dictionary<string, string> an = CQDownloadMessage.Parse(message);
                         if (an.ContainsKey("FileSaved"))
                         {
-                            // The second "_"-separated part of the file name is read as seconds
-                            // since 1970-01-01; e.g. "snap_86400_x" gives 1970-01-02 00:00:00. If
-                            // parsing fails, the previous SnapshotFileTime is kept.
-                            var unixtime = an["FileSaved"].Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
-                            int unix = 0;
-                            if (unixtime.Length > 1 && int.TryParse(unixtime[1], out unix))
+                            // If the name holds no time, the previous SnapshotFileTime is kept.
+                            DateTime time;
+                            if (CQDownloadMessage.TryGetFileTime(an["FileSaved"], out time))
                             {
-                                m_DownalodMessgaeArgs.SnapshotFileTime = m_FilSavedDateTime.AddSeconds(unix);
+                                m_DownalodMessgaeArgs.SnapshotFileTime = time;
                             }
                             m_DownalodMessgaeArgs.SnapshotFile = an["FileSaved"];
                         }
@@ -415,6 +387,7 @@ namespace EagleEyesPlayback_Interop
 
             m_DownalodMessgaeArgs = new CQDownloadMessageEventArgs(DownloadMessageEvent);
             m_PlaybackArgs = new CQPlaybackChangeEventArgs(PlaybackChangeEvent);
+            m_IsPlayEnd = false;
             // A second call while an open is still running is ignored, yet still returns true.
             if (!m_Thread_OpenDownload.IsBusy)
                 m_Thread_OpenDownload.RunWorkerAsync();
@@ -607,8 +580,8 @@ namespace EagleEyesPlayback_Interop
 
                 // m_PlaybackArgs and m_DownalodMessgaeArgs are single instances reused for every
                 // event, so handlers must copy values they want to keep.
-                m_PlaybackArgs.PlayPercent = (int)properties.Avcpbrawillprops.bPlayPercent;
-                m_PlaybackArgs.DownloadPercent = (int)properties.Avcpbrawillprops.bDVRLoadPercent;
+                m_PlaybackArgs.PlayPercent = (byte)properties.Avcpbrawillprops.bPlayPercent;
+                m_PlaybackArgs.DownloadPercent = (byte)properties.Avcpbrawillprops.bDVRLoadPercent;
 
                 if (this.m_DownalodMessgaeArgs != null)
                 {
@@ -675,7 +648,7 @@ namespace EagleEyesPlayback_Interop
                             {
                                 case PlaybackTypes.CGI:
                                     {
-                                        if (o == Orientations.Play)
+                                        if (o == Orientations.Forward)
                                         {
 
                                             // Cameras report position in stServerTime and
@@ -708,7 +681,7 @@ namespace EagleEyesPlayback_Interop
                                     break;
                                 case PlaybackTypes.Download:
                                     {
-                                        if (o == Orientations.Play)
+                                        if (o == Orientations.Forward)
                                         {
                                             if (properties.Avcpbrawillprops.stServerTime.ToDateTime() > m_WaitFirstTime)
                                             {

@@ -271,8 +271,8 @@ namespace PlayBack
                 // FileInfo.Extension keeps the leading dot, for example ".mp4".
                 l_Ext = l_File.Extension;
 
-                // Because Extension includes the dot, this compares against "mp4" without one.
-                if (l_Ext == "mp4")
+                // An MP4 name asks the recorder for an MP4 backup instead of an AVI.
+                if (l_Ext == ".mp4")
                     req.ContentType = "video/mp4";
 
                 req.Credentials = new NetworkCredential(Account, Password);
