@@ -1438,7 +1438,8 @@ namespace QRecordService.HTTP
                             break;
                         case "/SEARCHEVENT.CGI":
                             {
-                                SearchEvent(response,args,m_Devices);
+                                // The event types are matched as the recorder stored the names, so they keep their case.
+                                SearchEvent(response, request.RawUrl.Substring(pages[0].Length).TrimStart('?'), m_Devices);
                             }
                             break;
                         case "/GETEVENTIMAGE.CGI":
