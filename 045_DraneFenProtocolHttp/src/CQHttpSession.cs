@@ -61,6 +61,9 @@ namespace DraneFen.Protocol.Http
             bool st = false;
             Response.Headers.Clear();
             Response.ClearContent();
+            // A request on a kept-alive connection starts from the plain 200 text/html answer, as the first one did.
+            Response.Set_200();
+            Response.ContentType = new CQContentType();
             try
             {
                 if (HttpProcess == null)
