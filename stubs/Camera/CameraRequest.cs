@@ -23,11 +23,12 @@ namespace Camera
         public Stream Stream;
 
         /// <summary>
-        /// The next request on the connection, or null once the peer has closed it.
+        /// The next request on the connection (first: the start of its line, if already read), or null once the peer
+        /// has closed it.
         /// </summary>
-        public static CameraRequest Read(StreamReader reader, Stream stream)
+        public static CameraRequest Read(StreamReader reader, Stream stream, string first = "")
         {
-            string line = reader.ReadLine();
+            string line = first + reader.ReadLine();
             if (string.IsNullOrEmpty(line)) return null;
             string[] parts = line.Split(' ');
             CameraRequest request = new CameraRequest { Reader = reader, Stream = stream, Method = parts[0], Target = parts.Length > 1 ? parts[1] : "/", Protocol = parts.Length > 2 ? parts[2] : "HTTP/1.0" };
@@ -79,9 +80,12 @@ namespace Camera
             if (Protocol.StartsWith("HTTP", StringComparison.Ordinal)) reply.Append("Connection: close\r\n");
             reply.Append("\r\n");
             byte[] head = Encoding.ASCII.GetBytes(reply.ToString());
-            Stream.Write(head, 0, head.Length);
-            Stream.Write(content, 0, content.Length);
-            Stream.Flush();
+            lock (Stream)
+            {
+                Stream.Write(head, 0, head.Length);
+                Stream.Write(content, 0, content.Length);
+                Stream.Flush();
+            }
             Console.WriteLine(Method + " " + Target + " " + status);
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in (stubs/Camera): the camera's listener. Each connection is served on its own thread: its first request is
 // read and handed to the first CameraHandler that accepts it (every CameraHandler in this program is asked, so a new
 // kind of request is one new file); a connection that sends nothing (the decoder's) is kept until its peer closes it.
+// HTTP requests must carry the User and Password set (Basic); the RTSP handler asks for them itself.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -45,10 +46,10 @@ namespace Camera
                 try
                 {
                     NetworkStream stream = client.GetStream();
-                    CameraRequest request = CameraRequest.Read(new StreamReader(stream, Encoding.ASCII), stream);
+                    CameraRequest request = CameraRequest.Read(new StreamReader(stream, Encoding.GetEncoding(28591)), stream);
                     if (request == null) return;
                     string user;
-                    if (Settings.TryGetValue("User", out user) && (request.User != user || request.Password != Settings.GetOrAdd("Password", "")))
+                    if (request.Protocol.StartsWith("HTTP", StringComparison.Ordinal) && Settings.TryGetValue("User", out user) && (request.User != user || request.Password != Settings.GetOrAdd("Password", "")))
                     {
                         request.Reply(401, "", "WWW-Authenticate: Basic realm=\"camera\"");
                         return;
