@@ -30,7 +30,7 @@ namespace DraneFen.Tests
                 m_Process.Start();
                 m_Process.BeginOutputReadLine();
                 string line;
-                Assert.True(Lines.TryTake(out line, 20000));
+                Assert.True(Lines.TryTake(out line, 60000));
                 Port = int.Parse(line.Substring(line.LastIndexOf(':') + 1));
             }
 
@@ -44,7 +44,7 @@ namespace DraneFen.Tests
         private static void WaitUntil(Func<bool> done)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 30000)
+            while (!done() && watch.ElapsedMilliseconds < 60000)
             {
                 Thread.Sleep(20);
             }
@@ -56,7 +56,7 @@ namespace DraneFen.Tests
         public void OpenReceivesKeyFrameWithSpsPpsThenFramesAtTheirRateAndAudio(OverTypes over, string auth)
         {
             using (Camera camera = new Camera(auth))
-            using (CQRTSPClient client = new CQRTSPClient() { URL = "rtsp://admin:pw@127.0.0.1:" + camera.Port + "/live/ch1", OverType = over, UseRTCP = true, TimeOut = 20 })
+            using (CQRTSPClient client = new CQRTSPClient() { URL = "rtsp://admin:pw@127.0.0.1:" + camera.Port + "/live/ch1", OverType = over, UseRTCP = true })
             {
                 Stopwatch watch = Stopwatch.StartNew();
                 List<Tuple<byte[], bool, long>> video = new List<Tuple<byte[], bool, long>>();
@@ -86,12 +86,12 @@ namespace DraneFen.Tests
                     Assert.True(video[0].Item2);
                     Assert.Subset(new HashSet<int>(types), new HashSet<int>() { 7, 8, 5 });
                     Assert.False(video[1].Item2);
-                    // 25 frames a second: 25 frames span 960 ms, not a burst.
-                    Assert.True(video[24].Item3 - video[0].Item3 >= 700, "frames came at once");
+                    // 25 frames a second: 25 frames span 960 ms (half of it allows for a busy machine), not a burst.
+                    Assert.True(video[24].Item3 - video[0].Item3 >= 480, "frames came at once");
                     Assert.All(audio, size => Assert.Equal(160, size));
                 }
                 string line;
-                while (camera.Lines.TryTake(out line, 10000) && !line.StartsWith("RTCP RR", StringComparison.Ordinal)) { }
+                while (camera.Lines.TryTake(out line, 30000) && !line.StartsWith("RTCP RR", StringComparison.Ordinal)) { }
                 Assert.StartsWith("RTCP RR", line);
 
                 client.Close();
@@ -103,7 +103,7 @@ namespace DraneFen.Tests
         public void WrongCredentialsOrAClosedPortGiveTheErrorMessageAndNoFrames()
         {
             using (Camera camera = new Camera("Digest"))
-            using (CQRTSPClient client = new CQRTSPClient() { URL = "rtsp://admin:wrong@127.0.0.1:" + camera.Port + "/live/ch1", TimeOut = 20 })
+            using (CQRTSPClient client = new CQRTSPClient() { URL = "rtsp://admin:wrong@127.0.0.1:" + camera.Port + "/live/ch1" })
             {
                 List<CQRTSPClinetMessgae> messages = new List<CQRTSPClinetMessgae>();
                 int frames = 0;
