@@ -25,10 +25,9 @@ namespace DraneFen.Tests
             public Camera(string auth)
             {
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Camera.exe");
-                m_Process = new Process() { StartInfo = new ProcessStartInfo(exe, "0 User=admin Password=pw Auth=" + auth) { UseShellExecute = false, RedirectStandardOutput = true } };
-                m_Process.OutputDataReceived += (sender, e) => { if (e.Data != null) Lines.Add(e.Data); };
-                m_Process.Start();
-                m_Process.BeginOutputReadLine();
+                m_Process = Process.Start(new ProcessStartInfo(exe, "0 User=admin Password=pw Auth=" + auth) { UseShellExecute = false, RedirectStandardOutput = true });
+                // Its own thread reads the lines (not the thread pool, which a busy machine may starve).
+                new Thread(() => { string read; while ((read = m_Process.StandardOutput.ReadLine()) != null) Lines.Add(read); }) { IsBackground = true }.Start();
                 string line;
                 Assert.True(Lines.TryTake(out line, 60000));
                 Port = int.Parse(line.Substring(line.LastIndexOf(':') + 1));
