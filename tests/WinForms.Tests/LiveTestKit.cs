@@ -36,7 +36,8 @@ namespace WinForms.Tests
             public Camera(params string[] settings)
             {
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Camera.exe");
-                process = Process.Start(new ProcessStartInfo(exe, "0 " + string.Join(" ", settings)) { UseShellExecute = false, RedirectStandardOutput = true });
+                // The decoders send their credentials as Basic, over RTSP too.
+                process = Process.Start(new ProcessStartInfo(exe, "0 Auth=Basic " + string.Join(" ", settings)) { UseShellExecute = false, RedirectStandardOutput = true });
                 string first = process.StandardOutput.ReadLine();
                 Port = int.Parse(first.Substring(first.LastIndexOf(':') + 1));
                 new Thread(() => { string line; while ((line = process.StandardOutput.ReadLine()) != null) lock (Lines) Lines.Add(line); }) { IsBackground = true }.Start();
