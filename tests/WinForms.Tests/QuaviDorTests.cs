@@ -79,6 +79,8 @@ namespace WinForms.Tests
         public void Close_ReleasesEveryPaneOnce()
         {
             Assert.True(Wait(() => Connections(cameraA.Port) == 2 && Connections(cameraB.Port) == 1));
+            // Every pane has its answer from the camera (a login still under way is dropped when it ends).
+            Assert.True(program.Wait(f => LiveTestKit.All<AxVideoDecoderObj>(f).All(pane => LiveTestKit.Ocx(pane, "Status") != null)));
             // The decoders' connections still open once the close handlers have run (before the form is disposed).
             program.Ui(f =>
             {
