@@ -413,6 +413,7 @@ namespace DraneFen.Protocol.RTSP
                     {
                         track = new CQTrack();
                         track.Data.Type = type;
+                        track.Media.Type = type;
                         track.Data.Payload = payload;
                         track.Control = contentBase;
                         if (payload == 0)

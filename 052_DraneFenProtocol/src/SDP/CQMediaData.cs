@@ -14,6 +14,14 @@ namespace DraneFen.Protocol.SDP
             get;
             set;
         }
+        /// <summary>
+        /// The medium's kind, the media name of its "m=" line.
+        /// </summary>
+        public media_data.types Type
+        {
+            get;
+            set;
+        }
 
 
     }
