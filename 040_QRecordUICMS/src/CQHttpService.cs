@@ -124,7 +124,7 @@ namespace QRecordUI_CMS
                     process = new Process();
 
                     ProcessStartInfo info = new ProcessStartInfo(
-                            AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "QRTSPProxySession_sd_Eagleeyes.exe");
+                            AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "QRTSPProxySession_sd_Lanviza.exe");
                     info.CreateNoWindow = true;
                     info.RedirectStandardOutput = true;
                     info.RedirectStandardInput = true;

@@ -118,7 +118,7 @@ namespace QRTSPProxySession_sd_Lanviza
                     {
                         CQRTSPProxyCommand cmd = (CQRTSPProxyCommand)ser.Deserialize(xmlSR);
 
-                        if (cmd.CommandType == CQRTSPProxyCommand.CommmandTypes.AddNew)
+                        if (cmd.CommandType == CQRTSPProxyCommand.CommmandTypes.AddClient)
                         {
 
                             // Rebuilds a socket from SocketInformation that another process

@@ -73,11 +73,11 @@ namespace QRTSPProxyComponent.Command
             SnapshotFolder = string.Format("{0}\\{1}\\{2}", AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "QProxyserver", DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss", DateTimeFormatInfo.InvariantInfo));
         }
         /// <summary>
-        /// Copy constructor. OverType is not copied, so the copy keeps the enum's default value.
-        /// Channels is a new list, so later changes to either list stay separate.
+        /// Copy constructor. Channels is a new list, so later changes to either list stay separate.
         /// </summary>
         public CQRTSPPorxyParam_NVRData(CQRTSPPorxyParam_NVRData data)
         {
+            OverType = data.OverType;
             ProxySourceURL_L= data.ProxySourceURL_L;
             ProxySourceURL_H= data.ProxySourceURL_H;
             UDPBufferSize = data.UDPBufferSize;
@@ -100,5 +100,18 @@ namespace QRTSPProxyComponent.Command
             return string.Format("Source_L:{0} OverType:{1} UDPBufferSize:{2} IsSnapshotRaw:{3} DeviceID:{4} SnapshotFolder:{5} UserAgent:{6} Channel:{7} Source_H:{8}"
                 , ProxySourceURL_L, OverType, UDPBufferSize, IsSnapshotRaw, DeviceID, SnapshotFolder, UserAgent,builder, ProxySourceURL_H);
         }
+    }
+
+    /// <summary>
+    /// One proxy of the proxy server's settings (CQRTSPServeParam.Proxys): the path it is served under and its source.
+    /// </summary>
+    public class CQRTSPPorxyParam
+    {
+        [XmlAttribute("Suffix")]
+        public string Suffix { get; set; }
+        [XmlAttribute("SourceURL")]
+        public string ProxySourceURL { get; set; }
+        [XmlAttribute("OverType")]
+        public OverTypes OverType { get; set; }
     }
 }
