@@ -3,6 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 #if QEAGLEEYESPLAYBACKCOMMON
 namespace QEagleEyesPlaybackCommon.UI
+#elif MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
 #else
 namespace PlaybackSkin
 #endif

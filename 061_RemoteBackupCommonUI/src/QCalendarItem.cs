@@ -3,6 +3,8 @@ using System.Windows.Controls;
 
 #if QEAGLEEYESPLAYBACKCOMMON
 namespace QEagleEyesPlaybackCommon.UI
+#elif MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
 #else
 namespace RemoteBackupCommon.UI
 #endif

@@ -429,6 +429,9 @@ namespace MultiPlayBackCommon.Define
             StorageCamera = 1,
             DVR = 2,
             NVR = 3,
+            // The names 033's DataBase gives: a camera-storage group, and a group with none of the flags.
+            Camera_Storage = StorageCamera,
+            Other = 4,
 
          }
 

@@ -11,6 +11,8 @@ using System.Windows.Media;
 
 #if REMOTEBACKUPCOMMON
 namespace RemoteBackupCommon.UI
+#elif MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
 #else
 namespace QEagleEyesPlaybackCommon.UI
 #endif

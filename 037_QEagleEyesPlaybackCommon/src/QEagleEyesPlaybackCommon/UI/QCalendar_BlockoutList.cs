@@ -4,6 +4,8 @@ using System.Collections.Specialized;
 
 #if REMOTEBACKUPCOMMON
 namespace RemoteBackupCommon.UI
+#elif MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
 #else
 namespace QEagleEyesPlaybackCommon.UI
 #endif

@@ -3,7 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
+#if MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
+#else
 namespace QEagleEyesPlaybackCommon.UI
+#endif
 {
     /// <summary>
     /// Button with a thumbnail image, a content area and per-state background images; ShowType
