@@ -1,8 +1,6 @@
-using EagleEyesPlaybackCommon;
 using System;
 using RenreLixElement_Interop;
 using System.Collections.Generic;
-using RecordService;
 
 namespace RenreLixElement_Interop
 {

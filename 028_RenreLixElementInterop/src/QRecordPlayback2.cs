@@ -76,8 +76,10 @@ namespace RenreLixElement_Interop
         /// No bounds check is done; Length is in bytes and the destination must hold at least that
         /// many.
         /// </summary>
-        [DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
-        public static extern void CopyMemory(IntPtr Destination, IntPtr Source, [In] uint Length);
+        public static unsafe void CopyMemory(IntPtr Destination, IntPtr Source, [In] uint Length)
+        {
+            Buffer.MemoryCopy((void*)Source, (void*)Destination, Length, Length);
+        }
 
         #region 事件傳遞的結構型別
         /// <summary>

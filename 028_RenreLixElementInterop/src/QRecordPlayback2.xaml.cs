@@ -10,6 +10,9 @@ using System.Globalization;
 using System.Diagnostics;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
+// The native player's states and speeds, as QRecordPlayback (051) numbers them.
+using PlayStates = RenreLixElement_Interop.QRecordPlayback.PlayStates;
+using Speeds = RenreLixElement_Interop.QRecordPlayback.Speeds;
 
 namespace RenreLixElement_Interop
 {

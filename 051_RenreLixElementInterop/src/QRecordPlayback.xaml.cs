@@ -117,6 +117,11 @@ namespace RenreLixElement_Interop
         public delegate void PlayTimeChangeDelegate(object obj,PlayStates status,DateTime playtime);
         public event PlayTimeChangeDelegate OnPlayTimeChange;
         /// <summary>
+        /// Raised with OnPlayTimeChange, telling also the speed step and the direction.
+        /// </summary>
+        public delegate void PlaybackChangeDelegate(object obj, CQPlaybackChangeEventArgs e);
+        public event PlaybackChangeDelegate OnPlaybackChange;
+        /// <summary>
         /// The marshalled delegates are kept in fields so the garbage collector cannot reclaim them
         /// while native code still holds their function pointers. Dropping these references would
         /// leave the native side calling freed thunks.
@@ -189,9 +194,9 @@ namespace RenreLixElement_Interop
         {
             PlayTime = new DateTime(time).AddYears(1600);
             PlayState = (PlayStates)state;
-            if (OnSeekCompelete != null)
+            if (OnOpened != null)
             {
-                OnSeekCompelete(this.Sender, PlayState, PlayTime);
+                OnOpened(this.Sender, PlayState, PlayTime);
             }
         }
 
@@ -219,6 +224,15 @@ namespace RenreLixElement_Interop
                     if ((((int)PlayState != state) | (PlayTime.Second != oldtime.Second)) && OnPlayTimeChange != null)
                     {
                         OnPlayTimeChange(this.Sender, PlayState, PlayTime);             
+                    }
+                    if ((((int)PlayState != state) | (PlayTime.Second != oldtime.Second)) && OnPlaybackChange != null)
+                    {
+                        CQPlaybackChangeEventArgs args = new CQPlaybackChangeEventArgs(null);
+                        args.CurrentTime = PlayTime;
+                        args.PlayMode = PlayState;
+                        args.Speed = m_Speed;
+                        args.Orientation = (Orientations)m_Direction;
+                        OnPlaybackChange(this.Sender, args);
                     }
                 }
             }
@@ -416,6 +430,15 @@ namespace RenreLixElement_Interop
 
 
         /// <summary>
+        /// Opens the stream at BeginTime at the given speed step.
+        /// </summary>
+        public bool Open(Speeds speed)
+        {
+            m_Speed = (int)speed;
+            return Open();
+        }
+
+        /// <summary>
         /// This opens a recorded file from downloadurl, saving it to savefile. Progress is reported
         /// through OnDownloadProgress.
         /// </summary>
@@ -594,6 +617,11 @@ namespace RenreLixElement_Interop
                 }
             }
             return ret;
+        }
+
+        public bool SetDirection(Orientations direction)
+        {
+            return SetDirection((Oretetions)direction);
         }
 
         public void SetPlaybackRanges(String data)
