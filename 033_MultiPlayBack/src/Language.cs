@@ -28,10 +28,10 @@ namespace MultiPlayBack
                 string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "Language.inc";
                 if (File.Exists(path))
                 {
-                    // Only page elements directly under the languageSetting root whose id
+                    // Only the entries of the page under the languageSetting root whose id
                     // attribute is "MultiPlayback" are used. Other pages are ignored, and no match
                     // gives an empty Language element.
-                    var pageNodes = XDocument.Load(path).Elements("languageSetting").Elements("page").Where(el => (string)el.Attribute("id") == "MultiPlayback");
+                    var pageNodes = XDocument.Load(path).Elements("languageSetting").Elements("page").Where(el => (string)el.Attribute("id") == "MultiPlayback").Elements();
                     using (var ms = new MemoryStream())
                     {
                         var settings = new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false };
@@ -44,7 +44,7 @@ namespace MultiPlayBack
                             writer.WriteStartElement("Language");
                             foreach (var node in pageNodes)
                             {
-                                // Each matched node becomes one child element, named by its id
+                                // Each entry becomes one child element, named by its id
                                 // attribute and holding its value attribute. Only names that equal
                                 // a property name are picked up; XmlSerializer skips unknown
                                 // elements by default.

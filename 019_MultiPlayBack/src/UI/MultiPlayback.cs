@@ -9,12 +9,14 @@ using System.ComponentModel;
 using System.Threading;
 using QRecordService.Define;
 using System.Diagnostics;
+using System.IO;
 using MultiPlayBack.Define;
 using MultiPlayBack.UIData;
 using RenreLixElement_Interop;
 using MultiPlayBackCommon.Define;
 using MultiPlayBackCommon;
 using MultiPlayBackCommon.UI;
+using static MultiPlayBack.Define.PlaybackTime;
 
 namespace MultiPlayBack.UI
 {
@@ -41,6 +43,13 @@ namespace MultiPlayBack.UI
 
         public string MySQLIP { set; get; }
 
+        /// <summary>
+        /// The CMS database file; where it does not exist, the CMS database is the MySQL one at MySQLIP.
+        /// </summary>
+        public string SQLite { get; set; }
+
+        private int m_MaxPlaybackCount = 9;
+
         public int UserID { get; set; }
 
         public bool ShowNVRMode { get; set; }
@@ -54,6 +63,9 @@ namespace MultiPlayBack.UI
             m_IsFirst = false;
             m_IsMilestoneDrag = false;
             m_ManagerPlayback = new Dictionary<int, PlaybackData>();
+            // The player reports the time it plays on each entry's timeline, and the pane clicked.
+            ui_ocx.ManagerPlayback = m_ManagerPlayback;
+            ui_ocx.OnSelectChanged += ui_ocx_OnSelectChanged;
             MySQLIP = "127.0.0.1";
 
             m_ThreadSearch = new BackgroundWorker();
@@ -235,6 +247,7 @@ namespace MultiPlayBack.UI
                         // Devices are downloaded one after another on this worker thread, each
                         // into its own DownloadFile. The ExportData is passed through so the
                         // progress callback can find it.
+                        Directory.CreateDirectory(Path.GetDirectoryName(data.DeviceList[i].DownloadFile));
                         cgi.DownloadDelegate(new List<QRecordService.Define.RecordData>() { record }, data.DeviceList[i].DownloadFile, data);
                     }
 
@@ -250,7 +263,7 @@ namespace MultiPlayBack.UI
             }
         }
 
-        bool cgi_OnDownloadProcess(object obj, long value, long size)
+        bool cgi_OnDownloadProcess(long value, long size, object obj)
         {
             ExportData data = obj as ExportData;
 
@@ -422,9 +435,10 @@ namespace MultiPlayBack.UI
                 // before each search.
                 m_CGI.Key = data.Item.DeviceID;
 
-                List<List<RecordData>> lretdata;
+                CQSearchRecordResult result;
                 // Searches the whole calendar day containing time.
-                m_CGI.SearchRecordByDay(time, out lretdata);
+                m_CGI.SearchRecordByDay(time, out result);
+                List<List<RecordData>> lretdata = result.Datas.Select(x => x.Records).ToList();
 
                 if (!data.Timeline.TotalDeviceData.ContainsKey(key))
                 {
@@ -439,8 +453,8 @@ namespace MultiPlayBack.UI
                     {
                         foreach (RecordData udata in ldata)
                         {
-                            data.RecordList.PlayFiles.Add(new CQPlayFileData(udata.Begin, udata.End, udata.File));
-                            data.RecordList.PlayFiles.OrderBy(x => x.Begin);
+                            data.RecordList.PlayFiles.Add(new CQPlayFileData(udata.ID, udata.Begin, udata.End, udata.File));
+                            data.RecordList.PlayFiles = data.RecordList.PlayFiles.OrderBy(x => x.Begin).ToList();
 
                             data.Timeline.TotalDeviceData[key].Add(new BufferShowData(udata.Begin, udata.End));
                         }
@@ -506,6 +520,25 @@ namespace MultiPlayBack.UI
 
                         m_MultiPlayBackUIData.DeviceList.Add(di);
                     }
+
+                    // The CMS database: how many channels play at once, and the NVRs of NVR mode with what the
+                    // user may do with them.
+                    DB.DataBase db = new DB.DataBase();
+                    if (db.Init(MySQLIP, SQLite))
+                    {
+                        int count;
+                        if (db.GetMaxPlaybackCount(out count))
+                        {
+                            m_MaxPlaybackCount = count;
+                        }
+                        List<IPDevice> devices;
+                        db.GetAllDevice(out devices);
+                        foreach (IPDevice device in devices.Where(x => x.DeviceType == IPDevice.DeviceTypes.NVR))
+                        {
+                            db.GetPermission(device, UserID);
+                            m_MultiPlayBackUIData.NVRList.Add(new IPDeviceItem(device));
+                        }
+                    }
                 }
             }
             catch (Exception ex)
@@ -540,114 +573,6 @@ namespace MultiPlayBack.UI
         }
 
         /// <summary>
-        /// If the current time falls inside a segment, the result is that segment's end. Otherwise,
-        /// in Channel mode the time moves back to the last end only when that end is earlier: with
-        /// segments 08:00 to 09:00 and a current time of 10:00, the result is 09:00. In NVR mode it
-        /// moves to the latest end across all channels.
-        /// </summary>
-        private DateTime FindLastPlayTime(PlaybackData data)
-        {
-            DateTime ret = data.Timeline.CurrentDateTime;
-
-            //是否有搜到資料
-            List<BufferShowData> hasdata = HasData(data);
-
-            if (hasdata.Count > 0)
-            {
-                ret = hasdata.Last().End;
-            }
-            else //沒搜到資料，找現在的通道延長
-            {
-                if (data.Timeline.TotalDeviceData.ContainsKey(data.Timeline.Index))
-                {
-                    switch (data.PlaybackMode)
-                    {
-                        case MultiPlayBackUIData.SelectModes.NVR:
-                            ret = data.Timeline.TotalDeviceData.Max();
-                            break;
-                        case MultiPlayBackUIData.SelectModes.Channel:
-                            if (data.Timeline.TotalDeviceData[data.Timeline.Index].Count > 0)
-                            {
-                                if (data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End < data.Timeline.CurrentDateTime)
-                                {
-                                    ret = data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End;
-                                }
-                            }
-                            break;
-                    }
-                }
-            }
-
-            return ret;
-        }
-
-        /// <summary>
-        /// 檢查是否有錄影資料
-        /// </summary>
-        /// <param name="begin">比較起始</param>
-        /// <param name="end">比較結束</param>
-        /// <param name="index">id</param>
-        /// <returns></returns>
-        private List<BufferShowData> HasData(PlaybackData data, DateTime begin, DateTime end, int index = -1)
-        {
-            int id = data.Timeline.Index;
-
-            // -1 means the timeline's own index. Any other value selects one channel in NVR mode.
-            if (index != -1)
-            {
-                id = index;
-            }
-
-            if (data.Timeline.TotalDeviceData.ContainsKey(id))
-            {
-                List<BufferShowData> lhead = data.Timeline.TotalDeviceData[id];
-                // This is an open-interval overlap test, so touching ranges do not count. A
-                // segment from 09:00 to 10:00 does not match a range from 10:00 to 11:00.
-                var query = lhead.Where(oo => oo.Begin < end & begin < oo.End);
-                if (query.Count() > 0)
-                {
-                    return query.ToList();
-                }
-            }
-            // Never returns null. An empty list means no recording.
-            return new List<BufferShowData>();
-        }
-
-        private List<BufferShowData> HasData(PlaybackData data)
-        {
-            switch (data.PlaybackMode)
-            {
-                case MultiPlayBackUIData.SelectModes.NVR:
-                    List<BufferShowData> hasNVRData = new List<BufferShowData>();
-                    for (int i = 0; i < data.Timeline.TotalDeviceData.Count; i++)
-                    {
-                        List<BufferShowData> lhead = data.Timeline.TotalDeviceData.ElementAt(i).Value;
-                        // The current time must lie strictly inside a segment. A time exactly at
-                        // Begin or End finds nothing, which blocks OpenCGI there.
-                        var query = lhead.Where(oo => oo.Begin < data.Timeline.CurrentDateTime & data.Timeline.CurrentDateTime < oo.End);
-                        if (query.Count() > 0)
-                        {
-                            hasNVRData.AddRange(query.ToList());
-                        }
-                    }
-                    return hasNVRData;
-                case MultiPlayBackUIData.SelectModes.Channel:
-                    if (data.Timeline.TotalDeviceData.ContainsKey(data.Timeline.Index))
-                    {
-                        List<BufferShowData> lhead = data.Timeline.TotalDeviceData[data.Timeline.Index];
-                        var query = lhead.Where(oo => oo.Begin < data.Timeline.CurrentDateTime & data.Timeline.CurrentDateTime < oo.End);
-                        if (query.Count() > 0)
-                        {
-                            return query.ToList();
-                        }
-                    }
-                    break;
-            }
-
-            return new List<BufferShowData>();
-        }
-
-        /// <summary>
         /// 設定通道選取
         /// </summary>
         /// <param name="sender"></param>
@@ -655,9 +580,9 @@ namespace MultiPlayBack.UI
         private void devicelist_select_Click(object sender, RoutedEventArgs e)
         {
             CheckBox cb = sender as CheckBox;
-            // At most nine checked channels. The loop stops at the tenth, and the checkbox just
-            // clicked is unchecked again.
-            int total = 9;
+            // At most m_MaxPlaybackCount checked channels (nine unless the CMS database says otherwise).
+            // The loop stops at the one past it, and the checkbox just clicked is unchecked again.
+            int total = m_MaxPlaybackCount;
             if (cb != null)
             {
                 int c = 0;
@@ -978,6 +903,7 @@ namespace MultiPlayBack.UI
             if (m_ManagerPlayback.ContainsKey(ui_ocx.GetFocuseArea()))
             {
                 ui_ocx.Pause(m_ManagerPlayback[ui_ocx.GetFocuseArea()]);
+                m_TemplateSeekTimePause = m_ManagerPlayback[ui_ocx.GetFocuseArea()].Timeline.CurrentDateTime;
             }
         }
         // 快轉
@@ -1204,9 +1130,9 @@ namespace MultiPlayBack.UI
                                 {
                                     List<BufferShowData> hasdata = HasData(d, d.Timeline.SelectBegin, d.Timeline.SelectEnd);
 
-                                    // OK only when recording overlaps the selected range. NoBackup
-                                    // rows are listed but are not exported.
-                                    data.DeviceList.Add(new IPDeviceItemExport(d, (hasdata.Count > 0) ? IPDeviceItemExport.StateTypes.OK : IPDeviceItemExport.StateTypes.NoBackup));
+                                    // OK only when recording overlaps the selected range.
+                                    // NoRecordData rows are listed but are not exported.
+                                    data.DeviceList.Add(new IPDeviceItemExport(d, (hasdata.Count > 0) ? IPDeviceItemExport.StateTypes.OK : IPDeviceItemExport.StateTypes.NoRecordData));
                                     data.DeviceList.Last().IsSelect = true;
                                 }
                                 else
@@ -1224,7 +1150,7 @@ namespace MultiPlayBack.UI
                                         var t = d.Timeline.TotalDeviceData.ElementAt(i);
                                         List<BufferShowData> hasdata = HasData(d, d.Timeline.SelectBegin, d.Timeline.SelectEnd, t.Key);
 
-                                        data.DeviceList.Add(new IPDeviceItemExport(d, (hasdata.Count > 0) ? IPDeviceItemExport.StateTypes.OK : IPDeviceItemExport.StateTypes.NoBackup));
+                                        data.DeviceList.Add(new IPDeviceItemExport(d, (hasdata.Count > 0) ? IPDeviceItemExport.StateTypes.OK : IPDeviceItemExport.StateTypes.NoRecordData));
                                         data.DeviceList.Last().IsSelect = true;
                                     }
                                     else

@@ -93,7 +93,7 @@ namespace MultiPlayBack.UI
             Window_ExportUIData data = DataContext as Window_ExportUIData;
             if (data != null)
             {
-                data.ExportResolution = ExportData.ExportResolutions.HD;
+                data.ExportResolution = ExportData.ExportResolutions.HD1080P;
             }
         }
 

@@ -58,7 +58,7 @@ namespace MultiPlayBack.UI
             }
             this.Close();
         }
-        private void calendar_date_OnHeaderMouseDown()
+        private void calendar_date_OnHeaderMouseDown(object sender, RoutedEventArgs e)
         {
             DragMove();
         }

@@ -90,6 +90,14 @@ namespace MultiPlayBack.Define
         private SelectTypes m_SelectType;
         private bool m_IsSelect;
 
+        /// <summary>
+        /// An entry filled in field by field, as the device list of the recording server makes them.
+        /// </summary>
+        public IPDeviceItem()
+        {
+            this.SubList = new List<IPDeviceItem>();
+        }
+
         public IPDeviceItem(IPDevice data)
             : base(data)
         {
@@ -248,9 +256,15 @@ namespace MultiPlayBack.Define
             // Sub folder of the download path, which also ends in a backslash.
             this.ThumbnailPath = string.Format(@"{0}{1}\", this.DownloadOpenSavePath, "Thumbnail");
             this.Thumbnails = new Dictionary<DateTime, string>();
+            this.RecordList = new RenreLixElement_Interop.CQPlayFileList();
         }
 
         public TimelineControl Timeline { get; set; }
+
+        /// <summary>
+        /// The recorded files the searches found, by begin.
+        /// </summary>
+        public RenreLixElement_Interop.CQPlayFileList RecordList { get; set; }
 
         public IPDeviceItem Item { get; set; }
 

@@ -114,6 +114,10 @@ namespace MultiPlayBack.UI
             }
             m_SelectChannel = index;
             m_Borders[index].BorderBrush = Brushes.Red;
+            if (OnSelectChanged != null)
+            {
+                OnSelectChanged(index);
+            }
         }
 
         private void egx_OnPlaybackClosed(object sender, RoutedEventArgs e)
@@ -306,6 +310,26 @@ namespace MultiPlayBack.UI
             else
             {
                 m_Egxs[data.uID].Play();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Moves the entry's playback to its timeline's time: a tile seeks its player; the player of NVR mode
+        /// closes the entry's session and opens it again from that time.
+        /// </summary>
+        public int Seek(PlaybackData data)
+        {
+            int result = 0;
+            if (m_NVRMode)
+            {
+                Internal_Close(data, true);
+                data.Begin = data.Timeline.CurrentDateTime;
+                result = Internal_Open(data);
+            }
+            else if (m_Egxs.Count > data.uID)
+            {
+                m_Egxs[data.uID].Seek(data.Timeline.CurrentDateTime);
             }
             return result;
         }

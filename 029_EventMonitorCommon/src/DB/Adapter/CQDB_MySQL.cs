@@ -51,5 +51,10 @@ namespace DB.Adapter
 
             return m_DB.UpdateRemoteInfoData(sql, ip,port);
         }
+
+        public bool UpdateInfoData(String sql)
+        {
+            return m_DB.UpdateInfoData(sql);
+        }
     }
 }

@@ -22,5 +22,7 @@ namespace DB.Adapter
 
         bool UpdateRemoteInfoData(String sql, String ip, String port);
 
+        bool UpdateInfoData(String sql);
+
     }
 }

@@ -59,6 +59,10 @@ namespace DB.Adapter
 		{
 			return m_DB.UpdateRemoteInfoData(sql, ip, port);
 		}
+		public Boolean UpdateInfoData(String sql)
+		{
+			return m_DB.UpdateInfoData(sql);
+		}
 
 		#endregion
 	}
