@@ -2,7 +2,9 @@
 // short H.264 stream (Baseline, SPS and PPS before every key frame, a key frame each second) at FrameRate (setting,
 // 25 by default) from a test pattern, or from the file that the setting Video names, and a 440 Hz mu-law tone at
 // 8000 Hz; both are kept in memory and sent in a loop. Play sends them as RTP (RFC 6184 single NAL units and FU-A,
-// RFC 3551 PCMU in 20 ms packets), each frame at its time.
+// RFC 3551 PCMU in 20 ms packets), each frame at its time. With the setting Trigger (event names), the first packet
+// of each key frame carries the MELBETRA RTP header extension (its time), naming them every TriggerEvery seconds (10 by
+// default).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -98,6 +100,9 @@ namespace Camera
         {
             Stopwatch clock = Stopwatch.StartNew();
             int chunks = Audio.Length / 160;
+            string trigger;
+            bool triggers = CameraServer.Settings.TryGetValue("Trigger", out trigger);
+            int every = int.Parse(CameraServer.Settings.GetOrAdd("TriggerEvery", "10")) * FrameRate;
             try
             {
                 for (long v = 0, a = 0; playing(); )
@@ -110,7 +115,8 @@ namespace Camera
                     {
                         List<byte[]> frame = Frames[(int)(v % Frames.Count)];
                         uint time = (uint)(v++ * 90000 / FrameRate);
-                        for (int i = 0; i < frame.Count; i++) SendNal(video, frame[i], i == frame.Count - 1, time);
+                        byte[] ext = triggers && (frame[0][0] & 0x1F) == 7 ? Extension((v - 1) % every == 0 ? trigger : null) : null;
+                        for (int i = 0; i < frame.Count; i++) SendNal(video, frame[i], i == frame.Count - 1, time, i == 0 ? ext : null);
                     }
                     else
                     {
@@ -125,12 +131,33 @@ namespace Camera
             catch (ObjectDisposedException) { }
         }
 
-        private static void SendNal(RtspTrack track, byte[] nal, bool last, uint time)
+        /// <summary>
+        /// The header extension, MELBETRA blocks (0xFF 0xFE, the length, ID 15, the type) padded to 32-bit words: the time
+        /// (type 1: seconds and microseconds since 1970) and, when given, the trigger (type 2: the text and a NUL).
+        /// </summary>
+        private static byte[] Extension(string trigger)
+        {
+            byte[] text = System.Text.Encoding.ASCII.GetBytes(trigger ?? "");
+            byte[] blocks = new byte[((trigger == null ? 14 : text.Length + 21) + 3) / 4 * 4];
+            long ticks = (DateTime.Now - new DateTime(1970, 1, 1)).Ticks;
+            byte[] time = { 0xFF, 0xFE, 0, 12, 15, 1, (byte)(ticks / 10000000 >> 24), (byte)(ticks / 10000000 >> 16), (byte)(ticks / 10000000 >> 8), (byte)(ticks / 10000000),
+                (byte)(ticks % 10000000 / 10 >> 24), (byte)(ticks % 10000000 / 10 >> 16), (byte)(ticks % 10000000 / 10 >> 8), (byte)(ticks % 10000000 / 10) };
+            time.CopyTo(blocks, 0);
+            if (trigger != null)
+            {
+                byte[] block = { 0xFF, 0xFE, (byte)((text.Length + 5) >> 8), (byte)(text.Length + 5), 15, 2 };
+                block.CopyTo(blocks, 14);
+                text.CopyTo(blocks, 20);
+            }
+            return blocks;
+        }
+
+        private static void SendNal(RtspTrack track, byte[] nal, bool last, uint time, byte[] extension)
         {
             const int Max = 1400;
             if (nal.Length <= Max)
             {
-                track.Send(nal, 0, nal.Length, last, 96, time);
+                track.Send(nal, 0, nal.Length, last, 96, time, extension);
                 return;
             }
             // FU-A: the indicator keeps F and NRI, the header S, E and the type; the NAL header byte is not sent.
@@ -142,7 +169,7 @@ namespace Camera
                 fragment[0] = (byte)((nal[0] & 0xE0) | 28);
                 fragment[1] = (byte)((offset == 1 ? 0x80 : 0) | (end ? 0x40 : 0) | (nal[0] & 0x1F));
                 Array.Copy(nal, offset, fragment, 2, size);
-                track.Send(fragment, 0, size + 2, last && end, 96, time);
+                track.Send(fragment, 0, size + 2, last && end, 96, time, offset == 1 ? extension : null);
             }
         }
     }
@@ -168,14 +195,15 @@ namespace Camera
             seq = (ushort)random.Next();
         }
 
-        public void Send(byte[] payload, int offset, int size, bool marker, int type, uint time)
+        public void Send(byte[] payload, int offset, int size, bool marker, int type, uint time, byte[] extension = null)
         {
-            byte[] packet = new byte[16 + size];
+            int head = extension == null ? 12 : 16 + extension.Length;
+            byte[] packet = new byte[4 + head + size];
             packet[0] = (byte)'$';
             packet[1] = (byte)Channel;
-            packet[2] = (byte)((12 + size) >> 8);
-            packet[3] = (byte)(12 + size);
-            packet[4] = 0x80;
+            packet[2] = (byte)((head + size) >> 8);
+            packet[3] = (byte)(head + size);
+            packet[4] = (byte)(extension == null ? 0x80 : 0x90);
             packet[5] = (byte)((marker ? 0x80 : 0) | type);
             packet[6] = (byte)(seq >> 8);
             packet[7] = (byte)seq++;
@@ -184,7 +212,12 @@ namespace Camera
                 packet[8 + i] = (byte)(time >> (24 - 8 * i));
                 packet[12 + i] = (byte)(Ssrc >> (24 - 8 * i));
             }
-            Array.Copy(payload, offset, packet, 16, size);
+            if (extension != null)
+            {
+                packet[19] = (byte)(extension.Length / 4);
+                Array.Copy(extension, 0, packet, 20, extension.Length);
+            }
+            Array.Copy(payload, offset, packet, 4 + head, size);
             if (Stream == null)
             {
                 Rtp.SendTo(packet, 4, packet.Length - 4, SocketFlags.None, Client);

@@ -68,8 +68,8 @@ namespace QFFmpeg
                     // 指定FFmpeg的路径
                     m_Process.StartInfo.WorkingDirectory = this.Dir;
 
-                    // 指定要启动的程序
-                    m_Process.StartInfo.FileName = "ffmpeg.exe";
+                    // 指定要启动的程序 (the one in Dir: Mono, unlike Windows, does not look beside the program)
+                    m_Process.StartInfo.FileName = Path.Combine(this.Dir, "ffmpeg.exe");
 
                     // 指定参数
                     m_Process.StartInfo.Arguments = string.Format(" -ss {0} -i \"{1}\" -f image2 -y -vframes 1 \"{2}\"", (int)time.TotalSeconds, video, image);
@@ -172,11 +172,15 @@ namespace QFFmpeg
                     // 指定FFmpeg的路径
                     m_Process.StartInfo.WorkingDirectory = this.Dir;
 
-                    // 指定要启动的程序
-                    m_Process.StartInfo.FileName = "ffmpeg.exe";
+                    // 指定要启动的程序 (the one in Dir: Mono, unlike Windows, does not look beside the program)
+                    m_Process.StartInfo.FileName = Path.Combine(this.Dir, "ffmpeg.exe");
 
                     // 指定参数
                     m_Process.StartInfo.Arguments = string.Format("-i \"{0}\" \"{1}\"", EventFile, dstFile);
+
+                    // An input of its own: ffmpeg reads keys from its standard input, which would take the commands
+                    // that the caller (the recorder) reads from its own.
+                    m_Process.StartInfo.RedirectStandardInput = true;
 
                     // 开始执行
                     m_Process.Start();

@@ -40,6 +40,11 @@ namespace DraneFen.Protocol.RTSP
         public delegate void OutMessgaeDelegate(CQRTSPClinetMessgae msg);
         public event GetRTPFrameDelegate OnGetRTPFrame;
         public event OutMessgaeDelegate OnOutMessgae;
+        /// <summary>
+        /// A packet that carries an RTP header extension (ExtContent), before it is added to its frame.
+        /// </summary>
+        public delegate void GetRTPExtensionDelegate(CQRTSPClient sender, CQRTPPacket_Recv packet);
+        public event GetRTPExtensionDelegate OnGetRTPExtension;
 
         private class CQTrack
         {
@@ -102,6 +107,10 @@ namespace DraneFen.Protocol.RTSP
         /// The media of the last DESCRIBE that are received.
         /// </summary>
         public List<CQMediaData> Medias { get; private set; }
+        /// <summary>
+        /// The UDP ports here of the first medium (0 over TCP).
+        /// </summary>
+        public CQTransportPort ClientPort { get { return m_Tracks.Count > 0 ? m_Tracks[0].ClientPort : new CQTransportPort(); } }
 
         /// <summary>
         /// Connects and plays; false (after an Error message) when the camera cannot be reached or refuses a step.
@@ -588,6 +597,11 @@ namespace DraneFen.Protocol.RTSP
                     track.RR.LastSend = DateTime.Now;
                     SendRR(track, track.RR.ToByte());
                 }
+            }
+            GetRTPExtensionDelegate extension = OnGetRTPExtension;
+            if (extension != null && track.Packet.Extension == 1)
+            {
+                extension(this, track.Packet);
             }
             MemoryStream frame = track.Data.Frame;
             track.Parser.Parse(track.Packet, frame);

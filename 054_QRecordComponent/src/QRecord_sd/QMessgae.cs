@@ -52,8 +52,9 @@ namespace QRecord_sd
 
         public CQMessgae()
         {
-            // Every new message begins in the Open state until a stage changes it.
-            State = RecordStates.Open;
+            // Every new message begins in the Wait state (connecting), one that the supervisor knows, until a
+            // stage changes it.
+            State = RecordStates.Wait;
             // Created here so stages can update disk-write statistics without a null check;
             // replacing it with null would break that.
             WriteDiskMessgae = new CQWriteDiskMessag();

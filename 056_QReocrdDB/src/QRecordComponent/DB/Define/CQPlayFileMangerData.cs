@@ -8,7 +8,11 @@ namespace QRecordComponent.DB.Define
     public class CQPlayFileMangerData
     {
         public enum CanDeleteStates { No = 0, Yes, CantBeDelete }
-        public enum EventRecordStates { None = 0 }
+        /// <summary>
+        /// None: recorded continuously; EventRecord: recorded in event mode, kept when an event falls within its
+        /// PreTime/PostTime window; NoEvent: an event-mode file without one (no longer listed, deletable).
+        /// </summary>
+        public enum EventRecordStates { None = 0, EventRecord, NoEvent }
         public enum MelbetraEdgeTypes { None = 0, Origin, MKVAllInOne }
 
         public int StreamKey { get; set; }
