@@ -119,8 +119,8 @@ namespace QServer_Interop
             {
                 switch (msg.State)
                 {
-                    case QRecordComponent.EdgeRecord.EdgeStates.Edging: data.Stream.EdgeStatus = EdgeStatuss.Edging; break;
-                    case QRecordComponent.EdgeRecord.EdgeStates.Success: data.Stream.EdgeStatus = EdgeStatuss.Success; break;
+                    case QRecordComponent.EdgeRecord.EdgeStates.Download: data.Stream.EdgeStatus = EdgeStatuss.Edging; break;
+                    case QRecordComponent.EdgeRecord.EdgeStates.Complete: data.Stream.EdgeStatus = EdgeStatuss.Success; break;
                     case QRecordComponent.EdgeRecord.EdgeStates.Fail: data.Stream.EdgeStatus = EdgeStatuss.Fail; break;
                     case QRecordComponent.EdgeRecord.EdgeStates.Re_Edging: data.Stream.EdgeStatus = EdgeStatuss.ReEdging; break;
                     case QRecordComponent.EdgeRecord.EdgeStates.Pause: data.Stream.EdgeStatus = EdgeStatuss.Pause; break;
@@ -132,12 +132,19 @@ namespace QServer_Interop
         }
 
         /// <summary>
-        /// Kills every recorder process by name, including the camera-recovery variant. A process
-        /// that cannot be killed is only traced, so the other processes are still attempted.
+        /// Kills every recorder process by name, including the camera-recovery variant, and the
+        /// recorders this program started (under Mono a recorder is a process named "mono"). A
+        /// process that cannot be killed is only traced, so the other processes are still attempted.
         /// </summary>
         public static void KillAllReocord()
         {
-            foreach (Process item in Process.GetProcessesByName("QRecord_sd"))
+            Process[] started;
+            lock (Define.MangerData.Recorders)
+            {
+                started = Define.MangerData.Recorders.ToArray();
+                Define.MangerData.Recorders.Clear();
+            }
+            foreach (Process item in Process.GetProcessesByName("QRecord_sd").Concat(started))
             {
                 try
                 {
@@ -533,18 +540,8 @@ namespace QServer_Interop
             bool ret = true;
             try
             {
-                switch (data.Stream.RecordRecipe.OverType)
-                {
-                    case RecordRecipeData.OverTypes.Loop:
-                        data.Args.OverType = DraneFen.Protocol.RTSP.Define.OverTypes.Loop;
-                        break;
-                    case RecordRecipeData.OverTypes.SpaceFull:
-                        data.Args.OverType = DraneFen.Protocol.RTSP.Define.OverTypes.SpaceFull;
-                        break;
-                    default:
-                        data.Args.OverType = DraneFen.Protocol.RTSP.Define.OverTypes.None;
-                        break;
-                }
+                // The recipe's overwrite policy (Loop, SpaceFull) is kept here, by the overwrite
+                // partitions; the recorder's OverType is its RTSP transport, which keeps its default (TCP).
 
                 // FileDuration is used as the maximum size of a play file for both the recorder
                 // and recovery.
@@ -603,14 +600,15 @@ namespace QServer_Interop
 
 
                 CQPlayFileManager pfm = new CQPlayFileManager();
-                // If the last stored file for this stream is an all-in-one MKV, recovery is
+                // If the camera records itself and the last stored file for this stream is the
+                // recorder's own (all-in-one) MKV, recovery is
                 // prepared from that file's end up to now. Its video size is read so recovered
                 // footage can match it. The End set here is replaced with the new session's first
                 // record time when the recorder reaches RecordEnd.
                 pfm.Open(data.Args_Edge.SQLiteDB);
                 CQPlayFileMangerData last_file;
                 pfm.GetLastFile(data.Args_Edge.StreamKey, out last_file);
-                if(last_file.MelbetraEdge == CQPlayFileMangerData.MelbetraEdgeTypes.MKVAllInOne)
+                if(data.Stream.Camera_Parent.IsEdgeRecord && last_file.MelbetraEdge == CQPlayFileMangerData.MelbetraEdgeTypes.MKVAllInOne)
                 {
                     if (string.IsNullOrEmpty(last_file.File) == false)
                     {
@@ -642,6 +640,16 @@ namespace QServer_Interop
 
 
         #region public
+
+        /// <summary>
+        /// As the three-argument form, for a camera that records itself (isEdgeRecord) or not: only
+        /// then is the gap before a restart recovered from the camera's own recording.
+        /// </summary>
+        public bool AddRecord(QRecordUIDB.Define.CameraStreamData stream, bool iseventsnapshot, bool enablepreviewsnapshot, bool isEdgeRecord)
+        {
+            stream.Camera_Parent.IsEdgeRecord = isEdgeRecord;
+            return AddRecord(stream, iseventsnapshot, enablepreviewsnapshot);
+        }
 
         /// <summary>
         /// Registers a stream for recording; a URL already in the map is ignored. The play-file
@@ -729,6 +737,7 @@ namespace QServer_Interop
                     else
                     {
                         cache.TimeOut = Define.MangerData.TimeOuts.None;
+                        cache.Stream.RecordStatus = RecordStatuss.Fail;
                         UpdateRecordStatus(cache);
                     }
                 }
@@ -785,7 +794,11 @@ namespace QServer_Interop
                 case RecordStatuss.Fail:
                 case RecordStatuss.Wait:
                 case RecordStatuss.HDDFullWait:
-                    data.PlayFileManager.ClearIsRecording(data.Stream.Key);
+                    // None when the stream's play-file database could not be opened.
+                    if (data.PlayFileManager != null)
+                    {
+                        data.PlayFileManager.ClearIsRecording(data.Stream.Key);
+                    }
                 break;
             }
 

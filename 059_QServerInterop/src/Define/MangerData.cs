@@ -198,6 +198,10 @@ namespace QServer_Interop.Define
                     processStartInfo.Arguments = strBase64;
                     m_RecordPorcess.StartInfo = processStartInfo;
                     m_RecordPorcess.Start();
+                    lock (Recorders)
+                    {
+                        Recorders.Add(m_RecordPorcess);
+                    }
                     m_RecordPorcess.OutputDataReceived += new DataReceivedEventHandler(m_RecordPorcess_OutputDataReceived);
                     m_RecordPorcess.BeginOutputReadLine();
                 }
@@ -526,6 +530,11 @@ namespace QServer_Interop.Define
         #endregion
 
         #region==Process mamber==
+        /// <summary>
+        /// The recorders started here, for QServer.KillAllReocord.
+        /// </summary>
+        internal static readonly List<Process> Recorders = new List<Process>();
+
         System.Diagnostics.Process m_RecordPorcess;
 
         System.Diagnostics.Process m_EdgeProcess;

@@ -39,7 +39,7 @@ namespace QRecordComponent.EdgeRecord
     }
     public enum EdgeStates
     {
-        Connect=0, Wait, Download,Complete,Fail
+        Connect=0, Wait, Download,Complete,Fail, Re_Edging, Pause
     }
     public class CQEdge_record
     {
@@ -56,11 +56,13 @@ namespace QRecordComponent.EdgeRecord
         FrameTypes m_FrameType;
         ParseStates m_ParseState;
         //
+        public string Account { get; set; }
+        public string Password { get; set; }
         public bool BuildRecoverCommand(DateTime begin,out string data)
         {
             data = "";
             bool result = true;
-            string authname = @"BASIC_AUTH_PLACEHOLDER";
+            string authname = Convert.ToBase64String(Encoding.UTF8.GetBytes(Account + ":" + Password));
             data = String.Format("POST /cgi-bin/power/NetworkBk.cgi HTTP/1.1\r\n"
             + "Content-Length: 70\r\n"
             + "Content-Type: application/x-www-form-urlencoded\r\n"

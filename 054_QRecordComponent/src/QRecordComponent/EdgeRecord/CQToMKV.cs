@@ -157,6 +157,8 @@ namespace QRecordComponent.EdgeRecord
                 OutMessgae(EdgeStates.Connect);
                 socket.Connect(new IPEndPoint(IPAddress.Parse(m_Param.IP),m_Param.Port));
                 string cmd;
+                m_Edgerecord.Account = m_Param.Account;
+                m_Edgerecord.Password = m_Param.Password;
                 m_Edgerecord.BuildRecoverCommand(m_Param.Begin,out cmd);
                 Trace.WriteLine(cmd);
                 socket.Send(Encoding.ASCII.GetBytes(cmd));
