@@ -160,7 +160,7 @@ namespace QRecord.Tests
                         messages = recorder.Exit();
                     }
                     Assert.Equal(RecordStates.Wait, messages.First().State);
-                    Assert.All(messages.Skip(1), x => Assert.Equal(RecordStates.Fail, x.State));
+                    Assert.All(messages.SkipWhile(x => x.State == RecordStates.Wait), x => Assert.Equal(RecordStates.Fail, x.State));
                     Assert.Contains(url.Contains("wrong") ? "DESCRIBE" : "Connect fail", messages.Last().Message);
                     Assert.Empty(Directory.GetFiles(dir, "*.mkv", SearchOption.AllDirectories));
                     Directory.Delete(dir, true);

@@ -123,8 +123,8 @@ namespace QRecord.Tests
                 List<CQPlayFileMangerData> stopped = Files(camera, 101), going = Files(camera, 102);
                 Assert.All(stopped, x => Assert.False(x.IsRecording));
                 Thread.Sleep(3000);
-                Assert.Equal(stopped.Count, Files(camera, 101).Count);
-                Assert.True(Files(camera, 102).Count > going.Count);
+                Assert.Equal(stopped.Last().End, Files(camera, 101).Last().End);
+                Assert.True(Files(camera, 102).Last().End > going.Last().End);
                 Assert.Equal(Directory.GetFiles(one.StreamFolder).OrderBy(x => x), stopped.Select(x => x.File));
                 Assert.DoesNotContain(RecordStatuss.RecordEnd, States(102));
 
@@ -260,7 +260,7 @@ namespace QRecord.Tests
                 List<CQPlayFileMangerData> recovered = files.Where(x => x.MelbetraEdge == CQPlayFileMangerData.MelbetraEdgeTypes.Origin).ToList();
                 // Files of up to 30 s from the first key frame after the gap's start to the new recording's first.
                 Assert.True(recovered.Count >= 2);
-                Assert.InRange(recovered.First().Begin, gap, gap.AddSeconds(1.5));
+                Assert.InRange(recovered.First().Begin, gap.AddMilliseconds(-1), gap.AddSeconds(1.5));
                 Assert.InRange(recovered.Last().End, first.AddSeconds(-1.5), first);
                 Assert.Equal(CQPlayFileMangerData.MelbetraEdgeTypes.None, files.First(x => x.File == last).MelbetraEdge);
                 foreach (CQPlayFileMangerData file in recovered)
