@@ -5,12 +5,18 @@
 -- AUTO_INCREMENT for generated ids (make_db3.py drops AUTO_INCREMENT, leaving SQLite's rowid alias), no table options,
 -- no backslashes in strings. Tables whose queries use rowid declare it, as MySQL has no implicit rowid.
 
--- Users (user_controller_id is the user id the programs take) and their live layout, window and OSD settings.
+-- Users (user_controller_id is the user id the programs take) and their live layout, window and OSD settings; their
+-- level, their playback and backup rights, and the name and password that confirm another user's backup (043).
 DROP TABLE IF EXISTS privilege_controller_user;
 CREATE TABLE privilege_controller_user (
   user_controller_id INTEGER PRIMARY KEY AUTO_INCREMENT,
   layoutchannels INT NOT NULL DEFAULT 4,
-  layout_pos VARCHAR(64) NOT NULL DEFAULT ''
+  layout_pos VARCHAR(64) NOT NULL DEFAULT '',
+  user_name VARCHAR(64) NOT NULL DEFAULT '',
+  user_password VARCHAR(64) NOT NULL DEFAULT '',
+  user_level INT NOT NULL DEFAULT 1,
+  playback TINYINT NOT NULL DEFAULT 1,
+  backup TINYINT NOT NULL DEFAULT 1
 );
 DROP TABLE IF EXISTS display_config;
 CREATE TABLE display_config (
@@ -58,6 +64,7 @@ CREATE TABLE privilege_device_group (
   is_joystick TINYINT NOT NULL DEFAULT 0,
   is_Melvarel TINYINT NOT NULL DEFAULT 0,
   is_Zoom TINYINT NOT NULL DEFAULT 0,
+  is_CameraStorage TINYINT NOT NULL DEFAULT 0,
   best_quality VARCHAR(16) NOT NULL DEFAULT '',
   ocx_format VARCHAR(16) NOT NULL DEFAULT ''
 );
@@ -312,7 +319,7 @@ CREATE TABLE av_recording_schedule (
   sat VARCHAR(255) NOT NULL DEFAULT ''
 );
 
--- One-row settings: the system, the current selection shared between the programs, the snapshot folder.
+-- One-row settings: the system, the current selection shared between the programs, the snapshot and backup folders.
 DROP TABLE IF EXISTS system_config;
 CREATE TABLE system_config (
   use_ms_stream TINYINT NOT NULL DEFAULT 0,
@@ -333,7 +340,16 @@ CREATE TABLE selections (
 );
 DROP TABLE IF EXISTS remote_setting;
 CREATE TABLE remote_setting (
-  snap_path VARCHAR(255) NOT NULL DEFAULT ''
+  snap_path VARCHAR(255) NOT NULL DEFAULT '',
+  backup_path VARCHAR(255) NOT NULL DEFAULT ''
+);
+-- The playback timeline's bookmarks (043): a user's marks at times of a device's recording.
+DROP TABLE IF EXISTS bookmark;
+CREATE TABLE bookmark (
+  rowid INTEGER PRIMARY KEY AUTO_INCREMENT,
+  user_id INT NOT NULL,
+  device_id INT NOT NULL,
+  mark_time DATETIME NOT NULL
 );
 
 -- The drives whose oldest recordings the recording server may overwrite (041 sets them, 040 reads them).
@@ -389,10 +405,12 @@ CREATE TABLE alpr_camera (
 -- and area 1 holding both.
 INSERT INTO system_config (use_ms_stream) VALUES (0);
 INSERT INTO selections (deviceid) VALUES (0);
-INSERT INTO remote_setting (snap_path) VALUES ('snapshot');
+INSERT INTO remote_setting (snap_path, backup_path) VALUES ('snapshot', 'backup');
 INSERT INTO record_remote (ip) VALUES ('127.0.0.1');
--- The licence-plate events' trigger type (its icon a blank placeholder).
+-- The licence-plate events' trigger type (its icon a blank placeholder), and that of the IVS events whose memo holds
+-- the points of the detected object ("Point:x,y x,y ..." on 704x480), which the playback timeline (043) draws.
 INSERT INTO trigger_type (trigger_name, trigger_content) VALUES ('LPR', X'89504E470D0A1A0A0000000D49484452000000010000000108060000001F15C4890000000B49444154789C6360000200000500017A5EAB3F0000000049454E44AE426082');
+INSERT INTO trigger_type (trigger_name) VALUES ('IVS');
 INSERT INTO privilege_controller_user (user_controller_id, layoutchannels) VALUES (1, 4);
 INSERT INTO display_config (user_id) VALUES (1);
 INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info, best_quality, ocx_format)

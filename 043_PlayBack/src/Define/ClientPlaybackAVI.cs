@@ -1,11 +1,8 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using APlaybackSkins.Repeat;
-using CustomizeMessageBox;
 using Microsoft.Win32;
 using PlayBack.DB;
-using RBManager;
 
 namespace PlayBack.Define
 {

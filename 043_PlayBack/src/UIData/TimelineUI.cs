@@ -9,10 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using PlayBack.DB;
 using PlayBack.Define;
-using APlaybackSkins;
-using Timeline;
 
-using CustomizeMessageBox;
 
 namespace PlayBack.UIData
 {
