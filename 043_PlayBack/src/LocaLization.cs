@@ -60,7 +60,7 @@ namespace PlayBack
                             // The root name must equal the class name, because XmlSerializer
                             // expects the type name as root when no XmlRoot attribute is given.
                             writer.WriteStartElement("LocaLization");
-                            foreach (var x in selectedPage)
+                            foreach (var x in selectedPage.Elements())
                             {
                                 // Each element is named by the entry's id and holds its value
                                 // attribute. XmlSerializer ignores elements that match no

@@ -422,7 +422,7 @@ namespace PlayBack
                     var vv = m_IVSDatas.Where(oo => oo.EventTime == Timelineui.CurrentTime);
                     List<IVSData> vvlist = vv.ToList();
 
-                    for (int i = 0; i < vvlist.Count; i++)
+                    for (int i = vvlist.Count - 1; i >= 0; i--)
                     {
                         foreach (var item in m_IVS1234.Values)
                         {
@@ -920,7 +920,7 @@ namespace PlayBack
                 if ((Timelineui.IsNVR | Timelineui.IsDVR | Timelineui.IsStorageCamera)
                     && !worker.CancellationPending)
                 {
-                    if (!m_MangerRecordSearch.Contains(this.m_CurrentSearchDate))
+                    if (!m_MangerRecordSearch.Contains(this.m_CurrentSearchDate.Date))
                     {
                         Stopwatch sw = Stopwatch.StartNew();
                         this.BuildTimelineDayRecord(this.m_CurrentSearchDate);
@@ -954,7 +954,7 @@ namespace PlayBack
                 if (Timelineui.IsSearch_Alarm || Timelineui.IsSearch_Manual || Timelineui.IsSearch_Motion)
                     if (!worker.CancellationPending)
                     {
-                        if (!m_MangetEventSearch.Contains(this.m_CurrentSearchDate))
+                        if (!m_MangetEventSearch.Contains(this.m_CurrentSearchDate.Date))
                         {
                             Stopwatch sw = Stopwatch.StartNew();
 
@@ -1231,7 +1231,8 @@ namespace PlayBack
                 else
                     te = this.m_MangerRecord[Timelineui.CurrentTime.Date].Find(x => x.EndDate < Timelineui.CurrentTime);
                 Trace.WriteLine("PlayBack FinNextRecordData PreLast:" + Timelineui.CurrentTime.ToString("yyyy/MM/dd HH:mm:ss"));
-                Trace.WriteLine("PlayBack FinNextRecordData NextFirst:" + te.StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                if (te != null)
+                    Trace.WriteLine("PlayBack FinNextRecordData NextFirst:" + te.StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
                 return te;
             }
             return null;
@@ -1255,7 +1256,8 @@ namespace PlayBack
                     List<string> datalist = new List<string>();
                     List<string> vv = new List<string>();
                     CGIFunction cgi = new CGIFunction();
-                    cgi.IP = item.IP + ":" + item.Port;
+                    cgi.IP = item.IP;
+                    cgi.Port = item.Port;
                     cgi.Channel = this.LocalChannel;
                     cgi.Username = item.Account;
                     cgi.Password = item.Password;
@@ -1369,7 +1371,7 @@ namespace PlayBack
                             var vv = BuildTimelineEventForRecord(freelist[i + 1].Time, freelist[i].Time, true,
                             freelist[i].BackupNVR.IP, freelist[i].BackupNVR.Port, this.LocalChannel,
                             freelist[i].Account, freelist[i].Password,
-                            freelist[i].Account, freelist[i].DeivceID);
+                            m_CurrentDevice.DeviceName, m_CurrentDevice.Device_id);
 
                             ttelist.Add(vv);
                         }
@@ -2294,6 +2296,7 @@ namespace PlayBack
             }
 
             #region UIData
+            this.DataContext = this.Timelineui;
             var backup_uidata = new Backup_1UI();
             backup_uidata.Lang = Lang;
             this.ui_backup1.DataContext = backup_uidata;
@@ -2609,7 +2612,7 @@ namespace PlayBack
         private void CheckIPCameEvent()
         {
             var currenttime = Timelineui.CurrentTime;
-            DateTime maxdatetime = DateTime.Parse(currenttime.ToString("yyyy/MM/dd 23:59:59"));
+            DateTime maxdatetime = currenttime.Date;
             List<Int64> ssvv = m_MangerAlarm[maxdatetime].ToList();
             DateTime mintime = this.Timelineui.CurrentTime.AddSeconds(-30);
             DateTime maxtime = this.Timelineui.CurrentTime.AddSeconds(30);
@@ -2903,7 +2906,7 @@ namespace PlayBack
                         // disabled afterwards either way.
                         var time = Timelineui.CurrentTime;
                         DateTime maxdatetime;
-                        maxdatetime = new DateTime(time.Year, Timelineui.CurrentTime.Month, Timelineui.CurrentTime.Day, 23, 59, 59);
+                        maxdatetime = new DateTime(time.Year, Timelineui.CurrentTime.Month, Timelineui.CurrentTime.Day);
                         if (m_MangerAlarm.ContainsKey(maxdatetime))
                         {
                             List<Int64> ssvv = m_MangerAlarm[maxdatetime].ToList();
@@ -3143,6 +3146,13 @@ namespace PlayBack
                                 {
                                     this.ChangePlayer(false, false);
                                 });
+                            }
+                            // A storage camera plays its recordings one by one: past the end of one, the reopen
+                            // timer moves on to the next.
+                            else if (Timelineui.IsStorageCamera && !m_TimerReOpen.IsEnabled && HasDataFromTimeline() != null
+                                && Timelineui.CurrentTime >= HasDataFromTimeline().EndDate)
+                            {
+                                m_TimerReOpen.Start();
                             }
                         }
                     }

@@ -89,7 +89,6 @@ namespace PlayBack.DB
         public int Port { get; set; }
         public string Account { get; set; }
         public string Password { get; set; }
-        public int DeivceID { get; set; }
         public IPDevice BackupNVR { get; set; }
 
         public override string ToString()

@@ -116,14 +116,14 @@ namespace PlayBack.UIData
         public int PostAlram
         {
             get { return m_PostAlaram; }
-            set { m_PostAlaram = value; Update("PostAlaram"); }
+            set { m_PostAlaram = value; Update("PostAlram"); }
         }
 
         private int m_PreAlaram;
         public int PreAlarm
         {
             get { return m_PreAlaram; }
-            set { m_PreAlaram = value; Update("PreAlaram"); }
+            set { m_PreAlaram = value; Update("PreAlarm"); }
         }
 
         private bool m_IsBusyUI_SearchEvent;
