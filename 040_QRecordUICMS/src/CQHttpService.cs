@@ -481,6 +481,7 @@ namespace QRecordUI_CMS
                             AddEagleEyesChild(data);
                             break;
                         case "/CGI-BIN/POWER/NETWORKBK.CGI":
+                        case "/CGI-BIN/SUPERVISOR/NETWORKBK.CGI":
                             string post_str = "";
                             if (data.Request.Method == "POST")
                             {
@@ -510,7 +511,8 @@ namespace QRecordUI_CMS
                             }
                             else
                             {
-                                session = new DraneFen.Protocol.Http.CQHttpSession(data.ClientSocket, data.Request);
+                                // The queries (record days and minutes, event lists) are the record service's.
+                                session = new DraneFen.Protocol.Http.CQHttpSession(data.ClientSocket, data.Request) { HttpProcess = this.RecordService };
                             }
                             break;
                         case "/PLAYBACK.CGI":

@@ -128,6 +128,7 @@ namespace QRecordService.Tests
             switch (path[0].ToUpperInvariant())
             {
                 case "/CGI-BIN/POWER/NETWORKBK.CGI":
+                case "/CGI-BIN/SUPERVISOR/NETWORKBK.CGI":
                     if (args.ContainsKey("ACTION") && args["ACTION"] == "DOWNLOAD")
                     {
                         CDraneFenBk_DownloadFile file = new CDraneFenBk_DownloadFile(data.ClientSocket, data.Request) { Devices = Service.m_Devices };
@@ -136,7 +137,7 @@ namespace QRecordService.Tests
                     }
                     else
                     {
-                        session = new CQHttpSession(data.ClientSocket, data.Request);
+                        session = new CQHttpSession(data.ClientSocket, data.Request) { HttpProcess = Service };
                     }
                     break;
                 case "/PLAYBACK1.CGI":

@@ -1502,7 +1502,8 @@ namespace QRecordService.HTTP
                         case "/CGI-BIN/POWER/NETWORKBK.CGI":
                         case "/CGI-BIN/SUPERVISOR/NETWORKBK.CGI":
                             {
-                                NetworkBK(request, response, args, m_Devices);
+                                // An event list's types are matched as the recorder stored the names, so they keep their case.
+                                NetworkBK(request, response, request.RawUrl.Substring(pages[0].Length).TrimStart('?'), m_Devices);
                             }
                             break;
                         case "/CGI-BIN/GUEST/VIDEO.CGI":
@@ -1609,6 +1610,7 @@ namespace QRecordService.HTTP
              *                                                      TYPE
              *                                                          Sammand for desc for request of query action
              *                                                              LIST_TYPE_SET 
+             *                                                              RECORD_MONTH
              *                                                              RECORD_DAY    NOBODY group account
              *                                                              RECORD_MIN    NOBODY group account
              *                                                      CHANNEL
@@ -1629,13 +1631,13 @@ namespace QRecordService.HTTP
             string action = "";
             if (d.ContainsKey("ACTION"))
             {
-                action = d["ACTION"];
+                action = d["ACTION"].ToUpperInvariant();
             }
 
 
             if (d.ContainsKey("TYPE") && action == "QUERY")
             {
-                string type = d["TYPE"];
+                string type = d["TYPE"].ToUpperInvariant();
                 switch (type)
                 {
                     case "LIST_TYPE_SET":
@@ -1645,6 +1647,40 @@ namespace QRecordService.HTTP
                             result.Append("OK\n");
                             result.Append("list_type_set=Manual,System,Alarm,Timer,Motion,Inflow,Outflow,Virtual Fence,Oneway,Scene Change,PIR\n");
 
+                            byte[] data = Encoding.ASCII.GetBytes(result.ToString());
+                            response.Content.Write(data, 0, data.Length);
+                            response.Content.Position = 0;
+                            response.ConentLength = response.Content.Length;
+                            response.ContentType.Type = "text/pain";
+                            response.Set_200();
+                        }
+                        break;
+                    case "RECORD_MONTH":
+                        {
+                            // The months of START_TIME's year that hold recordings, per channel:
+                            // month=M1;M2;...;&channel=x, or month=-1;&channel=x for none.
+                            StringBuilder result = new StringBuilder("0\nOK\n");
+                            string[] p = d.ContainsKey("START_TIME") ? d["START_TIME"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+                            int year;
+                            if (p.Length > 0 && int.TryParse(p[0], out year) && d.ContainsKey("CHANNEL"))
+                            {
+                                foreach (string c in d["CHANNEL"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                                {
+                                    int i;
+                                    List<DateTime> months = new List<DateTime>();
+                                    if (int.TryParse(c, out i) && i >= 1 && i <= cameras.Count)
+                                    {
+                                        using (CQPlayFileManager pm = new CQPlayFileManager())
+                                        {
+                                            pm.Open(cameras[i - 1].DB_PlayFileManager);
+                                            foreach (CameraStreamData stream in cameras[i - 1].Streams)
+                                                pm.SearchMonth(new DateTime(year, 1, 1), ref months, stream.Key);
+                                        }
+                                    }
+                                    string list = string.Join("", months.Select(x => x.Month).Distinct().OrderBy(x => x).Select(x => x + ";"));
+                                    result.Append(string.Format("month={0}&channel={1}\n", list.Length > 0 ? list : "-1;", c));
+                                }
+                            }
                             byte[] data = Encoding.ASCII.GetBytes(result.ToString());
                             response.Content.Write(data, 0, data.Length);
                             response.Content.Position = 0;
@@ -1691,9 +1727,10 @@ namespace QRecordService.HTTP
                             {
                                 for (int i = 0; i < channels.Count; ++i)
                                 {
-                                    if (i < m_Devices.Count)
+                                    // Channel N is the recorder's camera N, as in the download and the event list.
+                                    if (channels[i] >= 1 && channels[i] <= cameras.Count)
                                     {
-                                        CameraData d1 = cameras[i];
+                                        CameraData d1 = cameras[channels[i] - 1];
 
                                         List<DateTime> ds;
                                         using (CQPlayFileManager pm = new CQPlayFileManager())
@@ -1768,9 +1805,10 @@ namespace QRecordService.HTTP
                             {
                                 for (int i = 0; i < channels.Count; ++i)
                                 {
-                                    if (i < m_Devices.Count)
+                                    // Channel N is the recorder's camera N, as in the download and the event list.
+                                    if (channels[i] >= 1 && channels[i] <= cameras.Count)
                                     {
-                                        CameraData d1 = cameras[i];
+                                        CameraData d1 = cameras[channels[i] - 1];
 
                                         List<CameraStreamData> streams = GetPlaybackChannels(d1, true);
 
@@ -1892,7 +1930,7 @@ namespace QRecordService.HTTP
                             string command = "";
                             if (d.ContainsKey("COMMAND"))
                             {
-                                command = d["COMMAND"];
+                                command = d["COMMAND"].ToUpperInvariant();
                             }
 
                             if (command == "LATEST")

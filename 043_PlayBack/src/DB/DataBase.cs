@@ -31,13 +31,7 @@ namespace PlayBack.DB
         public bool Init(string mysqlIp)
         {
             Trace.WriteLine("PlayBack DataBase " + mysqlIp);
-            return Run(() =>
-            {
-                if (File.Exists("dbclass") && File.ReadAllText("dbclass").Contains("MySQL"))
-                    m_DB = new DataAccess("MySQL", "");
-                else
-                    m_DB = new DataAccess("SQLite", AppDomain.CurrentDomain.BaseDirectory + "avm600system.db3");
-            });
+            return Run(() => m_DB = new DataAccess(File.Exists("dbclass") && File.ReadAllText("dbclass").Contains("MySQL") ? "MySQL" : "SQLite", ""));
         }
 
         /// <summary>

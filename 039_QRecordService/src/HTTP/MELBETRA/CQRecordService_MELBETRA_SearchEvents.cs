@@ -25,9 +25,9 @@ namespace QRecordService.HTTP.MELBETRA
 			var pp = obj as Dictionary<string, string>;
 
 			bool pass = true;
-			// The query part is upper-cased, so command and type values from the URL match the
-			// upper-case literals below. Body content is not upper-cased.
-			var url = request.RawUrl.ToUpperInvariant();
+			// The command is matched without regard to case; the event types keep theirs, as the
+			// recorder stored the names.
+			var url = request.RawUrl;
 
 			var tt = url.Split(new[] { "?" }, StringSplitOptions.None);
 
@@ -85,7 +85,7 @@ namespace QRecordService.HTTP.MELBETRA
 
 			if (pp.ContainsKey("COMMAND"))
 			{
-				listcommand = pp["COMMAND"];
+				listcommand = pp["COMMAND"].ToUpperInvariant();
 			}
 
 			if (pp.ContainsKey("ID"))
