@@ -191,9 +191,8 @@ namespace PlayBack
     }
 
     /// <summary>
-    /// A range is queued only if the day has recordings, end is later than start, and the range
-    /// overlaps the recorded span. With recordings from 08:00 to 18:00, a range from 19:00 to 20:00
-    /// is rejected.
+    /// A range is queued only if there are days with recordings, end is later than start, and the
+    /// range overlaps those days. With recordings on the 19th only, a range on the 20th is rejected.
     /// </summary>
     private void button_manualbackup_add_Click(object sender, RoutedEventArgs e)
     {
@@ -208,7 +207,7 @@ namespace PlayBack
         return;
       }
 
-      if (calendar.Blockouts.Max() < m_Backup_1UI.ManulBackup_StartTime)
+      if (calendar.Blockouts.Max().AddDays(1) <= m_Backup_1UI.ManulBackup_StartTime)
       {
         System.Windows.MessageBox.Show("Backup begin time is not corrent");
         return;   

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using PlayBack.CGI;
 using PlayBack.Define;
 using QRecordService.Tests;
@@ -27,8 +28,9 @@ namespace Playback.Tests
         public void SearchesFindTheRecordedMonthDayMinutesAndEventsAndTheDownloadAnswers()
         {
             CGIFunction cgi = new CGIFunction() { IP = "127.0.0.1", Port = r.Port, Username = "admin", Password = "pw", Channel = 1 };
-            // The download answers with the recording (asked first: the recorder routes a connection by its first request,
-            // and the client keeps the queries' connections open).
+            // The download answers with the recording. The recorder routes a connection by its first request and the
+            // clients keep theirs open, so it is asked on a new one.
+            ServicePointManager.FindServicePoint(new Uri("http://127.0.0.1:" + r.Port)).CloseConnectionGroup("");
             bool hasdata;
             Assert.True(cgi.Test(T0, 0, out hasdata));
             Assert.True(hasdata);
