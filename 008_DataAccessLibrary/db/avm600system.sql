@@ -65,7 +65,6 @@ CREATE TABLE privilege_device_group (
   is_joystick TINYINT NOT NULL DEFAULT 0,
   is_Melvarel TINYINT NOT NULL DEFAULT 0,
   is_Zoom TINYINT NOT NULL DEFAULT 0,
-  is_CameraStorage TINYINT NOT NULL DEFAULT 0,
   best_quality VARCHAR(16) NOT NULL DEFAULT '',
   ocx_format VARCHAR(16) NOT NULL DEFAULT ''
 );
