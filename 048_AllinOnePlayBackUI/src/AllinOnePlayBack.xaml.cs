@@ -225,7 +225,7 @@ namespace AllinOnePlayBack.UI
                     // the removal is valid.
                     var devs = item.OrderBy(x => x.Channel).ToList();
 
-                    Define.IPDeviceItem ipitem = new Define.IPDeviceItem(item.First());
+                    Define.IPDeviceItem ipitem = new Define.IPDeviceItem(devs[0]);
                     devs.RemoveAt(0);
                     foreach (var dev in devs)
                     {
@@ -641,7 +641,7 @@ namespace AllinOnePlayBack.UI
         private void button_ok_Click(object sender, RoutedEventArgs e)
         {
             // In single mode the mask is always 1 and the checkboxes are ignored; the channel
-            // itself goes through m_PlayChannel in the mode call.
+            // itself goes through m_PlayChannel. In multi mode the checked channels' mask is sent.
             byte by = 0;
             if (m_PlayMode == PlayModes.Singal)
             {
@@ -688,7 +688,7 @@ namespace AllinOnePlayBack.UI
                 }
 
                 ax.get_BackupDataOpen(m_BackupID, m_CurrentIPDeviceItem.Account, m_CurrentIPDeviceItem.Password,
-                            m_CurrentIPDeviceItem.IP, m_CurrentIPDeviceItem.Port, m_PlayChannel, 255,
+                            m_CurrentIPDeviceItem.IP, m_CurrentIPDeviceItem.Port, m_PlayMode == PlayModes.Multi ? by : m_PlayChannel, 255,
                             GenTimestr(m_AllinOnePlaybackUIData.BackupUIData.Begin),
                             GenTimestr(m_AllinOnePlaybackUIData.BackupUIData.End),
                             0);
