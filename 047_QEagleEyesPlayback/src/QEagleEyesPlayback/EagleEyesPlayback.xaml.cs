@@ -1,4 +1,5 @@
 using EagleEyesPlayback_Interop;
+using SDK = EagleEyesPlayback_Interop.SDK;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -357,7 +358,7 @@ namespace QEagleEyesPlayback
             Define.CQBackupData backupdata = data as Define.CQBackupData;
             if (backupdata != null)
             {
-                backupdata.Progress = (int)(value / size);
+                backupdata.Progress = (int)(value * 100 / size);
             }
             return true;
         }
@@ -1369,7 +1370,7 @@ namespace QEagleEyesPlayback
                     grid_playbackmark_pause.Visibility = System.Windows.Visibility.Visible;
 
                 }
-                else if (playmode == EagleEyesPlayback_Interop.PlayModes.Playing)
+                else if (playmode == EagleEyesPlayback_Interop.PlayModes.Play)
                 {
                     // Speed 1 is normal play here. Otherwise the label shows 2 to the power of
                     // speed; for example, speed 3 shows "8". The CMS overload treats speed 0 as
@@ -2161,7 +2162,9 @@ namespace QEagleEyesPlayback
                     media.Snaphot(m_SnapshotFolder);
                     break;
                 case PlaybackTargets.CMS_Record:
-                    media_record.Snaphot(m_SnapshotFolder);
+                    // The recorder's player saves one file: named by the second, as the other player names its own.
+                    Directory.CreateDirectory(m_SnapshotFolder);
+                    media_record.Snapshot(m_SnapshotFolder + DateTime.Now.ToString("yyyyMMdd_HHmmss", System.Globalization.DateTimeFormatInfo.InvariantInfo) + ".jpg");
                     break;
             }
         }

@@ -2,7 +2,11 @@ using System;
 using System.Data;
 using DataAccessLibrary;
 
+#if QEAGLEEYESPLAYBACK
+namespace QEagleEyesPlayback.DB.Adapter
+#else
 namespace DB.Adapter
+#endif
 {
     /// <summary>
     /// An IQDB that passes every call straight through to MySQL_DataAccess.

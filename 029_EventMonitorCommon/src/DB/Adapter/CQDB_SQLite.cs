@@ -2,7 +2,11 @@ using System;
 using System.Data;
 
 using DataAccessLibrary;
+#if QEAGLEEYESPLAYBACK
+namespace QEagleEyesPlayback.DB.Adapter
+#else
 namespace DB.Adapter
+#endif
 {
     /// <summary>
     /// An IQDB over SQLite_DataAccess that opens the given database file.

@@ -1,7 +1,11 @@
 using System;
 using System.Data;
 
+#if QEAGLEEYESPLAYBACK
+namespace QEagleEyesPlayback.DB.Adapter
+#else
 namespace DB.Adapter
+#endif
 {
     /// <summary>
     /// Runs raw SQL text through a database adapter. The overloads without a port leave the port
