@@ -334,7 +334,8 @@ CREATE TABLE selections (
 );
 DROP TABLE IF EXISTS remote_setting;
 CREATE TABLE remote_setting (
-  snap_path VARCHAR(255) NOT NULL DEFAULT ''
+  snap_path VARCHAR(255) NOT NULL DEFAULT '',
+  backup_path VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 -- The drives whose oldest recordings the recording server may overwrite (041 sets them, 040 reads them).

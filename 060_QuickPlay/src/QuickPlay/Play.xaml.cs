@@ -305,7 +305,8 @@ namespace QuickPlay
             this.button_clientfast.Visibility = this.button_clientrewind.Visibility = Visibility.Collapsed;
             m_IsShowForwardInZommPlayer = m_IsShowRewindInZommPlayer = false;
 
-            this.button_backup.Visibility = this.button_clientsnap.Visibility = Visibility.Collapsed;
+            // The backup and snapshot buttons follow IsCanBackup and IsMediaControl (bound).
+            Quickplayui.IsCanBackup = false;
 
             // Close sets the content mode to None. In that case there is nothing to stop in the
             // recorder player.
@@ -414,7 +415,7 @@ namespace QuickPlay
             try
             {
                 //---取得AVC2AVI元件
-                Quickplayui.QuickPlaycontent.FileName_AVI = string.Format("{0}{1}-{2}.avi", Quickplayui.QuickPlaycontent.Savepath, Quickplayui.QuickPlaycontent.StartTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo), Quickplayui.QuickPlaycontent.StartTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo));
+                Quickplayui.QuickPlaycontent.FileName_AVI = string.Format("{0}{1}-{2}.avi", Quickplayui.QuickPlaycontent.Savepath, Quickplayui.QuickPlaycontent.StartTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo), Quickplayui.QuickPlaycontent.EndTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo));
                 Thread.Sleep(1000);
                 CQAVITestODS m_avi = new CQAVITestODS();
                 m_avi.AVCs.Add(Quickplayui.QuickPlaycontent.FileName);
@@ -982,10 +983,10 @@ namespace QuickPlay
             {
                 // Playing in either direction counts as playing, so the toggle shows the play
                 // state for both.
-                case PlayDirectionEventArgs.Directions.Forword:
+                case PlayDirectionEventArgs.Directions.FF:
                     this.togglebutton_playpause.IsChecked = true;
                     break;
-                case PlayDirectionEventArgs.Directions.Rewind:
+                case PlayDirectionEventArgs.Directions.RR:
                     this.togglebutton_playpause.IsChecked = true;
                     break;
             }
@@ -1069,6 +1070,8 @@ namespace QuickPlay
                 // at the new start.
                 Quickplayui.QuickPlaycontent.PlayTime = Quickplayui.QuickPlaycontent.StartTime = ui.PreTime;
                 Quickplayui.QuickPlaycontent.EndTime = ui.PostTime;
+                m_BackupList.Clear();
+                m_BackupList.Add(new QRecordService.Define.RecordData(ui.PreTime, ui.PostTime, ""));
                 Quickplayui.Mode = UIData.QuickPlayUI.EnumMode.Downlaod;
                 ui_zoomplayer.Visibility = System.Windows.Visibility.Hidden;
                 this.Start();
@@ -1131,6 +1134,15 @@ namespace QuickPlay
                     button_changeplaytime.IsEnabled = true;
                     this.button_close.IsEnabled = true;
                 }));
+
+                // The clip is also converted to AVI (the file that is backed up), which then plays from where the
+                // clip is.
+                if (!m_ThreadAVC2AVI.IsBusy)
+                {
+                    Quickplayui.QuickPlaycontent.FileName = m_TempRecordMP4;
+                    Quickplayui.QuickPlaycontent.Is2AVI = true;
+                    m_ThreadAVC2AVI.RunWorkerAsync();
+                }
 
                 this.Quickplayui.IsBusy = false;
 

@@ -433,7 +433,7 @@ namespace QuickPlay.DB
             try
             {
                 List<int> l = new List<int>();
-                string strSQL = string.Format("select * from privilege_device_group  where is_DVR='{0}'", 1);
+                string strSQL = string.Format("select * from privilege_device_group  where is_NVR='{0}'", 1);
                 DataTable table = m_DB.GetInfoData(strSQL).Tables[0];
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
@@ -484,9 +484,6 @@ namespace QuickPlay.DB
                         cd.Mac = table.Rows[0]["device_mac"].ToString();
                     }
                     table.Dispose();
-                    cd.IsNVR = false;
-
-                    list.Add(cd);
                     cd.IsNVR = true;
 
                     list.Add(cd);
