@@ -516,7 +516,7 @@ namespace QRecordUI_CMS
                             }
                             break;
                         case "/PLAYBACK.CGI":
-                            session = new CQHttpSessionRecordPlayback(data.ClientSocket, data.Request) { Devices = this.RecordService.m_Devices };
+                            session = new QRecordService.HTTP.Playback1.CQHttpSessionRecordPlayback1(data.ClientSocket, data.Request) { Devices = this.RecordService.m_Devices };
                             break;
                         case "/PLAYBACK1.CGI":
                             Trace.WriteLine("CQHttpSessionRecordPlayback2");

@@ -35,7 +35,7 @@ namespace QRecordUI_CMS
 		private BackgroundWorker m_Thread_Reload;
 		private BackgroundWorker m_Thread_ClearDisk;
 		private CQHttpService m_HttpService;
-		private CQFtpService1 m_FtpService;
+		private QRecordService.FTP.CQFTPService m_FtpService;
 		private BackgroundWorker m_Thread_StartAllRecord;
 		private CQRecordCMS_Setting m_Setting;
 		private BackgroundWorker m_Thread_FOS_Server;
@@ -521,7 +521,7 @@ namespace QRecordUI_CMS
 				List<int> list = new List<int>();
 				foreach (CameraData current in this.m_MainUI.Cameras)
 				{
-					if (current.Streams.Any((CameraStreamData x) => x.RecordStatus != RecordStatuss.Stop))
+					if (current.Streams.Any((CameraStreamData x) => ShownStatus(x.RecordStatus) != RecordStatuss.Stop))
 					{
 						list.Add(current.IPData.Key);
 					}
@@ -872,7 +872,7 @@ namespace QRecordUI_CMS
 		}
 		public bool Push(CameraStreamData data)
 		{
-			if (data.Camera_Parent.Streams.Count((CameraStreamData x) => x.RecordStatus == RecordStatuss.Stop) == data.Camera_Parent.Streams.Count)
+			if (data.Camera_Parent.Streams.Count((CameraStreamData x) => ShownStatus(x.RecordStatus) == RecordStatuss.Stop) == data.Camera_Parent.Streams.Count)
 			{
 				if (data.Camera_Parent.IsManualRemove)
 				{
@@ -961,7 +961,7 @@ namespace QRecordUI_CMS
 				this.Internal_StopRecord_NoAddRecord(current);
 			}
 			int runningStreams = this.m_MainUI.Cameras.Sum((CameraData x) => (from y in x.Streams
-			where y.RecordStatus != RecordStatuss.Stop
+			where ShownStatus(y.RecordStatus) != RecordStatuss.Stop
 			select y).Count<CameraStreamData>());
 			if (runningStreams <= 0)
 			{
@@ -1031,6 +1031,30 @@ namespace QRecordUI_CMS
 				Trace.WriteLine(ex.StackTrace);
 			}
 		}
+		/// <summary>
+		/// The state the screen counts and filters a stream by: the recording supervisor's states are shown as the
+		/// screen's (recording as Record, connecting as Connect, starting or out of its timer as Standby, ended but
+		/// not yet removed as Standby, waiting for disk space as HDDFull, removed as Stop).
+		/// </summary>
+		private static RecordStatuss ShownStatus(RecordStatuss status)
+		{
+			switch (status)
+			{
+			case RecordStatuss.Recording:
+				return RecordStatuss.Record;
+			case RecordStatuss.Wait:
+				return RecordStatuss.Connect;
+			case RecordStatuss.Pause:
+			case RecordStatuss.RecordEnd:
+				return RecordStatuss.Standby;
+			case RecordStatuss.HDDFullWait:
+				return RecordStatuss.HDDFull;
+			case RecordStatuss.Fail:
+				return RecordStatuss.Stop;
+			default:
+				return status;
+			}
+		}
 		private void ChangeRecordStatus()
 		{
 			List<CameraStreamData> list = new List<CameraStreamData>();
@@ -1044,7 +1068,7 @@ namespace QRecordUI_CMS
 			List<RecordStatuss> list2 = Enum.GetValues(typeof(RecordStatuss)).Cast<RecordStatuss>().ToList<RecordStatuss>();
 			foreach (IGrouping<RecordStatuss, CameraStreamData> current3 in 
 				from oo in list
-				group oo by oo.RecordStatus)
+				group oo by ShownStatus(oo.RecordStatus))
 			{
 				switch (current3.Key)
 				{
@@ -1100,7 +1124,7 @@ namespace QRecordUI_CMS
 			}
 			list.Clear();
 			list = null;
-			if (this.m_MainUI.Cameras.Count((CameraData x) => x.Streams.Any((CameraStreamData y) => y.RecordStatus != RecordStatuss.Stop)) > 0)
+			if (this.m_MainUI.Cameras.Count((CameraData x) => x.Streams.Any((CameraStreamData y) => ShownStatus(y.RecordStatus) != RecordStatuss.Stop)) > 0)
 			{
 				this.m_MainUI.IsAllStop = false;
 				return;
@@ -1127,7 +1151,7 @@ namespace QRecordUI_CMS
 					this.m_HttpService = new CQHttpService();
 					this.m_HttpService.RecordService.RecordControl = this;
 					this.m_HttpService.RecordService.ServerControl = this;
-					this.m_FtpService = new CQFtpService1();
+					this.m_FtpService = new QRecordService.FTP.CQFTPService();
 					this.MySQLIP = "127.0.0.1";
 					this.m_DB = new QRecordUI_CMS.DB.CQDataBase();
 					this.RecordManager = new QServer_Interop.QServer();
@@ -1279,7 +1303,7 @@ namespace QRecordUI_CMS
 						{
 							foreach (CameraStreamData current in data.Streams)
 							{
-								current.RecordStatus = RecordStatuss.HDDFull;
+								current.RecordStatus = RecordStatuss.HDDFullWait;
 							}
 						}
 						int num = -1;
@@ -1362,7 +1386,7 @@ namespace QRecordUI_CMS
 		}
 		public bool RecordControl_Start(CameraData data)
 		{
-			if (data.Streams.All((CameraStreamData x) => x.RecordStatus == RecordStatuss.Stop) && !this.m_Thread_Reload.IsBusy)
+			if (data.Streams.All((CameraStreamData x) => ShownStatus(x.RecordStatus) == RecordStatuss.Stop) && !this.m_Thread_Reload.IsBusy)
 			{
 				this.Internal_StartRecord(data);
 			}
@@ -1477,7 +1501,7 @@ namespace QRecordUI_CMS
 		}
 		public bool RecordControl_UopdateEagleEyesPush_ON(bool isenable)
 		{
-			this.m_DB.UpdateEagleEyesMAC(isenable ? 1 : 0);
+			this.m_DB.UpdateEagleEyesPush_ON(isenable);
 			return true;
 		}
 		private void button_ccc_Click(object sender, RoutedEventArgs e)
@@ -1573,11 +1597,11 @@ namespace QRecordUI_CMS
 			this.m_MainUI.Cameras_Filter.Clear();
 			for (int i = 0; i < this.m_MainUI.Cameras.Count; i++)
 			{
-				if (this.m_MainUI.Cameras[i].Streams.Any((CameraStreamData x) => x.RecordStatus == this.m_SelectFilter))
+				if (this.m_MainUI.Cameras[i].Streams.Any((CameraStreamData x) => ShownStatus(x.RecordStatus) == this.m_SelectFilter))
 				{
 					CameraData cameraData = new CameraData(this.m_MainUI.Cameras[i]);
 					List<CameraStreamData> list = (from x in cameraData.Streams
-					where x.RecordStatus != this.m_SelectFilter
+					where ShownStatus(x.RecordStatus) != this.m_SelectFilter
 					select x).ToList<CameraStreamData>();
 					for (int j = 0; j < list.Count; j++)
 					{

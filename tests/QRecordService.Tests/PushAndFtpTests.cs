@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using DraneFen.Protocol.FTP;
 using IQRecordService;
+using Microsoft.Xml.Serialization.GeneratedAssembly;
 using QRecordComponent.DB.Define;
+using QRecordService.Define;
 using QRecordService.FTP;
 using QRecordService.HTTP;
 using QRecordUIDB.Define;
@@ -56,6 +58,28 @@ namespace QRecordService.Tests
             ((IQRecordManager_Overwrite)push).Push(stream, file);
             push.Pop(out overwrites);
             Assert.Same(file, Assert.Single(overwrites[stream]));
+        }
+
+        [Fact]
+        public void PushCgiSendsTheDisksAndStreamStatesThatReachTheService()
+        {
+            // As the supervisor tells its listeners; the first session of /PUSH.CGI gets them in one message.
+            r.Http.RecordPushService.Push(new List<HDDStatus>() { new HDDStatus("C:", 10 << 20, 20 << 20) });
+            r.Http.RecordPushService.Push(r.Camera.Streams[0]);
+            using (Client client = r.Connect())
+            {
+                client.Send("GET", "/PUSH.CGI");
+                Assert.Equal(200, client.ReadHeader().Code);
+                string text = "";
+                while (!text.EndsWith("</PushMessage>"))
+                {
+                    text += (char)client.Read(1)[0];
+                }
+                CQHttpPushMessage message = (CQHttpPushMessage)new CQHttpPushMessageSerializer().Deserialize(new StringReader(text.Substring(text.IndexOf("<?xml"))));
+                Assert.Equal(new object[] { "C:", 10L << 20 }, new object[] { message.HDDs.Single().Name, message.HDDs.Single().Free });
+                CQCameraRecordStatus_Push camera = message.RecordStatusChanges.Single();
+                Assert.Equal(new object[] { 11, 101, RecordStatuss.Record }, new object[] { camera.ID, camera.Streams.Single().ID, camera.Streams.Single().Status });
+            }
         }
 
         [Fact]

@@ -6,15 +6,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using DraneFen.Protocol.Http;
-using DraneFen.Protocol.Http.Define;
 using JalbeRen;
 using JalbeRen.MKV;
 using JalbeRen.Tests;
 using QRecordComponent.DB;
 using QRecordComponent.DB.Define;
-using QRecordService.HTTP;
-using QRecordService.HTTP.MELBETRA;
 using QRecordUIDB.Define;
 using Xunit;
 
@@ -23,8 +19,8 @@ namespace QRecordService.Tests
     /// <summary>
     /// A recorder as the recording host runs one: camera 11 (channel 1) whose streams 101 and 102 have recorded six MKV
     /// files of 10 s each from T0 on (25 fps, a key frame every 0.4 s, mu-law audio; both streams the same files),
-    /// registered in its play-file database with two events; CQRecordService and the playback and download sessions behind 045's listener on 127.0.0.1, routed
-    /// by URL as 040's CQHttpService routes them.
+    /// registered in its play-file database with two events; served on 127.0.0.1 by 040's CQHttpService (CQRecordService and
+    /// the playback and download sessions behind 045's listener, routed by URL).
     /// </summary>
     public class Recorder : IDisposable
     {
@@ -32,12 +28,10 @@ namespace QRecordService.Tests
         public const int FileCount = 6, FileFrames = 250;
         public readonly string Dir = Media.NewFolder();
         public readonly CameraData Camera = new CameraData() { Channel = 1, SnapshotRaw = new MemoryStream(new byte[] { 1, 2, 3 }) };
-        public readonly CQRecordService Service = new CQRecordService();
+        public readonly QRecordUI_CMS.CQHttpService Http = new QRecordUI_CMS.CQHttpService();
         public readonly List<CQEventManagerData> Events = new List<CQEventManagerData>();
         public readonly byte[] EventImage = Encoding.ASCII.GetBytes("event image");
         public readonly int Port = FreePort();
-        private readonly CQHttpListen m_Listen = new CQHttpListen();
-        private readonly IQHttpCacheManager m_Caches = new CQHttpCaches();
 
         public Recorder()
         {
@@ -69,16 +63,13 @@ namespace QRecordService.Tests
                 Events.Add(new CQEventManagerData() { Time = T0.AddSeconds(25), Name = "PIR", ImageL = image, ImageM = "", ImageS = "" });
                 pm.AddEvent(Events);
             }
-            Service.Caches = m_Caches;
-            Service.m_Devices.Add(Camera);
-            m_Listen.Address = new IPEndPoint(IPAddress.Loopback, Port);
-            m_Listen.OnNewSession += OnNewSession;
-            Assert.True(m_Listen.Open());
+            Http.DeviceChange_Add(Camera);
+            Assert.True(Http.Open("127.0.0.1", Port));
         }
 
         public void Dispose()
         {
-            m_Listen.Close();
+            Http.Close();
             Directory.Delete(Dir, true);
         }
 
@@ -116,41 +107,6 @@ namespace QRecordService.Tests
                 }
                 writer.Close();
             }
-        }
-
-        // As 040's CQHttpService: the playback and download URLs get their sessions, the rest CQRecordService.
-        private void OnNewSession(CQHttpListenData data)
-        {
-            string[] path = data.Request.RawUrl.Split('?');
-            IQHttpSession session;
-            Dictionary<string, string> args;
-            CQRecordService.Parseargs_MELBETRA(path.Length > 1 ? path[1] : "", out args, true);
-            switch (path[0].ToUpperInvariant())
-            {
-                case "/CGI-BIN/POWER/NETWORKBK.CGI":
-                case "/CGI-BIN/SUPERVISOR/NETWORKBK.CGI":
-                    if (args.ContainsKey("ACTION") && args["ACTION"] == "DOWNLOAD")
-                    {
-                        CDraneFenBk_DownloadFile file = new CDraneFenBk_DownloadFile(data.ClientSocket, data.Request) { Devices = Service.m_Devices };
-                        m_Caches.Add(file);
-                        session = file;
-                    }
-                    else
-                    {
-                        session = new CQHttpSession(data.ClientSocket, data.Request) { HttpProcess = Service };
-                    }
-                    break;
-                case "/PLAYBACK1.CGI":
-                    session = new QRecordService.HTTP.Playback2.CQHttpSessionRecordPlayback2(data.ClientSocket, data.Request) { Devices = Service.m_Devices };
-                    break;
-                case "/PLAYBACK2.CGI":
-                    session = new QRecordService.HTTP.Playback3.CQHttpSessionRecordPlayback3(data.ClientSocket, data.Request) { Devices = Service.m_Devices };
-                    break;
-                default:
-                    session = new CQHttpSession(data.ClientSocket, data.Request) { HttpProcess = Service };
-                    break;
-            }
-            session.Open();
         }
 
         public static int FreePort()

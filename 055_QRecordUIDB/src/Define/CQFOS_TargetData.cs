@@ -51,7 +51,13 @@ namespace QRecordUIDB.Define
         public System.Collections.Generic.List<CQProxyServerData> Proxys { get; set; }
     }
 
+    /// <summary>
+    /// A device's proxy (a proxy_server row): where it serves the device's streams.
+    /// </summary>
     public class CQProxyServerData
     {
+        public int DeviceID { get; set; }
+        public string IP { get; set; }
+        public int Port { get; set; }
     }
 }

@@ -5,6 +5,8 @@ using System.Windows.Media;
 
 #if MULTIPLAYBACKCOMMON
 namespace MultiPlayBackCommon.UI
+#elif QRECORDUI_CMS
+namespace QRecordUI_CMS.UI
 #else
 namespace QEagleEyesPlaybackCommon.UI
 #endif
