@@ -20,7 +20,8 @@ namespace QRecordUI_CMS.DB
     /// recorders it backs up (fos_source) with the cameras they hand over (fos_device_mapping to the devices 031
     /// mirrored from them, record_info_fos and record_stream_fos with their streams).
     /// A camera records one stream, its source's MRL, keyed by its device id; its play-file database and recordings
-    /// are kept in RecordDBFolder\device id (a failover camera's in the source's SaveDir\device id).
+    /// are kept in RecordDBFolder\device id (a failover camera's in the source's SaveDir\device id), made when the
+    /// camera is read.
     /// </summary>
     public class CQDataBase
     {
@@ -196,6 +197,7 @@ namespace QRecordUI_CMS.DB
                     camera.DB_PlayFileManager = string.Format("{0}{1}\\{2}", AppDomain.CurrentDomain.SetupInformation.ApplicationBase, folder, "PlayFileManger.db");
                     folder = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, folder);
                 }
+                Directory.CreateDirectory(folder);
                 camera.RecordFolder = camera.SaveDir = folder + Path.DirectorySeparatorChar;
                 int key = fos ? (row["stream_id"] == DBNull.Value ? 0 : Convert.ToInt32(row["stream_id"])) : id;
                 if (key > 0)
