@@ -153,37 +153,4 @@ namespace QRecord.Tests
             return dir;
         }
     }
-
-    public static class ProgramDomain
-    {
-        /// <summary>
-        /// Runs a test (a lambda that captures nothing) in an application domain whose base ends with the folder's
-        /// separator, as a program's does and as QServer's ApplicationBase + "QRecord_sd.exe" needs; the test runner's
-        /// domain here has none under Mono.
-        /// </summary>
-        public static void Run(Action test)
-        {
-            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/" });
-            try
-            {
-                domain.SetData("test", test);
-                domain.DoCallBack(() =>
-                {
-                    try
-                    {
-                        ((Action)AppDomain.CurrentDomain.GetData("test"))();
-                    }
-                    catch (Exception e)
-                    {
-                        // Xunit's exceptions do not cross application domains.
-                        throw new Exception(e.ToString());
-                    }
-                });
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-    }
 }

@@ -101,7 +101,7 @@ namespace QRecord.Tests
         [Fact]
         public void AddRecordOfTwoStreamsRecordsBothAndRemoveRecordStopsOne()
         {
-            ProgramDomain.Run(() => new ServerTests().AddRecordOfTwoStreamsRecordsBothAndRemoveRecordStopsOneIn());
+            TestSupport.ProgramFolder.Run(() => new ServerTests().AddRecordOfTwoStreamsRecordsBothAndRemoveRecordStopsOneIn());
         }
 
         private void AddRecordOfTwoStreamsRecordsBothAndRemoveRecordStopsOneIn()
@@ -137,7 +137,7 @@ namespace QRecord.Tests
         [Fact]
         public void ARecorderThatDiesIsRestarted()
         {
-            ProgramDomain.Run(() => new ServerTests().ARecorderThatDiesIsRestartedIn());
+            TestSupport.ProgramFolder.Run(() => new ServerTests().ARecorderThatDiesIsRestartedIn());
         }
 
         private void ARecorderThatDiesIsRestartedIn()
@@ -165,7 +165,7 @@ namespace QRecord.Tests
         [Fact]
         public void AFullOverwritePartitionLosesTheOldestFilesOfA30MinuteBatch()
         {
-            ProgramDomain.Run(() => new ServerTests().AFullOverwritePartitionLosesTheOldestFilesOfA30MinuteBatchIn());
+            TestSupport.ProgramFolder.Run(() => new ServerTests().AFullOverwritePartitionLosesTheOldestFilesOfA30MinuteBatchIn());
         }
 
         private void AFullOverwritePartitionLosesTheOldestFilesOfA30MinuteBatchIn()
@@ -218,7 +218,7 @@ namespace QRecord.Tests
         [Fact]
         public void AfterARestartTheGapIsRecoveredFromTheCamerasOwnRecording()
         {
-            ProgramDomain.Run(() => new ServerTests().AfterARestartTheGapIsRecoveredFromTheCamerasOwnRecordingIn());
+            TestSupport.ProgramFolder.Run(() => new ServerTests().AfterARestartTheGapIsRecoveredFromTheCamerasOwnRecordingIn());
         }
 
         private void AfterARestartTheGapIsRecoveredFromTheCamerasOwnRecordingIn()

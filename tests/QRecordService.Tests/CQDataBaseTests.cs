@@ -21,12 +21,7 @@ namespace QRecordService.Tests
         [Fact]
         public void CamerasOfTheChannelsFailoverAndEventsInTheCmsDatabase()
         {
-            // As a program's, the base directory ends with a separator (the CMS database is opened at it followed by the
-            // name); Mono gives the test domain's without one.
-            if (!AppDomain.CurrentDomain.BaseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                ((AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain)).ApplicationBase += Path.DirectorySeparatorChar;
-            }
+            TestSupport.ProgramFolder.Use();
             string db3 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "avm600system.db3"), copy = db3 + ".bak";
             File.Copy(db3, copy, true);
             try

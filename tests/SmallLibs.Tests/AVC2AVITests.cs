@@ -68,35 +68,6 @@ namespace SmallLibs.Tests
             return samples;
         }
 
-        /// <summary>
-        /// Runs a test in an application domain whose base ends with the folder's separator, as a program's does and
-        /// as the code's ApplicationBase + "AVITest.exe" needs; the test runner's domain here has none under Mono.
-        /// </summary>
-        static void InProgramDomain(Action test)
-        {
-            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/" });
-            try
-            {
-                domain.SetData("test", test);
-                domain.DoCallBack(() =>
-                {
-                    try
-                    {
-                        ((Action)AppDomain.CurrentDomain.GetData("test"))();
-                    }
-                    catch (Exception e)
-                    {
-                        // Xunit's exceptions do not cross application domains.
-                        throw new Exception(e.ToString());
-                    }
-                });
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-
         static List<double> Watch(AVC2AVI avc2avi)
         {
             var progress = new List<double>();
@@ -107,7 +78,7 @@ namespace SmallLibs.Tests
         [Fact]
         public void TransfomeAVI_NoOSDPutsTheFramesOfEveryAVCIntoOneAVI()
         {
-            InProgramDomain(TransfomeAVI_NoOSDPutsTheFramesOfEveryAVCIntoOneAVIBody);
+            TestSupport.ProgramFolder.Run(TransfomeAVI_NoOSDPutsTheFramesOfEveryAVCIntoOneAVIBody);
         }
 
         static void TransfomeAVI_NoOSDPutsTheFramesOfEveryAVCIntoOneAVIBody()
@@ -133,7 +104,7 @@ namespace SmallLibs.Tests
         [Fact]
         public void TransfomeAVI_OSDDrawsTheTextInItsCellOfTheGrid()
         {
-            InProgramDomain(TransfomeAVI_OSDDrawsTheTextInItsCellOfTheGridBody);
+            TestSupport.ProgramFolder.Run(TransfomeAVI_OSDDrawsTheTextInItsCellOfTheGridBody);
         }
 
         static void TransfomeAVI_OSDDrawsTheTextInItsCellOfTheGridBody()
@@ -160,7 +131,7 @@ namespace SmallLibs.Tests
         [Fact]
         public void TransfomeAVI_NoOSDReportsAConverterKilledAtTheTimeoutAsAFailure()
         {
-            InProgramDomain(TransfomeAVI_NoOSDReportsAConverterKilledAtTheTimeoutAsAFailureBody);
+            TestSupport.ProgramFolder.Run(TransfomeAVI_NoOSDReportsAConverterKilledAtTheTimeoutAsAFailureBody);
         }
 
         static void TransfomeAVI_NoOSDReportsAConverterKilledAtTheTimeoutAsAFailureBody()

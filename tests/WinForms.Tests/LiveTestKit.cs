@@ -55,18 +55,6 @@ namespace WinForms.Tests
             }
         }
 
-        /// <summary>
-        /// Makes the test domain's base directory end with a separator, as a program's does: the programs open their
-        /// files (the CMS database) at the base directory followed by the name, and Mono keeps the test domain's
-        /// base as xunit gives it, without one.
-        /// </summary>
-        public static void UseProgramFolder()
-        {
-            if (AppDomain.CurrentDomain.BaseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString())) return;
-            AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
-            setup.ApplicationBase += Path.DirectorySeparatorChar;
-        }
-
         public static int ClosedPort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -16,7 +16,7 @@ namespace WinForms.Tests
     {
         public OCXPlayerTests()
         {
-            UseProgramFolder();
+            TestSupport.ProgramFolder.Use();
         }
 
         private static OCXPlayer Open(int port, string password, bool dptz = false)

@@ -20,7 +20,7 @@ namespace WinForms.Tests
     {
         public SelnoviaLiveMonitorTests()
         {
-            UseProgramFolder();
+            TestSupport.ProgramFolder.Use();
         }
 
         private static SelnoviaVDPlayer Open(LiveTestKit.Camera camera, params string[] args)
