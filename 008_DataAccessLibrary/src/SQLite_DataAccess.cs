@@ -115,8 +115,8 @@ namespace DataAccessLibrary
         }
 
         /// <summary>
-        /// Serialised on syncRoot with the other locked methods of this instance. The return value
-        /// is 0 on success and on failure alike, so callers cannot use it to detect errors.
+        /// Serialised on syncRoot with the other locked methods of this instance. Returns the new
+        /// row's id (as MySQL does), or 0 when the statement fails.
         /// </summary>
         public int AddInfoData(string strSQL)
         {
@@ -135,6 +135,7 @@ namespace DataAccessLibrary
                             // Errors are written to debug output and swallowed; nothing is
                             // rethrown.
                             cmdIns.ExecuteNonQuery();
+                            iRet = (int)cnFin.LastInsertRowId;
                         }
                         cnFin.Close();
                     }
@@ -335,6 +336,48 @@ namespace DataAccessLibrary
                 }
 
                 return ds;
+            }
+        }
+        /// <summary>
+        /// Parameterised forms: each "?" in strSQL takes the next of values. As above, a failure is written to debug
+        /// output, and an insert answers the new row's id (0 on failure).
+        /// </summary>
+        public DataSet GetInfoData(string strSQL, params object[] values)
+        {
+            DataSet ds = new DataSet();
+            Execute(strSQL, values, cmd => new SQLiteDataAdapter(cmd).Fill(ds, "Clerks"));
+            return ds;
+        }
+        public bool UpdateInfoData(string strSQL, params object[] values)
+        {
+            return Execute(strSQL, values, cmd => cmd.ExecuteNonQuery());
+        }
+        public int AddInfoData(string strSQL, params object[] values)
+        {
+            int iRet = 0;
+            Execute(strSQL, values, cmd => { cmd.ExecuteNonQuery(); iRet = (int)cmd.Connection.LastInsertRowId; });
+            return iRet;
+        }
+        private bool Execute(string strSQL, object[] values, Action<SQLiteCommand> action)
+        {
+            lock (syncRoot)
+            {
+                try
+                {
+                    using (SQLiteConnection cnFin = new SQLiteConnection(strConnString))
+                    using (SQLiteCommand cmd = new SQLiteCommand(strSQL, cnFin))
+                    {
+                        cnFin.Open();
+                        foreach (object value in values) cmd.Parameters.Add(new SQLiteParameter { Value = value });
+                        action(cmd);
+                    }
+                    return true;
+                }
+                catch (Exception exc)
+                {
+                    Debug.WriteLine(exc.Message);
+                    return false;
+                }
             }
         }
         public DataSet GetRemoteInfoData(string strSQL, string strIp, string strPort)

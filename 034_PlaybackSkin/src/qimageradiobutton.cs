@@ -1,7 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+#if QEAGLEEYESPLAYBACKCOMMON
+namespace QEagleEyesPlaybackCommon.UI
+#elif MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
+#else
 namespace PlaybackSkin
+#endif
 {
     /// <summary>
     /// RadioButton drawn from eight images: a checked set and an unchecked set, each with normal,

@@ -124,7 +124,7 @@ namespace QRecordUI_CMS
                     process = new Process();
 
                     ProcessStartInfo info = new ProcessStartInfo(
-                            AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "QRTSPProxySession_sd_Eagleeyes.exe");
+                            AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "QRTSPProxySession_sd_Lanviza.exe");
                     info.CreateNoWindow = true;
                     info.RedirectStandardOutput = true;
                     info.RedirectStandardInput = true;
@@ -481,6 +481,7 @@ namespace QRecordUI_CMS
                             AddEagleEyesChild(data);
                             break;
                         case "/CGI-BIN/POWER/NETWORKBK.CGI":
+                        case "/CGI-BIN/SUPERVISOR/NETWORKBK.CGI":
                             string post_str = "";
                             if (data.Request.Method == "POST")
                             {
@@ -510,11 +511,12 @@ namespace QRecordUI_CMS
                             }
                             else
                             {
-                                session = new DraneFen.Protocol.Http.CQHttpSession(data.ClientSocket, data.Request);
+                                // The queries (record days and minutes, event lists) are the record service's.
+                                session = new DraneFen.Protocol.Http.CQHttpSession(data.ClientSocket, data.Request) { HttpProcess = this.RecordService };
                             }
                             break;
                         case "/PLAYBACK.CGI":
-                            session = new CQHttpSessionRecordPlayback(data.ClientSocket, data.Request) { Devices = this.RecordService.m_Devices };
+                            session = new QRecordService.HTTP.Playback1.CQHttpSessionRecordPlayback1(data.ClientSocket, data.Request) { Devices = this.RecordService.m_Devices };
                             break;
                         case "/PLAYBACK1.CGI":
                             Trace.WriteLine("CQHttpSessionRecordPlayback2");

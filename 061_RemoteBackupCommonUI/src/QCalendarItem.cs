@@ -1,7 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
 
+#if QEAGLEEYESPLAYBACKCOMMON
+namespace QEagleEyesPlaybackCommon.UI
+#elif MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
+#else
 namespace RemoteBackupCommon.UI
+#endif
 {
     public class QCalendarItem : ContentControl
     {

@@ -1,12 +1,12 @@
 // Stand-in (stubs/OCX): the engine shared by the stand-ins of the two ActiveX controls, AxVideoDecoderObj (the live
 // decoder and renderer) and AxAMCCtrl (the live and playback player), which cannot be had here (no COM, and AxHost
 // cannot be shown under Mono). It keeps what the callers set per uid; opens a stream by connecting to the source's
-// ip:port within the timeout and asking it for the stream as an RTSP client does (DESCRIBE of the stream's path with the
-// user's credentials; TEARDOWN when the stream is closed), and keeps that connection until the stream is closed; reports
-// the status texts (a refusal adds the source's reason to the fail text) and, each
-// second while a stream is open, its time through the control's events on the control's thread; sends the HTTP
-// requests that the controls pass on to devices; and paints and saves the picture: black, with the channel title. It
-// decodes no video. Compiled into AxInterop.VideoDecoderLib (006) and AxInterop.ValteNex (005).
+// ip:port within the timeout (a live stream also asks the source for its RTSP path with the user's credentials, so a
+// wrong password fails; a refusal's reason follows the fail text) and keeps that connection until the stream is closed;
+// reports the status texts and, each second while a stream is open, its time through the control's events on the
+// control's thread; sends the HTTP requests that the controls pass on to devices; and paints and saves the picture:
+// black, with the channel title and the last status. It decodes no video. Compiled into AxInterop.VideoDecoderLib (006)
+// and AxInterop.ValteNex (005).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -24,17 +24,12 @@ using System.Windows.Forms;
 namespace OcxStandIn
 {
     /// <summary>
-    /// One open stream of a uid: the credentials and path it asks its source for, the connection to the source, its
-    /// one-second report timer and, for playback, the clock that runs from the begin to the end of the asked range at
-    /// Speed (0 pauses, a negative speed rewinds).
+    /// One open stream of a uid: the connection to its source, its one-second report timer and, for playback, the clock
+    /// that runs from the begin to the end of the asked range at Speed (0 pauses, a negative speed rewinds).
     /// </summary>
     internal sealed class OcxStream
     {
-        public string User;
-        public string Password;
-        public string Path;
         public TcpClient Client;
-        public StreamReader Reader;
         public System.Threading.Timer Timer;
         public DateTime Clock;
         public DateTime Begin;
@@ -46,55 +41,7 @@ namespace OcxStandIn
         public void Close()
         {
             if (Timer != null) Timer.Dispose();
-            if (Client == null) return;
-            try
-            {
-                Client.GetStream().ReadTimeout = 1000;
-                Request("TEARDOWN", 2);
-                Reader.ReadLine();
-            }
-            catch (Exception ex) { Debug.WriteLine(ex.Message); }
-            Client.Close();
-        }
-
-        /// <summary>
-        /// Sends an RTSP request for the stream's path, with the user's Basic credentials.
-        /// </summary>
-        public void Request(string method, int sequence)
-        {
-            string request = string.Format("{0} {1} RTSP/1.0\r\nCSeq: {2}\r\nAuthorization: Basic {3}\r\n\r\n", method, Path, sequence,
-                Convert.ToBase64String(Encoding.UTF8.GetBytes(User + ":" + Password)));
-            byte[] bytes = Encoding.ASCII.GetBytes(request);
-            Client.GetStream().Write(bytes, 0, bytes.Length);
-        }
-
-        /// <summary>
-        /// Logs in: asks for the stream (DESCRIBE) and reads the answer within the timeout. True when it is 200;
-        /// otherwise reason is the answer's text, if any.
-        /// </summary>
-        public bool Login(int timeout, out string reason)
-        {
-            reason = "";
-            try
-            {
-                Client.GetStream().ReadTimeout = timeout;
-                Request("DESCRIBE", 1);
-                Reader = new StreamReader(Client.GetStream(), Encoding.ASCII);
-                string[] status = (Reader.ReadLine() ?? "").Split(' ');
-                int length = 0;
-                string line;
-                while (!string.IsNullOrEmpty(line = Reader.ReadLine()))
-                    if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(line.Substring(15).Trim());
-                char[] body = new char[length];
-                for (int read = 0, count = 1; read < length && count > 0; read += count) count = Reader.Read(body, read, length - read);
-                reason = new string(body).Trim();
-                return status.Length > 1 && status[1] == "200";
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine(ex.Message);
-                return false;
-            }
+            if (Client != null) Client.Close();
         }
     }
 
@@ -143,12 +90,12 @@ namespace OcxStandIn
         }
 
         /// <summary>
-        /// Connects to ip:port on a worker and logs in, each within the timeout (ms), then reports success or fail for
-        /// the uid. While the
-        /// connection stands, tick is asked each second for a text to report (null reports nothing).
+        /// Connects to ip:port on a worker within the timeout (ms), logs in there when a user is given, then reports
+        /// success or fail for the uid. While the connection stands, tick is asked each second for a text to report (null
+        /// reports nothing).
         /// </summary>
         public int Open(int uid, OcxStream stream, string ip, int port, int timeout, string success, string fail,
-            Action<int, string> report, Func<OcxStream, string> tick)
+            Action<int, string> report, Func<OcxStream, string> tick, string user = null, string password = null)
         {
             Close(uid);
             lock (streams) streams[uid] = stream;
@@ -157,17 +104,19 @@ namespace OcxStandIn
                 TcpClient client = new TcpClient();
                 bool connected;
                 string reason = "";
-                stream.Path = Get(uid, "RtspPath", string.Format("rtsp://{0}:{1}/", ip, port));
-                try { connected = client.ConnectAsync(ip, port).Wait(timeout) && client.Connected; }
+                try
+                {
+                    connected = client.ConnectAsync(ip, port).Wait(timeout) && client.Connected
+                        && (user == null || Login(client, Get(uid, "RtspPath", "rtsp://" + ip + ":" + port + "/"), user, password, timeout, out reason));
+                }
                 catch (Exception ex) { Debug.WriteLine(ex.Message); connected = false; }
-                stream.Client = client;
-                if (connected) connected = stream.Login(timeout, out reason);
                 lock (streams)
                 {
                     // Closed or opened again while connecting: this attempt no longer counts.
                     if (Stream(uid) != stream) { client.Close(); return; }
                     if (connected)
                     {
+                        stream.Client = client;
                         stream.Timer = new System.Threading.Timer(delegate
                         {
                             string text = stream.Connected ? tick(stream) : null;
@@ -180,9 +129,35 @@ namespace OcxStandIn
                         streams.Remove(uid);
                     }
                 }
-                Post(() => report(uid, connected ? success : reason == "" ? fail : fail + " " + reason));
+                string status = connected ? success : reason == "" ? fail : fail + " " + reason;
+                Post(() => { Set(uid, "Status", status); report(uid, status); });
             });
             return 0;
+        }
+
+        /// <summary>
+        /// Asks the source for the stream on the connection, an RTSP DESCRIBE of its path with the credentials as Basic
+        /// authorization, and waits within the timeout for the answer: true when the source answers 200; otherwise reason
+        /// is the text of the answer, if any.
+        /// </summary>
+        private static bool Login(TcpClient client, string path, string user, string password, int timeout, out string reason)
+        {
+            NetworkStream net = client.GetStream();
+            net.ReadTimeout = timeout;
+            byte[] request = Encoding.ASCII.GetBytes("DESCRIBE " + path + " RTSP/1.0\r\nCSeq: 1\r\nAuthorization: Basic "
+                + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)) + "\r\n\r\n");
+            net.Write(request, 0, request.Length);
+            StreamReader reader = new StreamReader(net, Encoding.ASCII);
+            string[] status = (reader.ReadLine() ?? "").Split(' ');
+            bool success = status.Length > 1 && status[1] == "200";
+            int length = 0;
+            string line;
+            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+                if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(line.Substring(15));
+            char[] body = new char[success ? 0 : length];
+            for (int read = 0, count = 1; read < body.Length && count > 0; read += count) count = reader.Read(body, read, body.Length - read);
+            reason = new string(body).Trim();
+            return success;
         }
 
         public int Close(int uid)
@@ -262,7 +237,8 @@ namespace OcxStandIn
         }
 
         /// <summary>
-        /// The picture: black, with the title of the lowest uid that has one, in its font colour (kind 1).
+        /// The picture: black, with the title of the lowest uid that has one, in its font colour (kind 1), and the last
+        /// status of that uid under it.
         /// </summary>
         public void Paint(Graphics graphics, Rectangle bounds)
         {
@@ -271,19 +247,24 @@ namespace OcxStandIn
             lock (settings) uid = settings.Where(s => s.Value.ContainsKey("ChannelTitle")).Select(s => s.Key).DefaultIfEmpty(-1).Min();
             string title = Get(uid, "ChannelTitle", "");
             using (Brush brush = new SolidBrush(Get(uid, "RGBColor1", Color.White)))
+            {
                 graphics.DrawString(title, owner.Font, brush, bounds.X + 4, bounds.Y + 4);
+                graphics.DrawString(Get(uid, "Status", ""), owner.Font, brush, bounds.X + 4, bounds.Y + 4 + owner.Font.Height);
+            }
         }
 
         /// <summary>
-        /// Saves the picture as the control shows it (640x480 while it has no size) to path, a full path or a name in
-        /// the uid's folder (type 0). The format follows the extension: .bmp or .png, else JPEG.
+        /// Saves the picture as the control shows it (640x480 while it has no size) to path, a path or a bare name in
+        /// the uid's folder (type 0), making its folder where it is missing (callers make theirs with backslashes, which
+        /// are no separators here). The format follows the extension: .bmp or .png, else JPEG.
         /// </summary>
         public int SaveImage(int uid, string path)
         {
             try
             {
                 path = path.Replace('\\', Path.DirectorySeparatorChar);
-                if (!Path.IsPathRooted(path)) path = Path.Combine(Get(uid, "FolderPath0", "").Replace('\\', Path.DirectorySeparatorChar), path);
+                if (Path.GetDirectoryName(path) == "") path = Path.Combine(Get(uid, "FolderPath0", "").Replace('\\', Path.DirectorySeparatorChar), path);
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
                 Size size = owner.ClientSize.IsEmpty ? new Size(640, 480) : owner.ClientSize;
                 string extension = Path.GetExtension(path).ToLowerInvariant();
                 ImageFormat format = extension == ".bmp" ? ImageFormat.Bmp : extension == ".png" ? ImageFormat.Png : ImageFormat.Jpeg;

@@ -58,15 +58,27 @@ namespace DataAccess.Tests
         }
 
         [Theory, InlineData("SQLite"), InlineData("MySQL")]
-        public void AddInfoData_InsertsAndMySQLReturnsTheNewId(string backend)
+        public void AddInfoData_InsertsAndReturnsTheNewId(string backend)
         {
             var da = Open(backend);
             int id = da.AddInfoData("INSERT INTO av_status_log (device_id, device_name) VALUES (1, 'add test')");
             DataTable dt = da.GetInfoData("SELECT rowid FROM av_status_log WHERE device_name = 'add test'").Tables[0];
             Assert.Single(dt.Rows);
-            // SQLite always answers 0; MySQL answers the new row's id.
-            Assert.Equal(backend == "MySQL" ? Convert.ToInt32(dt.Rows[0][0]) : 0, id);
+            Assert.Equal(Convert.ToInt32(dt.Rows[0][0]), id);
             da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'add test'");
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("MySQL")]
+        public void ParameterisedForms_BindTheirValuesInOrder(string backend)
+        {
+            var da = Open(backend);
+            int id = da.AddInfoData("INSERT INTO av_status_log (device_id, device_name) VALUES (?, ?)", 1, "it's bound");
+            Assert.True(da.UpdateInfoData("UPDATE av_status_log SET device_id = ? WHERE device_name = ?", 2, "it's bound"));
+            DataTable dt = da.GetInfoData("SELECT rowid, device_id FROM av_status_log WHERE device_name = ?", "it's bound").Tables[0];
+            Assert.Equal("2", dt.Rows[0]["device_id"].ToString());
+            Assert.Equal(Convert.ToInt32(dt.Rows[0]["rowid"]), id);
+            Assert.False(da.UpdateInfoData("DELETE FROM no_such_table WHERE device_name = ?", "x"));
+            da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = ?", "it's bound");
         }
 
         [Theory, InlineData("SQLite"), InlineData("MySQL")]
@@ -86,12 +98,12 @@ namespace DataAccess.Tests
         public void RemoteVariants_WorkAgainstThisMachine(string backend)
         {
             var da = Open(backend);
-            Assert.Equal(2, da.GetRemoteInfoData("SELECT * FROM avmediaserver", "127.0.0.1", "3306").Tables[0].Rows.Count);
+            Assert.Equal(7, da.GetRemoteInfoData("SELECT * FROM avmediaserver", "127.0.0.1", "3306").Tables[0].Rows.Count);
             Assert.True(da.UpdateRemoteInfoData("UPDATE selections SET deviceId='2'", "127.0.0.1", "3306"));
             Assert.True(da.AddRemoteBatchInfoData(new List<string> { "INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (97, 1)" }, "127.0.0.1", "3306"));
             Assert.True(da.UpdateRemoteBatchInfoData(new List<string> { "DELETE FROM nvr_camera_mapping WHERE nvr_id = 97" }, "127.0.0.1", "3306"));
             int id = da.AddRemoteInfoData("INSERT INTO av_status_log (device_name) VALUES ('remote test')", "127.0.0.1", "3306");
-            Assert.Equal(backend == "MySQL", id > 0);
+            Assert.True(id > 0);
             Assert.Equal("2", da.GetInfoData("SELECT deviceid FROM selections").Tables[0].Rows[0][0].ToString());
             da.UpdateInfoData("DELETE FROM av_status_log WHERE device_name = 'remote test'");
             da.UpdateInfoData("UPDATE selections SET deviceId='0'");
@@ -120,7 +132,7 @@ namespace DataAccess.Tests
             try
             {
                 program.DoCallBack(OpenWithDefaultPaths);
-                Assert.Equal("2 devices in avm600system", program.GetData("result"));
+                Assert.Equal("7 devices in avm600system", program.GetData("result"));
             }
             finally
             {
@@ -139,7 +151,7 @@ namespace DataAccess.Tests
         public void ShippedDb3_OpensWithItsPasswordAndNotWithout()
         {
             string db3 = CopyDb3();
-            Assert.Equal(2, new SQLite_DataAccess(db3).GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            Assert.Equal(7, new SQLite_DataAccess(db3).GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
             using (var con = new SQLiteConnection("Data Source=" + db3 + "; Version=3;"))
             {
                 con.Open();
@@ -167,10 +179,10 @@ namespace DataAccess.Tests
             var lite = new SQLite_DataAccess(CopyDb3());
             lite.ClearTables(new List<string> { "avmediaserver" });
             Assert.True(lite.SyncFromMySQL(dataDump));
-            Assert.Equal(2, lite.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            Assert.Equal(7, lite.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
             Assert.True(my.ExportSQLFile(fullDump));
             Assert.True(my.ImportSQLFile(fullDump));
-            Assert.Equal(2, my.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
+            Assert.Equal(7, my.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
         }
     }
 }

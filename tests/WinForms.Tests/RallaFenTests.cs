@@ -1,22 +1,31 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using AxVideoDecoderLib;
 using RallaFen;
 using Xunit;
+using static WinForms.Tests.LiveTestKit;
 
 namespace WinForms.Tests
 {
     /// <summary>
-    /// 024 RallaFen's live wall, started as its README command starts it (screenIndex userId liveType liveId layout page
-    /// res audioOut), on devices of the camera stand-in.
+    /// 024 RallaFen's live wall through Main (screenIndex userId liveType liveId layout page res audioOut), for user 2401,
+    /// on devices of the camera stand-in. Group 2400 holds six devices: page 2 of layout 4 shows the fifth, camera 2405,
+    /// and the sixth, 2406, channel 2 of recorder 2407; both have media-server proxies on the camera. Group 2410 holds
+    /// cameras 2411 and 2412; group 2430 is empty.
     /// </summary>
-    public class RallaFenTests
+    [Collection("avm600system")]
+    public class RallaFenTests : IDisposable
     {
-        // Group 2400 holds six devices; page 2 of layout 4 shows the fifth, camera 2405, and the sixth, 2406, channel 2 of
-        // recorder 2407. Both have media-server proxies on the camera. Group 2410 holds cameras 2411 and 2412; group 2430
-        // is empty.
         private const string Devices =
+            "DELETE FROM privilege_device_group WHERE device_group_id = 2400; DELETE FROM privilege_device WHERE device_id BETWEEN 2400 AND 2499;" +
+            "DELETE FROM avmediaserver WHERE DeviceId BETWEEN 2400 AND 2499; DELETE FROM proxy_server WHERE DeviceID BETWEEN 2400 AND 2499;" +
+            "DELETE FROM proxy_stream WHERE DeviceID BETWEEN 2400 AND 2499; DELETE FROM device_group WHERE group_id BETWEEN 2400 AND 2499;" +
+            "DELETE FROM privilege_controller_user WHERE user_controller_id = 2401;" +
+            "INSERT INTO privilege_controller_user (user_controller_id, layoutchannels) VALUES (2401, 4);" +
             "INSERT INTO privilege_device_group (device_group_id, device_group_name, is_NVR) VALUES (2400, 'NVR', 1);" +
             "INSERT INTO privilege_device (device_id, device_name, device_group_id) VALUES (2405, 'Gate', 1), (2406, 'Yard', 2400), (2407, 'Recorder', 2400), (2411, 'Hall', 1), (2412, 'Door', 1);" +
             "INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh, SourceUserId, SourceUserPw, mapping_ch_id) VALUES" +
@@ -27,112 +36,133 @@ namespace WinForms.Tests
             " (2405, 2405, 'rtsp://127.0.0.1:{0}/live/h264', '/2405/pc'), (2407, 2407, 'rtsp://127.0.0.1:{0}/live/ch2', '/2407/ch2');" +
             "INSERT INTO device_group (group_id, device_ids) VALUES (2400, '2401,2402,2403,2404,2405,2406'), (2410, '2411,2412'), (2430, '');";
 
-        private static void Run(string liveType, string liveId, string layout, string page, string sql, CameraRun camera, System.Action<Form, CameraRun> script)
+        private readonly LiveTestKit.Camera camera = new LiveTestKit.Camera();
+
+        public RallaFenTests()
         {
-            MainRun.Run("RallaFen", new[] { "0", "1", liveType, liveId, layout, page, "M", "1" }, string.Format(Devices, camera.Port) + sql, camera, script);
+            Execute(string.Format(Devices, camera.Port));
+        }
+
+        public void Dispose()
+        {
+            Execute("UPDATE system_config SET use_ms_stream = 0");
+            camera.Dispose();
+        }
+
+        private static ProgramDomain Open(params string[] live)
+        {
+            return new ProgramDomain(typeof(VDPlayer).Assembly, new[] { "0", "2401" }.Concat(live).Concat(new[] { "M", "1" }).ToArray());
         }
 
         private static List<ChannelVDPlay> Channels(Form form)
         {
-            return MainRun.Field<List<ChannelVDPlay>>(form, "lstVDChannelPlay");
+            return (List<ChannelVDPlay>)Field(form, "lstVDChannelPlay");
         }
 
-        private static TableLayoutPanel Grid(Form form)
+        private int Count(string text)
         {
-            return (TableLayoutPanel)MainRun.Field<TableLayoutPanel>(form, "tlpLive").Controls[0];
+            lock (camera.Lines) return camera.Lines.Count(line => line.Contains(text));
         }
 
         /// <summary>
-        /// The grid is columns x rows with the devices' panes in slot order, each stream asked for at its path on the
-        /// camera and reported live.
+        /// The page's grid: its size, then each pane's device by cell, row by row.
         /// </summary>
-        private static void ShowsLive(Form form, CameraRun camera, int columns, int rows, string[] devices, string[] paths)
+        private static object Grid(Form form)
         {
-            TableLayoutPanel grid = Grid(form);
-            Assert.Equal(new[] { columns, rows }, new[] { grid.ColumnCount, grid.RowCount });
-            Assert.Equal(devices, grid.Controls.Cast<Control>().Select(pane => pane.Controls[0].Name));
-            for (int i = 0; i < devices.Length; i++)
-            {
-                Assert.Equal(devices[i], grid.GetControlFromPosition(i % columns, i / columns).Controls[0].Name);
-                string describe = string.Format("DESCRIBE rtsp://127.0.0.1:{0}{1} 200", camera.Port, paths[i]);
-                Assert.True(MainRun.Until(() => camera.Count(describe) == 1), describe);
-            }
-            Assert.True(MainRun.Until(() => Channels(form).All(channel => channel.bIsAlive)));
+            TableLayoutPanel grid = (TableLayoutPanel)((TableLayoutPanel)Field(form, "tlpLive")).Controls[0];
+            return grid.ColumnCount + "x" + grid.RowCount + ":" + string.Concat(grid.Controls.Cast<Control>()
+                .Select(pane => " " + grid.GetColumn(pane) + "," + grid.GetRow(pane) + "=" + pane.Controls.OfType<AxVideoDecoderObj>().Single().Name));
+        }
+
+        private static object AllAlive(Form form)
+        {
+            return Channels(form).Count > 0 && Channels(form).All(channel => channel.bIsAlive);
+        }
+
+        /// <summary>
+        /// Door's decoder, as it raises a mouse event through its event multicaster.
+        /// </summary>
+        private static VideoDecoderLib._IVideoDecoderObjEvents Door(Form form)
+        {
+            return new AxVideoDecoderObjEventMulticaster(Channels(form).Single(channel => channel.strDeviceId == "2412").DVObj);
         }
 
         [Fact]
         public void DeviceAndGroupOpenLiveInTheirPageThroughTheirProxies()
         {
-            const string mediaServer = "UPDATE system_config SET use_ms_stream = 1;";
-            using (CameraRun camera = new CameraRun())
-                Run("1", "2405", "1", "1", mediaServer, camera, (form, cam) => ShowsLive(form, cam, 1, 1, new[] { "2405" }, new[] { "/2405/pc" }));
-            using (CameraRun camera = new CameraRun())
-                Run("2", "2400", "4", "2", mediaServer, camera, (form, cam) => ShowsLive(form, cam, 2, 2, new[] { "2405", "2406" }, new[] { "/2405/pc", "/2407/ch2" }));
+            Execute("UPDATE system_config SET use_ms_stream = 1");
+            using (ProgramDomain program = Open("1", "2405", "1", "1"))
+            {
+                Assert.Equal("1x1: 0,0=2405", program.Ui(Grid));
+                Assert.True(WaitUntil(() => Count("DESCRIBE rtsp://127.0.0.1:" + camera.Port + "/2405/pc 200") == 1, 15000));
+                Assert.True(program.Wait(AllAlive));
+            }
+            using (ProgramDomain program = Open("2", "2400", "4", "2"))
+            {
+                Assert.Equal("2x2: 0,0=2405 1,0=2406", program.Ui(Grid));
+                Assert.True(WaitUntil(() => Count("DESCRIBE rtsp://127.0.0.1:" + camera.Port + "/2405/pc 200") == 2
+                    && Count("DESCRIBE rtsp://127.0.0.1:" + camera.Port + "/2407/ch2 200") == 1, 15000));
+                Assert.True(program.Wait(AllAlive));
+            }
         }
 
         [Fact]
         public void SelectingDrawsTheBorderAndDoubleClickEnlargesAndRestores()
         {
-            using (CameraRun camera = new CameraRun())
+            using (ProgramDomain program = Open("2", "2410", "4", "1"))
             {
-                Run("2", "2410", "4", "1", "", camera, (form, cam) =>
+                Assert.True(program.Wait(AllAlive));
+                Assert.Equal("0 4 yellow", program.Ui(f =>
                 {
-                    List<ChannelVDPlay> channels = Channels(form);
-                    Assert.True(MainRun.Until(() => channels.Count == 2 && channels.All(channel => channel.bIsAlive)));
-                    ChannelVDPlay hall = channels[0], door = channels[1];
-                    MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
-                    MainRun.Call(door.DVObj, "OnMouseDown", click);
-                    MainRun.Call(door.DVObj, "OnMouseUp", click);
-                    Assert.Equal(new[] { 0, 4 }, new[] { hall.pVD.BorderWidth, door.pVD.BorderWidth });
-                    using (Bitmap shot = new Bitmap(door.pVD.Width, door.pVD.Height))
+                    Door(f).OnLButtonUp(0, 5, 5);
+                    CustomPanel pane = Channels(f)[1].pVD;
+                    using (Bitmap shot = new Bitmap(pane.Width, pane.Height))
                     {
-                        door.pVD.DrawToBitmap(shot, new Rectangle(Point.Empty, shot.Size));
-                        Assert.Equal(Color.Yellow.ToArgb(), shot.GetPixel(1, 1).ToArgb());
+                        pane.DrawToBitmap(shot, new Rectangle(Point.Empty, shot.Size));
+                        return Channels(f)[0].pVD.BorderWidth + " " + pane.BorderWidth + " " + (shot.GetPixel(1, 1).ToArgb() == Color.Yellow.ToArgb() ? "yellow" : "not yellow");
                     }
+                }));
 
-                    // The front end's ReOpenDVR plays the channel again; a double-click still toggles once.
-                    MainRun.Call(form, "MessageCallback_OnMessageReceived", "ReOpenDVR=2412,0");
-                    Assert.True(MainRun.Until(() => cam.Count("DESCRIBE") == 3));
-                    MouseEventArgs doubleClick = new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0);
-                    MainRun.Call(door.DVObj, "OnMouseDoubleClick", doubleClick);
-                    Assert.Same(form, door.pVD.Parent);
-                    Assert.True(MainRun.Until(() => cam.Count("GET /OPTION:SET_PARAMETER&resolution=SXGA 200") == 1));
-                    MainRun.Call(door.DVObj, "OnMouseDoubleClick", doubleClick);
-                    Assert.Same(door.pVD, Grid(form).GetControlFromPosition(1, 0));
-                    Assert.True(MainRun.Until(() => cam.Count("GET /OPTION:SET_PARAMETER&resolution=VGA 200") == 1));
-                });
+                // The front end's ReOpenDVR plays the channel again; a double-click still toggles once.
+                program.Ui(f => f.GetType().GetMethod("MessageCallback_OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { "ReOpenDVR=2412,0" }));
+                Assert.True(WaitUntil(() => Count("DESCRIBE") == 3, 15000));
+                Assert.Equal(true, program.Ui(f => { Door(f).OnLButtonDblClk(1, 5, 5); return Channels(f)[1].pVD.Parent == f; }));
+                Assert.True(WaitUntil(() => Count("GET /OPTION:SET_PARAMETER&resolution=SXGA 200") == 1, 15000));
+                Assert.Equal("2x2: 0,0=2411 1,0=2412", program.Ui(f => { Door(f).OnLButtonDblClk(1, 5, 5); return Grid(f); }));
+                Assert.True(WaitUntil(() => Count("GET /OPTION:SET_PARAMETER&resolution=VGA 200") == 1, 15000));
             }
         }
 
         [Fact]
         public void RefusedLoginShowsTooManyUsers()
         {
-            using (CameraRun camera = new CameraRun("MaxUsers=0"))
+            using (LiveTestKit.Camera full = new LiveTestKit.Camera("MaxUsers=0"))
             {
-                Run("1", "2411", "1", "1", "", camera, (form, cam) =>
-                {
-                    ChannelVDPlay hall = Channels(form).Single();
-                    Assert.True(MainRun.Until(() => hall.pVD.BackgroundImage != null));
-                    Assert.False(hall.DVObj.Visible);
-                });
+                Execute("UPDATE avmediaserver SET SourcePort = " + full.Port + " WHERE DeviceId = 2411");
+                using (ProgramDomain program = Open("1", "2411", "1", "1"))
+                    Assert.True(program.Wait(f => Channels(f)[0].pVD.BackgroundImage != null && !Channels(f)[0].DVObj.Visible));
             }
         }
 
         [Fact]
         public void ClosingClosesEveryChannel()
         {
-            using (CameraRun camera = new CameraRun())
+            using (ProgramDomain program = Open("2", "2410", "4", "1"))
             {
-                Run("2", "2410", "4", "1", "", camera, (form, cam) =>
+                Assert.True(program.Wait(AllAlive));
+                // The streams of the channels that were open, still open once the close handlers have run.
+                program.Ui(f =>
                 {
-                    Assert.True(MainRun.Until(() => cam.Count("DESCRIBE") == 2 && Channels(form).All(channel => channel.bIsAlive)));
-                    form.Close();
-                    Assert.True(MainRun.Until(() => cam.Count("TEARDOWN rtsp://127.0.0.1:" + cam.Port + "/live/h264_ulaw/HD720P 200") == 2));
-                    Assert.Equal(2, cam.Count("DESCRIBE"));
+                    AppDomain.CurrentDomain.SetData("channels", Channels(f).ToArray());
+                    f.FormClosed += (sender, e) => AppDomain.CurrentDomain.SetData("open", ((ChannelVDPlay[])AppDomain.CurrentDomain.GetData("channels")).Count(c => Ocx(c.DVObj, "Stream") != null));
+                    return null;
                 });
-                // A group with no devices opens no channel and closes as well.
-                Run("2", "2430", "4", "1", "", camera, (form, cam) => form.Close());
+                Assert.True(program.Close());
+                Assert.Equal(0, program.Domain.GetData("open"));
             }
+            // A group with no devices opens no channel and closes as well.
+            using (ProgramDomain program = Open("2", "2430", "4", "1"))
+                Assert.True(program.Close());
         }
     }
 }

@@ -56,6 +56,10 @@ namespace QRecordService.HTTP
             set;
         }
 
+        public CQFOS_TargetData FOS_Target { get; set; }
+        public List<CQFos_Source> FOSs { get; set; }
+        public string EagleEyeMAC { get; set; }
+
         public CQRecordService()
         {
             this.LastUseTime = DateTime.Now;
@@ -85,6 +89,19 @@ namespace QRecordService.HTTP
                 }
             }
 
+            return result;
+        }
+
+        /// <summary>
+        /// As above; with toupper the values are upper-cased too, as the names are.
+        /// </summary>
+        public static bool Parseargs_MELBETRA(string src, out Dictionary<string, string> dst, bool toupper)
+        {
+            bool result = Parseargs_MELBETRA(src, out dst);
+            if (toupper)
+            {
+                dst = dst.ToDictionary(x => x.Key, x => x.Value.ToUpperInvariant());
+            }
             return result;
         }
 
@@ -1248,7 +1265,7 @@ namespace QRecordService.HTTP
                     using (var pm = new CQPlayFileManager())
                     {
                         pm.Open(camera.DB_PlayFileManager);
-                        pm.GetSnapshotPlayFile(dt, stream == null ? camera.Streams.Min().Key : stream.Key , out f_video , out playfile_time);
+                        pm.GetSnapshotPlayFile(dt, stream == null ? camera.Streams.Min(x => x.Key) : stream.Key , out f_video , out playfile_time);
                     }
 
                     if (string.IsNullOrEmpty(f_video))
@@ -1421,7 +1438,8 @@ namespace QRecordService.HTTP
                             break;
                         case "/SEARCHEVENT.CGI":
                             {
-                                SearchEvent(response,args,m_Devices);
+                                // The event types are matched as the recorder stored the names, so they keep their case.
+                                SearchEvent(response, request.RawUrl.Substring(pages[0].Length).TrimStart('?'), m_Devices);
                             }
                             break;
                         case "/GETEVENTIMAGE.CGI":
@@ -1484,7 +1502,8 @@ namespace QRecordService.HTTP
                         case "/CGI-BIN/POWER/NETWORKBK.CGI":
                         case "/CGI-BIN/SUPERVISOR/NETWORKBK.CGI":
                             {
-                                NetworkBK(request, response, args, m_Devices);
+                                // An event list's types are matched as the recorder stored the names, so they keep their case.
+                                NetworkBK(request, response, request.RawUrl.Substring(pages[0].Length).TrimStart('?'), m_Devices);
                             }
                             break;
                         case "/CGI-BIN/GUEST/VIDEO.CGI":
@@ -1591,6 +1610,7 @@ namespace QRecordService.HTTP
              *                                                      TYPE
              *                                                          Sammand for desc for request of query action
              *                                                              LIST_TYPE_SET 
+             *                                                              RECORD_MONTH
              *                                                              RECORD_DAY    NOBODY group account
              *                                                              RECORD_MIN    NOBODY group account
              *                                                      CHANNEL
@@ -1611,13 +1631,13 @@ namespace QRecordService.HTTP
             string action = "";
             if (d.ContainsKey("ACTION"))
             {
-                action = d["ACTION"];
+                action = d["ACTION"].ToUpperInvariant();
             }
 
 
             if (d.ContainsKey("TYPE") && action == "QUERY")
             {
-                string type = d["TYPE"];
+                string type = d["TYPE"].ToUpperInvariant();
                 switch (type)
                 {
                     case "LIST_TYPE_SET":
@@ -1627,6 +1647,40 @@ namespace QRecordService.HTTP
                             result.Append("OK\n");
                             result.Append("list_type_set=Manual,System,Alarm,Timer,Motion,Inflow,Outflow,Virtual Fence,Oneway,Scene Change,PIR\n");
 
+                            byte[] data = Encoding.ASCII.GetBytes(result.ToString());
+                            response.Content.Write(data, 0, data.Length);
+                            response.Content.Position = 0;
+                            response.ConentLength = response.Content.Length;
+                            response.ContentType.Type = "text/pain";
+                            response.Set_200();
+                        }
+                        break;
+                    case "RECORD_MONTH":
+                        {
+                            // The months of START_TIME's year that hold recordings, per channel:
+                            // month=M1;M2;...;&channel=x, or month=-1;&channel=x for none.
+                            StringBuilder result = new StringBuilder("0\nOK\n");
+                            string[] p = d.ContainsKey("START_TIME") ? d["START_TIME"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+                            int year;
+                            if (p.Length > 0 && int.TryParse(p[0], out year) && d.ContainsKey("CHANNEL"))
+                            {
+                                foreach (string c in d["CHANNEL"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                                {
+                                    int i;
+                                    List<DateTime> months = new List<DateTime>();
+                                    if (int.TryParse(c, out i) && i >= 1 && i <= cameras.Count)
+                                    {
+                                        using (CQPlayFileManager pm = new CQPlayFileManager())
+                                        {
+                                            pm.Open(cameras[i - 1].DB_PlayFileManager);
+                                            foreach (CameraStreamData stream in cameras[i - 1].Streams)
+                                                pm.SearchMonth(new DateTime(year, 1, 1), ref months, stream.Key);
+                                        }
+                                    }
+                                    string list = string.Join("", months.Select(x => x.Month).Distinct().OrderBy(x => x).Select(x => x + ";"));
+                                    result.Append(string.Format("month={0}&channel={1}\n", list.Length > 0 ? list : "-1;", c));
+                                }
+                            }
                             byte[] data = Encoding.ASCII.GetBytes(result.ToString());
                             response.Content.Write(data, 0, data.Length);
                             response.Content.Position = 0;
@@ -1673,9 +1727,10 @@ namespace QRecordService.HTTP
                             {
                                 for (int i = 0; i < channels.Count; ++i)
                                 {
-                                    if (i < m_Devices.Count)
+                                    // Channel N is the recorder's camera N, as in the download and the event list.
+                                    if (channels[i] >= 1 && channels[i] <= cameras.Count)
                                     {
-                                        CameraData d1 = cameras[i];
+                                        CameraData d1 = cameras[channels[i] - 1];
 
                                         List<DateTime> ds;
                                         using (CQPlayFileManager pm = new CQPlayFileManager())
@@ -1750,9 +1805,10 @@ namespace QRecordService.HTTP
                             {
                                 for (int i = 0; i < channels.Count; ++i)
                                 {
-                                    if (i < m_Devices.Count)
+                                    // Channel N is the recorder's camera N, as in the download and the event list.
+                                    if (channels[i] >= 1 && channels[i] <= cameras.Count)
                                     {
-                                        CameraData d1 = cameras[i];
+                                        CameraData d1 = cameras[channels[i] - 1];
 
                                         List<CameraStreamData> streams = GetPlaybackChannels(d1, true);
 
@@ -1861,11 +1917,6 @@ namespace QRecordService.HTTP
                                     }
                                 }
                             }
-                            for (int i = 0; i < channels.Count; ++i)
-                            {
-                                result.Append(string.Format("min=0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;0000000000000000;&channel={0}\n", channels[i]));
-                            }
-
                             byte[] data = Encoding.ASCII.GetBytes(result.ToString());
                             response.Content.Write(data, 0, data.Length);
                             response.Content.Position = 0;
@@ -1879,7 +1930,7 @@ namespace QRecordService.HTTP
                             string command = "";
                             if (d.ContainsKey("COMMAND"))
                             {
-                                command = d["COMMAND"];
+                                command = d["COMMAND"].ToUpperInvariant();
                             }
 
                             if (command == "LATEST")

@@ -1,7 +1,11 @@
 using System;
 using System.Data;
 
+#if QEAGLEEYESPLAYBACK
+namespace QEagleEyesPlayback.DB.Adapter
+#else
 namespace DB.Adapter
+#endif
 {
     /// <summary>
     /// Runs raw SQL text through a database adapter. The overloads without a port leave the port
@@ -21,6 +25,8 @@ namespace DB.Adapter
         int AddRemoteInfoData(String sql, String ip ,String port);
 
         bool UpdateRemoteInfoData(String sql, String ip, String port);
+
+        bool UpdateInfoData(String sql);
 
     }
 }

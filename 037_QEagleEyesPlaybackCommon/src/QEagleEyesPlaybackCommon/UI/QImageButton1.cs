@@ -3,7 +3,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
+#if MULTIPLAYBACKCOMMON
+namespace MultiPlayBackCommon.UI
+#elif QRECORDUI_CMS
+namespace QRecordUI_CMS.UI
+#else
 namespace QEagleEyesPlaybackCommon.UI
+#endif
 {
     /// <summary>
     /// Button with a thumbnail image, a content area and per-state background images; ShowType
