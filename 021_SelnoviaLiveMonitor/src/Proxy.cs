@@ -1,8 +1,12 @@
+#if FIXEDMONITOR
+namespace FixedMonitor
+#else
 namespace SelnoviaLiveMonitor
+#endif
 {
     /// <summary>
     /// A media-server stream of a device (proxy_stream with its proxy_server): where to play it from, and the suffixes
-    /// of its record, pc and mobile streams (Resolution "0", "1", "2").
+    /// of its record, pc and mobile streams (Resolution "0", "1", "2"). 030 FixedMonitor compiles the same class (FIXEDMONITOR).
     /// </summary>
     public class Proxy
     {
