@@ -411,8 +411,8 @@ CREATE TABLE alpr_camera (
   full_rtsp VARCHAR(255) NOT NULL DEFAULT ''
 );
 
--- Sample rows: user 1 with a 4-channel layout of two cameras on the camera stand-in at 127.0.0.1:8081, NVR output 1
--- and area 1 holding both.
+-- Sample rows: user 1 (who logs in to the CMS as admin, password admin) with a 4-channel layout of two cameras on the
+-- camera stand-in at 127.0.0.1:8081, NVR output 1 and area 1 holding both.
 INSERT INTO system_config (use_ms_stream) VALUES (0);
 INSERT INTO selections (deviceid) VALUES (0);
 INSERT INTO remote_setting (snap_path, backup_path) VALUES ('snapshot', 'backup');
@@ -421,7 +421,7 @@ INSERT INTO record_remote (ip) VALUES ('127.0.0.1');
 -- the points of the detected object ("Point:x,y x,y ..." on 704x480), which the playback timeline (043) draws.
 INSERT INTO trigger_type (trigger_name, trigger_content) VALUES ('LPR', X'89504E470D0A1A0A0000000D49484452000000010000000108060000001F15C4890000000B49444154789C6360000200000500017A5EAB3F0000000049454E44AE426082');
 INSERT INTO trigger_type (trigger_name) VALUES ('IVS');
-INSERT INTO privilege_controller_user (user_controller_id, layoutchannels) VALUES (1, 4);
+INSERT INTO privilege_controller_user (user_controller_id, layoutchannels, user_name, user_password) VALUES (1, 4, 'admin', 'admin');
 INSERT INTO display_config (user_id) VALUES (1);
 INSERT INTO privilege_device_group (device_group_id, device_group_name, device_group_info, best_quality, ocx_format)
   VALUES (1, 'IP Camera', 'IP Camera', 'HD1080P', 'H264');
