@@ -283,6 +283,11 @@ namespace SelnoviaOCXPlayer
 			{
 				// The first press starts at 2X, the slider's minimum.
 				ActivateDPTZ("2X");
+
+				// The zoom slider (2X to 10X) comes up with DPTZ, from the button or the sixth live report; its OK
+				// button hides it.
+				if (!dptzScale.Visible)
+					dptzScale.Show(this);
 			}
 			else
 			{
@@ -329,10 +334,6 @@ namespace SelnoviaOCXPlayer
 		private void btnDPTZ_Click(object sender, EventArgs e)
 		{
 			DoDPTZAction();
-
-			// The zoom slider (2X to 10X) comes up with DPTZ; its OK button hides it.
-			if (bIsStartDPTZ && !dptzScale.Visible)
-				dptzScale.Show(this);
 		}
 
 		private void btnAudio_Click(object sender, EventArgs e)

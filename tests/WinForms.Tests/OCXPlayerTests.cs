@@ -50,6 +50,8 @@ namespace WinForms.Tests
                 Assert.True(WaitUntil(() => Tip(hotPoint, "btnPTZ") == "Stop Hot Point" && Tip(dptz, "btnDPTZ") == "Stop DPTZ", 15000));
                 Assert.Equal(true, LiveTestKit.Ocx(Ocx(hotPoint), "PTZ"));
                 Assert.Equal("2X", LiveTestKit.Ocx(Ocx(dptz), "DPTZ"));
+                // DPTZ started so brings its zoom slider, as the button does.
+                Assert.True(((DPTZScale)Field(dptz, "dptzScale")).Visible);
                 Assert.False(Find<Button>(dptz, "btnPTZ").Enabled);
                 hotPoint.Close();
                 dptz.Close();
