@@ -143,10 +143,14 @@ namespace CMS_SpecificLiveMonitor
                 }
             }
 
-            m_WinUI.LayoutCol = sysCol;
-            m_WinUI.LayoutRow = sysRow;
+            // While a feed is enlarged the grid stays 1 x 1; SetSingleMax restores the layout.
+            if (!isSingleMax)
+            {
+                m_WinUI.LayoutCol = sysCol;
+                m_WinUI.LayoutRow = sysRow;
+            }
 
-            int totalLive = m_WinUI.LayoutCol * m_WinUI.LayoutRow;
+            int totalLive = sysCol * sysRow;
             int iLivePos = -1;
             for (int i = 0; i < totalLive; i++)
             {
@@ -205,14 +209,16 @@ namespace CMS_SpecificLiveMonitor
             SetCol = VDIndex % tmpCol;
         }
         /// <summary>
-        /// IsHighRes is already toggled by the caller. True enlarges this feed and hides the rest;
-        /// false restores grid positions, spans of 1 and visibility for every slot.
+        /// IsHighRes is already toggled by the caller. True enlarges this feed on a 1 x 1 grid and
+        /// hides the rest; false restores the layout, grid positions, spans of 1 and visibility for
+        /// every slot.
         /// </summary>
         private void SetSingleMax(LiveObj live)
         {
             if (live.IsHighRes)
             {
                 isSingleMax = true;
+                m_WinUI.LayoutCol = m_WinUI.LayoutRow = 1;
                 foreach (LiveObj item in m_WinUI.ListLive)
                 {
                     if (item.DeviceInfo != null && item.DeviceInfo.ID == live.DeviceInfo.ID)
@@ -228,6 +234,8 @@ namespace CMS_SpecificLiveMonitor
             else
             {
                 isSingleMax = false;
+                m_WinUI.LayoutCol = sysCol;
+                m_WinUI.LayoutRow = sysRow;
                 for (int i = 0; i < m_WinUI.ListLive.Count; i++)
                 {
                     if (m_WinUI.ListLive[i].DeviceInfo != null && m_WinUI.ListLive[i].DeviceInfo.ID == live.DeviceInfo.ID)
