@@ -25,7 +25,7 @@ namespace LayoutSetupWindow
         public event BlockEventHandler OnRemovingChannel;
         public event BlockEventHandler OnRemovedChannel;
 
-        /// <summary>The splits the live windows can lay out.</summary>
+        /// <summary>The splits the live windows can lay out; a block's stored split joins them when it is another.</summary>
         private static readonly int[] Splits = { 1, 4, 6, 9, 12, 16 };
 
         public List<Border> ListBorder { get; private set; }
@@ -39,7 +39,7 @@ namespace LayoutSetupWindow
             if (htLang["LS:uiSplit"] != null)
                 txtSplit.Text = htLang["LS:uiSplit"].ToString();
             SetSplit(splitLayout);
-            cbSplit.ItemsSource = Splits;
+            cbSplit.ItemsSource = Splits.Union(new[] { splitLayout }).OrderBy(s => s).ToArray();
             cbSplit.SelectedItem = splitLayout;
         }
 

@@ -11,7 +11,8 @@ namespace LayoutSetupWindow
     /// Reads and writes a user's custom live layout in the CMS database. The layout is the user's nvr_setting row, the
     /// one the Custom Live Layout window (FixedMonitor) plays: play_path holds the split of each block ("4,1,4"),
     /// play_args the device of each slot over all blocks in order ("12,0,7", 0 = empty), flag whether it opens in a
-    /// separate window (0) or not, and nvr_camera_mapping one row per slot in the same order.
+    /// separate window (0) or not, and nvr_camera_mapping one row per slot in the same order, the rows that the live
+    /// windows play and that the slots are read from.
     /// </summary>
     public class Controller
     {
@@ -47,7 +48,7 @@ namespace LayoutSetupWindow
         public string GetUserLayoutSetting(string userId)
         {
             int iUserId = Convert.ToInt32(userId);
-            string strSql = "SELECT nvr_id, nvr_name, play_path, play_args, flag FROM nvr_setting WHERE user_id = ? ORDER BY nvr_id";
+            string strSql = "SELECT nvr_id, nvr_name, play_path, flag FROM nvr_setting WHERE user_id = ? ORDER BY nvr_id";
             DataTable dt = DA.GetInfoData(strSql, iUserId).Tables[0];
             if (dt.Rows.Count == 0)
             {
@@ -57,7 +58,7 @@ namespace LayoutSetupWindow
             DataRow dr = dt.Rows[0];
             StrLayoutName = dr["nvr_name"].ToString();
             ArrPlayArgs = SplitList(dr["play_path"].ToString());
-            ArrDeviceId = SplitList(dr["play_args"].ToString());
+            ArrDeviceId = DA.GetInfoData("SELECT device_id FROM nvr_camera_mapping WHERE nvr_id = ? ORDER BY rowid", Convert.ToInt32(dr["nvr_id"])).Tables[0].Rows.Cast<DataRow>().Select(r => r["device_id"].ToString()).ToArray();
             flag = Convert.ToInt32(dr["flag"]);
             return dr["nvr_id"].ToString();
         }

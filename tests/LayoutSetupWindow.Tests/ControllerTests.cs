@@ -24,8 +24,8 @@ namespace LayoutSetupWindow.Tests
             // Opened before the working folder changes: Mono finds the native SQLite beside the program from there.
             m_DA = new DataAccess("SQLite", Path.Combine(dir, "avm600system.db3"));
             Directory.SetCurrentDirectory(dir);
-            // The shipped CMS database without its sample devices and layouts.
-            m_DA.UpdateBatchInfoData(new[] { "nvr_setting", "nvr_camera_mapping", "privilege_device", "privilege_device_group",
+            // The shipped CMS database without its sample devices; its layouts stay.
+            m_DA.UpdateBatchInfoData(new[] { "privilege_device", "privilege_device_group",
                 "avmediaserver", "privilege_user_device_permission" }.Select(t => "DELETE FROM " + t).ToList());
         }
 
@@ -37,9 +37,15 @@ namespace LayoutSetupWindow.Tests
         [Fact]
         public void ALayoutIsMadeForANewUserThenSavedAndReadBack()
         {
+            // The sample's user 1 sees output 1 as the live windows play it: one block of 2, cameras 1 and 2.
             Controller con = new Controller();
+            Assert.Equal("1", con.GetUserLayoutSetting("1"));
+            Assert.Equal(new[] { "2" }, con.ArrPlayArgs);
+            Assert.Equal(new[] { "1", "2" }, con.ArrDeviceId);
+
             string layoutId = con.GetUserLayoutSetting("3");
             Assert.Equal(new[] { "4" }, con.ArrPlayArgs);
+            Assert.Empty(con.ArrDeviceId);
             Assert.Equal(1, con.flag);
 
             con.SaveLayout(layoutId, "4,1", 2, "12,0,0,0,7");
@@ -56,9 +62,9 @@ namespace LayoutSetupWindow.Tests
 
             // An emptied layout leaves the live window no camera; a list that is not numbers is refused whole.
             again.SaveLayout(layoutId, "4", 0, "0,0,0,0");
-            Assert.Equal("0", m_DA.GetInfoData("SELECT COUNT(*) FROM nvr_camera_mapping").Tables[0].Rows[0][0].ToString());
+            Assert.Equal("0", m_DA.GetInfoData("SELECT COUNT(*) FROM nvr_camera_mapping WHERE nvr_id = " + layoutId).Tables[0].Rows[0][0].ToString());
             Assert.Throws<FormatException>(() => again.SaveLayout(layoutId, "4", 1, "1,2'); DELETE FROM nvr_setting; --"));
-            Assert.Equal("4", m_DA.GetInfoData("SELECT play_path FROM nvr_setting").Tables[0].Rows[0][0].ToString());
+            Assert.Equal("4", m_DA.GetInfoData("SELECT play_path FROM nvr_setting WHERE nvr_id = " + layoutId).Tables[0].Rows[0][0].ToString());
         }
 
         [Fact]
