@@ -59,7 +59,7 @@ namespace WPF_QDCCST
         public bool Switch_Color()
         {
             AllHidden();
-            grid_lightingcontrol_setting_ver2.Visibility = Visibility.Visible;
+            grid_color_setting.Visibility = Visibility.Visible;
             return true;
         }
 
@@ -94,6 +94,7 @@ namespace WPF_QDCCST
         {
             //隱藏全部面板
             grid_advanceconfig_setting.Visibility = Visibility.Hidden;
+            grid_color_setting.Visibility = Visibility.Hidden;
             grid_dayandnight_setting_ver2.Visibility = Visibility.Hidden;
             grid_imageenhance_setting.Visibility = Visibility.Hidden;
             grid_lightingcontrol_setting_ver2.Visibility = Visibility.Hidden;
@@ -197,6 +198,19 @@ namespace WPF_QDCCST
         }
 
 
+        private void slider_color_brightness_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            SolteNix.UI.QSlider qsr = sender as SolteNix.UI.QSlider;
+            if (qsr.IsMouseCaptureWithin)
+                m_CGI.SetBrightness((int)qsr.Value);
+        }
+
+        private void slider_color_saturation_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            SolteNix.UI.QSlider qsr = sender as SolteNix.UI.QSlider;
+            if (qsr.IsMouseCaptureWithin)
+                m_CGI.SetSaturation((int)qsr.Value);
+        }
 
         private void combobox_color_awb_ver2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -268,6 +282,9 @@ namespace WPF_QDCCST
             slider_dayandnight_daytonight_ver2.Tag = items["Day&Night"].Items["Day To Night"];
             slider_dayandnight_nighttoday_ver2.Tag = items["Day&Night"].Items["Night To Day"];
             slider_dayandnight_daynightdelaytime_ver2.Tag = items["Day&Night"].Items["Day Night Delay Time"];
+
+            //color
+            combobox_color_awb_ver2.Tag = items["Color"].Items["AWB"];
 
             //optical
             combobox_optical_fixedshutter_ver2.Tag = items["Optical"].Items["Fix Shutter"];

@@ -155,7 +155,7 @@ namespace WPF_QDCCST
                 m_MainUI.Mirror = int.Parse(DCCSList["Mirror"]) == 1 ? true : false;
                 m_MainUI.Brightness = int.Parse(DCCSList["XarinaBrightness"]);
                 m_MainUI.Saturation = int.Parse(DCCSList["XarinaColorSaturation"]);
-
+                m_MainUI.AWE_Ver2 = EzumList["Color"].Items["AWB"].Value;
             }
             else if (DCCSList.Count == 14)
             {

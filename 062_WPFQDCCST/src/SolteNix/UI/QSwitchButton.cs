@@ -132,11 +132,11 @@ namespace SolteNix.UI
 			var center = this.ActualWidth / 2;
 
 			// The release point decides the state: on a control 100 wide, releasing at x 60 checks
-			// it.
+			// it. A change is a click, as on the other half: it toggles and raises Click.
 			var isChecked = center < p.X;
 			if (isChecked != IsChecked)
 			{
-				IsChecked = isChecked;
+				OnClick();
 			}
 			else
 			{
