@@ -11,7 +11,7 @@ namespace RecordSetting
     /// <summary>
     /// The record settings in the CMS database: the recorder's channels (cn_push_status, as many as
     /// system_config.maxDevicesInRecord), the devices that can be put on them, the recording server's configuration
-    /// (record_remote, record_function), its failover sources (fos_source) and the drives it may overwrite
+    /// (record_remote, record_function), its failover sources (fos_source, taken over while is_start_fos) and the drives it may overwrite
     /// (record_overwrite).
     /// </summary>
     public class DataControl
@@ -109,7 +109,8 @@ namespace RecordSetting
                     Server_IP = dr["Source_DB_Address"].ToString(),
                     Server_Port = Convert.ToInt32(dr["Source_DB_Port"]),
                     SaveDir = dr["SaveDir"].ToString(),
-                    Raw_Str = dr["Fos_RAW"].ToString()
+                    Raw_Str = dr["Fos_RAW"].ToString(),
+                    IsTakenOver = Convert.ToBoolean(dr["is_start_fos"])
                 });
             }
             return list;
@@ -123,11 +124,12 @@ namespace RecordSetting
             return list;
         }
 
-        public void SetOverwritePartitions(List<string> drives)
+        public bool SetOverwritePartitions(List<string> drives)
         {
-            DA.UpdateInfoData("DELETE FROM record_overwrite");
+            bool result = DA.UpdateInfoData("DELETE FROM record_overwrite");
             foreach (string drive in drives)
-                DA.UpdateInfoData("INSERT INTO record_overwrite (drive) VALUES (?)", drive);
+                result &= DA.UpdateInfoData("INSERT INTO record_overwrite (drive) VALUES (?)", drive);
+            return result;
         }
     }
 }

@@ -67,9 +67,10 @@ namespace RecordSetting
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
-            DC.SetRecordConfig(m_RecordConfig);
-            DC.SetOverwritePartitions(m_MainUI.ListPartition.Where(x => x.IsOverwrite).Select(x => x.Drive.Name).ToList());
-            WPFMessageBox.Show("Message", "Saved.", WPFMessageBoxImage.Information);
+            if (DC.SetRecordConfig(m_RecordConfig) & DC.SetOverwritePartitions(m_MainUI.ListPartition.Where(x => x.IsOverwrite).Select(x => x.Drive.Name).ToList()))
+                WPFMessageBox.Show("Message", "Saved.", WPFMessageBoxImage.Information);
+            else
+                WPFMessageBox.Show("Message", "Not saved.", WPFMessageBoxImage.Error);
         }
     }
 }

@@ -62,12 +62,13 @@ namespace DataAccess.Tests
             Assert.True(config.IsRemoteRecord && config.IsEnabledMR && !config.IsEnabledFOS);
             Assert.Equal(new object[] { "192.0.2.1", 554, "it's" }, new object[] { config.RemoteIp, config.MR_Port, config.MR_Password });
 
-            da.AddInfoData("INSERT INTO fos_source (Name, Source_DB_Address, SaveDir) VALUES (?, ?, ?)", "NVR 1", "127.0.0.2", "FOS");
+            // A source that FOS has taken over (031 sets is_start_fos).
+            da.AddInfoData("INSERT INTO fos_source (Name, Source_DB_Address, SaveDir, is_start_fos) VALUES (?, ?, ?, 1)", "NVR 1", "127.0.0.2", "FOS");
             var fos = dc.GetFosDatas().Single();
-            Assert.Equal(new object[] { "NVR 1", "127.0.0.2", 3306, "FOS" }, new object[] { fos.Name, fos.Server_IP, fos.Server_Port, fos.SaveDir });
+            Assert.Equal(new object[] { "NVR 1", "127.0.0.2", 3306, "FOS", true }, new object[] { fos.Name, fos.Server_IP, fos.Server_Port, fos.SaveDir, fos.IsTakenOver });
 
-            dc.SetOverwritePartitions(new List<string> { "D:\\", "E:\\" });
-            dc.SetOverwritePartitions(new List<string> { "E:\\" });
+            Assert.True(dc.SetOverwritePartitions(new List<string> { "D:\\", "E:\\" }));
+            Assert.True(dc.SetOverwritePartitions(new List<string> { "E:\\" }));
             Assert.Equal(new[] { "E:\\" }, dc.GetOverwritePartitions());
         }
 
