@@ -298,6 +298,22 @@ namespace RallaFen
             {
                 SaveSnapshot(values[0], values[1]);
             }
+            else if (messageType == "SetAudio")
+            {
+                SetAudio(values[0], values[1] == "1");
+            }
+            else if (messageType == "SetAudioOut")
+            {
+                SetAudioOut(values[0], values[1] == "1");
+            }
+            else if (messageType == "LowResActionByDeviceId")
+            {
+                LowResActionByDeviceId(values[0]);
+            }
+            else if (messageType == "RenameChannelByDeviceId")
+            {
+                RenameChannelByDeviceId(values[0], values[1]);
+            }
             else if (messageType == "Close")
             {
                 // Decoders are released before Close is called. FormClosing then runs the same
@@ -2151,6 +2167,11 @@ namespace RallaFen
                                 iColumnCount = 8;
                                 iRowCount = 4;
                             }
+                            else if (liveLayout == 36)
+                            {
+                                iColumnCount = 6;
+                                iRowCount = 6;
+                            }
                             else if (liveLayout == 48)
                             {
                                 iColumnCount = 8;
@@ -2848,6 +2869,11 @@ namespace RallaFen
                             {
                                 iColumnCount = 8;
                                 iRowCount = 4;
+                            }
+                            else if (liveLayout == 36)
+                            {
+                                iColumnCount = 6;
+                                iRowCount = 6;
                             }
                             else if (liveLayout == 48)
                             {

@@ -134,6 +134,23 @@ namespace WinForms.Tests
         }
 
         [Fact]
+        public void TheFrontEndsAudioTalkLowResolutionAndRenameReachTheChannel()
+        {
+            using (ProgramDomain program = Open("2", "2410", "4", "1"))
+            {
+                Assert.True(program.Wait(AllAlive));
+                Assert.Equal("True True CH: 2, Name: Porch", program.Ui(f =>
+                {
+                    foreach (string message in new[] { "SetAudio=2412,1", "SetAudioOut=2412,1", "RenameChannelByDeviceId=2412,Porch", "LowResActionByDeviceId=2412" })
+                        f.GetType().GetMethod("MessageCallback_OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { message });
+                    Control door = Channels(f)[1].DVObj;
+                    return Ocx(door, "Audio") + " " + Ocx(door, "AudioOut") + " " + Ocx(door, "ChannelTitle");
+                }));
+                Assert.True(WaitUntil(() => Count("GET /OPTION:SET_PARAMETER&resolution=QVGA 200") == 1, 15000));
+            }
+        }
+
+        [Fact]
         public void RefusedLoginShowsTooManyUsers()
         {
             using (LiveTestKit.Camera full = new LiveTestKit.Camera("MaxUsers=0"))
