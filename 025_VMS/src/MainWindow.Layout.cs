@@ -122,6 +122,8 @@ namespace VMS
             grPreset.Children.Add(cbPresetText);
             Rows(grPTZCtrl, -1, H(cbRes, btnAlarm, btnAudio, btnMic, btnLed, btnSnapshot), Cols(new Grid(), 0, grPTZCircle, sliderTilt),
                 sliderPan, bdrPtzVersionChg, grPreset);
+            foreach (string res in new[] { "High", "Medium", "Low" })
+                cbRes.Items.Add(res);
             grPTZCtrl.Children.Add(grDPTZOccupy);
             Grid.SetRowSpan(grDPTZOccupy, grPTZCtrl.RowDefinitions.Count);
             grDPTZOccupy.Background = new SolidColorBrush(Color.FromArgb(0x80, 0x80, 0x80, 0x80));
@@ -254,6 +256,7 @@ namespace VMS
             Pop(popupHDD, btnHDD, panelHDD);
             Pop(popupLoginPrompt, grRight, V(txtLoginPrompt, H(btnPromptNow, btnPromptLater, btnPromptNever)));
             sliderLed.Width = 120;
+            sliderLed.Maximum = 255;
             txtLed.Width = 32;
             Pop(popupLedSlider, btnLed, H(btnLedMin, sliderLed, btnLedPlus, txtLed));
             Pop(popupPlus, imgPlus, V(btnEventMonitor, btnHealthCheck, btnTriggerRules));
