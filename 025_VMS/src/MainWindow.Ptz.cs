@@ -421,7 +421,7 @@ namespace VMS
         }
 
         /// <summary>
-        /// Closes the OCX player started here; wait: until it has reset selections.ptz, before another one starts.
+        /// Closes the OCX player started here; with wait, until it has reset selections.ptz (before another one starts).
         /// </summary>
         private void CloseOcxPlayer(bool wait)
         {

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Threading;
 using Camera;
 using DataAccessLibrary;
