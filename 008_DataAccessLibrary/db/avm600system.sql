@@ -36,7 +36,8 @@ CREATE TABLE privilege_user_device_permission (
   record TINYINT NOT NULL DEFAULT 1,
   PRIMARY KEY (UserId, deviceId)
 );
--- A user's stored live layouts (layout_id = layoutchannels) and device groups: comma lists of device ids.
+-- A user's stored live layouts (layout_id = layoutchannels) and device groups: comma lists of device ids; a group
+-- also has a name, a type (0 video, 1 audio) and the live layout it opens with.
 DROP TABLE IF EXISTS device_live;
 CREATE TABLE device_live (
   layout_id INT NOT NULL,
@@ -48,6 +49,9 @@ DROP TABLE IF EXISTS device_group;
 CREATE TABLE device_group (
   group_id INTEGER PRIMARY KEY AUTO_INCREMENT,
   mapping_group_id INT NOT NULL DEFAULT 0,
+  group_name VARCHAR(64) NOT NULL DEFAULT '',
+  group_type TINYINT NOT NULL DEFAULT 0,
+  layout INT NOT NULL DEFAULT 4,
   device_ids TEXT
 );
 
@@ -435,7 +439,7 @@ INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceCh, SourceUserI
   (2, '127.0.0.1', 8081, '/ch2', 'admin', 'admin', 'TCP', 'D1', '/ch2', 2);
 INSERT INTO privilege_user_device_permission (UserId, deviceId) VALUES (1, 1), (1, 2);
 INSERT INTO device_live (layout_id, user_id, device_ids) VALUES (4, 1, '1,2');
-INSERT INTO device_group (group_id, mapping_group_id, device_ids) VALUES (1, 1, '1,2');
+INSERT INTO device_group (group_id, mapping_group_id, group_name, device_ids) VALUES (1, 1, 'Group 1', '1,2');
 INSERT INTO nvr_setting (nvr_id, nvr_name, user_id, play_path, play_args) VALUES (1, 'Custom Live Layout', 1, '2', '0');
 INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (1, 1), (1, 2);
 INSERT INTO privilege_building (building_id, building_name) VALUES (1, 'Building 1');
