@@ -219,6 +219,8 @@ namespace VMS
             rdoNewGroup.Content = txtBlockNewDevGroup;
             rdoVideoGroup.Content = txtBlockVideoGroup;
             rdoAudioGroup.Content = txtBlockAudioGroup;
+            rdoCurrentGroup.GroupName = rdoNewGroup.GroupName = "GroupTarget";
+            rdoVideoGroup.GroupName = rdoAudioGroup.GroupName = "GroupType";
             txtGroupNameAdorner.IsHitTestVisible = false;
             Contents(btnGroupLayout1, grouplayout1image, btnGroupLayout4, grouplayout4image, btnGroupLayout6, grouplayout6image,
                 btnGroupLayout9, grouplayout9image, btnGroupLayout12, grouplayout12image, btnGroupLayout16, grouplayout16image,
