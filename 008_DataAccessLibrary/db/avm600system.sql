@@ -6,7 +6,13 @@
 -- no backslashes in strings. Tables whose queries use rowid declare it, as MySQL has no implicit rowid.
 
 -- Users (user_controller_id is the user id the programs take) and their live layout, window and OSD settings; their
--- level, their playback and backup rights, and the name and password that confirm another user's backup (043).
+-- level, their playback and backup rights, and the name and password that confirm another user's backup (043); the
+-- user groups of the front end's user tab (user_group_id 0: in no group).
+DROP TABLE IF EXISTS privilege_user_group;
+CREATE TABLE privilege_user_group (
+  user_group_id INTEGER PRIMARY KEY AUTO_INCREMENT,
+  user_group_name VARCHAR(64) NOT NULL DEFAULT ''
+);
 DROP TABLE IF EXISTS privilege_controller_user;
 CREATE TABLE privilege_controller_user (
   user_controller_id INTEGER PRIMARY KEY AUTO_INCREMENT,
@@ -16,7 +22,8 @@ CREATE TABLE privilege_controller_user (
   user_password VARCHAR(64) NOT NULL DEFAULT '',
   user_level INT NOT NULL DEFAULT 1,
   playback TINYINT NOT NULL DEFAULT 1,
-  backup TINYINT NOT NULL DEFAULT 1
+  backup TINYINT NOT NULL DEFAULT 1,
+  user_group_id INT NOT NULL DEFAULT 0
 );
 DROP TABLE IF EXISTS display_config;
 CREATE TABLE display_config (
