@@ -164,7 +164,8 @@ CREATE TABLE proxy_stream (
 );
 
 -- Fail-over (FOS, 031): the NVRs this server backs up (each mirrored as devices with cms_id = its rowid, in the
--- slot backup_index), the recording server (record_remote) and its FOS and EagleEyes push settings, the cameras and streams taken over;
+-- slot backup_index), the recording server (record_remote) and its FOS and EagleEyes push settings and record folder (under which
+-- it keeps its RecordDB folder; '' beside it), the cameras and streams taken over;
 -- a recorder's own CGI port and channels (cn_setting, cn_push_status: read from the NVR's database), and the proxies
 -- of CMS recorders' devices (cms_recorder, cms_device).
 DROP TABLE IF EXISTS fos_source;
@@ -213,6 +214,7 @@ CREATE TABLE record_function (
   mr_username VARCHAR(64) NOT NULL DEFAULT '',
   mr_password VARCHAR(64) NOT NULL DEFAULT '',
   eagleeyes_mac VARCHAR(32) NOT NULL DEFAULT '',
+  record_folder VARCHAR(255) NOT NULL DEFAULT '',
   eagleeyes_push TINYINT NOT NULL DEFAULT 1
 );
 -- The failover server that backs this recording server up (040; set through the recorder's FOS commands).

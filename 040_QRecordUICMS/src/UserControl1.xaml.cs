@@ -640,7 +640,7 @@ namespace QRecordUI_CMS
 						for (int i = 0; i < directories.Length; i++)
 						{
 							string empty = directories[i];
-							string playfilemanager = string.Format("{0}{1}\\{2}", AppDomain.CurrentDomain.SetupInformation.ApplicationBase, empty, "PlayFileManger.db");
+							string playfilemanager = string.Format("{0}\\{1}", System.IO.Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, empty), "PlayFileManger.db");
 							if (!list2.Any((CameraData x) => x.DB_PlayFileManager == playfilemanager))
 							{
 								if (File.Exists(playfilemanager))

@@ -34,7 +34,7 @@ namespace QRecordUI_CMS.DB
 
         private readonly DataAccess m_DB = new DataAccess(File.Exists("dbclass") && File.ReadAllText("dbclass").Contains("MySQL") ? "MySQL" : "SQLite", "");
 
-        /// <summary>The folder (under the program's) of the cameras' play-file databases and recordings.</summary>
+        /// <summary>The folder (under the program's, or the record folder's) of the cameras' play-file databases and recordings.</summary>
         public string RecordDBFolder { get; set; } = "RecordDB";
 
         private DataTable Query(string sql, params object[] values)
@@ -165,7 +165,11 @@ namespace QRecordUI_CMS.DB
         public bool GetCamera(bool fos, out List<CameraData> data)
         {
             data = new List<CameraData>();
-            bool edge = Query("SELECT edge_record FROM record_function").Rows.Cast<DataRow>().Any(x => Convert.ToBoolean(x["edge_record"]));
+            DataTable function = Query("SELECT edge_record, record_folder FROM record_function");
+            bool edge = function.Rows.Cast<DataRow>().Any(x => Convert.ToBoolean(x["edge_record"]));
+            // The record folder that the front end sets holds the RecordDB folder; without one it stands beside the program.
+            string root = function.Rows.Count > 0 ? function.Rows[0]["record_folder"].ToString() : "";
+            RecordDBFolder = root == "" ? "RecordDB" : Path.Combine(root, "RecordDB");
             string sql = fos
                 ? "SELECT M.fos_source_id, F.SaveDir, RIF.stream_id, " + string.Format(CameraQuery, "fos_device_mapping AS M JOIN fos_source AS F ON F.rowid = M.fos_source_id " +
                     "LEFT JOIN record_info_fos AS RIF ON RIF.device_id = M.fos_device_id", "M.fos_device_id") + " ORDER BY M.fos_source_id, PD.cms_device_id"
@@ -194,8 +198,8 @@ namespace QRecordUI_CMS.DB
                 {
                     // As Reload names the play-file database of each folder in RecordDBFolder.
                     folder = Path.Combine(RecordDBFolder, id.ToString());
-                    camera.DB_PlayFileManager = string.Format("{0}{1}\\{2}", AppDomain.CurrentDomain.SetupInformation.ApplicationBase, folder, "PlayFileManger.db");
                     folder = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, folder);
+                    camera.DB_PlayFileManager = string.Format("{0}\\{1}", folder, "PlayFileManger.db");
                 }
                 Directory.CreateDirectory(folder);
                 camera.RecordFolder = camera.SaveDir = folder + Path.DirectorySeparatorChar;
