@@ -61,6 +61,7 @@ namespace VMS
             grVMS.Children.Add(panelTutorMask);
             grVMS.Children.Add(panelLoginMask);
             grVMS.Children.Add(loadingPanel);
+            grVMS.Children.Add(m_RecordServer);
 
             // title bar
             grBackground.RowDefinitions.Add(rowTitle);

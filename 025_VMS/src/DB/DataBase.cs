@@ -18,6 +18,7 @@ namespace VMS.DB
         private readonly object m_Lock = new object();
         private readonly DataAccess m_DB;
         private readonly DataAccess m_Local;
+        private readonly string m_Path;
 
         /// <summary>
         /// "SQLite" or "MySQL": also the dbType argument of the programs the front end starts.
@@ -42,6 +43,7 @@ namespace VMS.DB
         public DataBase(string dbType, string dbPath)
         {
             DbType = dbType;
+            m_Path = dbPath;
             m_DB = new DataAccess(dbType, dbPath);
             if (dbType.Contains("MySQL"))
                 m_Local = new DataAccess("SQLite", "");
