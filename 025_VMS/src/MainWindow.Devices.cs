@@ -19,8 +19,8 @@ namespace VMS
     /// <summary>
     /// The device table: the user's devices (m_DeviceRows) in pages, the search, the device menu and the device popups
     /// (edit, login, the login prompt, the snapshot folder).
-    /// A device pressed in the table is selected (SelectDevice) and its drag to the live wall starts here: m_IsDragging
-    /// is true and m_DraggedDeviceId holds its id while the left button holds it, popupDragHelper shows its name
+    /// A device pressed in the table is selected (SelectDevice) and its drag to the live wall starts here:
+    /// m_DraggedDeviceId holds its id while the left button holds it, popupDragHelper shows its name
     /// (txtDraggedDevice) and the cursor is ScrollAll; the move and the drop (grVMS_MouseMove, grVMS_MouseLeftButtonUp)
     /// end it, as 018's LayoutSetup does.
     /// A device-menu entry finds its device with MenuDevice(sender): the row the menu was opened on, else the selected
@@ -28,10 +28,6 @@ namespace VMS
     /// </summary>
     public partial class MainWindow
     {
-        /// <summary>
-        /// True while a device of the table is dragged.
-        /// </summary>
-        private bool m_IsDragging;
         /// <summary>
         /// The device dragged from the table, 0 when none.
         /// </summary>
@@ -146,7 +142,6 @@ namespace VMS
             SelectDevice(device.DeviceId, 0);
             string model = device.DeviceModelName.ToLower();
             if (model.Contains("fish") || model.Contains("mag") || !device.CanLive) return;
-            m_IsDragging = true;
             m_DraggedDeviceId = device.DeviceId;
             txtDraggedDevice.Text = device.DeviceName;
             popupDragHelper.IsOpen = true;

@@ -201,7 +201,8 @@ namespace VMS
         {
             string ip;
             int port;
-            if (!ev.CanPlayback || !m_DB.GetEventRecorder(out ip, out port))
+            m_DB.GetRecordServer(out ip, out port);
+            if (!ev.CanPlayback)
             {
                 ShowMessage(Text("MW:msgNoEventPlayback", "The event cannot be played back."), WPFMessageBoxImage.Error);
                 return;

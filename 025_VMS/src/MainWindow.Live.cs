@@ -16,13 +16,9 @@ namespace VMS
     /// message service the CMS hosts for that page (WallService); the layout buttons, the live list, a device dropped on
     /// a cell, the wall's popups (close, context menu, DVR mode); the custom layout (030), the layout setup (018), a
     /// device alone (021) and a group's wall (024, liveType 2).
-    /// Fields that the device table and groups (issue 4 of 6) set, read here:
-    /// - m_DraggedDeviceId: the device dragged from the device table or a group, set where the drag starts
-    ///   (dgDeviceTable_PreviewMouseLeftButtonDown); grVMS_MouseMove carries it over the live area and
-    ///   grVMS_MouseLeftButtonUp drops it on a cell and clears it.
-    /// - m_MenuGroupId: the device group (device_group.group_id) whose menu is open, set where the group list opens
-    ///   its menu; contextLiveGroup_Click shows that group.
-    /// Set by the PTZ panel (issue 3 of 6): m_LiveRes, the walls' stream (H, M or L) that cbRes chooses.
+    /// A device dragged from the device table (m_DraggedDeviceId, set where the drag starts) is carried over the live
+    /// area by grVMS_MouseMove and dropped on a cell by grVMS_MouseLeftButtonUp; an event dragged from the event list
+    /// (m_PressedEvent) is carried the same way and let go by its list's release.
     /// </summary>
     public partial class MainWindow
     {
@@ -31,8 +27,6 @@ namespace VMS
         /// </summary>
         private static readonly int[] LayoutSizes = { 1, 4, 6, 9, 12, 16, 20, 24, 25, 32, 13, 8, 40, 60, 90, 160, 240, 36, 48, 64 };
 
-        private int m_DraggedDeviceId;
-        private int m_MenuGroupId;
         private string m_LiveRes = "M";
 
         /// <summary>
@@ -385,6 +379,15 @@ namespace VMS
         private void grVMS_MouseMove(object sender, MouseEventArgs e)
         {
             ShowTitleAtTop(e);
+            if (m_PressedEvent != null && e.LeftButton == MouseButtonState.Pressed)
+            {
+                Point at = e.GetPosition(grVMS);
+                popupDragEventHelper.PlacementTarget = grVMS;
+                popupDragEventHelper.Placement = PlacementMode.Relative;
+                popupDragEventHelper.HorizontalOffset = at.X + 12;
+                popupDragEventHelper.VerticalOffset = at.Y + 12;
+                popupDragEventHelper.IsOpen = true;
+            }
             if (m_DraggedDeviceId == 0) return;
             if (e.LeftButton != MouseButtonState.Pressed)
             {
@@ -442,6 +445,8 @@ namespace VMS
         /// </summary>
         private void grVMS_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (m_PressedEvent != null)
+                dgEvent_PreviewMouseLeftButtonUp(dgEvent, e);
             if (m_DraggedDeviceId != 0)
             {
                 if (m_DropX >= 0)
@@ -596,13 +601,15 @@ namespace VMS
         }
 
         /// <summary>
-        /// The group's devices on a wall of their own (024, liveType 2) in the group's layout.
+        /// The group's devices on a wall of their own (024, liveType 2) in the group's layout, an audio group with its
+        /// audio out.
         /// </summary>
         private void contextLiveGroup_Click(object sender, RoutedEventArgs e)
         {
-            if (m_MenuGroupId == 0) return;
-            if (ProgramStarter.StartProgram("RallaFen.exe", ScreenIndex().ToString(), m_UserId.ToString(), "2", m_MenuGroupId.ToString(),
-                m_DB.GroupLayout(m_MenuGroupId).ToString(), "1", m_LiveRes, "0", m_DB.DbType) == null)
+            DeviceGroup group = MenuGroup(sender);
+            if (group == null) return;
+            if (ProgramStarter.StartProgram("RallaFen.exe", ScreenIndex().ToString(), m_UserId.ToString(), "2", group.GroupId.ToString(),
+                group.Layout.ToString(), "1", m_LiveRes, group.Type == 1 ? "1" : "0", m_DB.DbType) == null)
                 ShowNotInstalled("RallaFen.exe");
         }
         #endregion

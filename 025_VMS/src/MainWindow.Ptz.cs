@@ -235,13 +235,15 @@ namespace VMS
 
         #region the wall's stream, audio, talk, snapshot
         /// <summary>
-        /// A command to the wall page of the selected camera: the page it was selected on, else every page (a wall
-        /// ignores a camera it does not show).
+        /// A command to the wall page that shows the selected camera: the page it was selected on, else the page of its
+        /// slot in the layout; none when no wall shows it.
         /// </summary>
         private void SendToPtzWall(string message)
         {
-            if (m_PtzPage > 0) SendToWall(m_PtzPage, message);
-            else SendToAllWalls(message);
+            int page = m_PtzPage;
+            if (page == 0 && CurrentPtz != null && m_LiveSlots.Contains(CurrentPtz.DeviceId))
+                page = LiveLayout.PageOf(m_Layout, m_LiveSlots.IndexOf(CurrentPtz.DeviceId));
+            if (page > 0) SendToWall(page, message);
         }
 
         /// <summary>

@@ -130,7 +130,7 @@ namespace VMS
         /// <summary>
         /// The settings that ConfigUI binds, in a plain window: the system's (SysConfigNew, its MainUI) with the record
         /// folder, unless only the event rules are asked for, and the Plus ones (PlusConfiguration, and the event types
-        /// of trigger_type whose events pop up on the live view: "all" or their names). OK keeps them in the settings
+        /// of trigger_type whose events pop up on the live view: "all" or their ids). OK keeps them in the settings
         /// file and applies them.
         /// </summary>
         private void ShowSettings(bool eventRules)
@@ -138,7 +138,7 @@ namespace VMS
             ConfigUI ui = new ConfigUI { MainUI = Copy(m_Settings.SysConfig), PlusConfig = Copy(m_Settings.PlusConfig) };
             string[] flash = m_Settings.PlusConfig.FlashEventTypes.Split(',');
             foreach (TriggerInfo type in m_DB.GetTriggerTypes())
-                ui.ListFlashType.Add(new TriggerType(type.ID, flash.Contains("all") || flash.Contains(type.Name), type.Name));
+                ui.ListFlashType.Add(new TriggerType(type.ID, flash.Contains("all") || flash.Contains(type.ID.ToString()), type.Name));
             StackPanel panel = new StackPanel { Margin = new Thickness(8) };
             if (!eventRules)
             {
@@ -170,7 +170,7 @@ namespace VMS
             cancel.Click += (s, a) => window.Close();
             ok.Click += (s, a) =>
             {
-                ui.PlusConfig.FlashEventTypes = ui.ListFlashType.All(x => x.IsSelected) ? "all" : string.Join(",", ui.ListFlashType.Where(x => x.IsSelected).Select(x => x.Name));
+                ui.PlusConfig.FlashEventTypes = ui.ListFlashType.All(x => x.IsSelected) ? "all" : string.Join(",", ui.ListFlashType.Where(x => x.IsSelected).Select(x => x.ID));
                 m_Settings.SysConfig = (SysConfigNew)ui.MainUI;
                 m_Settings.PlusConfig = ui.PlusConfig;
                 SaveSettings();

@@ -19,7 +19,7 @@ namespace VMS.DB
     }
 
     /// <summary>
-    /// The event tab's side: the events logged after a row, and the recording server they are played back from.
+    /// The event tab's side: the events logged after a row.
     /// </summary>
     public partial class DataBase
     {
@@ -39,27 +39,6 @@ namespace VMS.DB
                         EventName = row["user_name"].ToString(), EventTime = Convert.ToDateTime(row["status_time"]) });
             });
             return events;
-        }
-
-        /// <summary>
-        /// The address of the CMS's recording server (record_remote), which logs the cameras' events.
-        /// </summary>
-        public bool GetEventRecorder(out string ip, out int port)
-        {
-            string address = "";
-            int number = 0;
-            bool found = false;
-            Run(() =>
-            {
-                DataTable table = Query("SELECT ip, port FROM record_remote");
-                if (table.Rows.Count == 0) return;
-                address = table.Rows[0]["ip"].ToString();
-                number = Convert.ToInt32(table.Rows[0]["port"]);
-                found = true;
-            });
-            ip = address;
-            port = number;
-            return found;
         }
     }
 }

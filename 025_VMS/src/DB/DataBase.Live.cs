@@ -83,16 +83,6 @@ namespace VMS.DB
         }
 
         /// <summary>
-        /// The layout of a device group (4 when it has none).
-        /// </summary>
-        public int GroupLayout(int groupId)
-        {
-            int layout = 4;
-            Run(() => layout = Convert.ToInt32(Query("SELECT layout FROM device_group WHERE group_id = ?", groupId).Rows[0]["layout"]));
-            return layout;
-        }
-
-        /// <summary>
         /// The user's custom layout (the first of nvr_setting, as 018 edits it): its id, whether it fills the screen
         /// (flag 0 is a separate window) and the window's place (layout_pos); false when the user has none.
         /// </summary>

@@ -65,20 +65,6 @@ namespace VMS.DB
         }
 
         /// <summary>
-        /// The snapshot folder (remote_setting.snap_path); "" when none is set.
-        /// </summary>
-        public string GetSnapshotPath()
-        {
-            string path = "";
-            Run(() =>
-            {
-                DataTable table = Query("SELECT snap_path FROM remote_setting");
-                if (table.Rows.Count > 0) path = table.Rows[0]["snap_path"].ToString();
-            });
-            return path;
-        }
-
-        /// <summary>
         /// Whether the password is an administrator's (AdminLevel), who may change a camera's PTZ version.
         /// </summary>
         public bool IsAdminPassword(string password)
