@@ -40,7 +40,8 @@ namespace QRecordService.Tests
                 Assert.Equal("000000001111111111000000", cameras[1].Streams[0].RecordRecipe.Schedules[0]);
 
                 db.AddEvent(cameras[1], new List<CQEventManagerData>() { new CQEventManagerData() { Name = "IVS", Time = new DateTime(2024, 5, 6, 7, 8, 9), ImageL = "e.jpg" } });
-                Assert.Equal(new object[] { "e.jpg", 2L }, da.GetInfoData("SELECT L.media_path, T.rowid FROM av_status_log AS L JOIN trigger_type AS T ON L.event_type_id = T.rowid WHERE L.device_id = 2").Tables[0].Rows[0].ItemArray);
+                // The event's name where 029's event lists (and 042's) read it, as 023 writes it.
+                Assert.Equal(new object[] { "e.jpg", "IVS", 2L }, da.GetInfoData("SELECT L.media_path, L.user_name, T.rowid FROM av_status_log AS L JOIN trigger_type AS T ON L.event_type_id = T.rowid WHERE L.device_id = 2").Tables[0].Rows[0].ItemArray);
 
                 // As the failover server of the recorder at 127.0.0.2, whose camera 5 031 mirrored here as device 21.
                 int source = da.AddInfoData("INSERT INTO fos_source (Name, Source_DB_Address, Source_cgi_Port, SaveDir) VALUES ('NVR', '127.0.0.2', 33333, 'FOS_Record')");

@@ -228,7 +228,8 @@ namespace QRecordUI_CMS.DB
         }
 
         /// <summary>
-        /// Logs a camera's events in the CMS event log, each under its trigger type (by name) with its image.
+        /// Logs a camera's events in the CMS event log, each under its trigger type (by name) with its name (user_name, where
+        /// the event lists read it) and image.
         /// </summary>
         public bool AddEvent(CameraData camera, List<CQEventManagerData> datas)
         {
@@ -236,7 +237,7 @@ namespace QRecordUI_CMS.DB
             foreach (CQEventManagerData e in datas)
             {
                 DataTable type = Query("SELECT rowid FROM trigger_type WHERE trigger_name = ?", e.Name);
-                result &= m_DB.UpdateInfoData("INSERT INTO av_status_log (event_type_id, device_id, device_name, media_path, memo, status_time, db_time) VALUES (?, ?, ?, ?, ?, ?, ?)",
+                result &= m_DB.UpdateInfoData("INSERT INTO av_status_log (event_type_id, device_id, device_name, media_path, user_name, status_time, db_time) VALUES (?, ?, ?, ?, ?, ?, ?)",
                     type.Rows.Count > 0 ? Convert.ToInt32(type.Rows[0]["rowid"]) : 0, camera.IPData.Key, camera.IPData.Name, e.ImageL ?? "", e.Name, e.Time, DateTime.Now);
             }
             return result;
