@@ -1165,6 +1165,11 @@ namespace QRecordUI_CMS
 					string eagleEyesMAC;
 					this.m_DB.GetEagleEyesMAC(out eagleEyesMAC);
 					this.m_HttpService.EagleEyeMAC = eagleEyesMAC;
+					// The EagleEyes live path (/live/video/ch1) is served by one proxy of the cameras, each on its channel.
+					List<CameraData> eagleEyesCameras;
+					this.m_DB.GetCamera(false, out eagleEyesCameras);
+					this.m_HttpService.CreateEagleEyesLive((from x in eagleEyesCameras
+					select new CQEagleEyesDeviceData { SourceURL_H = x.Streams.First().URL, SourceURL_L = x.Streams.Last().URL, Channel = x.Channel }).ToList());
 					this.DataContext = (this.m_MainUI = new UIData.MainUI());
 					string text = "RecordCMS_Setting.txt";
 					XmlSerializer xmlSerializer = new XmlSerializer(typeof(CQRecordCMS_Setting));
