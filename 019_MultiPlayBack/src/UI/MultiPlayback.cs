@@ -1053,6 +1053,7 @@ namespace MultiPlayBack.UI
             m_Window_GotoDateTime = new Window_GotoDateTime();
             m_Window_GotoDateTime.Closing += new System.ComponentModel.CancelEventHandler(m_Window_GotoDateTime_Closing);
             m_Window_GotoDateTime.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            m_Window_GotoDateTime.DataContext = m_MultiPlayBackUIData;
             MenuItem mi = sender as MenuItem;
             TimelineControl tl = mi.DataContext as TimelineControl;
             if (tl != null)

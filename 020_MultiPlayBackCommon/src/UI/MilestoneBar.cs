@@ -455,6 +455,7 @@ namespace MultiPlayBackCommon.UI
             m_GridCurrentDateTime = GetTemplateChild("PART_GridCurrentDateTime") as Grid;
 
             m_ItemsControlBar = GetTemplateChild("PART_ItemsControlBar") as ItemsControl;
+            m_ItemsControlBar.SizeChanged += new SizeChangedEventHandler(m_ItemsControlBar_SizeChanged);
             m_ItemsControlTotalBar = GetTemplateChild("PART_ItemsControlTotalBar") as ItemsControl;
             m_ItemsControlTimeBar = GetTemplateChild("PART_ItemsControlTimeBar") as ItemsControl;
             m_GridSelectLeft = GetTemplateChild("PART_GridSelectLeft") as Grid;
