@@ -1093,6 +1093,9 @@ namespace PlayBack
                     m_Smartsearch.End = date.AddDays(1).AddSeconds(-1);
                     List<CQSmartSearchData> datalist;
                     m_Smartsearch.Search(out datalist);
+                    // Its motion hits are drawn and searched as the day's motion events, handed on newest first
+                    // as the recorder lists its events.
+                    BuildTimelineDayEvent2UI_Delegate(datalist.OrderByDescending(x => x.LocalTime).Select(x => "MOTION " + x.Channel + " " + x.LocalTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo)).ToList(), date);
                 }
             }
             catch (Exception ee)
@@ -2694,11 +2697,8 @@ namespace PlayBack
         {
             ChangePlayer(false, false);
 
-            DateTime dt = timeline.CurrentDateTime;
-            // Seconds are dropped: 10:15:42 starts the backup at 10:15:00.
-            DateTime curdate = new DateTime(dt.Year, timeline.CurrentDateTime.Month, timeline.CurrentDateTime.Day, timeline.CurrentDateTime.Hour,
-                   timeline.CurrentDateTime.Minute, 0);
-            this.ui_playback.SwitchToBackup(curdate, this.LocalChannel, this.m_MangerRecord);
+            // The backup starts once a second user confirms it (ui_doubleconfirm_OnDoubleConfirmResult).
+            this.ui_doubleconfirm.Visibility = Visibility.Visible;
         }
 
         private void ChangePlayer(bool preview, bool autoshow = true)
@@ -3099,7 +3099,11 @@ namespace PlayBack
         {
             if (hr)
             {
-                this.ui_playback.SwitchToBackup(timeline.CurrentDateTime, LocalChannel, this.m_MangerRecord);
+                DateTime dt = timeline.CurrentDateTime;
+                // Seconds are dropped: 10:15:42 starts the backup at 10:15:00.
+                DateTime curdate = new DateTime(dt.Year, timeline.CurrentDateTime.Month, timeline.CurrentDateTime.Day, timeline.CurrentDateTime.Hour,
+                       timeline.CurrentDateTime.Minute, 0);
+                this.ui_playback.SwitchToBackup(curdate, LocalChannel, this.m_MangerRecord);
             }
             else
             {
