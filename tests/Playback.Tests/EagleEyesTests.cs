@@ -1,12 +1,16 @@
 extern alias Record;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
+using AVC2AVI_Interop;
+using JalbeRen.Tests;
 using MELBETRA.CGI;
 using PlaybackSkin.UI;
 using QRecordService.Define;
 using QRecordService.Tests;
 using Xunit;
+using QuickPlayContent = QuickPlay.Define.QuickPlayContent;
 using RecordCGI = Record::PlayBack.QRecordCGI;
 
 namespace Playback.Tests
@@ -51,6 +55,22 @@ namespace Playback.Tests
             byte[] clip = new WebClient().DownloadData(url);
             // The AVI holds the recorded part of the window, 40 s at 25 frames a second (avih dwTotalFrames).
             Assert.Equal(1000, BitConverter.ToInt32(clip, 48));
+        }
+
+        [Fact]
+        public void QuickPlayBacksUpItsClipAsAnAviOfAllItsFrames()
+        {
+            // The downloaded clip (an MP4) is made raw H.264 for the AVI conversion of 004 (the converter beside the
+            // program), as the quick play's backup does.
+            TestSupport.ProgramFolder.Use();
+            RecordCGI cgi = new RecordCGI() { IP = "127.0.0.1", Port = r.Port, Account = "admin", Password = "pw", Key = 11 };
+            QuickPlayContent content = new QuickPlayContent() { FileName = Path.Combine(r.Dir, "QQRRR.mp4") };
+            Assert.True(cgi.DownloadDelegate(new List<RecordData>() { new RecordData(T0.AddSeconds(2), T0.AddSeconds(6), "") }, content.FileName));
+            content.SaveAVC();
+            CQAVITestODS job = new CQAVITestODS() { OutputAVI = Path.Combine(r.Dir, "clip.avi") };
+            job.AVCs.Add(content.FileName1);
+            Assert.True(new AVC2AVI().TransfomeAVI_NoOSD(job, Path.Combine(r.Dir, "Play30Tr.txt"), TimeSpan.FromMinutes(5)));
+            Assert.Equal(Media.DecodedFrames(content.FileName), Media.DecodedFrames(job.OutputAVI));
         }
     }
 }

@@ -418,7 +418,8 @@ namespace QuickPlay
                 Quickplayui.QuickPlaycontent.FileName_AVI = string.Format("{0}{1}-{2}.avi", Quickplayui.QuickPlaycontent.Savepath, Quickplayui.QuickPlaycontent.StartTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo), Quickplayui.QuickPlaycontent.EndTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo));
                 Thread.Sleep(1000);
                 CQAVITestODS m_avi = new CQAVITestODS();
-                m_avi.AVCs.Add(Quickplayui.QuickPlaycontent.FileName);
+                Quickplayui.QuickPlaycontent.SaveAVC();
+                m_avi.AVCs.Add(Quickplayui.QuickPlaycontent.FileName1);
                 m_avi.OutputAVI = Quickplayui.QuickPlaycontent.FileName_AVI;
 
                 AVC2AVI_Interop.AVC2AVI m_AVC2AVI = new AVC2AVI_Interop.AVC2AVI();
@@ -1130,13 +1131,12 @@ namespace QuickPlay
                     ui_zoomplayer.Visibility = System.Windows.Visibility.Visible;
 
                     ui_zoomplayer.SetFile(m_TempRecordMP4, Quickplayui.QuickPlaycontent.PlayPercent, false);
-                    Quickplayui.IsCanBackup = true;
                     button_changeplaytime.IsEnabled = true;
                     this.button_close.IsEnabled = true;
                 }));
 
-                // The clip is also converted to AVI (the file that is backed up), which then plays from where the
-                // clip is.
+                // The clip is also converted to AVI (the file that is backed up, so the backup button shows once it
+                // is made), which then plays from where the clip is.
                 if (!m_ThreadAVC2AVI.IsBusy)
                 {
                     Quickplayui.QuickPlaycontent.FileName = m_TempRecordMP4;

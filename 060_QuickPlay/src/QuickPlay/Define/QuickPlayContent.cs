@@ -1,5 +1,8 @@
 using System;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using JalbeRen.MP4;
 
 namespace QuickPlay.Define
 {
@@ -19,6 +22,7 @@ namespace QuickPlay.Define
 
         private int m_DownloadPercent;
         private string m_SnapPath;
+        private bool m_ShowZoom = true;
 
         public ContentMode Mode { get; set; }
         public int Deiveid { get; set; }
@@ -63,7 +67,8 @@ namespace QuickPlay.Define
         public string Savepath { get; set; }
 
         /// <summary>
-        /// The clip converted to AVI (FileName_AVI); FileName1 and FileName2 are files that come with it.
+        /// The clip converted to AVI (FileName_AVI); FileName1 is its raw H.264 (SaveAVC), FileName2 a file that comes
+        /// with it.
         /// </summary>
         public string FileName { get; set; }
         public string FileName1 { get; set; }
@@ -76,7 +81,48 @@ namespace QuickPlay.Define
         public bool Is2AVI { get; set; }
         public bool IsClientPlay { get; set; }
         public bool IsDownload { get; set; }
-        public bool ShowZoom { get; set; }
+
+        /// <summary>
+        /// The zoom player's zoom (its source view and wheel zoom), shown at first as the player shows it.
+        /// </summary>
+        public bool ShowZoom
+        {
+            get { return m_ShowZoom; }
+            set { m_ShowZoom = value; Update("ShowZoom"); }
+        }
+
+        /// <summary>
+        /// Writes what the AVI converter takes, raw H.264 (FileName1: FileName with the extension .avc), of the
+        /// downloaded MP4 (FileName): the SPS and PPS of its video, then its frames, each NAL unit after a start code.
+        /// </summary>
+        public void SaveAVC()
+        {
+            FileName1 = Path.ChangeExtension(FileName, ".avc");
+            CQMP4Reader mp4 = new CQMP4Reader() { IsAddStartCode = true };
+            try
+            {
+                mp4.Open(FileName);
+                using (FileStream avc = new FileStream(FileName1, FileMode.Create))
+                {
+                    foreach (byte[] nal in mp4.avcC.SPSs.Concat(mp4.avcC.PPSs))
+                    {
+                        avc.Write(new byte[] { 0, 0, 0, 1 }, 0, 4);
+                        avc.Write(nal, 0, nal.Length);
+                    }
+                    MemoryStream frame = new MemoryStream();
+                    bool key;
+                    while (mp4.GetNextVideo(frame, out key) > 0)
+                    {
+                        frame.WriteTo(avc);
+                        frame.SetLength(0);
+                    }
+                }
+            }
+            finally
+            {
+                mp4.Close();
+            }
+        }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
