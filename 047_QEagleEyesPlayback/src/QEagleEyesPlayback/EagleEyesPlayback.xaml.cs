@@ -9,6 +9,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media.Imaging;
 using System.Threading;
 using MELBETRA.CGI;
 using System.Diagnostics;
@@ -61,6 +62,7 @@ namespace QEagleEyesPlayback
         BackgroundWorker m_Thread_Calendar;
         BackgroundWorker m_Thread_RecordData;
         BackgroundWorker m_Thread_NewDevice;
+        BackgroundWorker m_Thread_GetSnapshot;
         CQDatabase m_DB;
         BackgroundWorker m_Thread_Backup;
         CQBackupData m_CurrentBackupData = null;
@@ -99,6 +101,10 @@ namespace QEagleEyesPlayback
             m_Thread_Calendar = new BackgroundWorker();
             m_Thread_Calendar.DoWork += new DoWorkEventHandler(m_Thread_Calendar_DoWork);
             m_Thread_Calendar.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_Thread_Calendar_RunWorkerCompleted);
+
+            m_Thread_GetSnapshot = new BackgroundWorker();
+            m_Thread_GetSnapshot.DoWork += new DoWorkEventHandler(m_Thread_GetSnapshot_DoWork);
+            m_Thread_GetSnapshot.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_Thread_GetSnapshot_RunWorkerCompleted);
 
             m_Thread_GetRecordData.DoWork += new DoWorkEventHandler(m_Thread_GetRecordData_DoWork);
 
@@ -261,8 +267,8 @@ namespace QEagleEyesPlayback
         {
             // Uses non-short-circuit |, so both strings are always tested. Either overlay string
             // being present selects the OSD path.
-            if (!String.IsNullOrEmpty(m_CurrentBackupData.OSD_Custom) |
-                        !String.IsNullOrEmpty(m_CurrentBackupData.OSD_DeivceName))
+            if (!String.IsNullOrEmpty(data.OSD_Custom) |
+                        !String.IsNullOrEmpty(data.OSD_DeivceName))
             {
                 // The job file uses a relative path, so it lands in the process working directory
                 // and is overwritten by each conversion.
@@ -471,6 +477,35 @@ namespace QEagleEyesPlayback
             m_EagleEyesPlaybackUI.IsCanPlayback_Calendar = CheckCanPlayback(m_EagleEyesPlaybackUI.RecordDatas);
         }
 
+        /// <summary>
+        /// Sends the snapshot request of each channel of the calendar's channel picker, which shows the JPEG that
+        /// answers it. A channel that does not answer keeps no picture.
+        /// </summary>
+        void m_Thread_GetSnapshot_DoWork(object sender, DoWorkEventArgs e)
+        {
+            foreach (var channel in (List<Define.CQCHSelectData_Calendar>)e.Argument)
+            {
+                try
+                {
+                    using (WebResponse response = channel.HttpRequest_GetSnapshot.GetResponse())
+                    {
+                        MemoryStream jpeg = new MemoryStream();
+                        response.GetResponseStream().CopyTo(jpeg);
+                        jpeg.Position = 0;
+                        BitmapImage image = new BitmapImage();
+                        image.BeginInit();
+                        image.StreamSource = jpeg;
+                        image.EndInit();
+                        image.Freeze();
+                        channel.Snapshot = image;
+                    }
+                }
+                catch (Exception E)
+                {
+                    Trace.WriteLine(E.Message);
+                }
+            }
+        }
 
         void m_Thread_GetSnapshot_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -1126,6 +1161,11 @@ namespace QEagleEyesPlayback
                 {
                     m_EagleEyesPlaybackUI.Calendar_SelectChannels.Add(channel);
                 }
+            }
+            if (!m_Thread_GetSnapshot.IsBusy)
+            {
+                m_Thread_GetSnapshot.RunWorkerAsync(m_EagleEyesPlaybackUI.Calendar_SelectChannels.ToList());
+                m_EagleEyesPlaybackUI.IsBusy = true;
             }
             if (m_EagleEyesPlaybackUI.Calendar_SelectChannels.Count > 0)
             {

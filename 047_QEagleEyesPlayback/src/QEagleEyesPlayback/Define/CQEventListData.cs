@@ -3,6 +3,7 @@ namespace QEagleEyesPlayback.Define
     using System;
     using System.ComponentModel;
     using System.Net;
+    using System.Windows.Media;
 
     /// <summary>
     /// One event of the event list. Channel is 1-based; 0 or less is the device itself.
@@ -42,15 +43,29 @@ namespace QEagleEyesPlayback.Define
     }
 
     /// <summary>
-    /// A channel of the calendar's channel picker, with the request for its snapshot.
+    /// A channel of the calendar's channel picker, with the request for its snapshot and the picture it answers.
     /// </summary>
     public class CQCHSelectData_Calendar : INotifyPropertyChanged
     {
         private bool m_IsSelected1;
+        private ImageSource m_Snapshot;
 
         public int Channel { get; set; }
         public string Name { get; set; }
         public HttpWebRequest HttpRequest_GetSnapshot { get; set; }
+
+        public ImageSource Snapshot
+        {
+            get { return m_Snapshot; }
+            set
+            {
+                m_Snapshot = value;
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("Snapshot"));
+                }
+            }
+        }
 
         public bool IsSelected1
         {
