@@ -355,15 +355,15 @@ namespace AllinOnePlayBack.UI
                 ax.get_SetDownloadPBConfig(0, 1, (int)RecordResolution.Width, (int)RecordResolution.Height, 0);
                 ax.get_SetDownloadPBConfig(0, 2, 8, 0, 0);
 
-                // Multi mode passes 0 with the channel count; single mode passes 1 with the
-                // channel number.
+                // Multi mode passes 1 with the channel count; single mode passes 0 with the
+                // channel number (the numbers of 033's NVR and channel modes).
                 if (m_PlayMode == PlayModes.Multi)
                 {
-                    ax.get_SetDownloadPBMode(0, 0, m_PlayChannel);
+                    ax.get_SetDownloadPBMode(0, 1, m_PlayChannel);
                 }
                 else
                 {
-                    ax.get_SetDownloadPBMode(0, 1, m_PlayChannel);
+                    ax.get_SetDownloadPBMode(0, 0, m_PlayChannel);
                 }
 
                 ax.get_CGIDownloadPBOpen(0, m_CurrentIPDeviceItem.Account, m_CurrentIPDeviceItem.Password,
@@ -680,11 +680,11 @@ namespace AllinOnePlayBack.UI
 
                 if (m_PlayMode == PlayModes.Multi)
                 {
-                    ax.get_SetDownloadPBMode(m_BackupID, 0, m_PlayChannel);
+                    ax.get_SetDownloadPBMode(m_BackupID, 1, m_PlayChannel);
                 }
                 else
                 {
-                    ax.get_SetDownloadPBMode(m_BackupID, 1, m_PlayChannel);
+                    ax.get_SetDownloadPBMode(m_BackupID, 0, m_PlayChannel);
                 }
 
                 ax.get_BackupDataOpen(m_BackupID, m_CurrentIPDeviceItem.Account, m_CurrentIPDeviceItem.Password,
