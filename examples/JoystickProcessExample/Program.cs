@@ -35,6 +35,8 @@ class Program
         {
             foreach (QJoystick_Control control in manager.JoystickList) control.JoystickControl = ptz;
         };
+        // The QJoystick takes the stick's position when it is made as its middle: make it before the stick moves.
+        manager.Update();
         bool ended = false;
         new Thread(() =>
         {
