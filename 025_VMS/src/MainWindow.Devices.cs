@@ -161,7 +161,7 @@ namespace VMS
                 dgDeviceTable.SelectedItem = device;
             bool recorder = device.SourceCh == "/ch0";
             bool[] enabled = { device.CanLive, device.CanPlayback, device.CanLive, true, device.IsDVR, device.CanPlayback, device.CanBackup, true,
-                device.IsPTZ, recorder && (device.IsDVR || device.IsNVR), true, true, true, device.GroupName == "CMS (PC Base NVR)", !recorder, true };
+                device.IsPTZ, recorder && (device.IsDVR || device.IsNVR), true, true, true, IsPCBased(device.GroupName), !recorder, true };
             ContextMenu menu = (ContextMenu)Resources["DeviceContextMenu"];
             for (int i = 0; i < menu.Items.Count; i++)
                 ((MenuItem)menu.Items[i]).IsEnabled = enabled[i];
@@ -344,11 +344,7 @@ namespace VMS
 
         private void txtSnapshotDir_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = txtSnapshotDir.Text })
-            {
-                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                    txtSnapshotDir.Text = dialog.SelectedPath;
-            }
+            BrowseFolder(txtSnapshotDir);
         }
 
         private void btnOkSnapshotDir_Click(object sender, RoutedEventArgs e)

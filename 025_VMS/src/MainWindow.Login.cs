@@ -406,6 +406,18 @@ namespace VMS
             loadingPanel.IsLoading = on;
         }
 
+        /// <summary>
+        /// A folder chosen in the folder dialog, from and into the box's text.
+        /// </summary>
+        private static void BrowseFolder(TextBox box)
+        {
+            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = box.Text })
+            {
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    box.Text = dialog.SelectedPath;
+            }
+        }
+
         private DeviceRow FindDevice(int deviceId)
         {
             return m_DeviceRows.FirstOrDefault(d => d.DeviceId == deviceId);

@@ -71,7 +71,7 @@ namespace VMS
             foreach (Button button in new[] { btnZoomIn, btnZoomOut, btnZoomMax, btnZoomMin, btnSmartZoom })
                 button.IsEnabled = device.IsPTZ || device.CanZoom;
             btnPTZ_OSD.IsEnabled = device.IsOsdMenu;
-            btnRemoteDesktop.IsEnabled = IsPCBased(device);
+            btnRemoteDesktop.IsEnabled = IsPCBased(device.GroupName);
             sliderPan.Visibility = sliderTilt.Visibility = device.IsPTZ && newVersion ? Visibility.Visible : Visibility.Collapsed;
             grDPTZOccupy.Visibility = m_OcxPlayer != null && m_OcxDeviceId == deviceId ? Visibility.Visible : Visibility.Collapsed;
             btnAlarm.IsChecked = m_AlarmOn.Contains(deviceId);
@@ -491,7 +491,7 @@ namespace VMS
         private void OpenRemoteDesktop(PtzDevice device)
         {
             if (device == null) return;
-            if (!IsPCBased(device))
+            if (!IsPCBased(device.GroupName))
             {
                 ShowMessage(Text("MW:msgNotPCBased", "Remote desktop opens a PC-based NVR only."), WPFMessageBoxImage.Error);
                 return;
@@ -506,9 +506,12 @@ namespace VMS
             }
         }
 
-        private static bool IsPCBased(PtzDevice device)
+        /// <summary>
+        /// A PC-based recorder's device group, as 031 names it.
+        /// </summary>
+        private static bool IsPCBased(string groupName)
         {
-            return device.GroupName == "CMS (PC Base NVR)";
+            return groupName == "CMS (PC Base NVR)";
         }
         #endregion
 

@@ -175,11 +175,7 @@ namespace VMS
 
         private void txtRecDir_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = txtRecDir.Text })
-            {
-                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                    txtRecDir.Text = dialog.SelectedPath;
-            }
+            BrowseFolder(txtRecDir);
         }
 
         private void btnOkRecDir_Click(object sender, RoutedEventArgs e)

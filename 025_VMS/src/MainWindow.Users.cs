@@ -254,9 +254,9 @@ namespace VMS
         /// </summary>
         private void ShowPermissionPage(int page)
         {
-            int pages = Math.Max(1, (m_Permissions.Count + PermPageSize - 1) / PermPageSize);
-            m_PermPage = Math.Min(Math.Max(page, 1), pages);
-            dgDevicePerms.ItemsSource = m_Permissions.Skip((m_PermPage - 1) * PermPageSize).Take(PermPageSize).ToList();
+            int pages;
+            dgDevicePerms.ItemsSource = DB.DataBase.Page(m_Permissions, PermPageSize, ref page, out pages);
+            m_PermPage = page;
             txtPagePerm.Text = m_PermPage.ToString();
             txtTotalPagesPerm.Text = pages.ToString();
             btnFirstPagePerm.IsEnabled = btnPrevPagePerm.IsEnabled = m_PermPage > 1;

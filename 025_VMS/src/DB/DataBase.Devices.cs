@@ -75,10 +75,17 @@ namespace VMS.DB
         /// </summary>
         public static List<DeviceRow> DevicePage(List<DeviceRow> rows, string filter, ref int page, out int pageCount)
         {
-            List<DeviceRow> found = rows.Where(d => d.DeviceName.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
-            pageCount = Math.Max(1, (found.Count + DevicesPerPage - 1) / DevicesPerPage);
+            return Page(rows.Where(d => d.DeviceName.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).ToList(), DevicesPerPage, ref page, out pageCount);
+        }
+
+        /// <summary>
+        /// A page of a list, size rows a page; page is kept within 1 and the page count (at least 1).
+        /// </summary>
+        public static List<T> Page<T>(List<T> rows, int size, ref int page, out int pageCount)
+        {
+            pageCount = Math.Max(1, (rows.Count + size - 1) / size);
             page = Math.Min(Math.Max(page, 1), pageCount);
-            return found.Skip((page - 1) * DevicesPerPage).Take(DevicesPerPage).ToList();
+            return rows.Skip((page - 1) * size).Take(size).ToList();
         }
 
         /// <summary>
@@ -229,9 +236,7 @@ namespace VMS.DB
         /// </summary>
         public string GetSnapshotPath()
         {
-            string path = "";
-            Run(() => path = Query("SELECT snap_path FROM remote_setting").Rows[0][0].ToString());
-            return path;
+            return One("SELECT snap_path FROM remote_setting");
         }
 
         public bool SetSnapshotPath(string path)

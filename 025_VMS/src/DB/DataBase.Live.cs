@@ -65,13 +65,7 @@ namespace VMS.DB
 
         public string DeviceName(int deviceId)
         {
-            string name = "";
-            Run(() =>
-            {
-                DataTable table = Query("SELECT device_name FROM privilege_device WHERE device_id = ?", deviceId);
-                if (table.Rows.Count > 0) name = table.Rows[0]["device_name"].ToString();
-            });
-            return name;
+            return One("SELECT device_name FROM privilege_device WHERE device_id = ?", deviceId);
         }
 
         /// <summary>

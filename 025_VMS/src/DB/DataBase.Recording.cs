@@ -116,16 +116,5 @@ namespace VMS.DB
             });
             return file;
         }
-
-        private string One(string sql)
-        {
-            string value = "";
-            Run(() =>
-            {
-                DataTable table = Query(sql);
-                if (table.Rows.Count > 0) value = table.Rows[0][0].ToString();
-            });
-            return value;
-        }
     }
 }

@@ -99,6 +99,20 @@ namespace VMS.DB
             return id;
         }
 
+        /// <summary>
+        /// The first column of the first row, as text; "" when there is none or the query fails.
+        /// </summary>
+        private string One(string sql, params object[] values)
+        {
+            string value = "";
+            Run(() =>
+            {
+                DataTable table = Query(sql, values);
+                if (table.Rows.Count > 0) value = table.Rows[0][0].ToString();
+            });
+            return value;
+        }
+
         private DataTable Query(string sql, params object[] values)
         {
             return m_DB.GetInfoData(sql, values).Tables[0];
