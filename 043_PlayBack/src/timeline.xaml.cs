@@ -1093,9 +1093,10 @@ namespace PlayBack
                     m_Smartsearch.End = date.AddDays(1).AddSeconds(-1);
                     List<CQSmartSearchData> datalist;
                     m_Smartsearch.Search(out datalist);
-                    // Its motion hits are drawn and searched as the day's motion events, handed on newest first
-                    // as the recorder lists its events.
+                    // Its motion hits are drawn and searched as the day's motion events; they join the
+                    // recorder's in front, so the day's list is sorted again for SearchNext/SearchPrevious.
                     BuildTimelineDayEvent2UI_Delegate(datalist.OrderByDescending(x => x.LocalTime).Select(x => "MOTION " + x.Channel + " " + x.LocalTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo)).ToList(), date);
+                    m_MangerMotion[date.Date].Sort();
                 }
             }
             catch (Exception ee)
