@@ -313,6 +313,7 @@ namespace VMS
             foreach (int id in m_DB.DeleteDevice(device.DeviceId))
                 SendToAllWalls("CloseChannelByDeviceId=" + id);
             LoadDeviceTable();
+            ReloadRecorder();
         }
 
         /// <summary>
@@ -368,12 +369,11 @@ namespace VMS
         private void btnOkRename_Click(object sender, RoutedEventArgs e)
         {
             string name = txtRename.Text.Trim(), ip = txtReIp.Text.Trim();
-            IPAddress address;
             int port;
             string error = null;
             if (name == "")
                 error = Text("MW:msgNoDeviceName", "Enter the device name.");
-            else if (!IPAddress.TryParse(ip, out address))
+            else if (!IsHost(ip))
                 error = Text("MW:msgBadIp", "The IP address is not valid.");
             else if (!int.TryParse(txtRePort.Text.Trim(), out port) || port < 1 || port > 65535)
                 error = Text("MW:msgBadPort", "The port must be a number from 1 to 65535.");
@@ -388,6 +388,7 @@ namespace VMS
                 SendToAllWalls("RenameChannelByDeviceId=" + m_EditedDevice.DeviceId + "," + name);
             popupRenameDevice.IsOpen = popupUpdateLogin.IsOpen = false;
             LoadDeviceTable();
+            ReloadRecorder();
         }
 
         private void btnCancelRename_Click(object sender, RoutedEventArgs e)
@@ -471,6 +472,7 @@ namespace VMS
             txtRePass.Password = m_EditedDevice.Password = txtUpdatePass.Password;
             popupUpdateLogin.IsOpen = false;
             LoadDeviceTable();
+            ReloadRecorder();
         }
 
         private void btnCancelUpdateLogin_Click(object sender, RoutedEventArgs e)

@@ -1,11 +1,13 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using DataGridColumn = System.Windows.Controls.DataGridColumn;
 using DataGridLength = System.Windows.Controls.DataGridLength;
 using DataGridTemplateColumn = Microsoft.Windows.Controls.DataGridTemplateColumn;
@@ -23,6 +25,12 @@ namespace VMS
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// The captions of the wall's close corner and of its menu's entries (MW:&lt;field&gt;).
+        /// </summary>
+        private readonly TextBlock txtCloseLive = new TextBlock(), txtContextDVR = new TextBlock(), txtContextMax = new TextBlock(),
+            txtContextClose = new TextBlock();
+
         public MainWindow()
         {
             InitializeLayout();
@@ -36,6 +44,8 @@ namespace VMS
             Width = 1280;
             Height = 800;
             Content = grVMS;
+            // The art the product's files lack: one blank placeholder, which is also what a click on an image hits.
+            BitmapImage blank = new BitmapImage(new Uri("pack://application:,,,/CMS;component/Resources/blank.png"));
             foreach (FieldInfo field in typeof(MainWindow).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
             {
                 Image image = field.GetValue(this) as Image;
@@ -43,10 +53,14 @@ namespace VMS
                 {
                     image.Width = 24;
                     image.Height = 24;
+                    image.Source = blank;
                 }
             }
+            // A panel with a mouse handler (grVMS through the main area, the title, the groups) takes the pointer where
+            // it draws nothing only with a background.
+            grBackground.Background = grTitle.Background = grDeviceGroup.Background = Brushes.White;
 
-            // the covers: tutorial, login, busy
+            // the covers: login, the tutorial over it (shown first), busy
             acVMS.Content = grBackground;
             btnSkipTutor.HorizontalAlignment = HorizontalAlignment.Right;
             btnSkipTutor.VerticalAlignment = VerticalAlignment.Top;
@@ -58,8 +72,8 @@ namespace VMS
             panelLoginMask.Background = panelTutorMask.Background = Brushes.White;
             panelTutorMask.Visibility = Visibility.Collapsed;
             grVMS.Children.Add(acVMS);
-            grVMS.Children.Add(panelTutorMask);
             grVMS.Children.Add(panelLoginMask);
+            grVMS.Children.Add(panelTutorMask);
             grVMS.Children.Add(loadingPanel);
             grVMS.Children.Add(m_RecordServer);
 
@@ -262,10 +276,12 @@ namespace VMS
             sliderLed.Maximum = 255;
             txtLed.Width = 32;
             Pop(popupLedSlider, btnLed, H(btnLedMin, sliderLed, btnLedPlus, txtLed));
+            btnSnapshot.ContextMenu = (ContextMenu)Resources["SnapshotContextMenu"];
             Pop(popupPlus, imgPlus, V(btnEventMonitor, btnHealthCheck, btnTriggerRules));
             ((Border)popupPlusLive.Child).Child = V(Tiles(new Grid(), 4, btnLayout40, btnLayout60, btnLayout90, btnLayout160,
                 btnLayout240, btnLayout36, btnLayout48, btnLayout64), btnLayoutSetup, btnCustomLayout);
             Pop(popupPlusLive, imgPlusLive, null);
+            Box((Border)popupPlusLive.Child);
             Pop(popupPlugin, imgPlugin, V(lblInstalledPlugin, lbPlugin, lblAvalablePlugin, Tiles(new Grid(), 4, btnPluginAC, btnPluginBA,
                 btnPluginFD, btnPluginFR, btnPluginIVS, btnPluginLPR, btnPluginM, btnPluginMS, btnPluginOV, btnPluginPOS, btnPluginTL, btnPluginVF)));
             rdoNetworkIndependent.Content = txtNetworkIndependent;
@@ -277,6 +293,17 @@ namespace VMS
             Items(spAdminPass, txtAdminPtzPassword, btnAdminPtzLogin);
             Items(spAdminPtzVer, chkPtzVer, H(btnAdminPtzOK, btnAdminPtzCancel));
             Pop(popupAdminPTZ, btnPtzVersionChg, V(spAdminPass, spAdminPtzVer));
+            // the wall's close corner and menu (DVR live, enlarge, close): captions, and a background to be clicked
+            StackPanel contextEntries = (StackPanel)popupLiveContext.Child;
+            Panel[] entries = new Panel[] { grClose }.Concat(contextEntries.Children.OfType<Panel>()).ToArray();
+            TextBlock[] captions = { txtCloseLive, txtContextDVR, txtContextMax, txtContextClose };
+            for (int i = 0; i < entries.Length; i++)
+            {
+                captions[i].Margin = new Thickness(8, 4, 8, 4);
+                entries[i].Children.Add(captions[i]);
+                entries[i].Background = Brushes.Transparent;
+            }
+            grClose.Background = contextEntries.Background = Brushes.WhiteSmoke;
             popupCloseLive.Placement = popupLiveContext.Placement = PlacementMode.MousePoint;
             foreach (Popup popup in new Popup[] { popupLiveOverlay, popupCloseLive, popupLiveContext, popupDropZone })
                 grVMS.Children.Add(popup);
@@ -450,9 +477,18 @@ namespace VMS
         private void Pop(Popup popup, UIElement target, UIElement content)
         {
             if (content != null)
-                popup.Child = new Border { Child = content, Background = Brushes.WhiteSmoke, BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1), Padding = new Thickness(4) };
+                popup.Child = Box(new Border { Child = content });
             popup.PlacementTarget = target;
             grVMS.Children.Add(popup);
+        }
+
+        private static Border Box(Border border)
+        {
+            border.Background = Brushes.WhiteSmoke;
+            border.BorderBrush = Brushes.Gray;
+            border.BorderThickness = new Thickness(1);
+            border.Padding = new Thickness(4);
+            return border;
         }
 
         private static void Columns(ToolkitDataGrid grid, params DataGridColumn[] columns)

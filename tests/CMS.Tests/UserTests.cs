@@ -43,6 +43,9 @@ namespace CMS.Tests
             int id, level, layout;
             Assert.True(db.Login("operator", "pw", out id, out level, out layout));
             Assert.Equal(user, id);
+            // Renamed with the password box left empty: the password stays.
+            Assert.True(db.UpdateUserLogin(user, "guard", ""));
+            Assert.True(db.Login("guard", "pw", out id, out level, out layout));
 
             Assert.True(db.DeleteUser(user));
             Assert.Empty(db.GetUsers(group));

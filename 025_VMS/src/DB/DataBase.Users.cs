@@ -78,8 +78,13 @@ namespace VMS.DB
             return taken;
         }
 
+        /// <summary>
+        /// The user's login name, and the password where one is typed: an empty one keeps the stored password.
+        /// </summary>
         public bool UpdateUserLogin(int userId, string name, string password)
         {
+            if (password == "")
+                return Update("UPDATE privilege_controller_user SET user_name = ? WHERE user_controller_id = ?", name, userId);
             return Update("UPDATE privilege_controller_user SET user_name = ?, user_password = ? WHERE user_controller_id = ?", name, password, userId);
         }
 
