@@ -316,16 +316,10 @@ namespace VMS
             ReloadRecorder();
         }
 
-        /// <summary>
-        /// The camera's image settings (062), on this database.
-        /// </summary>
         private void contextDeviceConfig_Click(object sender, RoutedEventArgs e)
         {
             DeviceRow device = MenuDevice(sender);
-            if (device == null) return;
-            string[] args = m_DB.DbType == "SQLite" ? new[] { device.DeviceId.ToString(), Path.Combine(CmsFolder, "avm600system.db3") } : new[] { device.DeviceId.ToString() };
-            if (ProgramStarter.StartProgram("WPF_QDCCST.exe", args) == null)
-                ShowNotInstalled("WPF_QDCCST.exe");
+            if (device != null) OpenImageSettings(device.DeviceId);
         }
 
         /// <summary>

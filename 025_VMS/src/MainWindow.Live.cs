@@ -380,14 +380,7 @@ namespace VMS
         {
             ShowTitleAtTop(e);
             if (m_PressedEvent != null && e.LeftButton == MouseButtonState.Pressed)
-            {
-                Point at = e.GetPosition(grVMS);
-                popupDragEventHelper.PlacementTarget = grVMS;
-                popupDragEventHelper.Placement = PlacementMode.Relative;
-                popupDragEventHelper.HorizontalOffset = at.X + 12;
-                popupDragEventHelper.VerticalOffset = at.Y + 12;
-                popupDragEventHelper.IsOpen = true;
-            }
+                ShowBesidePointer(popupDragEventHelper, e);
             if (m_DraggedDeviceId == 0) return;
             if (e.LeftButton != MouseButtonState.Pressed)
             {
@@ -396,13 +389,8 @@ namespace VMS
             }
             DeviceRow row = FindDevice(m_DraggedDeviceId);
             txtDraggedDevice.Text = row != null ? row.DeviceName : m_DraggedDeviceId.ToString();
-            Point point = e.GetPosition(grVMS);
-            popupDragHelper.PlacementTarget = grVMS;
-            popupDragHelper.Placement = PlacementMode.Relative;
-            popupDragHelper.HorizontalOffset = point.X + 12;
-            popupDragHelper.VerticalOffset = point.Y + 12;
-            popupDragHelper.IsOpen = true;
-            point = e.GetPosition(liveBorder);
+            ShowBesidePointer(popupDragHelper, e);
+            Point point = e.GetPosition(liveBorder);
             if (point.X < 0 || point.Y < 0 || point.X >= liveBorder.ActualWidth || point.Y >= liveBorder.ActualHeight)
             {
                 grDrop_MouseLeave(grDrop, e);
@@ -466,6 +454,19 @@ namespace VMS
         {
             popupDropZone.IsOpen = false;
             m_DropX = -1;
+        }
+
+        /// <summary>
+        /// A drag's helper popup just below and right of the pointer.
+        /// </summary>
+        private void ShowBesidePointer(Popup popup, MouseEventArgs e)
+        {
+            Point at = e.GetPosition(grVMS);
+            popup.PlacementTarget = grVMS;
+            popup.Placement = PlacementMode.Relative;
+            popup.HorizontalOffset = at.X + 12;
+            popup.VerticalOffset = at.Y + 12;
+            popup.IsOpen = true;
         }
 
         private void EndDeviceDrag()

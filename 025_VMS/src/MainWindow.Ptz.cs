@@ -435,16 +435,19 @@ namespace VMS
             if (wait) player.WaitForExit(3000);
         }
 
+        private void btnEZUM_Click(object sender, RoutedEventArgs e)
+        {
+            if (CurrentPtz != null) OpenImageSettings(CurrentPtz.DeviceId);
+        }
+
         /// <summary>
         /// The image settings of the camera (062), on this database: its db3 file, or MySQL when given none.
         /// </summary>
-        private void btnEZUM_Click(object sender, RoutedEventArgs e)
+        private void OpenImageSettings(int deviceId)
         {
-            if (CurrentPtz == null) return;
-            string id = CurrentPtz.DeviceId.ToString();
-            Process tool = m_DB.DbType == "MySQL" ? ProgramStarter.StartProgram("WPF_QDCCST.exe", id)
-                : ProgramStarter.StartProgram("WPF_QDCCST.exe", id, Path.Combine(CmsFolder, "avm600system.db3"));
-            if (tool == null) ShowNotInstalled("WPF_QDCCST.exe");
+            string[] args = m_DB.DbType == "SQLite" ? new[] { deviceId.ToString(), Path.Combine(CmsFolder, "avm600system.db3") } : new[] { deviceId.ToString() };
+            if (ProgramStarter.StartProgram("WPF_QDCCST.exe", args) == null)
+                ShowNotInstalled("WPF_QDCCST.exe");
         }
 
         private void btnDevicePage_Click(object sender, RoutedEventArgs e)
