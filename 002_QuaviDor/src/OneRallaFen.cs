@@ -81,8 +81,8 @@ namespace QuaviDor
         #region Variable Declare
 
         /// <summary>
-        /// Rows in the chosen block; this sets the grid shape and decides whether double-click is
-        /// wired.
+        /// The chosen block's size in play_path; this sets the grid shape and decides whether
+        /// double-click is wired.
         /// </summary>
         public int iChannels_ = 0;
 
@@ -242,9 +242,9 @@ namespace QuaviDor
                     lstPlayAreaDevices.Add(dtPlayAreaDevice);
                 }
 
-                // The grid size comes from the rows actually returned, which can be fewer than the
-                // size in play_path when the mapping table runs out.
-                this.iChannels_ = lstPlayAreaDevices[iBlockId].Rows.Count;
+                // The grid size comes from the size in play_path. When the mapping table runs out,
+                // fewer rows are returned and the extra cells stay empty.
+                this.iChannels_ = Convert.ToInt32(strArrayPlayStyle[iBlockId]);
             }
             this.lstVDChannelPlay = new List<ChannelVDPlay>();
 
@@ -800,6 +800,8 @@ namespace QuaviDor
                 this.Controls.Add(cpDevice.pVD);
 
                 bIsOne = true;
+                pointOrigin = this.Location;
+                sizeOrigin = this.Size;
 
 
                 // Set Window
@@ -830,8 +832,8 @@ namespace QuaviDor
                 this.Controls.Add(tlpLive);
 
                 bIsOne = false;
-                // pointOrigin and sizeOrigin are set only in OneRallaFen_Load, and only when a
-                // window position was passed.
+                // pointOrigin and sizeOrigin hold the window bounds saved on entering full-screen
+                // view.
                 this.Location = pointOrigin;
                 this.Size = sizeOrigin;
                 this.TopMost = false;
@@ -848,7 +850,8 @@ namespace QuaviDor
             string strAccountPWD = cpDevice.drOriginChInfo["SourceUserPw"].ToString();
             string strSourceIP = cpDevice.drOriginChInfo["SourceIp"].ToString();
             string strSourcePort = cpDevice.drOriginChInfo["SourcePort"].ToString();
-            string strSourceCh = cpDevice.drOriginChInfo["SourceCh"].ToString().Substring(3);
+            string strSourceCh = cpDevice.drOriginChInfo["SourceCh"].ToString();
+            strSourceCh = strSourceCh.Length >= 3 ? strSourceCh.Substring(3) : "";
 
 
             string strQueryParStr = "";
