@@ -364,6 +364,7 @@ namespace AllinOnePlayBack.UI
             {
                 m_CurrentIPDeviceItem = btn.DataContext as IPDeviceItem;
 
+                m_PlayMode = PlayModes.Multi;
                 m_PlayChannel = m_CurrentIPDeviceItem.Sub.Count;
                 Open();
 
@@ -588,6 +589,7 @@ namespace AllinOnePlayBack.UI
             {
                 m_CurrentIPDeviceItem = wind.listbox_devicelist.SelectedItem as IPDeviceItem;
 
+                m_PlayMode = PlayModes.Multi;
                 m_PlayChannel = m_CurrentIPDeviceItem.Sub.Count;
                 Open();
             }
@@ -649,10 +651,10 @@ namespace AllinOnePlayBack.UI
             {
                 if (m_AllinOnePlaybackUIData.BackupUIData.BackupChannels[i].IsBackup)
                 {
-                    // Each checked channel at list position i adds 2^i, so the channels form a bit
+                    // Each checked channel with number n adds 2^(n-1), so the channels form a bit
                     // mask. For example, CH 1 and CH 3 checked gives 1 + 4 = 5. With nothing
                     // checked the mask stays 0 and the check below starts no backup.
-                    int temp = (int)Math.Pow(2, i);
+                    int temp = (int)Math.Pow(2, m_PlayMode == PlayModes.Singal ? m_PlayChannel - 1 : i);
                     backupChannel += temp;
                 }
             }
