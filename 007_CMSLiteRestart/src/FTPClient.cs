@@ -202,6 +202,7 @@ namespace CMSLiteRestart
 
         public void DownloadServerFile(string foldername, string filename, DateTime lastModifiedDate)
         {
+            FileStream writeStream = null;
             try
             {
                 Debug.WriteLine("[ftpclient] start downloading server file");
@@ -224,7 +225,7 @@ namespace CMSLiteRestart
                 request.KeepAlive = false;
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                 Stream responseStream = response.GetResponseStream();
-                FileStream writeStream = new FileStream(tempfolder + filename, FileMode.Create);
+                writeStream = new FileStream(tempfolder + filename, FileMode.Create);
 
                 int Length = 2048; // 2k buffer
                 Byte[] buffer = new Byte[Length];
@@ -253,6 +254,20 @@ namespace CMSLiteRestart
                 Debug.WriteLine("[download server file] " + ex.Message);
                 Debug.WriteLine("[download server file] " + ex.StackTrace);
                 Debug.WriteLine("[download server file] " + ex.Source);
+
+                if (writeStream != null)
+                {
+                    string partialFile = writeStream.Name;
+                    try
+                    {
+                        writeStream.Close();
+                        File.Delete(partialFile);
+                    }
+                    catch (Exception deleteEx)
+                    {
+                        Debug.WriteLine("[download server file] " + deleteEx.Message);
+                    }
+                }
             }
         }
 
