@@ -490,6 +490,8 @@ namespace DataAccessLibrary
             {
                 if (strLine.StartsWith("INSERT INTO"))
                 {
+                    if (bMulti)
+                        tblInsertCommands.Add(strLast);
                     strLast = strLine;
                     bMulti = true;
                 }
