@@ -134,6 +134,12 @@ namespace RenraFen.Manitou.FepClasses
             string line = string.Empty;
             string callerId = string.Empty;
 
+            // Binary attributes held for the wrapped message or the nested data element
+            int? binaryType = null;
+            int? binaryLength = null;
+            string binaryExtension = null;
+            char? binaryDataType = null;
+
             string[] elements;
 
             // Used to create events
@@ -284,6 +290,8 @@ namespace RenraFen.Manitou.FepClasses
 
                                         xmlMessage.CallerId = callerId;
 
+                                        ApplyBinaryAttributes(xmlMessage, binaryType, binaryLength, binaryExtension, binaryDataType);
+
                                         // evtype and event are read from the signal, telemetry or
                                         // gps element itself, not from the packet.
                                         if (xmlReader.MoveToFirstAttribute())
@@ -377,9 +385,8 @@ namespace RenraFen.Manitou.FepClasses
                                 case "longitude":
                                     xmlElement = XmlMessage.XmlElement.Longitude;
                                     break;
-                                // Binary attributes are written straight onto the current message,
-                                // and the same loop reads datatype and ext, which belong to the
-                                // nested data element.
+                                // Binary attributes are held until the wrapped message or the
+                                // nested data element receives them.
                                 case "binary":
 
                                     // <binary type="0" length="108">
@@ -407,9 +414,8 @@ namespace RenraFen.Manitou.FepClasses
 
                                     xmlElement = XmlMessage.XmlElement.Binary;
 
-                                    // With no current message (no packet id, or a message without
-                                    // evtype or event), setting a field here throws. The catch
-                                    // below ends parsing but keeps the messages already queued.
+                                    // The attributes are held here and applied to the wrapped
+                                    // message, or to the current message at the data element.
                                     if (xmlReader.MoveToFirstAttribute())
                                     {
                                         do
@@ -419,11 +425,11 @@ namespace RenraFen.Manitou.FepClasses
                                                 case "type":
                                                     if (int.TryParse(xmlReader.Value, out value))
                                                     {
-                                                        xmlMessage.BinaryType = value;
+                                                        binaryType = value;
                                                     }
                                                     break;
                                                 case "ext":
-                                                    xmlMessage.BinaryExtension = xmlReader.Value;
+                                                    binaryExtension = xmlReader.Value;
                                                     break;
                                                 case "datatype":
                                                     char dataType;
@@ -431,13 +437,13 @@ namespace RenraFen.Manitou.FepClasses
                                                     // left unset.
                                                     if (char.TryParse(xmlReader.Value, out dataType))
                                                     {
-                                                        xmlMessage.BinaryDataType = dataType;
+                                                        binaryDataType = dataType;
                                                     }
                                                     break;
                                                 case "length":
                                                     if (int.TryParse(xmlReader.Value, out value))
                                                     {
-                                                        xmlMessage.BinaryUnencodedLength = value;
+                                                        binaryLength = value;
                                                     }
                                                     break;
                                             }
@@ -448,9 +454,34 @@ namespace RenraFen.Manitou.FepClasses
 
                                 case "data":
 
-                                    // Only the element kind changes here; the attributes of data
-                                    // are not read at this point.
+                                    // The data attributes join those held from the binary element
+                                    // and are applied to the current message.
                                     xmlElement = XmlMessage.XmlElement.Data;
+
+                                    if (xmlReader.MoveToFirstAttribute())
+                                    {
+                                        do
+                                        {
+                                            switch (xmlReader.Name.ToLower())
+                                            {
+                                                case "ext":
+                                                    binaryExtension = xmlReader.Value;
+                                                    break;
+                                                case "datatype":
+                                                    char dataKind;
+                                                    if (char.TryParse(xmlReader.Value, out dataKind))
+                                                    {
+                                                        binaryDataType = dataKind;
+                                                    }
+                                                    break;
+                                            }
+                                        } while (xmlReader.MoveToNextAttribute());
+                                    }
+
+                                    if (xmlMessage != null)
+                                    {
+                                        ApplyBinaryAttributes(xmlMessage, binaryType, binaryLength, binaryExtension, binaryDataType);
+                                    }
 
                                     break;
                             }
@@ -526,11 +557,12 @@ namespace RenraFen.Manitou.FepClasses
                                     break;
                                 case XmlMessage.XmlElement.Date:
                                     if (xmlMessage != null && (xmlMessage.Type == XmlMessage.XmlMessageType.Signal ||
-                                                               xmlMessage.Type == XmlMessage.XmlMessageType.Telemetry))
+                                                               xmlMessage.Type == XmlMessage.XmlMessageType.Telemetry ||
+                                                               xmlMessage.Type == XmlMessage.XmlMessageType.Gps))
                                     {
                                         // The date is parsed with the current culture, so a sample
                                         // such as "1/10/2009 11:31:17 AM" depends on the machine's
-                                        // date format. A gps date is never stored.
+                                        // date format. A gps date is stored the same way.
                                         if (DateTime.TryParse(xmlReader.Value, out date))
                                         {
                                             xmlMessage.Date = date;
@@ -666,6 +698,13 @@ namespace RenraFen.Manitou.FepClasses
                             // Any closing tag resets the element kind, so whitespace or text after
                             // it is not applied to a field.
                             xmlElement = XmlMessage.XmlElement.Unknown;
+                            if (xmlReader.Name.ToLower() == "binary")
+                            {
+                                binaryType = null;
+                                binaryLength = null;
+                                binaryExtension = null;
+                                binaryDataType = null;
+                            }
                             break;
 
                         case XmlNodeType.Attribute:
@@ -684,6 +723,26 @@ namespace RenraFen.Manitou.FepClasses
             catch (System.Exception)
             {
                 // Ignore exceptions
+            }
+        }
+
+        private static void ApplyBinaryAttributes(XmlMessage xmlMessage, int? binaryType, int? binaryLength, string binaryExtension, char? binaryDataType)
+        {
+            if (binaryType.HasValue)
+            {
+                xmlMessage.BinaryType = binaryType.Value;
+            }
+            if (binaryLength.HasValue)
+            {
+                xmlMessage.BinaryUnencodedLength = binaryLength.Value;
+            }
+            if (binaryExtension != null)
+            {
+                xmlMessage.BinaryExtension = binaryExtension;
+            }
+            if (binaryDataType.HasValue)
+            {
+                xmlMessage.BinaryDataType = binaryDataType.Value;
             }
         }
 
