@@ -48,10 +48,10 @@ namespace ResizeImage
                 ImageSize_Src = new Size(frame.Width, frame.Height);
 
                 // 用指定的比例相乘得到新图片的大小
-                double DstWidth = frame.Width / size;
-                // The ratio divides rather than multiplies, so size 2 halves each side: a
-                // 1920x1080 frame becomes 960x540. A size of 0 gives infinite dimensions.
-                double DstHeight = frame.Height / size;
+                double DstWidth = frame.Width * size;
+                // The ratio multiplies each side, so size 0.5 halves each side: a
+                // 1920x1080 frame becomes 960x540. A size of 0 gives zero dimensions.
+                double DstHeight = frame.Height * size;
 
                 // 调整后图片的大小
                 ImageSize_Dst = new Size(DstWidth, DstHeight);
