@@ -40,6 +40,7 @@ namespace MultiPlayBack.UI
         private WelbeVan.CQListViewGridViewColumn m_ListView;
         private PlayBack.QRecordCGI m_CGI;
         private bool m_IsExit;
+        private HashSet<ExportData> m_FailedExports = new HashSet<ExportData>();
 
         public string MySQLIP { set; get; }
 
@@ -96,10 +97,10 @@ namespace MultiPlayBack.UI
                 // list.
                 for (int i = 0; i < m_ManagerPlayback.Count; i++)
                 {
-                    PlaybackData data = m_ManagerPlayback[i];
-
                     try
                     {
+                        PlaybackData data = m_ManagerPlayback[i];
+
                         if (data.CGIState == PlaybackData.Statess.Error)
                         {
                             ui_ocx.Close(data);
@@ -192,7 +193,7 @@ namespace MultiPlayBack.UI
             }
 
             // Exports run one at a time: each completion starts the next unexported item. A failed
-            // item keeps IsExported false, so the search below returns it again.
+            // item keeps IsExported false but is skipped by the search below.
             ExportData ex2 = SearchCanExportData();
             if(ex2 != null)
             {
@@ -204,13 +205,13 @@ namespace MultiPlayBack.UI
         }
 
         /// <summary>
-        /// Returns the first unexported item in list order, or null when all are done or the list
-        /// is empty.
+        /// Returns the first unexported item that has not failed, in list order, or null when all
+        /// are done or the list is empty.
         /// </summary>
         private ExportData SearchCanExportData()
         {
             var query = from x in m_MultiPlayBackUIData.ExportList
-                        where !x.IsExported
+                        where !x.IsExported && !m_FailedExports.Contains(x)
                         select x;
 
             if (query.Count() > 0)
@@ -259,6 +260,7 @@ namespace MultiPlayBack.UI
                 // Failures are returned as the result rather than rethrown, so the completion
                 // handler still runs and moves the queue on.
                 e.Result = ex;
+                m_FailedExports.Add(e.Argument as ExportData);
                 Trace.WriteLine("MultiPlayBack " + ex.Message);
             }
         }
@@ -299,26 +301,29 @@ namespace MultiPlayBack.UI
                     // filled. It rebuilds all entries from scratch.
                     if (m_IsFirst)
                     {
-                        m_ManagerPlayback.Clear();
+                        m_ManagerPlayback = ui_ocx.ManagerPlayback = new Dictionary<int, PlaybackData>();
+                        Dictionary<int, PlaybackData> playback = new Dictionary<int, PlaybackData>();
                         m_MultiPlayBackUIData.Index = -1;
                         for (int i = 0; i < m_TemplateSearchList.Count; i++)
                         {
                             PlaybackData data = m_TemplateSearchList[i];
 
-                            if (!m_ManagerPlayback.ContainsKey(i))
+                            if (!playback.ContainsKey(i))
                             {
                                 // uID is the list position and serves as the dictionary key, the
                                 // TotalDeviceData key and Timeline.Index. Pane focus indices from
                                 // ui_ocx look entries up by the same number.
                                 data.uID = i;
                                 BuildSearch(data.Timeline.CurrentDateTime, data, false);
-                                m_ManagerPlayback.Add(data.uID, data);
+                                playback.Add(data.uID, data);
                                 data.Timeline.Index = i;
                             }
 
                             // Searches are spaced 100 ms apart per channel.
                             Thread.Sleep(100);
                         }
+
+                        m_ManagerPlayback = ui_ocx.ManagerPlayback = playback;
 
                         if (m_TemplateSearchList.Count > 0)
                         {
@@ -864,9 +869,8 @@ namespace MultiPlayBack.UI
                 }
                 else
                 {
-                    // Only the focused pane resumes. This assumes the focused pane has an entry,
-                    // because the indexer throws otherwise.
-                    if (m_ManagerPlayback[ui_ocx.GetFocuseArea()] == data)
+                    // Only the focused pane resumes, and only when the focused pane has an entry.
+                    if (m_ManagerPlayback.ContainsKey(ui_ocx.GetFocuseArea()) && m_ManagerPlayback[ui_ocx.GetFocuseArea()] == data)
                     {
                         ui_ocx.Play(data);
                     }
@@ -874,7 +878,7 @@ namespace MultiPlayBack.UI
             }
             else if (data.CGIState != PlaybackData.Statess.Error)
             {
-                if (m_ManagerPlayback[ui_ocx.GetFocuseArea()] == data)
+                if (m_ManagerPlayback.ContainsKey(ui_ocx.GetFocuseArea()) && m_ManagerPlayback[ui_ocx.GetFocuseArea()] == data)
                 {
                     ui_ocx.Play(data);
                 }
@@ -1075,6 +1079,7 @@ namespace MultiPlayBack.UI
                     // Every timeline is moved to the same entered time.
                     data.Timeline.CurrentDateTime = m_Window_GotoDateTime.CurrentDateTime;
                 }
+                m_TemplateSeekTime = m_Window_GotoDateTime.CurrentDateTime;
 
                 CheckPlayselectRange();
 
