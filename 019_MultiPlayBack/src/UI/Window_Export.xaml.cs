@@ -110,7 +110,10 @@ namespace MultiPlayBack.UI
         {
             // The window has no caption bar because WindowStyle is None, so this border is the
             // drag handle.
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+            {
+                DragMove();
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
