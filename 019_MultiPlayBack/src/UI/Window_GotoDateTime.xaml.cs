@@ -19,6 +19,8 @@ namespace MultiPlayBack.UI
         public DateTime CurrentDateTime { get; set; }
         public bool IsChange { get; set; }
 
+        private bool m_IsClosing;
+
         #endregion
 
         #region Constructor
@@ -35,6 +37,9 @@ namespace MultiPlayBack.UI
         /// </summary>
         private void Window_Deactivated(object sender, EventArgs e)
         {
+            if (m_IsClosing)
+                return;
+            m_IsClosing = true;
             Close();
         }
 
@@ -56,6 +61,7 @@ namespace MultiPlayBack.UI
                 IsChange= true;
                 this.CurrentDateTime = selectDateTime;
             }
+            m_IsClosing = true;
             this.Close();
         }
         private void calendar_date_OnHeaderMouseDown(object sender, RoutedEventArgs e)
