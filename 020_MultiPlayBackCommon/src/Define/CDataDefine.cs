@@ -663,7 +663,7 @@ namespace MultiPlayBackCommon.Define
             sb.Append("IP:" + m_IP);
             sb.Append(" Port:" + m_Port);
             sb.Append(" Account:" + Account);
-            sb.Append(" Password:" + Password);
+            sb.Append(" Password:" + (string.IsNullOrEmpty(Password) ? "" : "****"));
             sb.Append(" Channel:" + Channel);
             return sb.ToString();
         }
