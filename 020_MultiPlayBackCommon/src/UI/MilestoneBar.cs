@@ -903,7 +903,10 @@ namespace MultiPlayBackCommon.UI
                 UpdateTotalData();
                 // Clearing the list makes UpdateTimeBar build new ticks, so that cell width and
                 // unit are not taken from a list made for the old duration or width.
-                m_ItemsControlTimeBar.ItemsSource = null;
+                if (m_ItemsControlTimeBar != null)
+                {
+                    m_ItemsControlTimeBar.ItemsSource = null;
+                }
                 UpdateTimeBar();
               
                 // After a zoom, both thumbs are placed again from their stored times, so they stay
@@ -972,7 +975,7 @@ namespace MultiPlayBackCommon.UI
                         OnCurrentDateTimeChange(this);
                     }
 
-                    if (IsShowSelectRange)
+                    if (IsShowSelectRange && m_GridSelectLeft != null)
                     {
                         SelectRangeData srd = m_GridSelectLeft.DataContext as SelectRangeData;
                         if (srd != null)
