@@ -67,6 +67,7 @@ namespace SelnoviaLiveMonitor
         /// </summary>
         private Hashtable htCheckedUriStatus = new Hashtable();
         private string ConnectionType_ = "MULTICAST";
+        private string ConnectionTypeSetting_;
 
         /// <summary>
         /// Arguments are area id, user id, database type and device id, in that order. If any are
@@ -75,6 +76,7 @@ namespace SelnoviaLiveMonitor
         public SelnoviaVDPlayer(string[] arr)
         {
             InitializeComponent();
+            ConnectionTypeSetting_ = ConnectionType_;
             // area id
             string DB_TYPE = "SQLite";
             if (arr.Length > 0)
@@ -786,8 +788,8 @@ namespace SelnoviaLiveMonitor
                 }
                 else
                 {
-                    // Stores null rather than leaving the key out. DoPlayTargetVD reads
-                    // DictProxy[id] through the indexer, which throws for a missing key.
+                    // Stores null rather than leaving the key out. DoPlayTargetVD treats a null
+                    // entry and a missing key alike.
                     DictProxy[drPlayDevice["device_id"].ToString()] = null;
                 }
             }
@@ -1093,7 +1095,7 @@ namespace SelnoviaLiveMonitor
                     // never runs with a mix of old and new settings.
                     axobj.get_LiveClose(0);
                     // set ip's transfer method 
-                    String strConnType = ConnectionType_;
+                    String strConnType = ConnectionTypeSetting_;
                     // device name
                     string strDeviceName = cvdp.strDeviceName;
                     // device id
@@ -1114,7 +1116,7 @@ namespace SelnoviaLiveMonitor
                     if (strConnType != "TCP" && strConnType != "UDP") {//added when on emap did not set TCP 
                         if (drTarget["is_multicast"].ToString() == "1" && !(drTarget["is_NVR"].ToString() == "1" && iChannel == 0))
                         {
-                            if (ConnectionType_ == "MULTICAST_QUICK" && !cvdp.bIsPlayBackup)
+                            if (ConnectionTypeSetting_ == "MULTICAST_QUICK" && !cvdp.bIsPlayBackup)
                             {
                                 // The pc multicast address is used only when both IP and port are
                                 // set (not "0"); otherwise the channel falls back to plain
@@ -1165,7 +1167,7 @@ namespace SelnoviaLiveMonitor
                     axobj.get_ShowErrorMsg(0, 0, 0);
 
                     //when use MS, use RTSP
-                    if (isMediaServer && DictProxy[strDeviceId] != null && !(drTarget["is_NVR"].ToString() == "1" || drTarget["is_DVR"].ToString() == "1"))
+                    if (isMediaServer && DictProxy.ContainsKey(strDeviceId) && DictProxy[strDeviceId] != null && !(drTarget["is_NVR"].ToString() == "1" || drTarget["is_DVR"].ToString() == "1"))
                     {
                         if (bIsSingle)
                         {
@@ -1186,9 +1188,8 @@ namespace SelnoviaLiveMonitor
                     // earlier method.
                     if (drTarget["device_path"].ToString() != "0") strConnType = "UDP";//if onvif
                     // ConnectionType_ is shared by every channel. Each play overwrites it with the
-                    // method just chosen, and the next channel starts from that value at the top
-                    // of this method. So the MULTICAST_QUICK test above sees whatever the previous
-                    // channel left, and vdobj_OnLiveInfo tests the last value written.
+                    // method just chosen, while each channel starts from ConnectionTypeSetting_ at
+                    // the top of this method, and vdobj_OnLiveInfo tests the last value written.
                     ConnectionType_ = strConnType;
                     Debug.WriteLine($"Transfer Method => Normal : {strConnType}");
                     axobj.get_SetTransferMethod(0, strConnType);
@@ -1276,7 +1277,7 @@ namespace SelnoviaLiveMonitor
                     //smooth play
                     axobj.get_SetLiveConfig(0, 12, 1, 0, 0);
                     // open
-                    if (isMediaServer && DictProxy[strDeviceId] != null && !(drTarget["is_NVR"].ToString() == "1" || drTarget["is_DVR"].ToString() == "1"))
+                    if (isMediaServer && DictProxy.ContainsKey(strDeviceId) && DictProxy[strDeviceId] != null && !(drTarget["is_NVR"].ToString() == "1" || drTarget["is_DVR"].ToString() == "1"))
                     {
                         axobj.get_SetLiveConfig(0, 8, 0, 1, 1);
                         axobj.get_SetLiveConfig(0, 9, 1, 0, 0);
