@@ -20,6 +20,7 @@ namespace LorvoLio
         private Socket listener = null;
         private List<Socket> ListClientSocket = null;
         private DataControl DC = null;
+        private static readonly object tsDataLock = new object();
 
         public AsynchronousSocketListener() 
         {
@@ -118,12 +119,15 @@ namespace LorvoLio
                     // client. Display it on the console.
 
                     System.Diagnostics.Debug.WriteLine(string.Format("Read {0} bytes from socket. ", content.Length));
-                    if (!File.Exists("tsData.txt"))
-                        File.WriteAllText("tsData.txt", content);
-                    else
+                    lock (tsDataLock)
                     {
-                        File.AppendAllLines("tsData.txt", new string[] { "\n =================RR=============== \n" });
-                        File.AppendAllText("tsData.txt", content);
+                        if (!File.Exists("tsData.txt"))
+                            File.WriteAllText("tsData.txt", content);
+                        else
+                        {
+                            File.AppendAllLines("tsData.txt", new string[] { "\n =================RR=============== \n" });
+                            File.AppendAllText("tsData.txt", content);
+                        }
                     }
 
                     content = content.Replace("<EOF>", "").Trim();
@@ -138,19 +142,30 @@ namespace LorvoLio
                     // client. Display it on the console.
 
                     System.Diagnostics.Debug.WriteLine(string.Format("Read {0} bytes from socket. ", content.Length));
-                    if (!File.Exists("tsData.txt"))
-                        File.WriteAllText("tsData.txt", content);
-                    else
+                    lock (tsDataLock)
                     {
-                        File.AppendAllLines("tsData.txt", new string[] { "\n =================RR=============== \n" });
-                        File.AppendAllText("tsData.txt", content);
+                        if (!File.Exists("tsData.txt"))
+                            File.WriteAllText("tsData.txt", content);
+                        else
+                        {
+                            File.AppendAllLines("tsData.txt", new string[] { "\n =================RR=============== \n" });
+                            File.AppendAllText("tsData.txt", content);
+                        }
                     }
+                    lock (ListClientSocket) ListClientSocket.Remove(handler);
+                    handler.Shutdown(SocketShutdown.Both);
+                    handler.Close();
                 }
                 else
                 {
                     // Not all data received. Get more.
                     handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
                 }
+            }
+            else
+            {
+                lock (ListClientSocket) ListClientSocket.Remove(handler);
+                handler.Close();
             }
         }
 
