@@ -325,7 +325,7 @@ namespace RenreLixElement_Interop
                 StreamSetting setting = BuildStreamSetting(source);
 
                 IntPtr info = Marshal.AllocHGlobal(Marshal.SizeOf(setting));
-                Marshal.StructureToPtr(setting, info, true);
+                Marshal.StructureToPtr(setting, info, false);
 
                 CQMediaElement_Open(m_Obj, info);
 
@@ -383,7 +383,7 @@ namespace RenreLixElement_Interop
                 {
                     #region USE NATIVE CLASS
                     IntPtr info = Marshal.AllocHGlobal(Marshal.SizeOf(s));
-                    Marshal.StructureToPtr(s, info, true);
+                    Marshal.StructureToPtr(s, info, false);
 
                     CQMediaElement_Open(m_Obj, info);
 
@@ -395,11 +395,11 @@ namespace RenreLixElement_Interop
                     var s_fos = BuildStreamSetting(source_fos);
                     Int32 size0 = Marshal.SizeOf(s);
                     IntPtr info = Marshal.AllocHGlobal(size0);
-                    Marshal.StructureToPtr(s, info, true);
+                    Marshal.StructureToPtr(s, info, false);
 
                     Int32 size1 = Marshal.SizeOf(s_fos);
                     IntPtr info_fos = Marshal.AllocHGlobal(size0);
-                    Marshal.StructureToPtr(s_fos, info_fos, true);
+                    Marshal.StructureToPtr(s_fos, info_fos, false);
 
                     CQRecordPlayback1_OpenFOS(m_Obj, info, info_fos);
 
@@ -458,7 +458,7 @@ namespace RenreLixElement_Interop
             ret.minsec_end = source.EndTime.Millisecond;
             //播放設定
             //檔案類型
-            ret.onefile = (EndTime == DateTime.MinValue ? false : true);
+            ret.onefile = (source.EndTime == DateTime.MinValue ? false : true);
             ret.isautorepeat = ret.onefile; //檔案一播完後會自動播放
             ret.speed = (Int32)Speed; //速度設定
             //播放行為
@@ -466,9 +466,9 @@ namespace RenreLixElement_Interop
                         
             //速度超過設定，endtime 為 now，需在此執行 isonlykeyframe 和 noaudio
             bool play_mode_setting = false;
-            // Both flags are false only when the orientation is not Forward and Speed is not above
+            // Both flags are false only when the orientation is Forward and Speed is not above
             // Normal; every other case decodes key frames only and drops audio.
-            if (source.Orientation == Orientations.Forward || Speed > Speeds.Normal)
+            if (source.Orientation != Orientations.Forward || Speed > Speeds.Normal)
             {
                 play_mode_setting = true;
             }
@@ -492,10 +492,11 @@ namespace RenreLixElement_Interop
         {
             bool fun_ret = true;
             // A non-normal speed is reset through Forward with Normal rather than Play;
-            // m_Direction is left unchanged.
+            // m_Direction becomes forward.
             if (m_Speed != Speeds.Normal)
             {
                 m_Speed = Speeds.Normal;
+                m_Direction = Orientations.Forward;
                 CQMediaElement_Forward(m_Obj, (Int32)m_Speed);
             }
             else
@@ -532,9 +533,9 @@ namespace RenreLixElement_Interop
             }
             else
             {
-                // Speed cycles 1 to 5 only when the current direction is forward: 2 becomes 3 and
-                // 5 wraps to 1. Switching from forward keeps the new speed for the rewind.
-                if (m_Direction == Orientations.Forward)
+                // Speed cycles 1 to 5 only when the current direction is rewind: 2 becomes 3 and
+                // 5 wraps to 1. Switching from forward keeps the current speed for the rewind.
+                if (m_Direction == Orientations.Rewind)
                 {
                     Int32 s = (Int32)Speed;
                     ++s;
