@@ -78,7 +78,7 @@ namespace EventMonitorCommon.UI
         private void m_ThreadClose_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Visibility = Visibility.Hidden;
-            if (File.Exists(m_FullFileName))
+            if (NewLiveData != null && File.Exists(m_FullFileName))
             {
                 NewLiveData.SnapshotPath = m_FullFileName;
                 if (OnSnapshotOK != null)
