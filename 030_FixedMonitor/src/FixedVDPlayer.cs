@@ -740,8 +740,7 @@ namespace FixedMonitor
         // 播放 lstVDChannelPlay 裡面所有的設備
         private void DoPlayListCh(List<ChannelVDPlay> lstTragetCh)
         {
-            // The list object itself is passed, so items appended before the worker reaches them
-            // are played as well.
+            // A copy of the list is passed, so later changes to the list do not affect this pass.
             System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((object state) =>
             {
                 List<ChannelVDPlay> lstCh = (List<ChannelVDPlay>)state;
@@ -750,7 +749,7 @@ namespace FixedMonitor
                     ChannelVDPlay cvdp = lstCh[i];
                     DoPlayTargetVD(cvdp);
                 }
-            }), lstTragetCh);
+            }), new List<ChannelVDPlay>(lstTragetCh));
         }
 
         /// <summary>
@@ -1008,8 +1007,8 @@ namespace FixedMonitor
                                     iSubIndex++;
                                 }
                             }
-                            iPlaySubIndex++;
                         }
+                        iPlaySubIndex++;
                     }
                 }
                 // Added back only after every cell exists. Layout stays suspended meanwhile.
@@ -1113,15 +1112,15 @@ namespace FixedMonitor
                 SetLayoutCell(dt, iSubIndex, tlpSubLive, 3, 3, 0, 0, i, j);
                 iSubIndex++;
                 // 右上兩個
-                for (int x = 2; x < 4; x++)
+                for (int x = 3; x < 5; x++)
                 {
                     SetLayoutCell(dt, iSubIndex, tlpSubLive, 1, 1, x, 0, i, j); iSubIndex++;
                 }
-                for (int x = 2; x < 4; x++)
+                for (int x = 3; x < 5; x++)
                 {
                     SetLayoutCell(dt, iSubIndex, tlpSubLive, 1, 1, x, 1, i, j); iSubIndex++;
                 }
-                for (int x = 2; x < 4; x++)
+                for (int x = 3; x < 5; x++)
                 {
                     SetLayoutCell(dt, iSubIndex, tlpSubLive, 1, 1, x, 2, i, j); iSubIndex++;
                 }
