@@ -73,8 +73,8 @@ namespace MultiPlayBack.UI
             egx.OnPlaybackClosed += egx_OnPlaybackClosed;
             egx.OnPlaybackError += egx_OnPlaybackError;
             egx.OnPlaybackChange += egx_OnPlaybackChange;
-            // Only tiles created with download true report thumbnail files. ChangeArea always
-            // passes false.
+            // Tiles created with download true, or later opened for a download, report thumbnail
+            // files. ChangeArea always passes false.
             if (download)
             {
                 egx.OnDownloadMessage += egx_OnDownloadMessage;
@@ -478,6 +478,8 @@ namespace MultiPlayBack.UI
                     unit.egx.SnapHeight = unit.egx.SnapWidth = 64;
                     unit.egx.SnapPrefix = "MELBETRA";
                     unit.egx.SnapInterval = 1;
+                    unit.egx.OnDownloadMessage -= egx_OnDownloadMessage;
+                    unit.egx.OnDownloadMessage += egx_OnDownloadMessage;
                     unit.egx.OpenDownload();
                     break;
             }
@@ -675,17 +677,16 @@ namespace MultiPlayBack.UI
                                     {
                                         int timeIndex = e.info.IndexOf("Time=");
                                         DateTime time;
-                                        // The whole rest of the info after "Time=" is parsed.
-                                        // TryParse fails if other fields follow, and the position
-                                        // is then left unchanged.
-                                        if (timeIndex > -1 && DateTime.TryParse(e.info.Substring(timeIndex + "Time=".Length), DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out time))
+                                        // Only the Time field's own value is parsed, so other
+                                        // fields that follow do not affect the result.
+                                        if (timeIndex > -1 && values.ContainsKey("Time") && DateTime.TryParse(values["Time"], DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out time))
                                         {
                                             playback.Timeline.CurrentDateTime = time;
                                         }
                                         int statusIndex = e.info.IndexOf("Status=");
                                         if (statusIndex > -1)
                                         {
-                                            string status = e.info.Substring(statusIndex + "Status=".Length);
+                                            string status = values.ContainsKey("Status") ? values["Status"] : string.Empty;
                                             int state;
                                             // A numeric Status is cast straight to OCX_PlaySates.
                                             // The cast does not check the range, so unknown
