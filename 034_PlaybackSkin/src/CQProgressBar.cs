@@ -16,6 +16,7 @@ namespace PlaybackSkin
         private static readonly DependencyProperty SubForegroundProperty;
 
         private double m_SubPos;
+        private readonly DrawingVisual m_SubVisual = new DrawingVisual();
         static CQProgressBar()
         {
             SubValueProperty = DependencyProperty.Register("SubValue",
@@ -73,6 +74,17 @@ namespace PlaybackSkin
             m_SubPos = 50;
 
             SizeChanged += new SizeChangedEventHandler(CQProgressBar_SizeChanged);
+            AddVisualChild(m_SubVisual);
+        }
+
+        protected override int VisualChildrenCount
+        {
+            get { return base.VisualChildrenCount + 1; }
+        }
+
+        protected override Visual GetVisualChild(int index)
+        {
+            return index < base.VisualChildrenCount ? base.GetVisualChild(index) : m_SubVisual;
         }
 
         void CQProgressBar_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -98,9 +110,12 @@ namespace PlaybackSkin
         {
             base.OnRender(drawingContext);
 
-            // Drawn after the base rendering.
-            drawingContext.DrawRectangle(SubForeground, null,
-                new Rect(0, 0, m_SubPos, ActualHeight));
+            // Drawn into a child visual placed after the template visuals.
+            using (DrawingContext dc = m_SubVisual.RenderOpen())
+            {
+                dc.DrawRectangle(SubForeground, null,
+                    new Rect(0, 0, m_SubPos, ActualHeight));
+            }
         }
     }
 }
