@@ -252,7 +252,7 @@ namespace PlaybackSkin
                         int num = (int)e.Key;
                         // Key.D0 through D9 are consecutive in the Key enum, so subtracting the
                         // offset of D0 leaves the digit itself.
-                        if (!Check(num - 34, tb))
+                        if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0 || !Check(num - 34, tb))
                         {
                             e.Handled = true;
                         }
