@@ -20,7 +20,7 @@ namespace PlaybackSkin
         public static readonly RoutedEvent EnterEvent = EventManager.RegisterRoutedEvent("OnEnter", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(QDatePicker1));
         /// <summary>
         /// Set by Return so the CurrentDate change it causes also raises EnterEvent once. If the
-        /// date does not change, no callback runs, and the flag stays set until the next change.
+        /// date does not change, no callback runs, so the Return handler clears the flag and raises it.
         /// </summary>
         private bool m_IsEnter = false;
 
@@ -306,6 +306,11 @@ namespace PlaybackSkin
                         dt = this.CurrentDate;
                     }
                     this.CurrentDate = dt;
+                    if (m_IsEnter)
+                    {
+                        m_IsEnter = false;
+                        this.RaiseEvent(new RoutedEventArgs(EnterEvent));
+                    }
                     // Keeps the Return key from reaching the TextBox.
                     e.Handled = true;
                     return;
