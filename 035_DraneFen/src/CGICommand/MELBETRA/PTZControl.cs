@@ -932,12 +932,12 @@ namespace CGICommand.MELBETRA
         }
 
         /// <summary>
-        /// Clears only the pan memory, but the Stop command it sends is the single shared Stop,
-        /// which carries no axis field.
+        /// Clears both the pan and tilt memories, since the Stop command it sends is the single
+        /// shared Stop, which carries no axis field.
         /// </summary>
         public bool Joystick_PanStop()
         {
-            m_LastPanSpeed = 0;
+            m_LastPanSpeed = m_LastTiltSpeed = 0;
             bool bRet = true;
             bRet = Control(PTZControls.Stop);
             return bRet;
