@@ -152,7 +152,18 @@ namespace DraneFen.Protocol.Http
                     Set_200();
                 }
 
-                m_Socket.ReceiveAsync(m_RecvArgs);
+                if (m_Socket.ReceiveAsync(m_RecvArgs) == false)
+                {
+                    if (m_RecvArgs.SocketError != SocketError.Success || m_RecvArgs.BytesTransferred <= 0)
+                    {
+                        m_IsEnd = true;
+                    }
+                    else
+                    {
+                        Request.Parse(Encoding.UTF8.GetString(m_RecvBuf, 0, m_RecvArgs.BytesTransferred));
+                        Process();
+                    }
+                }
             }
             catch (Exception e)
             {
@@ -165,6 +176,9 @@ namespace DraneFen.Protocol.Http
 
         public void Set_200()
         {
+            Monitor.Enter(m_Lock);
+            m_IsSendPacket = true;
+            Monitor.Exit(m_Lock);
             Response.Set_200();
             string header;
             Response.BuildMultiHeader_Main(out header);
@@ -176,8 +190,7 @@ namespace DraneFen.Protocol.Http
             bool completed = m_Socket.SendAsync(m_SendArgs);
             if (completed == false)
             {
-                System.Diagnostics.Trace.WriteLine("QLPRRecv Send " + m_SendArgs.SocketError);
-                m_IsEnd = true;
+                m_SendArgs_Completed(m_Socket, m_SendArgs);
             }
         }
 
@@ -222,8 +235,7 @@ namespace DraneFen.Protocol.Http
             bool completed = m_Socket.SendAsync(m_SendArgs);
             if (completed == false)
             {
-                System.Diagnostics.Trace.WriteLine("Send " + m_SendArgs.SocketError);
-                m_IsEnd = true;
+                m_SendArgs_Completed(m_Socket, m_SendArgs);
             }
         }
 
@@ -256,8 +268,7 @@ namespace DraneFen.Protocol.Http
                     bool completed = m_Socket.SendAsync(m_SendArgs);
                     if (completed == false)
                     {
-                        System.Diagnostics.Trace.WriteLine("QLPRRecv ProcessSend " + m_SendArgs.SocketError);
-                        m_IsEnd = true;
+                        m_SendArgs_Completed(sender, e);
                         return;
                     }
                 }
@@ -334,7 +345,7 @@ namespace DraneFen.Protocol.Http
             bool completed = m_Socket.SendAsync(m_SendArgs);
             if (completed == false)
             {
-                m_IsEnd = true;
+                m_SendArgs_Completed(m_Socket, m_SendArgs);
             }         
         }
 
