@@ -144,7 +144,7 @@ namespace DraneFen.Protocol.Http.Define
                         break;
                     case "Digest":
                         {
-                            string[] par = data.Split(new string[] { ", ", ",", " " }, StringSplitOptions.None);
+                            string[] par = data.Substring(chunk[0].Length + 1).Split(new string[] { ", ", "," }, StringSplitOptions.None);
                             foreach (string info in par)
                             {
                                 if (info.Contains("username=") == true)
@@ -201,7 +201,7 @@ namespace DraneFen.Protocol.Http.Define
                         {
                             Auth_Type = AuthTypes.Basic;
                             string text = Encoding.Default.GetString(Convert.FromBase64String(chunk[1]));
-                            string[] account = text.Split(new string[] { ":" }, StringSplitOptions.None);
+                            string[] account = text.Split(new string[] { ":" }, 2, StringSplitOptions.None);
                             
                             if (chunk.Length == 2 && account.Length >= 2)
                             {
