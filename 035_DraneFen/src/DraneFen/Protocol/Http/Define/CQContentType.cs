@@ -50,7 +50,7 @@ namespace DraneFen.Protocol.Http.Define
                     string[] tt = cc[i].Split(new char[] { '=' });
                     if (tt.Length == 2)
                     {
-                        if (tt[0] == "boundary")
+                        if (tt[0].Trim() == "boundary")
                         {
                             Multipart = tt[1].Replace("\"", "");
                         }
