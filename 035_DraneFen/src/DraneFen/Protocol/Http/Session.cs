@@ -130,6 +130,8 @@ namespace DraneFen.Protocol.Http
             catch (Exception e)
             {
                 System.Diagnostics.Trace.WriteLine(e.Message);
+                Response.Headers.Clear();
+                Set_400();
             }
             finally
             {
@@ -166,10 +168,14 @@ namespace DraneFen.Protocol.Http
                 return;
             }
             string text = Encoding.UTF8.GetString(m_RecvBuf, 0, e.BytesTransferred);
+            Request.Parse(text);
             if (m_ThreadProcess.IsBusy == false)
             {
-                Request.Parse(text);
                 m_ThreadProcess.RunWorkerAsync();
+            }
+            else
+            {
+                System.Threading.ThreadPool.QueueUserWorkItem(delegate { Process(); });
             }
         }
 
@@ -204,22 +210,25 @@ namespace DraneFen.Protocol.Http
                         break;
                     }
                 }
-                long contentendLen = Request.Range.End==0? Response.Content.Length:Request.Range.End;
+                long contentendLen = Response.Content == null ? 0 : (Request.Range.End==0? Response.Content.Length:Request.Range.End);
                 while (true)
                 {
-                    if (Response.Content.Position >= contentendLen)
+                    if (Response.Content == null || Response.Content.Position >= contentendLen)
                     {
                         break;
                     }
                     Array.Clear(m_SendBuf, 0, m_SendBuf.Length);
-                    int length = Response.Content.Read(m_SendBuf, 0, m_SendBuf.Length);
+                    int length = Response.Content.Read(m_SendBuf, 0, (int)Math.Min(m_SendBuf.Length, contentendLen - Response.Content.Position));
                     m_Socket.Send(m_SendBuf, length, SocketFlags.None);
                     if (length != m_SendBuf.Length)
                     {
                         break;
                     }
                 }
-                m_Socket.ReceiveAsync(m_RecvArgs);
+                if (m_Socket.ReceiveAsync(m_RecvArgs) == false)
+                {
+                    m_RecvArgs_Completed(m_Socket, m_RecvArgs);
+                }
             }
             catch(Exception ex)
             {
