@@ -52,6 +52,10 @@ namespace BelviMex
         private static void LiveDataPropertyChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             UserControl1 uct = obj as UserControl1;
+            if (uct.LiveData == null)
+            {
+                return;
+            }
             uct.OpenLive(uct.LiveData.RTSP, System.Windows.Media.Stretch.Fill);
         }
 
