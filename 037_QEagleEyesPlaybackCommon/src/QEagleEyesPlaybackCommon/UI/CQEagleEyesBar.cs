@@ -540,11 +540,8 @@ namespace QEagleEyesPlaybackCommon.UI
         private static void RecordDatasPropertyChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             CQEagleEyesBar control = obj as CQEagleEyesBar;
-            // As with the other layout-dependent callbacks, nothing is drawn before load.
-            if (control.IsLoaded)
-            {
-                control.UpdateRecordDatas1();
-            }
+            // Handlers are attached at once; drawing waits until the template parts exist.
+            control.UpdateRecordDatas1();
         }
 
         private void UpdateRecordDatas1()
@@ -554,6 +551,10 @@ namespace QEagleEyesPlaybackCommon.UI
                 // The handler is added to each collection assigned here; changes to the outer
                 // collection then redraw the record row.
                 RecordDatas.CollectionChanged += new NotifyCollectionChangedEventHandler(RecordDatas_CollectionChanged);
+                foreach (ObservableCollection<CQTimeRangeData> ele in RecordDatas)
+                {
+                    ele.CollectionChanged += new NotifyCollectionChangedEventHandler(oo_CollectionChanged);
+                }
             }
             UpdateRecordDatas();
         }
@@ -616,7 +617,7 @@ namespace QEagleEyesPlaybackCommon.UI
 
 
             // Both parts must exist in the template as ItemsControl. The update methods
-            // dereference these fields without a null check.
+            // draw nothing while these fields are null.
             m_ItemsControlTimeBar = GetTemplateChild("PART_ItemsControlTimeBar") as ItemsControl;
             m_ItemsControlRecordBar = GetTemplateChild("PART_ItemsControlRecordBar") as ItemsControl;
 
@@ -631,6 +632,7 @@ namespace QEagleEyesPlaybackCommon.UI
             // Cell widths and offsets are derived from ActualWidth, which is only final after
             // arrange, so both rows' positions are recomputed on every arrange.
             UpdateCurrentDateTime();
+            UpdateRecordDatas();
             return ret;
         }
 
@@ -641,6 +643,11 @@ namespace QEagleEyesPlaybackCommon.UI
         private void UpdateRecordDatas()
         {
             List<CQRecordBarData> result = null;
+
+            if (m_ItemsControlRecordBar == null)
+            {
+                return;
+            }
 
             // At DateTime.MinValue or MaxValue, AddTicks by half the window would leave the
             // DateTime range and throw. The method returns early and leaves the previous items in
@@ -781,6 +788,11 @@ namespace QEagleEyesPlaybackCommon.UI
 
         private void UpdateCurrentDateTime()
         {
+            if (m_ItemsControlTimeBar == null)
+            {
+                return;
+            }
+
             if ((CurrentDateTime == DateTime.MinValue) | (CurrentDateTime == DateTime.MaxValue))
             {
                 return;
