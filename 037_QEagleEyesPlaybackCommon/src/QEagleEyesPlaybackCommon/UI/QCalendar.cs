@@ -335,11 +335,11 @@ namespace QEagleEyesPlaybackCommon.UI
                                                    x.Date.Month == date.Date.Month);
                                             if (count > 0)
                                             {
-                                                e.IsEnabled = (BlockoutMode == BlockoutModes.Invert);
+                                                e.IsEnabled = (BlockoutMode != BlockoutModes.Normal);
                                             }
                                             else
                                             {
-                                                e.IsEnabled = (BlockoutMode == BlockoutModes.Normal);
+                                                e.IsEnabled = (BlockoutMode != BlockoutModes.Invert);
                                             }
                                         } break;
                                 }
