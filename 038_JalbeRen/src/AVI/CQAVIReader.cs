@@ -34,6 +34,8 @@ namespace JalbeRen.AVI
 
         List<long> m_MoviLocations = new List<long>();
 
+        HashSet<long> m_IndexOffsets = new HashSet<long>();
+
 
         public List<CQMediaSampleIndex> m_Seeks = new List<CQMediaSampleIndex>();
 
@@ -82,32 +84,32 @@ namespace JalbeRen.AVI
                             ppos = (i + 4);
                         }
 
-                        if( cur == 5)
+                        if( cur == 5 || (ppos != -1 && cur != 8))
                         {
-                            // The first IDR slice (type 5) ends the PPS; epos marks where the PPS
-                            // bytes stop.
+                            // The first IDR slice (type 5), or any other NAL unit after the PPS,
+                            // ends the PPS; epos marks where the PPS bytes stop.
                             epos = i;
                             break;
                         }
                     }
 
-                    // 3-byte start code (00 00 01), yet the NAL header is still read at i + 4, one
-                    // byte further than after a 3-byte code.
+                    // 3-byte start code (00 00 01); the NAL header is the byte right after it, at
+                    // i + 3.
                     if (data[i] == 0x00 && data[i + 1] == 0x00 && data[i + 2] == 0x01 )
                     {
-                        byte cur = (byte)(data[i + 4] & 0x1f);
+                        byte cur = (byte)(data[i + 3] & 0x1f);
                         
                         if( cur == 7)
                         {
-                            spos = (i + 4);
+                            spos = (i + 3);
                             i = spos;
                         }
                         if( cur == 8)
                         {
-                            ppos = (i + 4);
+                            ppos = (i + 3);
                         }
 
-                        if( cur == 5)
+                        if( cur == 5 || (ppos != -1 && cur != 8))
                         {
                             epos = i;
                             break;
@@ -116,13 +118,13 @@ namespace JalbeRen.AVI
 
                 }
                 
-                // Needs both an SPS and a PPS, in that order; the SPS length subtracts the 4-byte
-                // start code that precedes the PPS. With no IDR found, epos stays at data.Length
-                // and the PPS runs to the end of the sample.
+                // Needs both an SPS and a PPS, in that order; the SPS length subtracts the 4- or
+                // 3-byte start code that precedes the PPS. With no NAL unit after the PPS, epos stays at
+                // data.Length and the PPS runs to the end of the sample.
                 if( spos != -1 && ppos != -1 && ppos - spos - 4 >= 0 && epos >= ppos)
                 {
                     // Only the first sample that yields both sets is used; the loop stops here.
-                    sps.Write(data, spos, ppos - spos - 4);
+                    sps.Write(data, spos, ppos - spos - (data[ppos - 4] == 0x00 ? 4 : 3));
                     pps.Write(data, ppos, epos - ppos);
                     break;
                 }
@@ -136,18 +138,18 @@ namespace JalbeRen.AVI
 
         /// <summary>
         /// Converts seconds to a frame number with the video frame rate, then walks back to the
-        /// nearest keyframe at or before it. With 25 fps and 2.0 s, the target is index 20. With no
+        /// nearest keyframe at or before it. With 25 fps and 2.0 s, the target is video frame 20. With no
         /// keyframe at or before it, VideoIndex keeps its value.
         /// </summary>
         public bool Seek(double sec)
         {
             bool bRes = true;
             int vtime = (int)(this.FrameRate * sec);
-            // Clamped to the last entry so a time past the end finds the final keyframe; on an
-            // empty list the loop does not run.
-            for (int i = Math.Min((int)vtime, m_Seeks.Count - 1); i >= 0; i--)
+            // Clamped to the last video sample so a time past the end finds the final keyframe;
+            // with no video sample the loop does not run.
+            for (int i = VideoSampleIndex(vtime); i >= 0; i--)
             {
-                if (m_Seeks[i].IsKeyFrame == true)
+                if (m_Seeks[i].IsKeyFrame == true && m_Seeks[i].SampleType == QSampleTypes.Video)
                 {
                     VideoIndex = i;
                     break;
@@ -155,6 +157,25 @@ namespace JalbeRen.AVI
             }
             return bRes;
         }
+        private int VideoSampleIndex(int frame)
+        {
+            int last = -1;
+            int count = 0;
+            for (int i = 0; i < m_Seeks.Count; i++)
+            {
+                if (m_Seeks[i].SampleType != QSampleTypes.Video)
+                {
+                    continue;
+                }
+                last = i;
+                if (count++ >= frame)
+                {
+                    break;
+                }
+            }
+            return last;
+        }
+
         /// <summary>
         /// Parses one stream list: "strh" gives the header, and the "strf" that follows is read as
         /// video or audio format according to that header's fccType.
@@ -309,7 +330,7 @@ namespace JalbeRen.AVI
 
             // Offsets outside the file or already seen are skipped, so duplicate entries do not
             // add samples twice.
-            HashSet<long> visited = new HashSet<long>();
+            HashSet<long> visited = m_IndexOffsets;
             foreach (var v in denx)
             {
                 long offset = (long)(v.qwOffset);
@@ -400,8 +421,9 @@ namespace JalbeRen.AVI
                                     Trace.WriteLine("");
                                 }
                                 // Parseix__ reads the index straight after the chunk header, so no
-                                // explicit skip is needed in this branch.
-                                if (chunks.Name.Contains("ix"))
+                                // explicit skip is needed in this branch; one already read through
+                                // the super index is skipped like any other chunk.
+                                if (chunks.Name.Contains("ix") && m_IndexOffsets.Add(m_Reader.BaseStream.Position - 8))
                                 {
                                     Parseix__(chunks);
                                 }
@@ -795,7 +817,7 @@ namespace JalbeRen.AVI
         public double FrameRate { get { return m_FrameRate; } }
 
         /// <summary>
-        /// Same as Seek(double) but takes milliseconds: 2500 ms at 25 fps gives index 62.
+        /// Same as Seek(double) but takes milliseconds: 2500 ms at 25 fps gives video frame 62.
         /// </summary>
         public bool Seek( int minsec )
         {
@@ -803,9 +825,9 @@ namespace JalbeRen.AVI
             double sec = minsec / 1000.0;
             int vtime = (int)(this.FrameRate * sec);
 
-            for (int i = Math.Min((int)vtime, m_Seeks.Count - 1); i >= 0; i--)
+            for (int i = VideoSampleIndex(vtime); i >= 0; i--)
             {
-                if (m_Seeks[i].IsKeyFrame == true)
+                if (m_Seeks[i].IsKeyFrame == true && m_Seeks[i].SampleType == QSampleTypes.Video)
                 {
                     VideoIndex = i;
                     break;
