@@ -505,7 +505,7 @@ namespace JalbeRen.AVI
                 }
                 // Rewriting the movi header after each frame keeps its size field correct even if
                 // writing stops before Close.
-                if (resfresh)
+                if (resfresh && IsPreCalac == false)
                 {
                     m_Movi.Size += data.Length + 8 + pad;
                     m_Writer.BaseStream.Position = m_MoviPos;
