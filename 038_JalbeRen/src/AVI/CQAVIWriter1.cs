@@ -279,9 +279,8 @@ namespace JalbeRen.AVI
             bool ret = true;
             m_Riffs = new List<Define._rifflist>();
             m_Movis = new List<Define._rifflist>();
-            // Only whole seconds are kept, so a duration under one second gives dwScale 0 and
-            // Calc() divides by zero in floating point.
-            m_strh_video.dwScale = (uint)duration.TotalSeconds;
+            // The duration is kept in milliseconds, and Calc() scales dwRate to match.
+            m_strh_video.dwScale = (uint)duration.TotalMilliseconds;
             CreateNewRIFF2();
             
             m_dmlh.dwGrandFrames = (uint)indexs.Count;
@@ -475,8 +474,8 @@ namespace JalbeRen.AVI
 
 
             // The Duration property must be set before this call, since dwScale is taken from it
-            // in whole seconds.
-            m_strh_video.dwScale = (uint)Duration.TotalSeconds;
+            // in milliseconds.
+            m_strh_video.dwScale = (uint)Duration.TotalMilliseconds;
 
             UpdateMovi();
             return true;
@@ -1446,13 +1445,13 @@ namespace JalbeRen.AVI
 
         /// <summary>
         /// Recomputes derived header fields; called after each RIFF is closed so the timing tracks
-        /// the frames counted so far. dwRate is set to the video frame count and dwScale holds the
-        /// whole seconds of duration, so rate/scale is frames per second. For example, 750 frames
-        /// over 30 seconds gives 25 fps and 40000 microseconds per frame.
+        /// the frames counted so far. dwRate is set to the video frame count times 1000 and dwScale
+        /// holds the duration in milliseconds, so rate/scale is frames per second. For example, 750
+        /// frames over 30 seconds gives 25 fps and 40000 microseconds per frame.
         /// </summary>
         void Calc()
         {
-            m_strh_video.dwRate = m_strh_video.dwLength;
+            m_strh_video.dwRate = m_strh_video.dwLength * 1000;
             m_avih.dwSuggestedBufferSize = Math.Max(m_strh_audio.dwSuggestedBufferSize, m_strh_video.dwSuggestedBufferSize);
             double rate = m_strh_video.dwRate;
             double scale = m_strh_video.dwScale;
