@@ -256,6 +256,7 @@ namespace JalbeRen.Asf
             data.Reserved = m_Reader.ReadUInt16();
             for (var i = 0; i < data.TotalPacket; i++)
             {
+                var packetStart = m_Reader.BaseStream.Position;
                 var ec = new CQDataObject.CQErrorCorrection();
                 ec.Flags = m_Reader.ReadByte();
                 ec.Data = ReadBytesInStream(ec.DataLength);
@@ -280,6 +281,7 @@ namespace JalbeRen.Asf
                     pd.Playloads.PayloadLength = GetLengthFromType(pd.PayloadLenghthType);
                     pd.Playloads.Payload = ReadBytesInStream(pd.Playloads.PayloadLength);
                 }
+                m_Reader.BaseStream.Position = packetStart + m_FilePropertiesObject.MinPacketSize;
             }
             return rtb;
         }
