@@ -112,7 +112,8 @@ namespace JalbeRen.Asf.Define
                     nBlockAlign = Block_Alignment,
                     nAvgBytesPerSec = Average,
                     nSamplesPerSec = SamplesPrtSecond,
-                    cbSize = 40
+                    wBitsPerSample = BitsPerSample,
+                    cbSize = FormatDataSize
                 };
               
             }
