@@ -27,21 +27,21 @@ namespace JalbeRen.Asf.Define
             {
                 get
                 {
-                    return Flags & 0x1;
+                    return (Flags & 0x10) >> 4;
                 }
             }
             public int LengthType
             {
                 get
                 {
-                    return Flags & 0x3;
+                    return (Flags & 0x60) >> 5;
                 }
             }
             public int Present
             {
                 get
                 {
-                    return Flags & 0x1;
+                    return (Flags & 0x80) >> 7;
                 }
             }
             public byte[] Data { get; set; }
@@ -90,7 +90,7 @@ namespace JalbeRen.Asf.Define
             {
                 get
                 {
-                    return PropertyFlags & 0x2;
+                    return PropertyFlags & 0x3;
                 }
             }
             public int OffsetIntoMediaObjectLengthType
@@ -104,7 +104,7 @@ namespace JalbeRen.Asf.Define
             {
                 get
                 {
-                    return (PropertyFlags & 0x20) >> 4;
+                    return (PropertyFlags & 0x30) >> 4;
                 }
             }
             public int StreamNumberLengthType
