@@ -95,6 +95,7 @@ namespace JalbeRen
                         if (cnt < 0)
                         {
                             Trace.WriteLine("");
+                            break;
                         }
                         data.Position += cnt;
                     }
