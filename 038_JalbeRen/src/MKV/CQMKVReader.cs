@@ -33,7 +33,10 @@ namespace JalbeRen.MKV
                 {
                     n = index;
                 }
-                data.Duration = System.TimeSpan.FromSeconds(trackentrys.ElementAt(n).DefaultDuration.Value);
+                if (trackentrys.ElementAt(n).DefaultDuration != null)
+                {
+                    data.Duration = System.TimeSpan.FromTicks((long)(trackentrys.ElementAt(n).DefaultDuration.Value / 100));
+                }
                 data.BitDepth = trackentrys.ElementAt(n).AudioSettings.BitDepth.Value;
                 data.Channels = trackentrys.ElementAt(n).AudioSettings.Channels.Value;
                 data.SamplingFrequency = trackentrys.ElementAt(n).AudioSettings.SamplingFrequency.Value;
@@ -61,7 +64,7 @@ namespace JalbeRen.MKV
                 {
                     n = index;
                 }
-                data.Duration = System.TimeSpan.FromSeconds(trackentrys.ElementAt(n).DefaultDuration.Value);
+                data.Duration = System.TimeSpan.FromTicks((long)(trackentrys.ElementAt(n).DefaultDuration.Value / 100));
                 data.Width = trackentrys.ElementAt(n).VideoSettings.PixelWidth.Value;
                 data.Height = trackentrys.ElementAt(n).VideoSettings.PixelHeight.Value;
                 data.PrivateCodec = new byte[trackentrys.ElementAt(n).CodecPrivate.Value.Length];
@@ -187,7 +190,7 @@ namespace JalbeRen.MKV
                         {
                             m_AudioFormat.wBitsPerSample = (ushort)tracks.First().AudioSettings.BitDepth.Value;
                         }
-                        m_AudioFormat.nSamplesPerSec = (ushort)tracks.First().AudioSettings.SamplingFrequency.Value;
+                        m_AudioFormat.nSamplesPerSec = (uint)tracks.First().AudioSettings.SamplingFrequency.Value;
                         m_AudioFormat.nChannels = (ushort)tracks.First().AudioSettings.Channels.Value;
                     }
 
@@ -264,7 +267,10 @@ namespace JalbeRen.MKV
                                     indexs[j - 1].Duration = indexs[j].Time - indexs[j - 1].Time;
                                 }
                             }
-                            indexs.Last().Duration = Duration - indexs.Last().Time;
+                            if (m_Segment.Info != null && m_Segment.Info.Duration != null)
+                            {
+                                indexs.Last().Duration = Duration - indexs.Last().Time;
+                            }
                         }
                     } 
 
@@ -312,6 +318,7 @@ namespace JalbeRen.MKV
             {
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
+                result = false;
             }
             return result;
         }
@@ -363,6 +370,7 @@ namespace JalbeRen.MKV
                         break;
                     default:
                         Trace.WriteLine("");
+                        Parse_Global(subData);
                         break;
                 }
             }
@@ -494,6 +502,7 @@ namespace JalbeRen.MKV
                         break;
                     default:
                         Trace.WriteLine(subData.ID);
+                        Parse_Global(subData);
                         break;
                 }
             }
@@ -733,6 +742,7 @@ namespace JalbeRen.MKV
                         break;
                     default:
                         Trace.WriteLine(subData.ID);
+                        Parse_Global(subData);
                         break;
                 }
             }
