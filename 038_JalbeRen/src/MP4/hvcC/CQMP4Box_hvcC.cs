@@ -371,7 +371,7 @@ namespace JalbeRen.MP4.hvcC
 			if (VPS.vps_num_layer_sets_minus1 > 1023)
 				throw new Exception ("VPS: vps_num_layer_sets_minus1 > 1023");
 			VPS.layer_id_included_flag = new byte[VPS.vps_num_layer_sets_minus1 + 1][];
-			for (int i = 0; i <= VPS.vps_num_layer_sets_minus1; i++) {
+			for (int i = 1; i <= VPS.vps_num_layer_sets_minus1; i++) {
 				VPS.layer_id_included_flag [i] = new byte[(int)VPS.vps_max_layer_id + 1];
 				for (int j = 0; j <= VPS.vps_max_layer_id; j++) {
 					VPS.layer_id_included_flag [i] [j] = (byte)bs.getBits (1);
@@ -566,6 +566,8 @@ namespace JalbeRen.MP4.hvcC
 					MTier.sub_layer_interlaced_source_flag [i] = (byte)bs.getBits (1);
 					MTier.sub_layer_non_packed_constraint_flag [i] = (byte)bs.getBits (1);
 					MTier.sub_layer_frame_only_constraint_flag [i] = (byte)bs.getBits (1);
+					bs.getBits (32);
+					bs.getBits (12);
 				}
 				if (MTier.sub_layer_level_present_flag [i] > 0) {
 					MTier.sub_layer_level_idc [i] = (byte)bs.getBits (8);
