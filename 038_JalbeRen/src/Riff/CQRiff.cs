@@ -93,7 +93,7 @@ namespace JalbeRen.Riff
                     map.Add(new CQParseRiffData(chunk.Name, m_Reader.BaseStream.Position, chunk.Size));
 
                     //Skip Other Tag
-                    m_Reader.BaseStream.Position = m_Reader.BaseStream.Position + chunk.Size;
+                    m_Reader.BaseStream.Position = m_Reader.BaseStream.Position + chunk.Size + (chunk.Size % 2);
                 }
 
              
