@@ -29,7 +29,7 @@ namespace JalbeRen.Spec
         public static CQWAVEFORMATEX FromByte(byte[] data)
         {
             CQWAVEFORMATEX result = null;
-            if (data.Length >= 8)
+            if (data.Length >= 16)
             {
                 result = new CQWAVEFORMATEX();
                 result.wFormatTag = BitConverter.ToUInt16(data, 0);
@@ -38,7 +38,8 @@ namespace JalbeRen.Spec
                 result.nAvgBytesPerSec = BitConverter.ToUInt32(data, 8);
                 result.nBlockAlign = BitConverter.ToUInt16(data, 12);
                 result.wBitsPerSample = BitConverter.ToUInt16(data, 14);
-                result.cbSize = BitConverter.ToUInt16(data, 16);
+                if (data.Length >= 18)
+                    result.cbSize = BitConverter.ToUInt16(data, 16);
             }
 
             return result;
