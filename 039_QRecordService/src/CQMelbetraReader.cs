@@ -39,7 +39,7 @@ namespace QRecordService
         /// <summary>
         /// Appends size bytes of data and parses as far as it can. Parsing only runs while more
         /// than 100 unread bytes are buffered, so a short tail waits for the next call. A partial
-        /// header is never read.
+        /// header stays buffered until the rest of it arrives.
         /// </summary>
         public bool Parse(byte[] data,int size)
         {
@@ -49,6 +49,7 @@ namespace QRecordService
 
             bool result = true;
 
+            m_ParseBuf.Seek(0, SeekOrigin.End);
             m_ParseBuf.Write(data, 0, size);
             // Rewinds to the start only once the buffer holds more than 100 bytes; below that the
             // loop condition stays false and nothing is parsed.
@@ -123,18 +124,26 @@ namespace QRecordService
                     beginpos = br.BaseStream.Position;
                     // The byte after the marker picks the header layout. Each Parse_ method sets
                     // m_FrameSize. An unknown type leaves the previous value.
-                    byte framtype = br.ReadByte();
-                    switch(framtype)
+                    try
                     {
-                        case 30:
-                            Parse_Audio(br);
-                            break;
-                        case 31:
-                            Parse_Video(br);
-                            break;
-                        default:
-                            Trace.WriteLine("");
-                            break;
+                        byte framtype = br.ReadByte();
+                        switch(framtype)
+                        {
+                            case 30:
+                                Parse_Audio(br);
+                                break;
+                            case 31:
+                                Parse_Video(br);
+                                break;
+                            default:
+                                Trace.WriteLine("");
+                                break;
+                        }
+                    }
+                    catch (EndOfStreamException)
+                    {
+                        br.BaseStream.Position = beginpos - 4;
+                        return false;
                     }
 
                     // A new frame always starts an empty frame buffer; any unfinished previous
