@@ -50,10 +50,20 @@ namespace QRecordService.FTP
         void data_OnGetCamera(int key, int channel, out CameraData data)
         {
             data = null;
+            List<CameraData> devices;
+            m_Lock.EnterReadLock();
+            try
+            {
+                devices = m_Devices.ToList();
+            }
+            finally
+            {
+                m_Lock.ExitReadLock();
+            }
             // 如果key > 0時，透過key去尋找Device，否則如果channel > 0，則透過channel去搜尋
             if (key > 0)
             {
-                var LinQ = from x in m_Devices where x.IPData.Key == key select x;
+                var LinQ = from x in devices where x.IPData.Key == key select x;
                 if (LinQ.Count() > 0)
                 {
                     data = LinQ.First();
@@ -61,7 +71,7 @@ namespace QRecordService.FTP
             }
             else if (channel > 0)
             {
-                var LinQ = from x in m_Devices where x.Channel == channel select x;
+                var LinQ = from x in devices where x.Channel == channel select x;
                 if (LinQ.Count() > 0)
                 {
                     data = LinQ.First();
