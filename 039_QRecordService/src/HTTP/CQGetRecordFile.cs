@@ -25,9 +25,8 @@ namespace QRecordService.HTTP
         /// </summary>
         private CQMKVReader m_MKVReader = new CQMKVReader();
         /// <summary>
-        /// Computed by GetSplit from the summed Index.Duration of the frames left in m_GOPs1 by its
-        /// last GetGOP call, so it spans only the final frame group written, not every group in the
-        /// chunk.
+        /// Computed by GetSplit from the summed Index.Duration of every video frame written into
+        /// the chunk, so it spans every group in the chunk.
         /// </summary>
         public TimeSpan MKV_SplitDuration { get; set; }
         public DateTime MKV_SplitTime { get; set; }
@@ -422,7 +421,8 @@ namespace QRecordService.HTTP
                         UpdatePlaybackRange();
                         bool isSameFile = (this.m_MKVReader.FileName == m_CurrentPlaybackRange.File);
                         int index = this.m_MKVReader.MediaIndex;
-                        // The old reader is replaced here without Close, unlike in OpenFile.
+                        // The old reader is closed and replaced here, as in OpenFile.
+                        this.m_MKVReader.Close();
                         this.m_MKVReader = new CQMKVReader();
                         this.m_MKVReader.Open(this.m_CurrentPlaybackRange.File);
                         this.m_Width = this.m_MKVReader.VideoForamt.biWidth;
@@ -687,6 +687,7 @@ namespace QRecordService.HTTP
                         UpdatePlaybackRange();
                         bool isSameFile = (this.m_MKVReader.FileName == m_CurrentPlaybackRange.File);
                         int index = this.m_MKVReader.MediaIndex;
+                        this.m_MKVReader.Close();
                         this.m_MKVReader = new CQMKVReader();
                         this.m_MKVReader.Open(this.m_CurrentPlaybackRange.File);
                         this.m_Width = this.m_MKVReader.VideoForamt.biWidth;
@@ -740,6 +741,8 @@ namespace QRecordService.HTTP
                         MKV_Split.SetLength(0);
                         muxer.Open(MKV_Split);
 
+                        DateTime splittime = DateTime.MinValue;
+                        TimeSpan splitduration = new TimeSpan();
                         if (m_MKVReader.IsOnlyKey)
                         {
                             TimeSpan ts;
@@ -758,6 +761,9 @@ namespace QRecordService.HTTP
                                     m_GOPs1[x].Index.Duration = m_GOPs1[x].Index.GOP_Duration;
                                     ts += m_GOPs1[x].Index.GOP_Duration; ;
                                     muxer.WriteNextSample(m_GOPs1[x]);
+                                    if (splittime == DateTime.MinValue)
+                                        splittime = this.m_CurrentPlaybackRange.Begin + m_GOPs1[x].Index.Time;
+                                    splitduration += m_GOPs1[x].Index.Duration;
                                 }
                                 if (m_MKVReader.IsEnd())
                                     break;
@@ -777,6 +783,10 @@ namespace QRecordService.HTTP
                                     if (m_MKVReader.IsOnlyKey)
                                         m_GOPs1[x].Index.Duration = m_GOPs1[x].Index.GOP_Duration;
                                     muxer.WriteNextSample(m_GOPs1[x]);
+                                    if (splittime == DateTime.MinValue)
+                                        splittime = this.m_CurrentPlaybackRange.Begin + m_GOPs1[x].Index.Time;
+                                    if (m_GOPs1[x].Index.SampleType == QSampleTypes.Video)
+                                        splitduration += m_GOPs1[x].Index.Duration;
                                 }
                                 if (m_MKVReader.IsEnd())
                                     break;
@@ -787,13 +797,10 @@ namespace QRecordService.HTTP
                         // Rewound so the caller reads the chunk from the start without seeking.
                         MKV_Split.Position = 0;
 
-                        // Taken from the first frame of the last group read, not the first group
-                        // written, so when several groups go into one chunk this time is later
-                        // than the chunk's first frame. Throws when the last GetGOP call filled no
-                        // frames.
-                        MKV_SplitTime = this.m_CurrentPlaybackRange.Begin + m_GOPs1[0].Index.Time;
-                        MKV_SplitDuration = TimeSpan.FromMilliseconds(
-                            m_GOPs1.Sum(x => x.Index.Duration.TotalMilliseconds));
+                        // Taken from the first frame written into the chunk; with none written,
+                        // from the first entry of m_GOPs1, which throws when the list is empty.
+                        MKV_SplitTime = splittime != DateTime.MinValue ? splittime : this.m_CurrentPlaybackRange.Begin + m_GOPs1[0].Index.Time;
+                        MKV_SplitDuration = splitduration;
                     }
                     if (m_IsSuspend)
                     {
