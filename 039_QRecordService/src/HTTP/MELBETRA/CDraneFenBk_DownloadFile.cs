@@ -155,7 +155,7 @@ namespace QRecordService.HTTP.MELBETRA
                 m_LastNVRTime = DateTime.Now;
                 while (m_IsEnd == false)
                 {
-                    if (playmode == PLAY_MODE_TYPE.PLAY_MODE_PAUSE)
+                    if (playmode == PLAY_MODE_TYPE.PLAY_MODE_PAUSE && m_LastIndex != null)
                     {
                         fs.SetLength(0);
                         if (m_PlayMode != PLAY_MODE_TYPE.PLAY_MODE_PAUSE)
