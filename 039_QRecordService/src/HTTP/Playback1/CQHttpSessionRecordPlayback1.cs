@@ -219,9 +219,10 @@ namespace QRecordService.HTTP.Playback1
 					}
 					while (this.m_PlaybackRecvBuf.Length != 0L && parsed);
 					System.Array.Clear(this.m_RecvBuf, 0, this.m_RecvBuf.Length);
-					if (!this.m_Socket.ReceiveAsync(this.m_RecvArgs) && e.BytesTransferred > 0)
+					if (!this.m_Socket.ReceiveAsync(this.m_RecvArgs))
 					{
 						System.Diagnostics.Trace.WriteLine("if (e.BytesTransferred > 0)");
+						this.m_RecvArgs_Completed(this.m_Socket, this.m_RecvArgs);
 					}
 					System.Diagnostics.Trace.WriteLine("this.m_Socket.ReceiveAsync(this.m_RecvArgs);");
 				}
@@ -377,7 +378,10 @@ namespace QRecordService.HTTP.Playback1
 								{
 									this.m_Thread_Send.RunWorkerAsync();
 								}
-								this.m_Socket.ReceiveAsync(this.m_RecvArgs);
+								if (!this.m_Socket.ReceiveAsync(this.m_RecvArgs))
+								{
+									this.m_RecvArgs_Completed(this.m_Socket, this.m_RecvArgs);
+								}
 							}
 						}
 					}
