@@ -100,7 +100,8 @@ namespace QRecordService.Merge
                     {
 
                         JalbeRen.MKV.CQMKVReader parser = new JalbeRen.MKV.CQMKVReader();
-
+                        try
+                        {
                         parser.Open(file.File);
                         if (string.IsNullOrEmpty(videocodec))
                         {
@@ -130,6 +131,11 @@ namespace QRecordService.Merge
                         data.EndIndex = file.EndIndex;
                         data.FileName = file.File;
                         this.m_MP4Merage.MP4Files.Add(data);
+                        }
+                        finally
+                        {
+                            parser.Close();
+                        }
                     }// end foreach
 
                     // Open must follow filling MP4Files, since the header boxes are built from
