@@ -235,8 +235,7 @@ namespace QRecordUI_CMS
                         m_HttpPushData.Time = m_LastPushTime;
                         // BuildPushData runs on every pass while a push session exists, even when
                         // nothing is sent. It clears the HDD, record status and event lists and
-                        // refills them from what RecordPushService.Pop returns. Anything popped on
-                        // a pass that sends nothing is overwritten by the next pass.
+                        // refills them from what RecordPushService.Pop returns.
                         bool change = BuildPushData();
                         // A packet goes out when the data changed or when 5 seconds
                         // (SESSION_PUSH_TIMEOUT) have passed. So subscribers get a heartbeat at
@@ -360,12 +359,12 @@ namespace QRecordUI_CMS
             Dictionary<QRecordUIDB.Define.CameraData, List<QRecordComponent.DB.Define.CQEventManagerData>> events;
             m_HttpPushData.Events.Clear();
             RecordPushService.Pop(out events);
-            // New events alone do not set result. They go out only with the next change-triggered
-            // or 5-second push, and a later BuildPushData pass may clear them before that.
+            // New events set result, so they go out with the push on this same pass.
             foreach (var c in events)
             {
                 foreach (var e in c.Value)
                 {
+                    result = true;
                     CQEventTrigger_PushData data = new CQEventTrigger_PushData();
                     data.EvenKey = e.Key;
                     data.ID = c.Key.IPData.Key;
@@ -557,7 +556,9 @@ namespace QRecordUI_CMS
                             session = new QRecordService.HTTP.Playback2.CQHttpSessionRecordPlayback2
                                     (data.ClientSocket, data.Request) 
                                     { 
-                                        Devices = this.RecordService.m_Devices
+                                        Devices = this.RecordService.m_Devices,
+                                        FOS_Target = this.RecordService.FOS_Target,
+                                        FOSs = this.RecordService.FOSs
                                     };
                             break;
                         case "/PUSH.CGI":
@@ -696,7 +697,7 @@ namespace QRecordUI_CMS
 
         public bool DeviceCahnge_RemoveFOS_Server(QRecordUIDB.Define.CQFOS_TargetData fos)
         {
-            m_FOS_Target = fos;
+            m_FOS_Target = null;
             return true;
         }
     }
