@@ -121,6 +121,9 @@ namespace QRecordUI_CMS
 				this.m_DB.GetEagleEyesMAC(out eagleEyesMAC);
 				if (string.IsNullOrEmpty(eagleEyesMAC))
 				{
+					Monitor.Enter(this.m_SaveEventLock);
+					this.m_SaveEvent.Clear();
+					Monitor.Exit(this.m_SaveEventLock);
 					break;
 				}
 				if (cameraData != null && cQEventManagerData != null)
@@ -278,6 +281,12 @@ namespace QRecordUI_CMS
 				catch (Exception ex2)
 				{
 					now = DateTime.Now;
+					if (socket2 != null)
+					{
+						socket2.Close();
+						socket2 = null;
+					}
+					arrayList.Clear();
 					Trace.WriteLine(ex2.Message);
 					Trace.WriteLine(ex2.StackTrace);
 					this.m_MainUI.FOSBackupState = FOSBackupStates.Fail;
@@ -429,7 +438,7 @@ namespace QRecordUI_CMS
 							this.m_DB.GetCamera(true, out cameras);
 							base.Dispatcher.Invoke(delegate
 							{
-								CameraData cameraData = cameras.FirstOrDefault((CameraData x) => x.FOS_CameraData.DeviceID == fos_mapping_id);
+								CameraData cameraData = cameras.FirstOrDefault((CameraData x) => x.FOS_CameraData != null && x.FOS_CameraData.DeviceID == fos_mapping_id);
 								if (cameraData != null)
 								{
 									fos_source.Cameras.Add(cameraData);
