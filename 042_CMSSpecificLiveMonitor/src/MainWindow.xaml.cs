@@ -251,8 +251,14 @@ namespace CMS_SpecificLiveMonitor
         }
         private void VDLive_OnCloseLive(object sender, object data)
         {
-            // Only the database is changed here; the slot empties on the next layout tick.
+            // An enlarged feed is restored to the grid first; the slot empties on the next layout tick.
             int DblkID = (int)data;
+            LiveObj closedLive = m_WinUI.ListLive.FirstOrDefault(x => x.DeviceInfo != null && x.DeviceInfo.ID == DblkID);
+            if (isSingleMax && closedLive != null && closedLive.IsHighRes)
+            {
+                closedLive.IsHighRes = false;
+                SetSingleMax(closedLive);
+            }
             DC.RemoveDeviceByID(iUserID, DblkID);
         }
         private void VDLive_OnLBtnDoubleClk(object sender, object data)

@@ -133,7 +133,7 @@ namespace WPF_QDCCST
 
             // Each branch reads only the keys its device variant reports. A key that is missing
             // throws KeyNotFoundException, and text that is not numeric throws FormatException.
-            // Either one ends the worker before IsBusy is cleared on the last line.
+            // Either one ends the worker, and m_Thread_Init_RunWorkerCompleted traces it.
             if (DCCSList.Count == 1)
             {
                 // The single-entry variant exposes only the IR intensity.
@@ -239,8 +239,8 @@ namespace WPF_QDCCST
                 Trace.WriteLine("");
             }
 
-            // This clears the busy flag that Window_Loaded set, but only when every lookup above
-            // succeeded.
+            // This clears the busy flag that Window_Loaded set; after a failed lookup above,
+            // m_Thread_Init_RunWorkerCompleted clears it.
             m_MainUI.IsBusy = false;
         }
 
