@@ -70,7 +70,7 @@ namespace CMS_SpecificLiveMonitor
         {
             VDLive focus = (VDLive)d;
             if (e.NewValue != null) focus.IsHighResolution = (bool)e.NewValue;
-            focus.SetHighMedRes(focus.IsHighResolution);
+            if (focus.DeviceData != null && focus.VD != null) focus.SetHighMedRes(focus.IsHighResolution);
         }        
         #endregion
 
