@@ -485,8 +485,8 @@ namespace PlayBack.CGI
 
             try
             {
-                // Unlike the string overload, paging still runs after this fails, then using an
-                // empty eventid.
+                // Unlike the string overload, paging still runs after a non-OK result other than
+                // Error.
                 iserror = QueryList_First(ref templist, ref eventid, date, isnvr);
             }
             catch (Exception exception)
@@ -495,6 +495,9 @@ namespace PlayBack.CGI
                 iserror = Enum_QueryResult.Error;
                 CGIError = exception;
             }
+
+            if (iserror == Enum_QueryResult.Error)
+                return iserror;
 
             try
             {
@@ -811,8 +814,9 @@ namespace PlayBack.CGI
             }
             catch (Exception er)
             {
-                // An exception here is only logged: the result stays OK and CGIError is not set.
                 m_PrintException.Print(er);
+                isSuccess = Enum_QueryResult.Error;
+                CGIError = er;
             }
 
             return isSuccess;
