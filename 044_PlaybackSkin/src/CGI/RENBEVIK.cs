@@ -43,8 +43,7 @@ namespace PlaybackSkin.CGI
         /// </summary>
         public RENBEVIK()
         {
-            // The value is not applied to the request below, which keeps the default WebRequest
-            // timeout.
+            // The value is in seconds and is applied to the request below as its timeout.
             this.TimeOut = 300;
             this.UserName = this.Password = "admin";
         }
@@ -73,11 +72,14 @@ namespace PlaybackSkin.CGI
                 string l_Url = "http://" + this.IP + "/cgi-bin/supervisor/Time.cgi?action=get";
                 var l_Request = (HttpWebRequest)System.Net.WebRequest.Create(new Uri(l_Url));
                 l_Request.Credentials = new NetworkCredential(this.UserName, this.Password);
+                l_Request.Timeout = this.TimeOut * 1000;
 
-                HttpWebResponse l_Response = (HttpWebResponse)l_Request.GetResponse();
+                using (HttpWebResponse l_Response = (HttpWebResponse)l_Request.GetResponse())
+                {
                 var l_objStream = l_Response.GetResponseStream();
                 // The reply is decoded as Big5 before it is split into lines.
-                StreamReader l_objReader = new StreamReader(l_objStream, Encoding.GetEncoding("Big5"));
+                using (StreamReader l_objReader = new StreamReader(l_objStream, Encoding.GetEncoding("Big5")))
+                {
                 string l_Line = l_objReader.ReadToEnd();
                 string[] result = l_Line.Split('\n');
 
@@ -87,6 +89,8 @@ namespace PlaybackSkin.CGI
 
                 l_objReader.Close();
                 l_Response.Close();
+                }
+                }
             }
             catch (Exception ex)
             {
