@@ -150,9 +150,8 @@ namespace PlaybackSkin
                 // try block does not catch it.
                 double l_FG = this.ActualWidth / l_JG;
 
-                // SubValue is multiplied without subtracting SubMinimum, so only a SubMinimum of
-                // zero maps SubMinimum to the left edge.
-                m_SubPos = l_FG * SubValue;
+                // SubMinimum is subtracted from SubValue, so SubMinimum maps to the left edge.
+                m_SubPos = l_FG * (SubValue - SubMinimum);
                 this.InvalidateVisual();
             }
             catch (Exception ex)
