@@ -59,7 +59,7 @@ namespace PlaybackSkin
         {
             // With no format set the built-in tooltip text is left unchanged; the format string
             // itself is never used, the text is always HH:mm:ss.
-            if (!string.IsNullOrEmpty(AutoToolTipFormat))
+            if (!string.IsNullOrEmpty(AutoToolTipFormat) && AutoToolTip != null)
             {
                 double l_DateTicks;
                 DateTime l_NewDateTime;
