@@ -278,6 +278,7 @@ namespace PlayBack
                 req.Credentials = new NetworkCredential(Account, Password);
 
                 HttpWebResponse l_Response = null;
+                FileStream l_FileStream = null;
                 try
                 {
                     l_Response = (HttpWebResponse)req.GetResponse();
@@ -295,7 +296,7 @@ namespace PlayBack
                             string l_TempName = string.Format("{0}.{1}", fullname, l_Ext);
                             // The file is opened with FileShare.ReadWrite so other readers, such
                             // as a player, can open it while it is still being written.
-                            FileStream l_FileStream = new FileStream(fullname, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                            l_FileStream = new FileStream(fullname, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
                             int l_Count = 0;
                             // Each pass reads up to 8192 bytes; the loop ends on a zero-byte read
                             // or when the force-close flag is set.
@@ -332,9 +333,20 @@ namespace PlayBack
                 {
                     Trace.WriteLine(ex.Message);
                     Trace.WriteLine(ex.StackTrace);
-                    // A failure after the file was opened leaves the partly written file and the
-                    // open streams as they are.
+                    // A failure after the file was opened leaves the partly written file as it is.
                     l_bOk = false;
+                    if (l_Response != null)
+                        l_Response.Close();
+                    // On a full disk closing flushes the rest again and throws, after the file is
+                    // closed.
+                    try
+                    {
+                        if (l_FileStream != null)
+                            l_FileStream.Close();
+                    }
+                    catch (IOException)
+                    {
+                    }
                 }
                 #endregion
             }
