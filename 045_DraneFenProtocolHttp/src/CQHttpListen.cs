@@ -51,7 +51,8 @@ namespace DraneFen.Protocol.Http
 				m_Socket.Bind(Address);
 				m_Socket.Listen(100);
 
-				m_Socket.AcceptAsync(m_AcceptArgs);
+				if (!m_Socket.AcceptAsync(m_AcceptArgs))
+					System.Threading.ThreadPool.QueueUserWorkItem(s => m_AcceptArgs_Completed(this, (SocketAsyncEventArgs)s), m_AcceptArgs);
 			}
 			catch (Exception ex)
 			{
@@ -122,7 +123,8 @@ namespace DraneFen.Protocol.Http
 						m_AcceptArgs = new SocketAsyncEventArgs();
 						m_AcceptArgs.SetBuffer(m_AcceptBuf, 0, m_AcceptBuf.Length);
 						m_AcceptArgs.Completed += new EventHandler<SocketAsyncEventArgs>(m_AcceptArgs_Completed);
-						m_Socket.AcceptAsync(m_AcceptArgs);
+						if (!m_Socket.AcceptAsync(m_AcceptArgs))
+							System.Threading.ThreadPool.QueueUserWorkItem(s => m_AcceptArgs_Completed(this, (SocketAsyncEventArgs)s), m_AcceptArgs);
 					}
 				}
 			}
