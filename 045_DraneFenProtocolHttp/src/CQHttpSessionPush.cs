@@ -144,6 +144,10 @@ namespace DraneFen.Protocol.Http
 
         public void Set_200()
         {
+            lock (m_Lock)
+            {
+                m_IsSendPacket = true;
+            }
             Response.Set_200();
 
             string hr = "";
@@ -153,8 +157,7 @@ namespace DraneFen.Protocol.Http
             int i = Encoding.UTF8.GetBytes(hr, 0, hr.Length, m_SendBuf, 0);
             m_SendArgs.SetBuffer(0, i);
             if (!m_Socket.SendAsync(m_SendArgs)) {
-                Trace.WriteLine("QLPRRecv Send " + m_SendArgs.SocketError);
-                m_IsEnd = true;
+                m_SendArgs_Completed(m_Socket, m_SendArgs);
             }
         }
         public void Set_400()
@@ -194,8 +197,7 @@ namespace DraneFen.Protocol.Http
             m_SendArgs.SetBuffer(0, i);
             if (!m_Socket.SendAsync(m_SendArgs))
             {
-                Trace.WriteLine("Send " + m_SendArgs.SocketError);
-                m_IsEnd = true;
+                m_SendArgs_Completed(m_Socket, m_SendArgs);
             }
         }
 
@@ -226,8 +228,7 @@ namespace DraneFen.Protocol.Http
                     int i = m_Packet.Read(m_SendBuf, 0, m_SendBuf.Length);
                     m_SendArgs.SetBuffer(0, i);
                     if (!m_Socket.SendAsync(m_SendArgs)) {
-                        Trace.WriteLine("QLPRRecv ProcessSend " + m_SendArgs.SocketError);
-                        m_IsEnd = true;
+                        m_SendArgs_Completed(m_Socket, m_SendArgs);
                     }
                 }
                 else
@@ -300,7 +301,7 @@ namespace DraneFen.Protocol.Http
             bool ce = m_Socket.SendAsync(m_SendArgs);
             if (!ce)
             {
-                m_IsEnd = true;
+                m_SendArgs_Completed(m_Socket, m_SendArgs);
             }
         }
 
