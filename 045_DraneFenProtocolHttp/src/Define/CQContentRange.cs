@@ -25,9 +25,15 @@ namespace DraneFen.Protocol.Http.Define
 
             Begin = End = TotalSize = 0;
             bool ret = true;
-            string[] ans = temp.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] ans = temp.Split(new string[] { "-" }, StringSplitOptions.None);
             for (int i = 0; i < ans.Length; i++)
             {
+                if (ans[i].Length == 0)
+                {
+                    if (i == 0)
+                        Begin = -1;
+                    continue;
+                }
                 switch (i)
                 {
                     case 0:
