@@ -282,6 +282,8 @@ namespace PlayBack
                         // FileMode.Create overwrites an existing file. FileShare.ReadWrite lets
                         // other readers open it while it is being written.
                         FileStream fs = new FileStream(fn, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                        try
+                        {
                         int iread = 0;
 
                         do
@@ -305,8 +307,11 @@ namespace PlayBack
                             }
 
                         } while (iread > 0);
-
-                        fs.Close();
+                        }
+                        finally
+                        {
+                            fs.Close();
+                        }
                     }
                     response.Close();
                 }
@@ -316,6 +321,13 @@ namespace PlayBack
                     System.Diagnostics.Trace.WriteLine(ex.StackTrace);
 
                     result = false;
+                }
+                finally
+                {
+                    if (response != null)
+                    {
+                        response.Close();
+                    }
                 }
             }
 
@@ -391,6 +403,13 @@ namespace PlayBack
             {
                 result = false;
                 System.Diagnostics.Trace.WriteLine(ex.Message);
+            }
+            finally
+            {
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
 
             return result;
