@@ -222,6 +222,7 @@ namespace QEagleEyesPlayback.DB
             {
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
+                isSuccess = false;
             }
             return isSuccess;
         }
