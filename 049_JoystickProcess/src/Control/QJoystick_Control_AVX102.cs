@@ -25,6 +25,7 @@ namespace JoystickProcess.Control
         /// </summary>
         private bool m_CanChangeContent = true;
         private List<bool> m_FunctionEnables = new List<bool>(); 
+        private bool[] m_LastDigitStates = new bool[10];
 
         public QJoystick_Control_AVX102(QJoystick jj)
             : base(jj)
@@ -33,6 +34,11 @@ namespace JoystickProcess.Control
         }
 
         private string m_Content= "";
+
+        private bool IsNewDigitPress(int i)
+        {
+            return Joystick.ButtonStates[i] && !m_LastDigitStates[i];
+        }
 
 
         /// <summary>
@@ -62,7 +68,7 @@ namespace JoystickProcess.Control
                     case 0:
                         // Digits are only taken while a function other than auto-pan is active and
                         // no cruise recording holds the entry.
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType !=   FunctionTypes.None
                             && m_FunctionType  !=  FunctionTypes.SwitchAutoPan
@@ -75,7 +81,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 1:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -86,7 +92,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 2:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -97,7 +103,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 3:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -108,7 +114,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 4:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -119,7 +125,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 5:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -130,7 +136,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 6:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -141,7 +147,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 7:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -152,7 +158,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 8:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -163,7 +169,7 @@ namespace JoystickProcess.Control
                         }
                         break;
                     case 9:
-                        if (Joystick.ButtonStates[i]
+                        if (IsNewDigitPress(i)
                             && m_CanChangeContent
                             && m_FunctionType != FunctionTypes.None
                             && m_FunctionType != FunctionTypes.SwitchAutoPan
@@ -289,7 +295,7 @@ namespace JoystickProcess.Control
                             {
                                 if (m_IsSetMode)
                                 {
-                                    switch (m_FunctionType)
+                                    switch (m_CanChangeContent ? m_FunctionType : FunctionTypes.SwitchCruise)
                                     {
                                         case FunctionTypes.SwitchCruise:
                                             {
@@ -402,6 +408,11 @@ namespace JoystickProcess.Control
             }
 
             ShowInput.SetFunction($"{BuildFunctionType()}", modeName, "");
+
+            for (int k = 0; k < m_LastDigitStates.Length && k < Joystick.ButtonStates.Count; k++)
+            {
+                m_LastDigitStates[k] = Joystick.ButtonStates[k];
+            }
         }
 
         /// <summary>
