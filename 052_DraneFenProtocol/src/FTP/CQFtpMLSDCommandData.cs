@@ -40,8 +40,8 @@ namespace DraneFen.Protocol.FTP
             else
             {
                 // Facts are separated by ';' and the name follows a single space, e.g.
-                // "type=file;modify=20240101120000;size=42 a.txt".
-                _out = string.Format("type={0};modify={1};size={2} {3}\r\n", Type, Modify.ToString("yyyyMMddHHmmss", System.Globalization.DateTimeFormatInfo.InvariantInfo), Size, FileName);
+                // "type=file;modify=20240101120000;size=42; a.txt".
+                _out = string.Format("type={0};modify={1};size={2}; {3}\r\n", Type, Modify.ToString("yyyyMMddHHmmss", System.Globalization.DateTimeFormatInfo.InvariantInfo), Size, FileName);
 
             }
 
