@@ -78,10 +78,10 @@ namespace DraneFen.Protocol.Http
                         }
                         if (!string.IsNullOrEmpty(headerArr[i1]))
                         {
-                            // Splitting on every colon means a value containing ':' (such as a URL
-                            // or time) is cut at its first colon, and a line without a value makes
+                            // Splitting only at the first colon keeps a value containing ':' (such
+                            // as a URL or time) whole; a line without a value makes
                             // x[1] throw, aborting the rest of the parse.
-                            string[] x = headerArr[i1].Split(new String[] { ": ", ":" }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] x = headerArr[i1].Split(new String[] { ": ", ":" }, 2, StringSplitOptions.RemoveEmptyEntries);
                             if (x.Length > 0)
                             {
                                 // Names are stored upper-cased, so lookups must use upper case and
