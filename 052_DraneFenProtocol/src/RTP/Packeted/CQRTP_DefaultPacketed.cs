@@ -33,7 +33,7 @@ namespace DraneFen.Protocol.RTP.Packeted
                 if (nRead > 0) {
                     m_Buffer.Write(byMemory, 0, nRead);
                 }
-            } while (nRead == byMemory.Length);
+            } while (nRead > 0);
             bRet = Internal_Packet();
             return bRet;
         }
