@@ -164,9 +164,17 @@ namespace DraneFen.Protocol.SSDP
                     System.Diagnostics.Trace.WriteLine("Ignoring LOCATION: " + _url);
                     continue;
                 }
-                // DownloadData throws on network errors, and nothing here catches that, so it
-                // leaves Search.
-                byte[] buf = _client.DownloadData(_location);
+                // DownloadData throws on network errors; such a device is logged and skipped.
+                byte[] buf;
+                try
+                {
+                    buf = _client.DownloadData(_location);
+                }
+                catch (WebException _ex)
+                {
+                    System.Diagnostics.Trace.WriteLine(_ex.Message);
+                    continue;
+                }
                 string _msg = Encoding.UTF8.GetString(buf);
                 System.Diagnostics.Trace.WriteLine(_msg);
                 Devices.Add(_msg);
