@@ -20,7 +20,9 @@ namespace QRecordComponent.CGI
                 WebRequest request = WebRequest.Create(String.Format(@"http://{0}:{1}/cgi-bin/guest/Time.cgi?action=set&year={2}&month={3}&day={4}&hour={5}&minute={6}&second={7}"
             , this.IP, this.Port,time.Year,time.Month,time.Day,time.Hour,time.Minute,time.Second));
                 request.Credentials = new NetworkCredential(this.Account, this.Password);
-                WebResponse response = request.GetResponse();
+                using (WebResponse response = request.GetResponse())
+                {
+                }
             }
             catch (Exception ex)
             {
