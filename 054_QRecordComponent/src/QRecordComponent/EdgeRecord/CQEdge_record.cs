@@ -78,6 +78,7 @@ namespace QRecordComponent.EdgeRecord
         public bool Parse(byte[] data, int size)
         {
             bool result = true;
+            m_ParseBuf.Seek(0, SeekOrigin.End);
             m_ParseBuf.Write(data, 0, size);
             if (m_ParseBuf.Length > 100)
             {
