@@ -139,12 +139,18 @@ namespace QRecordComponent.EdgeRecord
         }
         void m_Thread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            m_Thread_ExitEvent.Set();
         }
 
         void m_Thread_DoWork(object sender, DoWorkEventArgs e)
         {
-            Download();
+            try
+            {
+                Download();
+            }
+            finally
+            {
+                m_Thread_ExitEvent.Set();
+            }
         }
         private bool Download()
         {
@@ -310,6 +316,16 @@ namespace QRecordComponent.EdgeRecord
         {
             if (this.m_MkvWriter != null)
             {
+                if (m_GOPCount > 0)
+                {
+                    double gopspan = (time - m_GOPs[0].Index.FrameDateTime).TotalMilliseconds / m_GOPCount;
+                    for (int i = 0; i < m_GOPCount; i++)
+                    {
+                        m_GOPs[i].Index.Duration = TimeSpan.FromMilliseconds(gopspan);
+                        m_MkvWriter.WriteNextSample(m_GOPs[i]);
+                    }
+                    m_GOPCount = 0;
+                }
                 AddDB(time);
             }
             if (this.m_MkvWriter != null)
