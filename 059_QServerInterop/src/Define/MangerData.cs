@@ -146,9 +146,16 @@ namespace QServer_Interop.Define
             if (!String.IsNullOrEmpty(e.Data))
             {
                 CQEdgeMessage msg = null;
-                using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(e.Data)))
+                try
                 {
-                    msg = (CQEdgeMessage)m_Xml_OutMessage_Edge.Deserialize(stream);
+                    using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(e.Data)))
+                    {
+                        msg = (CQEdgeMessage)m_Xml_OutMessage_Edge.Deserialize(stream);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine(ex.Message);
                 }
                 if (msg != null)
                 {
@@ -302,11 +309,17 @@ namespace QServer_Interop.Define
             if (!String.IsNullOrEmpty(e.Data))
             {
                 CQMessgae msg = null;
-                // A line that is not valid Base64 or XML throws here, inside the output callback,
-                // with no catch around it.
-                using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(e.Data)))
+                // A line that is not valid Base64 or XML is traced and skipped.
+                try
                 {
-                    msg = (CQMessgae)m_Xml_OutMessage.Deserialize(stream);
+                    using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(e.Data)))
+                    {
+                        msg = (CQMessgae)m_Xml_OutMessage.Deserialize(stream);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine(ex.Message);
                 }
                 if (msg != null)
                 {
