@@ -607,20 +607,30 @@ namespace QServer_Interop
                 // record time when the recorder reaches RecordEnd.
                 pfm.Open(data.Args_Edge.SQLiteDB);
                 CQPlayFileMangerData last_file;
-                pfm.GetLastFile(data.Args_Edge.StreamKey, out last_file);
+                try
+                {
+                    pfm.GetLastFile(data.Args_Edge.StreamKey, out last_file);
+                }
+                finally
+                {
+                    pfm.Close();
+                }
                 if(data.Stream.Camera_Parent.IsEdgeRecord && last_file.MelbetraEdge == CQPlayFileMangerData.MelbetraEdgeTypes.MKVAllInOne)
                 {
                     if (string.IsNullOrEmpty(last_file.File) == false)
                     {
                         JalbeRen.MKV.CQMKVReader mkv = new JalbeRen.MKV.CQMKVReader();
                         mkv.Open(last_file.File);
-
-                        data.Args_Edge.Width = mkv.VideoForamt.biWidth;
-                        data.Args_Edge.Height = mkv.VideoForamt.biHeight;
+                        try
+                        {
+                            data.Args_Edge.Width = mkv.VideoForamt.biWidth;
+                            data.Args_Edge.Height = mkv.VideoForamt.biHeight;
+                        }
+                        finally
+                        {
+                            mkv.Close();
+                        }
                     }
-
-                    // This manager is only closed on the all-in-one path.
-                    pfm.Close();
 
                     data.Args_Edge.Begin = last_file.End;
                     data.CheckFOS = true;
@@ -818,8 +828,8 @@ namespace QServer_Interop
                 if (data != null)
                 {
                     List<CQEventManagerData> events;
-                    // At most 100 deletable events are handled per call. An image that is missing
-                    // or cannot be deleted keeps its database row.
+                    // At most 100 deletable events are handled per call. An image that cannot be
+                    // deleted keeps its database row; the row of a missing image is removed.
                     data.PlayFileManager.GetEventFromCanDelete(out events, true, 100);
                     List<int> keys = new List<int>();
                     foreach (var item in events)
@@ -836,6 +846,10 @@ namespace QServer_Interop
                             {
                                 ErrorLog.WriteErrorLog(ec, "Recorder Server-DeleteEvent");
                             }
+                        }
+                        else
+                        {
+                            keys.Add(item.Key);
                         }
                     }
                     if (keys.Count > 0)
