@@ -44,6 +44,7 @@ namespace WPF_QDCCST
             m_Thread_PTZ.DoWork += new DoWorkEventHandler(m_Thread_PTZ_DoWork);
             m_Thread_Init = new BackgroundWorker();
             m_Thread_Init.DoWork += new DoWorkEventHandler(m_Thread_Init_DoWork);
+            m_Thread_Init.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_Thread_Init_RunWorkerCompleted);
             m_CGI = new RenbeVik.CQCGI();
         }
 
@@ -244,6 +245,15 @@ namespace WPF_QDCCST
             m_MainUI.IsBusy = false;
         }
 
+        private void m_Thread_Init_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                Trace.WriteLine("DCCS init: " + e.Error.Message);
+            }
+            m_MainUI.IsBusy = false;
+        }
+
         void m_Thread_PTZ_DoWork(object sender, DoWorkEventArgs e)
         {
             // The switch runs only for a PTZOPs argument. Any other argument skips straight to
@@ -412,7 +422,10 @@ namespace WPF_QDCCST
         private void Window_MouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             wrap_settings.Visibility = System.Windows.Visibility.Visible;
-            DCCS_ControlSelect.AllHidden();
+            if (DCCS_ControlSelect != null)
+            {
+                DCCS_ControlSelect.AllHidden();
+            }
             wrappanel_zoom_setting.Visibility = System.Windows.Visibility.Collapsed;
 
         }
