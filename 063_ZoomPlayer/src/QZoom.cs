@@ -46,9 +46,9 @@ namespace ZoomPlayer {
         /// edge stays fixed, because position and size change by opposite amounts.
         /// </summary>
         private void thumb_lefttop_DragDelta(object sender, DragDeltaEventArgs e) {
-            if (e.HorizontalChange >= e.VerticalChange) {
+            if (Math.Abs(e.HorizontalChange) >= Math.Abs(e.VerticalChange)) {
                 double lefttmp = Canvas.GetLeft(grid_rect);
-                if (lefttmp + e.HorizontalChange >= 0) {
+                if (lefttmp + e.HorizontalChange >= 0 && grid_rect.Width - e.HorizontalChange >= 0) {
                     Canvas.SetLeft(grid_rect, lefttmp + e.HorizontalChange);
                     grid_rect.Width = grid_rect.Width - e.HorizontalChange;
                 }
@@ -90,7 +90,7 @@ namespace ZoomPlayer {
         private void thumb_rightbottom_DragDelta(object sender, DragDeltaEventArgs e) {
             // Changes both dimensions from the dominant drag. On a 400x200 canvas, a horizontal
             // change of 10 gives a changetmp of 20.
-            if (e.HorizontalChange >= e.VerticalChange) {
+            if (Math.Abs(e.HorizontalChange) >= Math.Abs(e.VerticalChange)) {
                 double lefttmp = Canvas.GetLeft(grid_rect);
                 if (grid_rect.Width + e.HorizontalChange + lefttmp <= canvas_map.ActualWidth) {
                     grid_rect.Width = grid_rect.Width + e.HorizontalChange;
