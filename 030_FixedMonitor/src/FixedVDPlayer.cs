@@ -1985,8 +1985,9 @@ namespace FixedMonitor
             string strUserPW = cpDevice.drOriginChInfo["SourceUserPw"].ToString();
             string strDeviceIp = cpDevice.drOriginChInfo["SourceIp"].ToString();
             string strDevicePort = cpDevice.drOriginChInfo["SourcePort"].ToString();
-            // Substring(3) drops "/ch". A SourceCh shorter than 3 characters throws.
-            string strDeviceCh = cpDevice.drOriginChInfo["SourceCh"].ToString().Substring(3);
+            // Substring(3) drops "/ch". A SourceCh shorter than 3 characters gives "".
+            string strDeviceCh = cpDevice.drOriginChInfo["SourceCh"].ToString();
+            strDeviceCh = strDeviceCh.Length >= 3 ? strDeviceCh.Substring(3) : "";
             string fwType = "";
             string strURI = "";
             if (cpDevice.drOriginChInfo["is_NVR"].ToString() == "1" || cpDevice.drOriginChInfo["is_DVR"].ToString() == "1")
