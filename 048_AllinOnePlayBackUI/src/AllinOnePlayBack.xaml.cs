@@ -337,6 +337,7 @@ namespace AllinOnePlayBack.UI
             if (btn != null)
             {
                 m_CurrentIPDeviceItem = btn.DataContext as AllinOnePlayBack.Define.IPDeviceItem;
+                m_PlayMode = PlayModes.Multi;
                 // The channel count played is the number of Sub entries under the chosen parent.
                 m_PlayChannel = m_CurrentIPDeviceItem.Sub.Count;
                 Open();
@@ -567,6 +568,7 @@ namespace AllinOnePlayBack.UI
                 if (window.listbox_devicelist.SelectedItem != null)
                 {
                     m_CurrentIPDeviceItem = window.listbox_devicelist.SelectedItem as AllinOnePlayBack.Define.IPDeviceItem;
+                    m_PlayMode = PlayModes.Multi;
                     // Backup offers one checked channel per Sub entry, named from CH 1 upward.
                     m_PlayChannel = m_CurrentIPDeviceItem.Sub.Count;
                     m_AllinOnePlaybackUIData.BackupUIData.BackupChannels.Clear();
