@@ -22,7 +22,8 @@ namespace PTZ.Tests
             Assert.True(db.InitSQLite(Path.Combine(Path.GetDirectoryName(typeof(ImageSettingTests).Assembly.Location), "avm600system.db3")));
             CQDevice device;
             Assert.True(db.GetDevice(2, out device));
-            Assert.Equal("IP:127.0.0.1 Port:8081 Account:admin Password:admin Channel:2", device.ToString());
+            Assert.Equal("IP:127.0.0.1 Port:8081 Account:admin Password:**** Channel:2", device.ToString());
+            Assert.Equal("admin", device.Password);
             Assert.False(db.GetDevice(999, out device));
             Assert.NotNull(device);
         }

@@ -22,7 +22,7 @@ namespace WPF_QDCCST.Define
         public Types Type { get; set; }
         public int GroupID { get; set; }
         /// <summary>
-        /// Only the IP, port, account, password and channel appear. DeviceName, Type and GroupID
+        /// Only the IP, port, account, masked password and channel appear. DeviceName, Type and GroupID
         /// are left out.
         /// </summary>
         public override string ToString()
@@ -31,7 +31,7 @@ namespace WPF_QDCCST.Define
             sb.Append(string.Format("IP:{0}", IP));
             sb.Append(string.Format(" Port:{0}", Port));
             sb.Append(string.Format(" Account:{0}", Account));
-            sb.Append(string.Format(" Password:{0}", Password));
+            sb.Append(string.Format(" Password:{0}", string.IsNullOrEmpty(Password) ? "" : "****"));
             sb.Append(string.Format(" Channel:{0}", Channel));
             return sb.ToString();
         }
