@@ -53,14 +53,14 @@ namespace EagleEyesPlayback_Interop.SDK
         public string download_avc; //通过下载的话这里表示下载的本地文件
 
         /// <summary>
-        /// The result includes the password, so it should not go to shared logs.
+        /// The password shows as "****" (empty when there is none).
         /// </summary>
         public override string ToString()
         {
             return string.Format("IP:{0} Port:{1} Channel:{2} Begin:{3} End:{4} Account:{5} Password:{6} Width:{7} Heigh:{8} bDownloadMethod:{9}",
                 ip, port, channel, string.Format("{0}/{1}/{2} {3}:{4}:{5}.{6}", begin_time.Year, begin_time.Month,
                 begin_time.Day, begin_time.Hour, begin_time.Minute, begin_time.Second, begin_time.Milliseconds), string.Format("{0}/{1}/{2} {3}:{4}:{5}.{6}", end_time.Year, end_time.Month,
-                end_time.Day, end_time.Hour, end_time.Minute, end_time.Second, end_time.Milliseconds), account, password, width, heigh, bDownloadMethod);
+                end_time.Day, end_time.Hour, end_time.Minute, end_time.Second, end_time.Milliseconds), account, string.IsNullOrEmpty(password) ? "" : "****", width, heigh, bDownloadMethod);
         }
     }
 }
