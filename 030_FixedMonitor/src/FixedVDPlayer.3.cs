@@ -134,11 +134,10 @@ namespace FixedMonitor
                 vdobj.get_SetAutoRelogin(0, -1, 3000);
                 vdobj.get_ShowErrorMsg(0, 0, 0);
                 // Media Server
-                if (isMediaServer && DictProxy[strId] != null && (chNum != 0 || (drTargetCh["is_NVR"].ToString() != "1" && drTargetCh["is_DVR"].ToString() != "1")))
+                if (isMediaServer && DictProxy.ContainsKey(strId) && DictProxy[strId] != null && (chNum != 0 || (drTargetCh["is_NVR"].ToString() != "1" && drTargetCh["is_DVR"].ToString() != "1")))
                 {
                     // A proxy is used only when a non-null entry exists and the row is not a
-                    // recorder parent on channel 0. A device_id missing from DictProxy throws
-                    // here.
+                    // recorder parent on channel 0.
                     cvdp.uRTSPPath = new Uri(string.Format("rtsp://{0}:{1}{2}", DictProxy[strId].Ip, DictProxy[strId].Port, DictProxy[strId].SuffixPc));
                 }
                 else
@@ -220,7 +219,7 @@ namespace FixedMonitor
                 vdobj.get_SetLiveConfig(0, 12, 1, 0, 0);
 
                 // 使用Media Server ( Proxy中有此設備 )
-                if (isMediaServer && DictProxy[strId] != null && (chNum != 0 || (drTargetCh["is_NVR"].ToString() != "1" && drTargetCh["is_DVR"].ToString() != "1")))
+                if (isMediaServer && DictProxy.ContainsKey(strId) && DictProxy[strId] != null && (chNum != 0 || (drTargetCh["is_NVR"].ToString() != "1" && drTargetCh["is_DVR"].ToString() != "1")))
                 {
                     vdobj.get_SetLiveConfig(0, 8, 0, 1, 1);
                     vdobj.get_SetLiveConfig(0, 9, 1, 0, 0);
