@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace MultiPlayBack.UI
 {
@@ -66,7 +67,10 @@ namespace MultiPlayBack.UI
         }
         private void calendar_date_OnHeaderMouseDown(object sender, RoutedEventArgs e)
         {
-            DragMove();
+            if (Mouse.LeftButton == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
