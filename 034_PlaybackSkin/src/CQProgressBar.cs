@@ -94,14 +94,13 @@ namespace PlaybackSkin
 
         private void Update()
         {
-            // Pixels per unit is width over the range. SubMinimum is not subtracted from SubValue,
-            // so the bar is only exact when SubMinimum is 0. Example: width 200 and range 0 to 100
-            // with SubValue 25 gives 50 pixels. A zero range divides by zero and gives infinity or
-            // NaN.
+            // Pixels per unit is width over the range, and SubMinimum maps to the left edge.
+            // Example: width 200 and range 0 to 100 with SubValue 25 gives 50 pixels. A zero range
+            // divides by zero and gives infinity or NaN.
             double m = SubMaximum - SubMinimum;
             double w = ActualWidth / m;
 
-            m_SubPos = w * SubValue;
+            m_SubPos = w * (SubValue - SubMinimum);
 
             this.InvalidateVisual();
         }
