@@ -35,7 +35,7 @@ namespace PlaybackSkin
 
         void FormatAutoToolTipContent()
         {
-            if (!string.IsNullOrEmpty(AutoToolTipFormat))
+            if (!string.IsNullOrEmpty(AutoToolTipFormat) && AutoToolTip != null)
             {
                 double duration = EndTime.Ticks - StartTime.Ticks;
                 if( duration > 0 )
