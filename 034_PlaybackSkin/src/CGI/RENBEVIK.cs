@@ -43,8 +43,7 @@ namespace PlaybackSkin.CGI
 
         public RENBEVIK()
         {
-            // The comment says seconds, but HttpWebRequest.Timeout is in milliseconds, and this
-            // value is never given to the request.
+            // In seconds; the request below is given it in milliseconds.
             TimeOut = 300; //300 seconds -> 5 minutes
             UserName = Password = "admin";
         }
@@ -64,6 +63,7 @@ namespace PlaybackSkin.CGI
                 string url = @"http://" + IP + @"/cgi-bin/supervisor/Time.cgi?action=get";
                 request = (HttpWebRequest)WebRequest.Create(new Uri(url));
                 request.Credentials = new NetworkCredential(UserName, Password);
+                request.Timeout = TimeOut * 1000;
                 response = (HttpWebResponse)request.GetResponse();
                 Stream stream = response.GetResponseStream();
                 // The reply is decoded as Big5.
@@ -75,7 +75,6 @@ namespace PlaybackSkin.CGI
                 // Error.
                 date = DateTime.Parse(strarray[2]);
 
-                // Skipped on an exception, which leaves the response open.
                 reader.Close();
                 response.Close();
 
@@ -85,6 +84,11 @@ namespace PlaybackSkin.CGI
                 Trace.WriteLine("GetNVRLastRecordTime " + ex.Message);
                 ret = Enum_QueryResult.Error;
                 CGIError = ex;
+            }
+            finally
+            {
+                if (response != null)
+                    response.Close();
             }
 
 
