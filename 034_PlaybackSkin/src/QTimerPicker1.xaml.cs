@@ -77,8 +77,7 @@ namespace PlaybackSkin
             QTimerPicker1 control = (QTimerPicker1)org;
             control.UpdateCurrentTime();
             control.RaiseEvent(new RoutedEventArgs(TimeChangedEvent));
-            // m_IsEnter is cleared here only, so if Enter() leaves the value unchanged the flag
-            // stays set and the next change from any source, such as the wheel, also raises Enter.
+            // If Enter() leaves the value unchanged, Enter() itself clears m_IsEnter and raises Enter.
             if (control.m_IsEnter)
             {
                 control.RaiseEvent(new RoutedEventArgs(EnterEvent));
@@ -322,6 +321,11 @@ namespace PlaybackSkin
             }
             
             CurrentTime = dt;
+            if (m_IsEnter)
+            {
+                m_IsEnter = false;
+                this.RaiseEvent(new RoutedEventArgs(EnterEvent));
+            }
 
         }
 
