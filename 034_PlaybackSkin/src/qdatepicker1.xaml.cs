@@ -248,7 +248,7 @@ namespace PlaybackSkin
                     TextBox tmpUI = sender as TextBox;
                     // Key.D0 is 34 in the Key enum, so D7 (41) minus 34 gives 7.
                     int nData = (int)e.Key;
-                    if (Check(nData - 34, tmpUI))
+                    if ((Keyboard.Modifiers & ModifierKeys.Shift) == 0 && Check(nData - 34, tmpUI))
                     {
                         break;
                     }
