@@ -345,6 +345,8 @@ namespace PlayBack
                         // existing file of that name.
                         string pp_fullname = fi.Extension.Length > 0 ? fullname : string.Format("{0}.{1}", fullname, extension);
                         FileStream fileStream = new FileStream(pp_fullname, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                        try
+                        {
                         int size = 0;
                         do
                         {
@@ -365,7 +367,11 @@ namespace PlayBack
                                 }
                             }
                         } while (size > 0);
-                        fileStream.Close();
+                        }
+                        finally
+                        {
+                            fileStream.Close();
+                        }
                     }
                     response.Close();
                 }
@@ -374,6 +380,13 @@ namespace PlayBack
                     System.Diagnostics.Trace.WriteLine(ex.Message);
                     System.Diagnostics.Trace.WriteLine(ex.StackTrace);
                     r = false;
+                }
+                finally
+                {
+                    if (response != null)
+                    {
+                        response.Close();
+                    }
                 }
 
             }
