@@ -78,7 +78,7 @@ namespace DraneFen.Protocol.Http.Define
                             break;
                         }
                     case "Digest" : {
-                        string[] vs1 = data.Split(new string[] { ", ", ",", " " }, StringSplitOptions.None);
+                        string[] vs1 = data.Substring(vs[0].Length + 1).Split(new string[] { ", ", "," }, StringSplitOptions.None);
                         foreach (string s in vs1)
                         {
 
