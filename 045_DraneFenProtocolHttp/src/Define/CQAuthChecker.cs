@@ -19,7 +19,7 @@ namespace DraneFen.Protocol.Http.Define
                         {
                             Auth_Type = AuthTypes.Basic;
                             q = ASCIIEncoding.Default.GetString(System.Convert.FromBase64String(vs[1]));
-                            string[] ansbasic = q.Split(new string[] { ":" }, StringSplitOptions.None);
+                            string[] ansbasic = q.Split(new string[] { ":" }, 2, StringSplitOptions.None);
                             if (ansbasic.Length >= 2)
                             {
                                 this.UserName = ansbasic[0];
