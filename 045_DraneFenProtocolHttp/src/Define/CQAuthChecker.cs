@@ -42,7 +42,7 @@ namespace DraneFen.Protocol.Http.Define
                                     this.UserName = s.Substring("username=".Length);
                                     this.UserName = this.UserName.Replace("\"", "");
                                 }
-                                else if (s.Contains("nonce"))
+                                else if (s.StartsWith("nonce="))
                                 {
                                     this.Nonce = s.Substring("nonce=".Length);
                                     this.Nonce = this.Nonce.Replace("\"", "");
