@@ -134,7 +134,18 @@ namespace DraneFen.Protocol.Http
                         Set_200();
                     }
                 }
-                m_Socket.ReceiveAsync(m_RecvArgs);
+                if (!m_Socket.ReceiveAsync(m_RecvArgs))
+                {
+                    if (m_RecvArgs.SocketError != SocketError.Success || m_RecvArgs.BytesTransferred <= 0)
+                    {
+                        m_IsEnd = true;
+                    }
+                    else
+                    {
+                        Request.Parse(Encoding.UTF8.GetString(m_RecvBuf, 0, m_RecvArgs.BytesTransferred));
+                        Process();
+                    }
+                }
             }
             catch (Exception e)
             {
