@@ -142,6 +142,8 @@ namespace DraneFen.Protocol.Http
             catch (Exception e)
             {
                 Trace.WriteLine(e.Message);
+                Response.Headers.Clear();
+                Set_400();
             }
         }
 
