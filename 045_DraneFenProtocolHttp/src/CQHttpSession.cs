@@ -228,9 +228,9 @@ namespace DraneFen.Protocol.Http
                 }
                 while (Packet.Position < Packet.Length);
 
-                if (Response.KeepLive)
+                if (Response.KeepLive && !m_Socket.ReceiveAsync(m_RecvArgs))
                 {
-                    m_Socket.ReceiveAsync(m_RecvArgs);
+                    ThreadPool.QueueUserWorkItem(s => m_RecvArgs_Completed(this, (SocketAsyncEventArgs)s), m_RecvArgs);
                 }
                 #endregion
 
