@@ -564,10 +564,10 @@ namespace JalbeRen.AVI
             m_MainHeader.dwFlags = (uint)AVIM_AVIH.AVIF_HASINDEX | (uint)AVIM_AVIH.AVIF_ISINTERLEAVED | (uint)AVIM_AVIH.AVIF_TRUSTCKTYPE;
             m_MainHeader.dwTotalFrames = totalframe;
             m_VideoHeader.dwLength = totalframe;
-            // The rate is the frame count and the scale is the whole seconds of the duration, so
-            // the frame rate is frames per second.
-            m_VideoHeader.dwRate = totalframe;
-            m_VideoHeader.dwScale = (UInt32)(duration.TotalSeconds);
+            // The rate is the frame count times 1000 and the scale is the duration in milliseconds,
+            // so the frame rate is frames per second.
+            m_VideoHeader.dwRate = totalframe * 1000;
+            m_VideoHeader.dwScale = (UInt32)(duration.TotalMilliseconds);
             m_VideoHeader.fccType = "vids";
             m_VideoHeader.fccHandler = codec;//"H264";
             m_VideoHeader.rcFrame.top = m_VideoHeader.rcFrame.left = 0;
@@ -610,7 +610,7 @@ namespace JalbeRen.AVI
             {
                 m_RootHeader.Size = (Int32)m_Writer.BaseStream.Length - 8;
                 m_MainHeader.dwTotalFrames = m_VideoHeader.dwLength;//根据帧读取
-                m_VideoHeader.dwRate = m_VideoHeader.dwLength;
+                m_VideoHeader.dwRate = m_VideoHeader.dwLength * 1000;
                 m_MainHeader.dwSuggestedBufferSize = (UInt32)m_VideoHeader.dwSuggestedBufferSize;
                 Calc();
                 m_Writer.Seek(0, SeekOrigin.Begin);
