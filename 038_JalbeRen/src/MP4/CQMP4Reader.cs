@@ -1230,6 +1230,10 @@ namespace JalbeRen.MP4
                     data.Read(sizebyte, 0, sizebyte.Length);
                     Array.Reverse(sizebyte);
                     int sz = BitConverter.ToInt32(sizebyte, 0);
+                    if (sz < 0)
+                    {
+                        break;
+                    }
                     try
                     {
                         data.Position = data.Position + sz;
