@@ -104,6 +104,7 @@ namespace QRecordService.HTTP.Playback2
             if (!m_Socket.ReceiveAsync(m_RecvArgs))
             {
                 System.Diagnostics.Trace.WriteLine("");
+                m_RecvArgs_Completed(m_Socket, m_RecvArgs);
             }
         }
 
@@ -718,7 +719,10 @@ namespace QRecordService.HTTP.Playback2
                                             m_Thread.RunWorkerAsync();
                                         }
 
-                                        m_Socket.ReceiveAsync(m_RecvArgs);
+                                        if (!m_Socket.ReceiveAsync(m_RecvArgs))
+                                        {
+                                            m_RecvArgs_Completed(m_Socket, m_RecvArgs);
+                                        }
                                     }
 
                                 }
