@@ -896,7 +896,10 @@ namespace QRecordService.HTTP.Playback3
                                             }
                                             // Receiving of client control commands starts only
                                             // after streaming has started.
-                                            this.m_Socket.ReceiveAsync(this.m_RecvArgs);
+                                            if (this.m_Socket.ReceiveAsync(this.m_RecvArgs) == false)
+                                            {
+                                                m_RecvArgs_Completed(this.m_Socket, this.m_RecvArgs);
+                                            }
                                         }
                                     }
                                     else
