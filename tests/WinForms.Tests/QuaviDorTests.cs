@@ -76,6 +76,21 @@ namespace WinForms.Tests
         }
 
         [Fact]
+        public void BlockShortOfCameras_KeepsItsGrid()
+        {
+            LiveTestKit.Execute("DELETE FROM nvr_camera_mapping WHERE nvr_id = 2 AND device_id = 14");
+            try
+            {
+                using (ProgramDomain block = new ProgramDomain(typeof(OneRallaFen).Assembly, "0", "1", "2", "1", ""))
+                    Assert.Equal(3, block.Ui(f => LiveTestKit.All<AxVideoDecoderObj>(f).Count()));
+            }
+            finally
+            {
+                LiveTestKit.Execute("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (2, 14)");
+            }
+        }
+
+        [Fact]
         public void Close_ReleasesEveryPaneOnce()
         {
             Assert.True(Wait(() => Connections(cameraA.Port) == 2 && Connections(cameraB.Port) == 1));
