@@ -79,6 +79,21 @@ namespace SmallLibs.Tests
         }
 
         [Fact]
+        public void DriverTakesTheSignalThatABinaryElementWraps()
+        {
+            var messages = new BlockingCollection<XmlMessage>();
+            FepXmlDriver driver = new FepXmlDriver("127.0.0.1", Port, true);
+            driver.XmlMessageProcessed += (s, e) => messages.Add(e.XmlMessage);
+            Accept();
+
+            toDriver.Write("<packet id=\"18460\" sdnis=\"310\" line=\"5\"><binary type=\"0\" length=\"108\"><signal evtype=\"BA\" event=\"1\"><area>101</area></signal></binary></packet>\r\n");
+            Assert.Equal("<ack />", fromDriver.ReadLine());
+            XmlMessage signal = Take(messages);
+            Assert.Equal(new object[] { "18460", "101", 0, 108 }, new object[] { signal.Id, signal.Area, signal.BinaryType, signal.BinaryUnencodedLength });
+            driver.Close();
+        }
+
+        [Fact]
         public void ReceiverSendsAHeartbeatOnAnIdleLinkAndReportsInboundAndOutboundLines()
         {
             var lines = new BlockingCollection<XmlStringEventArgs>();
