@@ -25,7 +25,7 @@ namespace SmallLibs.Tests
             {
                 try
                 {
-                    using (TcpClient client = new TcpClient("127.0.0.1", port))
+                    using (TcpClient client = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 10000 })
                     {
                         byte[] data = Encoding.UTF8.GetBytes(request + "<EOF>");
                         client.GetStream().Write(data, 0, data.Length);
@@ -85,6 +85,39 @@ namespace SmallLibs.Tests
                 LPR_Camera camera = Assert.Single(config.ListCamera);
                 Assert.Equal("127.0.0.1", camera.RTSP);
                 Assert.Equal("rtsp://127.0.0.1:8081/ch2", camera.FullRTSP);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
+        }
+
+        [Fact]
+        public void ARequestEndingInABlankLine_IsClosedAndTheNextOneAnswered()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "avm600system.db3"), Path.Combine(dir, "avm600system.db3"));
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                AsynchronousSocketListener listener = new AsynchronousSocketListener();
+                new Thread(() => listener.StartListening("127.0.0.1", port)) { IsBackground = true }.Start();
+                Assert.StartsWith("400 Bad Request", Send(port, "not json"));
+
+                // No reply to it, but the connection is closed.
+                using (TcpClient client = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 10000 })
+                {
+                    byte[] data = Encoding.UTF8.GetBytes("GET / HTTP/1.0\r\n\r\n");
+                    client.GetStream().Write(data, 0, data.Length);
+                    Assert.Equal("", new StreamReader(client.GetStream(), Encoding.ASCII).ReadToEnd());
+                }
+                Assert.StartsWith("400 Bad Request", Send(port, "not json"));
             }
             finally
             {
