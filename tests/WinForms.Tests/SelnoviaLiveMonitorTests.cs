@@ -79,6 +79,26 @@ namespace WinForms.Tests
         }
 
         [Fact]
+        public void AreaModeWithTheMediaServerOnPlaysTheDevicesWithoutAProxy()
+        {
+            Execute("UPDATE system_config SET use_ms_stream=1");
+            try
+            {
+                using (var camera = new LiveTestKit.Camera("User=admin", "Password=admin"))
+                using (SelnoviaVDPlayer form = Open(camera, "1", "1"))
+                {
+                    Assert.True(WaitUntil(() => Channels(form).Count == 2 && Channels(form).All(c => Live(c.DVObj))));
+                    Assert.Equal("rtsp://127.0.0.1:" + camera.Port + "/live/h264", Ocx(Channels(form)[1].DVObj, "RtspPath"));
+                    form.Close();
+                }
+            }
+            finally
+            {
+                Execute("UPDATE system_config SET use_ms_stream=0");
+            }
+        }
+
+        [Fact]
         public void SingleDeviceShowsItsBarAndAMulticastOneTurnsToHD()
         {
             Execute("UPDATE privilege_device SET is_multicast=1 WHERE device_id=2");
