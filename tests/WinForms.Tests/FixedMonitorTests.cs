@@ -100,6 +100,18 @@ namespace WinForms.Tests
         }
 
         [Fact]
+        public void TemplateAreasEachShowTheirOwnDevices()
+        {
+            Execute("INSERT INTO nvr_setting (nvr_id, play_path, play_args, nvr_info) VALUES (3005, '3,3,3,3', '0', 'Special Template (3)');" +
+                "INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES (3005, 3011), (3005, 3011), (3005, 3011)" + string.Concat(Enumerable.Repeat(", (3005, 3012)", 9)));
+            using (ProgramDomain program = Open("3005"))
+            {
+                // Four areas of the template "(3)": the first area's three cells, then the other areas' nine.
+                Assert.Equal("3011 3011 3011" + string.Concat(Enumerable.Repeat(" 3012", 9)), program.Ui(f => string.Join(" ", Cells(f).Select(cell => cell.strDeviceId))));
+            }
+        }
+
+        [Fact]
         public void EventCellPlaysTheLoggedDeviceForTenSeconds()
         {
             using (ProgramDomain program = Open("3003"))
