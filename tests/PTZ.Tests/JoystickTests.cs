@@ -112,6 +112,24 @@ namespace PTZ.Tests
             Assert.Equal("Preset: ", shown.Function);
         }
 
+        [Fact]
+        public void AVX102DigitStillHeldIsEnteredOnce()
+        {
+            PTZControl ptz = PTZControlTests.NewCamera();
+            DeviceInstance pad = new DeviceInstance("AVX102", 32);
+            QJoystick_Control_AVX102 control = Assert.IsType<QJoystick_Control_AVX102>(Plug(pad, ptz, out QJoystickManager manager));
+            Shown shown = new Shown();
+            control.ShowInput = shown;
+
+            // Preset key held; "1", and "2" pressed while "1" is still held; enter.
+            foreach (int[] held in new[] { new[] { 23 }, new[] { 23, 0 }, new[] { 23, 0, 1 }, new[] { 23 }, new[] { 23, 11 } })
+            {
+                for (int i = 0; i < pad.State.Buttons.Length; i++) pad.State.Buttons[i] = held.Contains(i);
+                manager.Update();
+            }
+            Assert.Equal(new[] { "1", "12", "" }, shown.Texts);
+        }
+
         private sealed class Shown : IQShowInput
         {
             public readonly List<string> Texts = new List<string>();
