@@ -65,6 +65,22 @@ namespace PTZ.Tests
         }
 
         [Fact]
+        public void TiltAfterTheCentredStopIsSentAgainAtTheSameSpeed()
+        {
+            PTZControl ptz = PTZControlTests.NewCamera();
+            DeviceInstance stick = new DeviceInstance("Joystick", 12);
+            QJoystick_Control control = Plug(stick, ptz, out QJoystickManager manager);
+
+            foreach (int y in new[] { 0, 32767, 0 })
+            {
+                stick.State.Y = y;
+                manager.Update();
+                control.Set();
+            }
+            Assert.Equal(new[] { Move + "EF FF FF 01 23", Stop, Move + "EF FF FF 01 23" }, PTZControlTests.Asked());
+        }
+
+        [Fact]
         public void SetNPTZAndSetDSendEachChangeOnce()
         {
             PTZControl ptz = PTZControlTests.NewCamera();
