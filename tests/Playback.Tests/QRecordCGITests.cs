@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using PlayBack;
 using QRecordService.Define;
 using QRecordService.Tests;
@@ -128,6 +130,32 @@ namespace Playback.Tests
             Assert.Equal("ftyp", Head(mp4, 4, 4));
             Assert.Equal(new FileInfo(mp4).Length, done);
             Assert.Equal(done, total);
+        }
+
+        [Fact]
+        public void RecordClientDownloadOntoAFullDiskGivesFalseAndLetsTheConnectionGo()
+        {
+            TcpListener recorder = new TcpListener(IPAddress.Loopback, 0);
+            recorder.Start();
+            Task served = Task.Run(() =>
+            {
+                using (TcpClient client = recorder.AcceptTcpClient())
+                {
+                    NetworkStream ns = client.GetStream();
+                    byte[] buf = new byte[4096];
+                    ns.Read(buf, 0, buf.Length);
+                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000000\r\n\r\n" + new string('x', 65536));
+                    ns.Write(head, 0, head.Length);
+                    // Ends when the client closes the connection.
+                    try { ns.Read(buf, 0, buf.Length); } catch (IOException) { }
+                }
+            });
+            RecordCGI cgi = new RecordCGI() { IP = "127.0.0.1", Port = ((IPEndPoint)recorder.LocalEndpoint).Port, Account = "admin", Password = "pw", Key = 11 };
+
+            // /dev/full takes the file and fails every write with a full disk.
+            Assert.False(cgi.DownloadDelegate(new List<RecordData>() { new RecordData(T0, T0.AddSeconds(5), "") }, "/dev/full"));
+            Assert.True(served.Wait(5000));
+            recorder.Stop();
         }
     }
 }
