@@ -147,6 +147,15 @@ namespace DraneFen.Tests
         }
 
         [Fact]
+        public void SuffixRangeIsNotServedFromItsLength()
+        {
+            string header;
+            byte[] body = Encoding.GetEncoding(28591).GetBytes(Request("GET /bytes HTTP/1.1\r\nRange: bytes=-5\r\n\r\n", out header));
+            Assert.Equal("HTTP/1.1 200 OK", Status(header));
+            Assert.Equal(100, body.Length);
+        }
+
+        [Fact]
         public void PushSessionSendsItsPartsInOrder()
         {
             ManualResetEvent opened = new ManualResetEvent(false);
