@@ -68,6 +68,30 @@ namespace JalbeRen.Tests
             Directory.Delete(dir, true);
         }
 
+        [Fact]
+        public void CQAVIWriter1KeepsTheFrameRateOfADurationOfNoWholeSeconds()
+        {
+            // 30 frames of 40 ms: 1.2 s.
+            var frames = Media.H264Frames().Take(30).ToList();
+            string dir = Media.NewFolder();
+            string file = Path.Combine(dir, "test.avi");
+            var writer = new CQAVIWriter1();
+            writer.AddVideoStream_H264(Media.Width, Media.Height, Media.Nal(7), Media.Nal(8));
+            writer.Duration = TimeSpan.FromMilliseconds(1200);
+            writer.Open(file);
+            foreach (var frame in frames)
+            {
+                writer.WriteNextSample(Media.Sample(frame.AnnexB(), QSampleTypes.Video, 1, frame.IsKey, TimeSpan.Zero, Media.FrameDuration));
+            }
+            writer.Close();
+
+            var reader = new CQAVIReader();
+            Assert.True(reader.Open(file));
+            Assert.Equal(25, reader.FrameRate);
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
         static List<CQMediaSample> Read(string file)
         {
             var reader = new CQAVIReader();
