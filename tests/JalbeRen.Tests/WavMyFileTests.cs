@@ -36,6 +36,21 @@ namespace JalbeRen.Tests
         }
 
         [Fact]
+        public void CQWavReaderFindsTheDataAfterAChunkOfOddSize()
+        {
+            string dir = Media.NewFolder();
+            string wav = Path.Combine(dir, "test.wav");
+            // A broadcast WAV: its bext chunk is 605 bytes long, so a pad byte follows it.
+            Media.Run("ffmpeg", "-v error -f lavfi -i sine=frequency=440:sample_rate=8000:duration=1 -c:a pcm_s16le -write_bext 1 -metadata coding_history=ab \"" + wav + "\"");
+
+            var reader = new CQWavReader();
+            reader.Open(wav);
+            Assert.Equal(1.0, reader.Duration);
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void CQMyFileWriterWritesARecordingThatCQMyFileReaderReadsBack()
         {
             var frames = Media.H264Frames();
