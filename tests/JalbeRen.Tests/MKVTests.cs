@@ -77,6 +77,21 @@ namespace JalbeRen.Tests
             Directory.Delete(dir, true);
         }
 
+        [Fact]
+        public void ReadsTheFramesOfATrackEntryHoldingAFieldTheReaderDoesNotKeep()
+        {
+            string dir = Media.NewFolder();
+            string file = Path.Combine(dir, "forced.mkv");
+            // The forced disposition writes FlagForced into the track entry. Colour fields and
+            // CRC-32 elements, which the reader does not skip in video settings and tags, are left out.
+            Media.Run("ffmpeg", "-v error -f lavfi -i testsrc=size=320x180:rate=25 -frames:v 50 -pix_fmt yuv420p -c:v libx264 -color_range unknown -chroma_sample_location unspecified -write_crc32 0 -disposition:v forced \"" + file + "\"");
+            var reader = new CQMKVReader();
+            reader.Open(file);
+            Assert.Equal(Media.FrameCount, reader.MediaIndexs.Count(x => x.SampleType == QSampleTypes.Video));
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
         /// <summary>
         /// The first frame of each GOP read from the start (or the end when rewinding).
         /// </summary>
