@@ -173,5 +173,16 @@ namespace QRecordService.Tests
                 Assert.Contains(frames, x => x.Kind == 0x1E);
             }
         }
+
+        [Fact]
+        public void PlaybackSplitIsTimedAtItsFirstFrameAndLastsAllItsGroups()
+        {
+            QRecordService.HTTP.Playback1.CQPlaybackMediaData1 data = new QRecordService.HTTP.Playback1.CQPlaybackMediaData1();
+            data.Open(r.Camera, 101, new Dictionary<string, string>() { { "TIME", "2017/04/19 10:00:01" } });
+            data.GetSplit();
+            // Ten GOPs of 0.4 s from the key frame before 1 s (frame 20, at 0.84 s).
+            Assert.Equal(T0.AddSeconds(0.84), data.MKV_SplitTime);
+            Assert.Equal(TimeSpan.FromSeconds(4), data.MKV_SplitDuration);
+        }
     }
 }
