@@ -83,6 +83,29 @@ namespace QRecordService.Tests
         }
 
         [Fact]
+        public void PushCgiSendsAnEventThatReachesTheServiceAlone()
+        {
+            using (Client client = r.Connect())
+            {
+                client.Send("GET", "/PUSH.CGI");
+                Assert.Equal(200, client.ReadHeader().Code);
+                System.Func<CQHttpPushMessage> next = () =>
+                {
+                    string text = "";
+                    while (!text.EndsWith("</PushMessage>"))
+                    {
+                        text += (char)client.Read(1)[0];
+                    }
+                    return (CQHttpPushMessage)new CQHttpPushMessageSerializer().Deserialize(new StringReader(text.Substring(text.IndexOf("<?xml"))));
+                };
+                next();
+                // Pushed just after a message, so well before the next 5-second one.
+                ((IQRecordManager_Trigger)r.Http.RecordPushService).Push(r.Camera, r.Events.Take(1).ToList());
+                Assert.Equal("Motion", next().Events.Single().Name);
+            }
+        }
+
+        [Fact]
         public void FtpViewListsOneAviForTheDaysRecordingsAndServesItsBytes()
         {
             CQFTPService service = new CQFTPService();
