@@ -10,6 +10,7 @@ using JalbeRen.MKV;
 using JalbeRen.Tests;
 using QRecordComponent.DB;
 using QRecordComponent.DB.Define;
+using QRecordComponent.EdgeRecord;
 using QRecordUIDB.Define;
 using QServer_Interop;
 using Xunit;
@@ -211,6 +212,37 @@ namespace QRecord.Tests
 
                 server.RemoveRecord(stream.URL);
                 WaitUntil(() => States(101).Contains(RecordStatuss.RecordEnd), 60);
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ARecoveryWritesTheFramesAfterItsLastKeyFrame()
+        {
+            string dir = RecorderProcess.NewFolder();
+            using (CameraProcess process = new CameraProcess(""))
+            {
+                // From a whole minute the camera's recording has a key frame each second, 25 frames a second: the range
+                // ends 12 frames after the key frame at 2 s.
+                DateTime begin = DateTime.Now.AddMinutes(-2);
+                begin = begin.AddTicks(-(begin.Ticks % TimeSpan.TicksPerMinute));
+                CQEdgeParam param = new CQEdgeParam() { IP = "127.0.0.1", Port = process.Port, Begin = begin, End = begin.AddSeconds(2.5), SQLiteDB = Path.Combine(dir, "PlayFileManger.db"), StreamFolder = Path.Combine(dir, "101"), StreamKey = 101, MaxSize_PlayFile = 30, Width = 320, Height = 240 };
+                CQToMKV mkv = new CQToMKV();
+                Assert.True(mkv.Start(param, null));
+                mkv.Stop();
+
+                List<CQPlayFileMangerData> files;
+                using (CQPlayFileManager pm = new CQPlayFileManager())
+                {
+                    pm.Open(param.SQLiteDB);
+                    pm.GetAllPlayFile(out files, 101);
+                }
+                CQPlayFileMangerData file = Assert.Single(files);
+                Assert.Equal(begin.AddSeconds(2.48), file.End);
+                CQMKVReader reader = new CQMKVReader();
+                Assert.True(reader.Open(file.File));
+                Assert.Equal(63, reader.MediaIndexs.Count(x => x.SampleType == QSampleTypes.Video));
+                reader.Close();
             }
             Directory.Delete(dir, true);
         }
