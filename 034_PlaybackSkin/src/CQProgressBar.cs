@@ -16,6 +16,7 @@ namespace PlaybackSkin
         private static readonly DependencyProperty SubForegroundProperty;
 
         private double m_SubPos;
+        private readonly DrawingVisual m_SubVisual = new DrawingVisual();
         static CQProgressBar()
         {
             SubValueProperty = DependencyProperty.Register("SubValue",
@@ -73,6 +74,17 @@ namespace PlaybackSkin
             m_SubPos = 50;
 
             SizeChanged += new SizeChangedEventHandler(CQProgressBar_SizeChanged);
+            AddVisualChild(m_SubVisual);
+        }
+
+        protected override int VisualChildrenCount
+        {
+            get { return base.VisualChildrenCount + 1; }
+        }
+
+        protected override Visual GetVisualChild(int index)
+        {
+            return index < base.VisualChildrenCount ? base.GetVisualChild(index) : m_SubVisual;
         }
 
         void CQProgressBar_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -82,14 +94,13 @@ namespace PlaybackSkin
 
         private void Update()
         {
-            // Pixels per unit is width over the range. SubMinimum is not subtracted from SubValue,
-            // so the bar is only exact when SubMinimum is 0. Example: width 200 and range 0 to 100
-            // with SubValue 25 gives 50 pixels. A zero range divides by zero and gives infinity or
-            // NaN.
+            // Pixels per unit is width over the range, and SubMinimum maps to the left edge.
+            // Example: width 200 and range 0 to 100 with SubValue 25 gives 50 pixels. A zero range
+            // divides by zero and gives infinity or NaN.
             double m = SubMaximum - SubMinimum;
             double w = ActualWidth / m;
 
-            m_SubPos = w * SubValue;
+            m_SubPos = w * (SubValue - SubMinimum);
 
             this.InvalidateVisual();
         }
@@ -98,9 +109,12 @@ namespace PlaybackSkin
         {
             base.OnRender(drawingContext);
 
-            // Drawn after the base rendering.
-            drawingContext.DrawRectangle(SubForeground, null,
-                new Rect(0, 0, m_SubPos, ActualHeight));
+            // Drawn into a child visual placed after the template visuals.
+            using (DrawingContext dc = m_SubVisual.RenderOpen())
+            {
+                dc.DrawRectangle(SubForeground, null,
+                    new Rect(0, 0, m_SubPos, ActualHeight));
+            }
         }
     }
 }

@@ -65,6 +65,22 @@ namespace PTZ.Tests
         }
 
         [Fact]
+        public void TiltAfterTheCentredStopIsSentAgainAtTheSameSpeed()
+        {
+            PTZControl ptz = PTZControlTests.NewCamera();
+            DeviceInstance stick = new DeviceInstance("Joystick", 12);
+            QJoystick_Control control = Plug(stick, ptz, out QJoystickManager manager);
+
+            foreach (int y in new[] { 0, 32767, 0 })
+            {
+                stick.State.Y = y;
+                manager.Update();
+                control.Set();
+            }
+            Assert.Equal(new[] { Move + "EF FF FF 01 23", Stop, Move + "EF FF FF 01 23" }, PTZControlTests.Asked());
+        }
+
+        [Fact]
         public void SetNPTZAndSetDSendEachChangeOnce()
         {
             PTZControl ptz = PTZControlTests.NewCamera();
@@ -110,6 +126,24 @@ namespace PTZ.Tests
             Assert.Equal(new[] { Serial + "data=07 D0 01 55 50 02 00 78 00 23", Serial + "data=07 D0 00 3C 51 0B 00 68 00 23" }, PTZControlTests.Asked());
             Assert.Equal(new[] { "3", "", "1", "12", "" }, shown.Texts);
             Assert.Equal("Preset: ", shown.Function);
+        }
+
+        [Fact]
+        public void AVX102DigitStillHeldIsEnteredOnce()
+        {
+            PTZControl ptz = PTZControlTests.NewCamera();
+            DeviceInstance pad = new DeviceInstance("AVX102", 32);
+            QJoystick_Control_AVX102 control = Assert.IsType<QJoystick_Control_AVX102>(Plug(pad, ptz, out QJoystickManager manager));
+            Shown shown = new Shown();
+            control.ShowInput = shown;
+
+            // Preset key held; "1", and "2" pressed while "1" is still held; enter.
+            foreach (int[] held in new[] { new[] { 23 }, new[] { 23, 0 }, new[] { 23, 0, 1 }, new[] { 23 }, new[] { 23, 11 } })
+            {
+                for (int i = 0; i < pad.State.Buttons.Length; i++) pad.State.Buttons[i] = held.Contains(i);
+                manager.Update();
+            }
+            Assert.Equal(new[] { "1", "12", "" }, shown.Texts);
         }
 
         private sealed class Shown : IQShowInput

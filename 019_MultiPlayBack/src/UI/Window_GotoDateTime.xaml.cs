@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace MultiPlayBack.UI
 {
@@ -19,6 +20,8 @@ namespace MultiPlayBack.UI
         public DateTime CurrentDateTime { get; set; }
         public bool IsChange { get; set; }
 
+        private bool m_IsClosing;
+
         #endregion
 
         #region Constructor
@@ -35,6 +38,9 @@ namespace MultiPlayBack.UI
         /// </summary>
         private void Window_Deactivated(object sender, EventArgs e)
         {
+            if (m_IsClosing)
+                return;
+            m_IsClosing = true;
             Close();
         }
 
@@ -56,11 +62,15 @@ namespace MultiPlayBack.UI
                 IsChange= true;
                 this.CurrentDateTime = selectDateTime;
             }
+            m_IsClosing = true;
             this.Close();
         }
         private void calendar_date_OnHeaderMouseDown(object sender, RoutedEventArgs e)
         {
-            DragMove();
+            if (Mouse.LeftButton == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -44,6 +44,7 @@ namespace WPF_QDCCST
             m_Thread_PTZ.DoWork += new DoWorkEventHandler(m_Thread_PTZ_DoWork);
             m_Thread_Init = new BackgroundWorker();
             m_Thread_Init.DoWork += new DoWorkEventHandler(m_Thread_Init_DoWork);
+            m_Thread_Init.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_Thread_Init_RunWorkerCompleted);
             m_CGI = new RenbeVik.CQCGI();
         }
 
@@ -133,7 +134,7 @@ namespace WPF_QDCCST
 
             // Each branch reads only the keys its device variant reports. A key that is missing
             // throws KeyNotFoundException, and text that is not numeric throws FormatException.
-            // Either one ends the worker before IsBusy is cleared on the last line.
+            // Either one ends the worker, and m_Thread_Init_RunWorkerCompleted traces it.
             if (DCCSList.Count == 1)
             {
                 // The single-entry variant exposes only the IR intensity.
@@ -239,8 +240,17 @@ namespace WPF_QDCCST
                 Trace.WriteLine("");
             }
 
-            // This clears the busy flag that Window_Loaded set, but only when every lookup above
-            // succeeded.
+            // This clears the busy flag that Window_Loaded set; after a failed lookup above,
+            // m_Thread_Init_RunWorkerCompleted clears it.
+            m_MainUI.IsBusy = false;
+        }
+
+        private void m_Thread_Init_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                Trace.WriteLine("DCCS init: " + e.Error.Message);
+            }
             m_MainUI.IsBusy = false;
         }
 
@@ -412,7 +422,10 @@ namespace WPF_QDCCST
         private void Window_MouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             wrap_settings.Visibility = System.Windows.Visibility.Visible;
-            DCCS_ControlSelect.AllHidden();
+            if (DCCS_ControlSelect != null)
+            {
+                DCCS_ControlSelect.AllHidden();
+            }
             wrappanel_zoom_setting.Visibility = System.Windows.Visibility.Collapsed;
 
         }
