@@ -88,33 +88,33 @@ namespace QRecordUI_CMS
 		{
 			while (true)
 			{
-				CameraData cameraData = null;
-				CQEventManagerData cQEventManagerData = null;
+				CameraData oldestEventCamera = null;
+				CQEventManagerData oldestEvent = null;
 				Monitor.Enter(this.m_SaveEventLock);
 				for (int i = 0; i < this.m_SaveEvent.Count; i++)
 				{
-					CQEventManagerData cQEventManagerData2 = null;
+					CQEventManagerData firstEvent = null;
 					if (this.m_SaveEvent.ElementAt(i).Value.Count > 0)
 					{
-						cQEventManagerData2 = this.m_SaveEvent.ElementAt(i).Value[0];
-						if (cQEventManagerData != null)
+						firstEvent = this.m_SaveEvent.ElementAt(i).Value[0];
+						if (oldestEvent != null)
 						{
-							if (cQEventManagerData2.Time < cQEventManagerData.Time)
+							if (firstEvent.Time < oldestEvent.Time)
 							{
-								cQEventManagerData = cQEventManagerData2;
-								cameraData = this.m_SaveEvent.ElementAt(i).Key;
+								oldestEvent = firstEvent;
+								oldestEventCamera = this.m_SaveEvent.ElementAt(i).Key;
 							}
 						}
 						else
 						{
-							cQEventManagerData = cQEventManagerData2;
-							cameraData = this.m_SaveEvent.ElementAt(i).Key;
+							oldestEvent = firstEvent;
+							oldestEventCamera = this.m_SaveEvent.ElementAt(i).Key;
 						}
 					}
 				}
-				if (cameraData != null && cQEventManagerData != null)
+				if (oldestEventCamera != null && oldestEvent != null)
 				{
-					this.m_SaveEvent[cameraData].Remove(cQEventManagerData);
+					this.m_SaveEvent[oldestEventCamera].Remove(oldestEvent);
 				}
 				Monitor.Exit(this.m_SaveEventLock);
 				string eagleEyesMAC;
@@ -126,12 +126,12 @@ namespace QRecordUI_CMS
 					Monitor.Exit(this.m_SaveEventLock);
 					break;
 				}
-				if (cameraData != null && cQEventManagerData != null)
+				if (oldestEventCamera != null && oldestEvent != null)
 				{
-					int num = this.m_MainUI.Cameras.IndexOf(cameraData);
-					CQEagleEyesPush.Push2Server(eagleEyesMAC, string.Format("CH{0} {1}", num + 1, cQEventManagerData.Name), cQEventManagerData.Time, num + 1);
+					int cameraIndex = this.m_MainUI.Cameras.IndexOf(oldestEventCamera);
+					CQEagleEyesPush.Push2Server(eagleEyesMAC, string.Format("CH{0} {1}", cameraIndex + 1, oldestEvent.Name), oldestEvent.Time, cameraIndex + 1);
 				}
-				if (cameraData == null && cQEventManagerData == null)
+				if (oldestEventCamera == null && oldestEvent == null)
 				{
 					Thread.Sleep(1000);
 				}
@@ -146,14 +146,14 @@ namespace QRecordUI_CMS
 			this.m_MainUI.FOSBackupState = FOSBackupStates.WaitConnect;
 			CQFOS_HealthyData data = new CQFOS_HealthyData();
 			MemoryStream stream = new MemoryStream();
-			byte[] array = null;
-			byte[] buffer = null;
-			Socket socket = null;
-			DateTime now = DateTime.MinValue;
-			Socket socket2 = null;
-			string text = "";
-			ArrayList arrayList = new ArrayList();
-			DateTime now2 = DateTime.MinValue;
+			byte[] sendBuffer = null;
+			byte[] receiveBuffer = null;
+			Socket connection = null;
+			DateTime lastFailTime = DateTime.MinValue;
+			Socket listener = null;
+			string receivedText = "";
+			ArrayList checkRead = new ArrayList();
+			DateTime lastClockSetTime = DateTime.MinValue;
 			XmlSerializer xmlSerializer = new Microsoft.Xml.Serialization.GeneratedAssembly.CQFOS_ServerDataSerializer();
 			while (!this.m_Thread_FOS_Client.CancellationPending)
 			{
@@ -163,33 +163,33 @@ namespace QRecordUI_CMS
 					{
 					case FOSBackupStates.WaitConnect:
 						{
-							string value;
+							string host;
 							int port;
-							this.m_DB.GetHttpServeAddress(out value, out port);
-							CQFOS_TargetData cQFOS_TargetData;
-							this.m_DB.GetFOS_Target(out cQFOS_TargetData);
-							data.Host = string.Format("{0}", value);
-							if (socket2 == null)
+							this.m_DB.GetHttpServeAddress(out host, out port);
+							CQFOS_TargetData fosTarget;
+							this.m_DB.GetFOS_Target(out fosTarget);
+							data.Host = string.Format("{0}", host);
+							if (listener == null)
 							{
-								socket2 = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-								socket2.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-								socket2.Bind(new IPEndPoint(IPAddress.Parse(value), cQFOS_TargetData.Port - 1));
-								Trace.WriteLine(string.Format("{0}:{1}", value, cQFOS_TargetData.Port - 1));
-								socket2.Listen(1);
+								listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+								listener.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+								listener.Bind(new IPEndPoint(IPAddress.Parse(host), fosTarget.Port - 1));
+								Trace.WriteLine(string.Format("{0}:{1}", host, fosTarget.Port - 1));
+								listener.Listen(1);
 							}
-							arrayList.Add(socket2);
-							Socket.Select(arrayList, null, null, 1000);
-							if (arrayList.Count > 0)
+							checkRead.Add(listener);
+							Socket.Select(checkRead, null, null, 1000);
+							if (checkRead.Count > 0)
 							{
-								socket = ((Socket)arrayList[0]).Accept();
+								connection = ((Socket)checkRead[0]).Accept();
 								this.m_MainUI.FOSBackupState = FOSBackupStates.Connected;
-								array = new byte[socket.SendBufferSize];
-								buffer = new byte[socket.ReceiveBufferSize];
-								text = "";
-								socket2.Close();
-								socket2 = null;
+								sendBuffer = new byte[connection.SendBufferSize];
+								receiveBuffer = new byte[connection.ReceiveBufferSize];
+								receivedText = "";
+								listener.Close();
+								listener = null;
 							}
-							arrayList.Clear();
+							checkRead.Clear();
 							break;
 						}
 					case FOSBackupStates.Connected:
@@ -202,9 +202,9 @@ namespace QRecordUI_CMS
 							}
 							if (this.m_IsUpdateFosDataToServer)
 							{
-								List<CQFosData_Camera> source;
-								this.m_DB.GetFOS(out source);
-								data.FOS_Cameras.AddRange(source);
+								List<CQFosData_Camera> fosCameras;
+								this.m_DB.GetFOS(out fosCameras);
+								data.FOS_Cameras.AddRange(fosCameras);
 								data.Command = CQFOS_HealthyData.Commands.Start;
 								this.m_IsUpdateFosDataToServer = false;
 							}
@@ -215,34 +215,34 @@ namespace QRecordUI_CMS
 							}
 							data.GetData(stream);
 							stream.Position = 0L;
-							byte[] bytes = BitConverter.GetBytes((int)stream.Length);
-							socket.Send(bytes, bytes.Length, SocketFlags.None);
-							int num;
+							byte[] lengthBytes = BitConverter.GetBytes((int)stream.Length);
+							connection.Send(lengthBytes, lengthBytes.Length, SocketFlags.None);
+							int readCount;
 							do
 							{
-								num = stream.Read(array, 0, array.Length);
-								socket.Send(array, num, SocketFlags.None);
+								readCount = stream.Read(sendBuffer, 0, sendBuffer.Length);
+								connection.Send(sendBuffer, readCount, SocketFlags.None);
 							}
-							while (num >= array.Length);
-							int num2 = socket.Receive(buffer);
-							text += Encoding.UTF8.GetString(buffer, 0, num2);
+							while (readCount >= sendBuffer.Length);
+							int receivedCount = connection.Receive(receiveBuffer);
+							receivedText += Encoding.UTF8.GetString(receiveBuffer, 0, receivedCount);
 							while (true)
 							{
-								int num3 = text.IndexOf("\r\n\r\n");
-								if (num3 <= 0)
+								int messageEnd = receivedText.IndexOf("\r\n\r\n");
+								if (messageEnd <= 0)
 								{
 									break;
 								}
-								string xml = text.Substring(0, num3);
-								CQFOS_ServerData cQFOS_ServerData = (CQFOS_ServerData)xmlSerializer.Deserialize(new MemoryStream(Encoding.ASCII.GetBytes(xml)));
-								if ((DateTime.Now - now2).TotalMinutes >= 10.0)
+								string xml = receivedText.Substring(0, messageEnd);
+								CQFOS_ServerData serverData = (CQFOS_ServerData)xmlSerializer.Deserialize(new MemoryStream(Encoding.ASCII.GetBytes(xml)));
+								if ((DateTime.Now - lastClockSetTime).TotalMinutes >= 10.0)
 								{
-									SYSTEMTIME lpSystemTime = new SYSTEMTIME(cQFOS_ServerData.ServerTime);
-									CQWin32API.SetSystemTime(ref lpSystemTime);
-									now2 = DateTime.Now;
+									SYSTEMTIME systemTime = new SYSTEMTIME(serverData.ServerTime);
+									CQWin32API.SetSystemTime(ref systemTime);
+									lastClockSetTime = DateTime.Now;
 									Trace.WriteLine(xml);
 								}
-								text = text.Remove(0, num3 + 4);
+								receivedText = receivedText.Remove(0, messageEnd + 4);
 							}
 							break;
 						}
@@ -250,10 +250,10 @@ namespace QRecordUI_CMS
 						{
 							try
 							{
-								if (socket != null)
+								if (connection != null)
 								{
-									socket.Close();
-									socket = null;
+									connection.Close();
+									connection = null;
 								}
 							}
 							catch (Exception ex)
@@ -263,11 +263,11 @@ namespace QRecordUI_CMS
 							}
 							finally
 							{
-								socket = null;
+								connection = null;
 							}
-							if ((DateTime.Now - now).TotalSeconds >= 5.0)
+							if ((DateTime.Now - lastFailTime).TotalSeconds >= 5.0)
 							{
-								now = DateTime.Now;
+								lastFailTime = DateTime.Now;
 								this.m_MainUI.FOSBackupState = FOSBackupStates.WaitConnect;
 							}
 							break;
@@ -278,29 +278,29 @@ namespace QRecordUI_CMS
 						Thread.Sleep(1000);
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					now = DateTime.Now;
-					if (socket2 != null)
+					lastFailTime = DateTime.Now;
+					if (listener != null)
 					{
-						socket2.Close();
-						socket2 = null;
+						listener.Close();
+						listener = null;
 					}
-					arrayList.Clear();
-					Trace.WriteLine(ex2.Message);
-					Trace.WriteLine(ex2.StackTrace);
+					checkRead.Clear();
+					Trace.WriteLine(ex.Message);
+					Trace.WriteLine(ex.StackTrace);
 					this.m_MainUI.FOSBackupState = FOSBackupStates.Fail;
 				}
 			}
-			if (socket2 != null)
+			if (listener != null)
 			{
-				socket2.Close();
-				socket2 = null;
+				listener.Close();
+				listener = null;
 			}
-			if (socket != null)
+			if (connection != null)
 			{
-				socket.Close();
-				socket = null;
+				connection.Close();
+				connection = null;
 			}
 			if (stream != null)
 			{
@@ -315,23 +315,23 @@ namespace QRecordUI_CMS
 			string host;
 			int port;
 			this.m_DB.GetHttpServeAddress(out host, out port);
-			int num = 0;
-			CQFos_Source cQFos_Source = null;
+			int state = 0;
+			CQFos_Source takenOverSource = null;
 			while (!this.m_Thread_FOS_Server.CancellationPending)
 			{
 				try
 				{
-					switch (num)
+					switch (state)
 					{
 					case 0:
 						{
-							foreach (CQFos_Source current in this.m_MainUI.FosDatas)
+							foreach (CQFos_Source fosSource in this.m_MainUI.FosDatas)
 							{
-								current.Check = new CQFOS_Check(current.SourceIP, current.SourcePort - 1);
-								current.Check.OnUpdatFOSCamera += new CQFOS_Check.UpdatFOSCameraDeleagte(this.Check_OnUpdatFOSCamera);
-								current.Check.Open();
+								fosSource.Check = new CQFOS_Check(fosSource.SourceIP, fosSource.SourcePort - 1);
+								fosSource.Check.OnUpdatFOSCamera += new CQFOS_Check.UpdatFOSCameraDeleagte(this.Check_OnUpdatFOSCamera);
+								fosSource.Check.Open();
 							}
-							num = 1;
+							state = 1;
 							break;
 						}
 					case 1:
@@ -339,49 +339,48 @@ namespace QRecordUI_CMS
 							CQFos_Source fos = this.m_MainUI.FosDatas.FirstOrDefault((CQFos_Source x) => x.Check.IsTimeOut());
 							if (fos != null)
 							{
-								cQFos_Source = fos;
-								CQFos_Source cQFos_Source2 = this.m_MainUI.FosDatas.FirstOrDefault((CQFos_Source x) => x.SourceIP == fos.Check.IP);
-								if (cQFos_Source2 != null)
+								takenOverSource = fos;
+								CQFos_Source sourceToRecord = this.m_MainUI.FosDatas.FirstOrDefault((CQFos_Source x) => x.SourceIP == fos.Check.IP);
+								if (sourceToRecord != null)
 								{
 									this.StopAllRecord(false);
 									base.Dispatcher.Invoke(delegate
 									{
 										this.m_MainUI.HDDStatusList.Clear();
-										new HDDStatus();
 										this.m_MainUI.Cameras.Clear();
-										for (int j = 0; j < cQFos_Source2.Cameras.Count; j++)
+										for (int j = 0; j < sourceToRecord.Cameras.Count; j++)
 										{
-											this.m_MainUI.Cameras.Add(cQFos_Source2.Cameras[j]);
+											this.m_MainUI.Cameras.Add(sourceToRecord.Cameras[j]);
 										}
 									});
 									this.RecordManager.ChangeDiskMap(this.m_MainUI.Cameras.ToList<CameraData>(), true);
 									this.StartAllRecord();
-									num = 2;
+									state = 2;
 								}
 							}
 							break;
 						}
 					case 2:
 						{
-							foreach (CQFos_Source current2 in from x in this.m_MainUI.FosDatas
+							foreach (CQFos_Source timedOutSource in from x in this.m_MainUI.FosDatas
 							where x.Check.IsTimeOut()
 							select x)
 							{
-								if (current2.Check.State == CQFOS_Check.States.TimeOut)
+								if (timedOutSource.Check.State == CQFOS_Check.States.TimeOut)
 								{
-									current2.Check.Dispose();
+									timedOutSource.Check.Dispose();
 									Thread.Sleep(100);
-									current2.Check.Open();
+									timedOutSource.Check.Open();
 								}
 							}
-							if (cQFos_Source.Check.State == CQFOS_Check.States.Close)
+							if (takenOverSource.Check.State == CQFOS_Check.States.Close)
 							{
 								this.StopAllRecord(false);
 								base.Dispatcher.Invoke(delegate
 								{
 									this.m_MainUI.Cameras.Clear();
 								});
-								num = 1;
+								state = 1;
 							}
 							break;
 						}
@@ -421,9 +420,9 @@ namespace QRecordUI_CMS
 				}
 				base.Dispatcher.Invoke(delegate
 				{
-					foreach (CameraData current in removes)
+					foreach (CameraData removed in removes)
 					{
-						fos_source.Cameras.Remove(current);
+						fos_source.Cameras.Remove(removed);
 					}
 				});
 				for (int j = 0; j < data.Count; j++)
@@ -464,9 +463,9 @@ namespace QRecordUI_CMS
 								base.Dispatcher.Invoke(delegate
 								{
 									Trace.WriteLine("Check_OnUpdatFOSCamera 4");
-									foreach (CameraData current in fos_source.Cameras.ToList<CameraData>().Where((CameraData x) => x.FOS_CameraData.RecordInfo_ID == data[j].DeviceID))
+									foreach (CameraData camera in fos_source.Cameras.ToList<CameraData>().Where((CameraData x) => x.FOS_CameraData.RecordInfo_ID == data[j].DeviceID))
 									{
-										index = fos_source.Cameras.IndexOf(current);
+										index = fos_source.Cameras.IndexOf(camera);
 										fos_source.Cameras.RemoveAt(index);
 									}
 									Trace.WriteLine("Check_OnUpdatFOSCamera 5");
@@ -494,11 +493,11 @@ namespace QRecordUI_CMS
 				}
 				base.Dispatcher.Invoke(delegate
 				{
-					List<CameraData> list = fos_source.Cameras.OrderBy((CameraData x) => x.FOS_CameraData.RecordInfo_ID).ToList<CameraData>();
+					List<CameraData> sortedCameras = fos_source.Cameras.OrderBy((CameraData x) => x.FOS_CameraData.RecordInfo_ID).ToList<CameraData>();
 					fos_source.Cameras.Clear();
-					foreach (CameraData current in list)
+					foreach (CameraData camera in sortedCameras)
 					{
-						fos_source.Cameras.Add(current);
+						fos_source.Cameras.Add(camera);
 					}
 				});
 			}
