@@ -524,14 +524,14 @@ namespace QRecordUI_CMS
 				int port;
 				this.m_DB.GetHttpServeAddress(out host, out port);
 				this.m_HttpService.Open(host, port);
-				CQFOS_TargetData cQFOS_TargetData;
-				this.m_DB.GetFOS_Target(out cQFOS_TargetData);
-				List<int> list = new List<int>();
-				foreach (CameraData current in this.m_MainUI.Cameras)
+				CQFOS_TargetData fosTarget;
+				this.m_DB.GetFOS_Target(out fosTarget);
+				List<int> recordingCameraKeys = new List<int>();
+				foreach (CameraData camera in this.m_MainUI.Cameras)
 				{
-					if (current.Streams.Any((CameraStreamData x) => ShownStatus(x.RecordStatus) != RecordStatuss.Stop))
+					if (camera.Streams.Any((CameraStreamData x) => ShownStatus(x.RecordStatus) != RecordStatuss.Stop))
 					{
-						list.Add(current.IPData.Key);
+						recordingCameraKeys.Add(camera.IPData.Key);
 					}
 				}
 				this.StopAllRecord(true);
@@ -548,16 +548,16 @@ namespace QRecordUI_CMS
 						this.m_Thread_FOS_ServerExitEvent.WaitOne();
 					}
 				}
-				if (cQFOS_TargetData != null && !string.IsNullOrEmpty(cQFOS_TargetData.IP))
+				if (fosTarget != null && !string.IsNullOrEmpty(fosTarget.IP))
 				{
-					if (!(this.m_FOS_Server_IP != cQFOS_TargetData.IP | this.m_FOP_Server_Port != cQFOS_TargetData.Port))
+					if (!(this.m_FOS_Server_IP != fosTarget.IP | this.m_FOP_Server_Port != fosTarget.Port))
 					{
 						this.m_IsUpdateFosDataToServer = true;
 					}
 					else
 					{
-						this.m_FOS_Server_IP = cQFOS_TargetData.IP;
-						this.m_FOP_Server_Port = cQFOS_TargetData.Port;
+						this.m_FOS_Server_IP = fosTarget.IP;
+						this.m_FOP_Server_Port = fosTarget.Port;
 						if (this.m_Thread_FOS_Client != null)
 						{
 							if (this.m_Thread_FOS_Client.IsBusy)
@@ -576,27 +576,27 @@ namespace QRecordUI_CMS
 						this.m_Thread_FOS_ClientExitEvent.WaitOne();
 					}
 				}
-				int num2;
-				this.m_DB.GetFosData(out num2);
-				List<CameraData> list2 = null;
-				if (num2 > 0)
+				int fosSourceCount;
+				this.m_DB.GetFosData(out fosSourceCount);
+				List<CameraData> cameras = null;
+				if (fosSourceCount > 0)
 				{
 					List<CQFos_Source> fosSource;
 					this.m_DB.GetFosSource(out fosSource);
-					this.m_DB.GetCamera(num2 > 0, out list2);
-					list2.RemoveAll((CameraData x) => x.FOS_CameraData == null);
-					using (IEnumerator<IGrouping<int, CameraData>> enumerator2 = (from x in list2
+					this.m_DB.GetCamera(fosSourceCount > 0, out cameras);
+					cameras.RemoveAll((CameraData x) => x.FOS_CameraData == null);
+					using (IEnumerator<IGrouping<int, CameraData>> enumerator = (from x in cameras
 					group x by x.FOS_CameraData.Source_ID).GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							IGrouping<int, CameraData> group = enumerator2.Current;
-							foreach (CameraData current2 in group)
+							IGrouping<int, CameraData> group = enumerator.Current;
+							foreach (CameraData fosCamera in group)
 							{
-								CQFos_Source cQFos_Source = fosSource.FirstOrDefault((CQFos_Source x) => x.RowID == group.Key);
-								if (cQFos_Source != null)
+								CQFos_Source source = fosSource.FirstOrDefault((CQFos_Source x) => x.RowID == group.Key);
+								if (source != null)
 								{
-									cQFos_Source.Cameras.Add(current2);
+									source.Cameras.Add(fosCamera);
 								}
 							}
 						}
@@ -621,21 +621,21 @@ namespace QRecordUI_CMS
 				}
 				else
 				{
-					this.ShowFOS(cQFOS_TargetData);
+					this.ShowFOS(fosTarget);
 					base.Dispatcher.Invoke(delegate
 					{
-						this.m_DB.GetCamera(num2 > 0, out list2);
+						this.m_DB.GetCamera(fosSourceCount > 0, out cameras);
 						this.m_MainUI.Cameras.Clear();
 						this.m_HttpService.DeviceChange_Clear();
 						this.m_FtpService.DeviceChange_Clear();
-						CQFOS_TargetData cQFOS_TargetData2;
-						this.m_DB.GetFOS_Target(out cQFOS_TargetData2);
-						this.m_HttpService.DeviceCahnge_AddFOS_Server(cQFOS_TargetData2);
-						foreach (CameraData current3 in list2)
+						CQFOS_TargetData target;
+						this.m_DB.GetFOS_Target(out target);
+						this.m_HttpService.DeviceCahnge_AddFOS_Server(target);
+						foreach (CameraData camera in cameras)
 						{
-							this.m_HttpService.DeviceChange_Add(current3);
-							this.m_FtpService.DeviceChange_Add(current3);
-							this.m_MainUI.Cameras.Add(current3);
+							this.m_HttpService.DeviceChange_Add(camera);
+							this.m_FtpService.DeviceChange_Add(camera);
+							this.m_MainUI.Cameras.Add(camera);
 						}
 					});
 					Trace.WriteLine("m_Thread_Reload_DoWork 4");
@@ -647,9 +647,9 @@ namespace QRecordUI_CMS
 						string[] directories = Directory.GetDirectories(this.m_DB.RecordDBFolder);
 						for (int i = 0; i < directories.Length; i++)
 						{
-							string empty = directories[i];
-							string playfilemanager = string.Format("{0}\\{1}", System.IO.Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, empty), "PlayFileManger.db");
-							if (!list2.Any((CameraData x) => x.DB_PlayFileManager == playfilemanager))
+							string directory = directories[i];
+							string playfilemanager = string.Format("{0}\\{1}", System.IO.Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, directory), "PlayFileManger.db");
+							if (!cameras.Any((CameraData x) => x.DB_PlayFileManager == playfilemanager))
 							{
 								if (File.Exists(playfilemanager))
 								{
@@ -659,7 +659,7 @@ namespace QRecordUI_CMS
 								{
 									GC.Collect();
 									GC.WaitForPendingFinalizers();
-									Directory.Delete(empty, true);
+									Directory.Delete(directory, true);
 								}
 								catch (Exception ex)
 								{
@@ -670,31 +670,31 @@ namespace QRecordUI_CMS
 					}
 					GC.Collect();
 					GC.WaitForPendingFinalizers();
-					foreach (CameraData current4 in this.m_MainUI.Cameras)
+					foreach (CameraData camera in this.m_MainUI.Cameras)
 					{
-						foreach (CameraStreamData current5 in current4.Streams)
+						foreach (CameraStreamData stream in camera.Streams)
 						{
 							GC.Collect();
 							GC.WaitForPendingFinalizers();
-							List<string> list3;
-							using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+							List<string> playFiles;
+							using (CQPlayFileManager manager = new CQPlayFileManager())
 							{
-								cQPlayFileManager.Open(current4.DB_PlayFileManager);
-								cQPlayFileManager.GetAllNotNonePlayFile(out list3, current5.Key, -1);
-								foreach (string current6 in list3)
+								manager.Open(camera.DB_PlayFileManager);
+								manager.GetAllNotNonePlayFile(out playFiles, stream.Key, -1);
+								foreach (string playFile in playFiles)
 								{
 									try
 									{
-										bool flag;
-										this.DeletePlayFile(current6, out flag);
-										if (flag)
+										bool deleted;
+										this.DeletePlayFile(playFile, out deleted);
+										if (deleted)
 										{
-											cQPlayFileManager.DeleteFromPlayFile(current6);
+											manager.DeleteFromPlayFile(playFile);
 										}
 									}
-									catch (Exception ex2)
+									catch (Exception ex)
 									{
-										Trace.WriteLine(ex2.Message);
+										Trace.WriteLine(ex.Message);
 									}
 								}
 								GC.Collect();
@@ -705,8 +705,8 @@ namespace QRecordUI_CMS
 						}
 					}
 					Trace.WriteLine("m_Thread_Reload_DoWork 6");
-					this.RecordManager.ChangeDiskMap(list2, true);
-					if (num2 == 0)
+					this.RecordManager.ChangeDiskMap(cameras, true);
+					if (fosSourceCount == 0)
 					{
 						if (this.m_FirstOpen)
 						{
@@ -720,10 +720,10 @@ namespace QRecordUI_CMS
 						else
 						{
 							this.ChangeRecordStatus();
-							foreach (int current7 in list)
+							foreach (int cameraKey in recordingCameraKeys)
 							{
 								IEnumerable<CameraData> matchingCameras = from x in this.m_MainUI.Cameras
-								where x.IPData.Key == current7
+								where x.IPData.Key == cameraKey
 								select x;
 								if (matchingCameras.Count<CameraData>() > 0)
 								{
@@ -734,9 +734,9 @@ namespace QRecordUI_CMS
 					}
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				ErrorLog.WriteErrorLog(ex3, "m_Thread_Reload_DoWork");
+				ErrorLog.WriteErrorLog(ex, "m_Thread_Reload_DoWork");
 			}
 			finally
 			{
@@ -747,43 +747,43 @@ namespace QRecordUI_CMS
 		{
 			try
 			{
-				using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+				using (CQPlayFileManager manager = new CQPlayFileManager())
 				{
-					cQPlayFileManager.Open(playfilemanager);
-					cQPlayFileManager.UpdateAllCanDelete();
-					List<CQEventManagerData> list;
-					cQPlayFileManager.GetAllEvents(out list);
-					foreach (CQEventManagerData current in list)
+					manager.Open(playfilemanager);
+					manager.UpdateAllCanDelete();
+					List<CQEventManagerData> events;
+					manager.GetAllEvents(out events);
+					foreach (CQEventManagerData eventData in events)
 					{
 						try
 						{
-							if (File.Exists(current.ImageL))
+							if (File.Exists(eventData.ImageL))
 							{
-								File.Delete(current.ImageL);
+								File.Delete(eventData.ImageL);
 							}
-							cQPlayFileManager.DeleteEvent(current.Key);
+							manager.DeleteEvent(eventData.Key);
 						}
 						catch (Exception ex)
 						{
 							ErrorLog.WriteErrorLog(ex, "DeletePlayFile_All");
 						}
 					}
-					List<CQPlayFileMangerData> list2;
-					cQPlayFileManager.GetAllPlayFile(out list2, -1);
-					foreach (CQPlayFileMangerData current2 in list2)
+					List<CQPlayFileMangerData> playFiles;
+					manager.GetAllPlayFile(out playFiles, -1);
+					foreach (CQPlayFileMangerData playFile in playFiles)
 					{
-						bool flag;
-						this.DeletePlayFile(current2.File, out flag);
-						if (flag)
+						bool deleted;
+						this.DeletePlayFile(playFile.File, out deleted);
+						if (deleted)
 						{
-							cQPlayFileManager.DeleteFromPlayFile(current2.File);
+							manager.DeleteFromPlayFile(playFile.File);
 						}
 					}
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.WriteErrorLog(ex2, "DeletePlayFile_All");
+				ErrorLog.WriteErrorLog(ex, "DeletePlayFile_All");
 			}
 		}
 		private void DeleteRecord_FromPartition(string playfilemanager, string partition)
@@ -794,28 +794,28 @@ namespace QRecordUI_CMS
 			}
 			try
 			{
-				using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+				using (CQPlayFileManager manager = new CQPlayFileManager())
 				{
-					cQPlayFileManager.Open(playfilemanager);
-					List<CQEventManagerData> list;
-					cQPlayFileManager.GetAllEvents(out list);
-					foreach (CQEventManagerData current in list)
+					manager.Open(playfilemanager);
+					List<CQEventManagerData> events;
+					manager.GetAllEvents(out events);
+					foreach (CQEventManagerData eventData in events)
 					{
 						try
 						{
-							if (File.Exists(current.ImageL))
+							if (File.Exists(eventData.ImageL))
 							{
-								FileInfo fileInfo = new FileInfo(current.ImageL);
+								FileInfo fileInfo = new FileInfo(eventData.ImageL);
 								if (fileInfo.Directory.Root.Name == partition)
 								{
-									cQPlayFileManager.UpdateEventCanDelete(current.Key, true);
-									File.Delete(current.ImageL);
-									cQPlayFileManager.DeleteEvent(current.Key);
+									manager.UpdateEventCanDelete(eventData.Key, true);
+									File.Delete(eventData.ImageL);
+									manager.DeleteEvent(eventData.Key);
 								}
 							}
 							else
 							{
-								cQPlayFileManager.DeleteEvent(current.Key);
+								manager.DeleteEvent(eventData.Key);
 							}
 						}
 						catch (Exception ex)
@@ -823,27 +823,27 @@ namespace QRecordUI_CMS
 							ErrorLog.WriteErrorLog(ex, "DeleteRecord_FromPartition");
 						}
 					}
-					List<CQPlayFileMangerData> list2;
-					cQPlayFileManager.GetAllPlayFile(out list2, -1);
-					foreach (CQPlayFileMangerData current2 in list2)
+					List<CQPlayFileMangerData> playFiles;
+					manager.GetAllPlayFile(out playFiles, -1);
+					foreach (CQPlayFileMangerData playFile in playFiles)
 					{
-						FileInfo fileInfo2 = new FileInfo(current2.File);
-						if (fileInfo2.Directory.Root.Name == partition)
+						FileInfo fileInfo = new FileInfo(playFile.File);
+						if (fileInfo.Directory.Root.Name == partition)
 						{
-							cQPlayFileManager.UpdateCanDelete(current2.File, CQPlayFileMangerData.CanDeleteStates.Yes);
-							bool flag;
-							this.DeletePlayFile(current2.File, out flag);
-							if (flag)
+							manager.UpdateCanDelete(playFile.File, CQPlayFileMangerData.CanDeleteStates.Yes);
+							bool deleted;
+							this.DeletePlayFile(playFile.File, out deleted);
+							if (deleted)
 							{
-								cQPlayFileManager.DeleteFromPlayFile(current2.File);
+								manager.DeleteFromPlayFile(playFile.File);
 							}
 						}
 					}
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.WriteErrorLog(ex2, "DeleteRecord_FromPartition");
+				ErrorLog.WriteErrorLog(ex, "DeleteRecord_FromPartition");
 			}
 		}
 		private void DeletePlayFile(string playfile, out bool deleteplayfile)
