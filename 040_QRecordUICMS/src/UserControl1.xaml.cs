@@ -894,10 +894,10 @@ namespace QRecordUI_CMS
 				{
 					data.Camera_Parent.IsAddReocrd = false;
 				}
-				using (CQPlayFileManager cQPlayFileManager = new CQPlayFileManager())
+				using (CQPlayFileManager manager = new CQPlayFileManager())
 				{
-					cQPlayFileManager.Open(data.Camera_Parent.DB_PlayFileManager);
-					cQPlayFileManager.ClearIsRecording();
+					manager.Open(data.Camera_Parent.DB_PlayFileManager);
+					manager.ClearIsRecording();
 				}
 			}
 			this.ChangeRecordStatus();
@@ -909,43 +909,43 @@ namespace QRecordUI_CMS
 		}
 		public bool Push(List<HDDStatus> data)
 		{
-			bool flag = false;
+			bool changed = false;
 			if (data.Count != this.m_MainUI.HDDStatusList.Count)
 			{
-				flag = true;
+				changed = true;
 			}
 			else
 			{
 				for (int i = 0; i < this.m_MainUI.HDDStatusList.Count; i++)
 				{
-					int num = data.FindIndex((HDDStatus x) => x.HDDName == this.m_MainUI.HDDStatusList[i].HDDName);
-					if (num < 0)
+					int index = data.FindIndex((HDDStatus x) => x.HDDName == this.m_MainUI.HDDStatusList[i].HDDName);
+					if (index < 0)
 					{
-						flag = true;
+						changed = true;
 						break;
 					}
-					if (this.m_MainUI.HDDStatusList[i].HDDFree_Real != data[num].HDDFree_Real)
+					if (this.m_MainUI.HDDStatusList[i].HDDFree_Real != data[index].HDDFree_Real)
 					{
-						flag = true;
+						changed = true;
 						break;
 					}
-					if (this.m_MainUI.HDDStatusList[i].HDDState != data[num].HDDState)
+					if (this.m_MainUI.HDDStatusList[i].HDDState != data[index].HDDState)
 					{
-						flag = true;
+						changed = true;
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (changed)
 			{
 				base.Dispatcher.Invoke(delegate
 				{
 					try
 					{
 						this.m_MainUI.HDDStatusList.Clear();
-						foreach (HDDStatus current in data)
+						foreach (HDDStatus hdd in data)
 						{
-							this.m_MainUI.HDDStatusList.Add(current);
+							this.m_MainUI.HDDStatusList.Add(hdd);
 						}
 					}
 					catch (Exception ex)
@@ -962,11 +962,11 @@ namespace QRecordUI_CMS
 			{
 				this.m_MainUI.IsBusy = true;
 			}
-			foreach (CameraData current in from x in this.m_MainUI.Cameras
+			foreach (CameraData camera in from x in this.m_MainUI.Cameras
 			where !x.IsAddReocrd
 			select x)
 			{
-				this.Internal_StopRecord_NoAddRecord(current);
+				this.Internal_StopRecord_NoAddRecord(camera);
 			}
 			int runningStreams = this.m_MainUI.Cameras.Sum((CameraData x) => (from y in x.Streams
 			where ShownStatus(y.RecordStatus) != RecordStatuss.Stop
@@ -977,9 +977,9 @@ namespace QRecordUI_CMS
 			}
 			else
 			{
-				foreach (CameraData current2 in this.m_MainUI.Cameras)
+				foreach (CameraData camera in this.m_MainUI.Cameras)
 				{
-					this.Internal_StopRecord(current2);
+					this.Internal_StopRecord(camera);
 					Thread.Sleep(10);
 				}
 			}
@@ -990,26 +990,26 @@ namespace QRecordUI_CMS
 		}
 		public void StartAllRecord()
 		{
-			int num = 0;
-			foreach (CameraData current in this.m_MainUI.Cameras)
+			int skipCount = 0;
+			foreach (CameraData camera in this.m_MainUI.Cameras)
 			{
-				if (num <= 0)
+				if (skipCount <= 0)
 				{
-					this.Internal_StartRecord(current);
+					this.Internal_StartRecord(camera);
 					Thread.Sleep(100);
 				}
 				else
 				{
-					num--;
+					skipCount--;
 				}
 			}
 		}
 		private void Internal_StopRecord_NoAddRecord(CameraData data)
 		{
-			foreach (CameraStreamData current in data.Streams)
+			foreach (CameraStreamData stream in data.Streams)
 			{
-				current.RecordStatus = RecordStatuss.Stop;
-				current.RecordErrInfo = "";
+				stream.RecordStatus = RecordStatuss.Stop;
+				stream.RecordErrInfo = "";
 			}
 		}
 		private void Internal_StopRecord(CameraData data)
@@ -1018,13 +1018,13 @@ namespace QRecordUI_CMS
 			{
 				if (data.IsAddReocrd)
 				{
-					foreach (CameraStreamData current in data.Streams)
+					foreach (CameraStreamData stream in data.Streams)
 					{
-						if (current.IsAlreadyAddRecord)
+						if (stream.IsAlreadyAddRecord)
 						{
 							data.IsManualRemove = true;
-							Trace.WriteLine(current.URL + " StopRecord");
-							this.RecordManager.RemoveRecord(current.URL);
+							Trace.WriteLine(stream.URL + " StopRecord");
+							this.RecordManager.RemoveRecord(stream.URL);
 						}
 					}
 				}
@@ -1065,50 +1065,50 @@ namespace QRecordUI_CMS
 		}
 		private void ChangeRecordStatus()
 		{
-			List<CameraStreamData> list = new List<CameraStreamData>();
-			foreach (CameraData current in this.m_MainUI.Cameras)
+			List<CameraStreamData> streams = new List<CameraStreamData>();
+			foreach (CameraData camera in this.m_MainUI.Cameras)
 			{
-				foreach (CameraStreamData current2 in current.Streams)
+				foreach (CameraStreamData stream in camera.Streams)
 				{
-					list.Add(current2);
+					streams.Add(stream);
 				}
 			}
-			List<RecordStatuss> list2 = Enum.GetValues(typeof(RecordStatuss)).Cast<RecordStatuss>().ToList<RecordStatuss>();
-			foreach (IGrouping<RecordStatuss, CameraStreamData> current3 in 
-				from oo in list
+			List<RecordStatuss> uncountedStatuses = Enum.GetValues(typeof(RecordStatuss)).Cast<RecordStatuss>().ToList<RecordStatuss>();
+			foreach (IGrouping<RecordStatuss, CameraStreamData> statusGroup in 
+				from oo in streams
 				group oo by ShownStatus(oo.RecordStatus))
 			{
-				switch (current3.Key)
+				switch (statusGroup.Key)
 				{
 				case RecordStatuss.Standby:
-					list2.Remove(current3.Key);
-					this.m_MainUI.StandbyCount = current3.Count<CameraStreamData>();
+					uncountedStatuses.Remove(statusGroup.Key);
+					this.m_MainUI.StandbyCount = statusGroup.Count<CameraStreamData>();
 					break;
 				case RecordStatuss.Record:
-					list2.Remove(current3.Key);
-					this.m_MainUI.RecordCount = current3.Count<CameraStreamData>();
+					uncountedStatuses.Remove(statusGroup.Key);
+					this.m_MainUI.RecordCount = statusGroup.Count<CameraStreamData>();
 					break;
 				case RecordStatuss.Error:
-					list2.Remove(current3.Key);
-					this.m_MainUI.ErrorCount = current3.Count<CameraStreamData>();
+					uncountedStatuses.Remove(statusGroup.Key);
+					this.m_MainUI.ErrorCount = statusGroup.Count<CameraStreamData>();
 					break;
 				case RecordStatuss.Stop:
-					list2.Remove(current3.Key);
-					this.m_MainUI.StopCount = current3.Count<CameraStreamData>();
+					uncountedStatuses.Remove(statusGroup.Key);
+					this.m_MainUI.StopCount = statusGroup.Count<CameraStreamData>();
 					break;
 				case RecordStatuss.HDDFull:
-					list2.Remove(current3.Key);
-					this.m_MainUI.HDDFullCount = current3.Count<CameraStreamData>();
+					uncountedStatuses.Remove(statusGroup.Key);
+					this.m_MainUI.HDDFullCount = statusGroup.Count<CameraStreamData>();
 					break;
 				case RecordStatuss.Connect:
-					list2.Remove(current3.Key);
-					this.m_MainUI.ConnectCount = current3.Count<CameraStreamData>();
+					uncountedStatuses.Remove(statusGroup.Key);
+					this.m_MainUI.ConnectCount = statusGroup.Count<CameraStreamData>();
 					break;
 				}
 			}
-			foreach (RecordStatuss current4 in list2)
+			foreach (RecordStatuss status in uncountedStatuses)
 			{
-				switch (current4)
+				switch (status)
 				{
 				case RecordStatuss.Standby:
 					this.m_MainUI.StandbyCount = 0;
@@ -1130,8 +1130,8 @@ namespace QRecordUI_CMS
 					break;
 				}
 			}
-			list.Clear();
-			list = null;
+			streams.Clear();
+			streams = null;
 			if (this.m_MainUI.Cameras.Count((CameraData x) => x.Streams.Any((CameraStreamData y) => ShownStatus(y.RecordStatus) != RecordStatuss.Stop)) > 0)
 			{
 				this.m_MainUI.IsAllStop = false;
@@ -1179,11 +1179,11 @@ namespace QRecordUI_CMS
 					this.m_HttpService.CreateEagleEyesLive((from x in eagleEyesCameras
 					select new CQEagleEyesDeviceData { SourceURL_H = x.Streams.First().URL, SourceURL_L = x.Streams.Last().URL, Channel = x.Channel }).ToList());
 					this.DataContext = (this.m_MainUI = new UIData.MainUI());
-					string text = "RecordCMS_Setting.txt";
+					string settingFile = "RecordCMS_Setting.txt";
 					XmlSerializer xmlSerializer = new XmlSerializer(typeof(CQRecordCMS_Setting));
-					if (File.Exists(text))
+					if (File.Exists(settingFile))
 					{
-						using (FileStream fileStream = new FileStream(text, FileMode.Open, FileAccess.ReadWrite))
+						using (FileStream fileStream = new FileStream(settingFile, FileMode.Open, FileAccess.ReadWrite))
 						{
 							this.m_Setting = (CQRecordCMS_Setting)xmlSerializer.Deserialize(fileStream);
 						}
@@ -1191,9 +1191,9 @@ namespace QRecordUI_CMS
 					if (this.m_Setting == null)
 					{
 						this.m_Setting = new CQRecordCMS_Setting();
-						using (FileStream fileStream2 = new FileStream(text, FileMode.Create, FileAccess.ReadWrite))
+						using (FileStream fileStream = new FileStream(settingFile, FileMode.Create, FileAccess.ReadWrite))
 						{
-							xmlSerializer.Serialize(fileStream2, this.m_Setting);
+							xmlSerializer.Serialize(fileStream, this.m_Setting);
 						}
 					}
 					if (!this.m_Thread_Reload.IsBusy)
@@ -1263,28 +1263,28 @@ namespace QRecordUI_CMS
 		}
 		private void m_Thread_ClearDisk_DoWork(object sender, DoWorkEventArgs e)
 		{
-			string text = e.Argument as string;
-			if (!string.IsNullOrEmpty(text))
+			string partition = e.Argument as string;
+			if (!string.IsNullOrEmpty(partition))
 			{
-				bool flag = !this.m_MainUI.IsAllStop;
+				bool wasRecording = !this.m_MainUI.IsAllStop;
 				this.m_MainUI.IsBusy = true;
 				this.StopAllRecord(false);
 				while (!this.m_MainUI.IsAllStop)
 				{
 					Thread.Sleep(100);
 				}
-				foreach (CameraData current in this.m_MainUI.Cameras)
+				foreach (CameraData camera in this.m_MainUI.Cameras)
 				{
 					try
 					{
-						this.DeleteRecord_FromPartition(current.DB_PlayFileManager, text);
+						this.DeleteRecord_FromPartition(camera.DB_PlayFileManager, partition);
 					}
 					catch (Exception ex)
 					{
 						ErrorLog.WriteErrorLog(ex, "");
 					}
 				}
-				if (flag)
+				if (wasRecording)
 				{
 					this.StartAllRecord();
 				}
@@ -1314,22 +1314,22 @@ namespace QRecordUI_CMS
 					{
 						if (matchingDisks.First<HDDStatus>().HDDState == HDDStatus.HDDStates.HDDFull)
 						{
-							foreach (CameraStreamData current in data.Streams)
+							foreach (CameraStreamData stream in data.Streams)
 							{
-								current.RecordStatus = RecordStatuss.HDDFullWait;
+								stream.RecordStatus = RecordStatuss.HDDFullWait;
 							}
 						}
-						int num = -1;
+						int snapshotIndex = -1;
 						IEnumerable<CameraStreamData> snapshotStreams = from x in data.Streams
 						where x.IsEventSnapshot
 						select x;
 						if (snapshotStreams.Count<CameraStreamData>() > 0)
 						{
-							num = data.Streams.IndexOf(snapshotStreams.First<CameraStreamData>());
+							snapshotIndex = data.Streams.IndexOf(snapshotStreams.First<CameraStreamData>());
 						}
 						for (int i = 0; i < data.Streams.Count; i++)
 						{
-							bool iseventsnapshot = num == i | data.Streams[i].RecordRecipe.RecordMode == RecordRecipeData.RecordModes.EventRecord;
+							bool iseventsnapshot = snapshotIndex == i | data.Streams[i].RecordRecipe.RecordMode == RecordRecipeData.RecordModes.EventRecord;
 							this.RecordManager.AddRecord(data.Streams[i], iseventsnapshot, false, data.IsEdgeRecord);
 							data.Streams[i].IsAlreadyAddRecord = true;
 							data.Streams[i].RecordErrInfo = "";
@@ -1343,9 +1343,9 @@ namespace QRecordUI_CMS
 						{
 							data.Streams[j].RecordStatus = RecordStatuss.Error;
 							data.Streams[j].RecordErrInfo = "Disk partition of record is not exist";
-							foreach (IQRecordManager_RecordState current2 in this.RecordManager.RecordStateEvents)
+							foreach (IQRecordManager_RecordState listener in this.RecordManager.RecordStateEvents)
 							{
-								current2.Push(data.Streams[j]);
+								listener.Push(data.Streams[j]);
 							}
 						}
 					}
@@ -1375,8 +1375,8 @@ namespace QRecordUI_CMS
 		{
 			if (!this.m_Thread_ClearDisk.IsBusy)
 			{
-				HDDStatus hDDStatus = (sender as MenuItem).DataContext as HDDStatus;
-				this.m_Thread_ClearDisk.RunWorkerAsync(hDDStatus.HDDName);
+				HDDStatus hddStatus = (sender as MenuItem).DataContext as HDDStatus;
+				this.m_Thread_ClearDisk.RunWorkerAsync(hddStatus.HDDName);
 			}
 		}
 		public bool RecordControl_StartAll()
@@ -1527,10 +1527,10 @@ namespace QRecordUI_CMS
 		public bool RecordControl_GetProxyServer(out CQProxyServer data)
 		{
 			data = new CQProxyServer();
-			List<CQProxyServerData> list;
-			bool result = this.m_DB.GetProxyServerData(out list);
+			List<CQProxyServerData> proxies;
+			bool result = this.m_DB.GetProxyServerData(out proxies);
 			data.IsEnable = (Process.GetProcessesByName("QRTSPServerProxy").Length > 0);
-			data.Proxys = list;
+			data.Proxys = proxies;
 			return result;
 		}
 		private void Button_ccc1_Click(object sender, RoutedEventArgs e)
@@ -1573,8 +1573,7 @@ namespace QRecordUI_CMS
 			Rectangle rectangle = sender as Rectangle;
 			if (this.m_LastRectangle == null)
 			{
-				int value = int.Parse(rectangle.Tag.ToString());
-				this.m_SelectFilter = (RecordStatuss)value;
+				this.m_SelectFilter = (RecordStatuss)int.Parse(rectangle.Tag.ToString());
 				this.m_LastGroupBr = rectangle.Fill;
 				this.m_LastRectangle = rectangle;
 				this.GetBrush(this.m_SelectFilter, rectangle);
@@ -1590,8 +1589,7 @@ namespace QRecordUI_CMS
 				this.m_LastRectangle.Fill = this.m_LastGroupBr;
 				this.m_LastGroupBr = null;
 				this.m_LastRectangle = null;
-				int value2 = int.Parse(rectangle.Tag.ToString());
-				this.m_SelectFilter = (RecordStatuss)value2;
+				this.m_SelectFilter = (RecordStatuss)int.Parse(rectangle.Tag.ToString());
 				this.m_LastGroupBr = rectangle.Fill;
 				this.m_LastRectangle = rectangle;
 				this.GetBrush(this.m_SelectFilter, rectangle);
@@ -1613,12 +1611,12 @@ namespace QRecordUI_CMS
 				if (this.m_MainUI.Cameras[i].Streams.Any((CameraStreamData x) => ShownStatus(x.RecordStatus) == this.m_SelectFilter))
 				{
 					CameraData cameraData = new CameraData(this.m_MainUI.Cameras[i]);
-					List<CameraStreamData> list = (from x in cameraData.Streams
+					List<CameraStreamData> otherStreams = (from x in cameraData.Streams
 					where ShownStatus(x.RecordStatus) != this.m_SelectFilter
 					select x).ToList<CameraStreamData>();
-					for (int j = 0; j < list.Count; j++)
+					for (int j = 0; j < otherStreams.Count; j++)
 					{
-						cameraData.Streams.Remove(list[j]);
+						cameraData.Streams.Remove(otherStreams[j]);
 					}
 					this.m_MainUI.Cameras_Filter.Add(cameraData);
 				}
