@@ -92,21 +92,21 @@ namespace QRecordUI_CMS
                 using (MemoryStream ms = new MemoryStream())
                 using (XmlWriter writer = XmlWriter.Create(ms))
                 {
-                    CQRTSPPorxyParam_NVR p0 = new CQRTSPPorxyParam_NVR();
-                    p0.Suffix = "/live/video/ch1";
+                    CQRTSPPorxyParam_NVR nvrParam = new CQRTSPPorxyParam_NVR();
+                    nvrParam.Suffix = "/live/video/ch1";
                     for (int i = 0; i < datas.Count; i++)
                     {
-                        CQRTSPPorxyParam_NVRData p1 = new CQRTSPPorxyParam_NVRData();
-                        p1.ProxySourceURL_L = datas[i].SourceURL_L;
-                        p1.ProxySourceURL_H = datas[i].SourceURL_H;
-                        p1.UDPBufferSize = 81920;
-                        p1.OverType = DraneFen.Protocol.RTSP.Define.OverTypes.UDP;
-                        p1.Channels.Add(datas[i].Channel);
-                        p0.Sources.Add(p1);
+                        CQRTSPPorxyParam_NVRData source = new CQRTSPPorxyParam_NVRData();
+                        source.ProxySourceURL_L = datas[i].SourceURL_L;
+                        source.ProxySourceURL_H = datas[i].SourceURL_H;
+                        source.UDPBufferSize = 81920;
+                        source.OverType = DraneFen.Protocol.RTSP.Define.OverTypes.UDP;
+                        source.Channels.Add(datas[i].Channel);
+                        nvrParam.Sources.Add(source);
                     }
 
                     CQRTSPProxyCommand cmd = new CQRTSPProxyCommand();
-                    cmd.Param_NVR = p0;
+                    cmd.Param_NVR = nvrParam;
                     m_Xml_ProxyCommand.Serialize(writer, cmd);
                     // The whole argument string is wrapped in quotes, so the proxy gets the mode,
                     // the path and the base64 XML as one argument separated by spaces.
@@ -251,10 +251,10 @@ namespace QRecordUI_CMS
 
                             foreach (IQHttpSession s in sessions_pushs)
                             {
-                                CQHttpSessionPush s2 = s as CQHttpSessionPush;
-                                if (s2 != null)
+                                CQHttpSessionPush pushSession = s as CQHttpSessionPush;
+                                if (pushSession != null)
                                 {
-                                    s2.AddPacket(packet);
+                                    pushSession.AddPacket(packet);
                                 }
                             }
                         }
@@ -322,15 +322,15 @@ namespace QRecordUI_CMS
             if (Math.Abs(m_LastDiskFreeSum - HDD_Free_Sum) > 1024 * 1024 * 5)
             {
                 m_LastDiskFreeSum = HDD_Free_Sum;
-                foreach (QRecordUIDB.Define.HDDStatus i in hdds)
+                foreach (QRecordUIDB.Define.HDDStatus hdd in hdds)
                 {
                     // result is set once per disk, so a change with an empty hdds list still
                     // reports no change.
                     result = true;
                     CQHDDStatusChange_PushData data = new CQHDDStatusChange_PushData();
-                    data.Name = i.HDDName;
-                    data.Free = i.HDDFree_Real;
-                    data.Total = i.HDDTotal_Real;
+                    data.Name = hdd.HDDName;
+                    data.Free = hdd.HDDFree_Real;
+                    data.Total = hdd.HDDTotal_Real;
                     m_HttpPushData.HDDs.Add(data);
                 }
             }
@@ -344,30 +344,30 @@ namespace QRecordUI_CMS
             foreach (var camera in datas.GroupBy(x => { return x.Camera_Parent; }))
             {
                 result = true;
-                CQCameraRecordStatus_Push p1 = new CQCameraRecordStatus_Push();
-                p1.ID = camera.Key.IPData.Key;
+                CQCameraRecordStatus_Push cameraStatus = new CQCameraRecordStatus_Push();
+                cameraStatus.ID = camera.Key.IPData.Key;
                 foreach (QRecordUIDB.Define.CameraStreamData stream in camera)
                 {
-                    CQStreamRecordStatus_Push p2 = new CQStreamRecordStatus_Push();
-                    p2.ID = stream.Key;
-                    p2.Status = stream.RecordStatus;
-                    p1.Streams.Add(p2);
+                    CQStreamRecordStatus_Push streamStatus = new CQStreamRecordStatus_Push();
+                    streamStatus.ID = stream.Key;
+                    streamStatus.Status = stream.RecordStatus;
+                    cameraStatus.Streams.Add(streamStatus);
                 }
-                m_HttpPushData.RecordStatusChanges.Add(p1);
+                m_HttpPushData.RecordStatusChanges.Add(cameraStatus);
             }
 
             Dictionary<QRecordUIDB.Define.CameraData, List<QRecordComponent.DB.Define.CQEventManagerData>> events;
             m_HttpPushData.Events.Clear();
             RecordPushService.Pop(out events);
             // New events set result, so they go out with the push on this same pass.
-            foreach (var c in events)
+            foreach (var cameraEvents in events)
             {
-                foreach (var e in c.Value)
+                foreach (var e in cameraEvents.Value)
                 {
                     result = true;
                     CQEventTrigger_PushData data = new CQEventTrigger_PushData();
                     data.EvenKey = e.Key;
-                    data.ID = c.Key.IPData.Key;
+                    data.ID = cameraEvents.Key.IPData.Key;
                     data.Name = e.Name;
                     data.Time = e.Time;
                     m_HttpPushData.Events.Add(data);
@@ -421,7 +421,6 @@ namespace QRecordUI_CMS
 
                     m_Xml_AddClient.Serialize(writer, cmd);
 
-                    string xmltext = System.Text.Encoding.UTF8.GetString(ms.ToArray());
                     // The command goes to the proxy as one base64 line on its standard input. The
                     // proxy is started with redirected stdin for this reason, and one command is
                     // one line.
@@ -565,10 +564,10 @@ namespace QRecordUI_CMS
                             session = new CQHttpSessionPush(data.ClientSocket, data.Request);
                             break;
                         default:
-                            DraneFen.Protocol.Http.CQHttpSession session2 = new DraneFen.Protocol.Http.CQHttpSession(data.ClientSocket, data.Request);
-                            session2.HttpProcess = RecordService;
+                            DraneFen.Protocol.Http.CQHttpSession httpSession = new DraneFen.Protocol.Http.CQHttpSession(data.ClientSocket, data.Request);
+                            httpSession.HttpProcess = RecordService;
                             RecordService.EagleEyeMAC = this.EagleEyeMAC;
-                            session = session2;
+                            session = httpSession;
                             break;
                     }
                     if (session != null)
