@@ -46,11 +46,8 @@ public class SearchDevice : IDisposable
 
     public unsafe int GetDeviceCount()
     {
-        int result;
         // Runs the search itself; pass the returned count to GetDeviceList.
-        int num = Module1.CSearchDevice_SearchDevice(this.m_Impl);
-        result = num;
-        return result;
+        return Module1.CSearchDevice_SearchDevice(this.m_Impl);
     }
 
     public unsafe DEVICE_INFO[] GetDeviceList(int nDeviceCount)
@@ -60,45 +57,45 @@ public class SearchDevice : IDisposable
             return new DEVICE_INFO[0];
         }
 
-        _DEVICE_INFO* ptr = null;
-        DEVICE_INFO[] array = null;
+        _DEVICE_INFO* records = null;
+        DEVICE_INFO[] devices = null;
         try
         {
             // Each native record is 200 bytes, so 3 devices need 600 bytes.
-            ptr = (_DEVICE_INFO*)Module1.malloc((uint)(nDeviceCount * 200));
-            int found = Module1.CSearchDevice_GetDeviceList(this.m_Impl, ptr, nDeviceCount);
+            records = (_DEVICE_INFO*)Module1.malloc((uint)(nDeviceCount * 200));
+            int found = Module1.CSearchDevice_GetDeviceList(this.m_Impl, records, nDeviceCount);
             if (found <= 0)
             {
                 return new DEVICE_INFO[0];
             }
 
             // The array holds the records the native call filled.
-            array = new DEVICE_INFO[found];
-            for (int num = 0; num < found; num++)
+            devices = new DEVICE_INFO[found];
+            for (int index = 0; index < found; index++)
             {
                 // Record n starts at n * 200, so entry 2 starts at byte 400. Within a record: IP
                 // at 0, MAC 32, mask 64, gateway 96, DNS 128, user 160, password 176, ID 192, port
                 // 196.
-                byte* entry = (byte*)ptr + num * 200;
-                array[num] = new DEVICE_INFO();
-                array[num].chDNS = ReadAnsi(entry + 128);
-                array[num].chGateWay = ReadAnsi(entry + 96);
-                array[num].chIPAddress = ReadAnsi(entry);
-                array[num].chMAC = ReadAnsi(entry + 32);
-                array[num].chNetMask = ReadAnsi(entry + 64);
-                array[num].chPassword = ReadAnsi(entry + 176);
-                array[num].chUserName = ReadAnsi(entry + 160);
-                array[num].nID = *(int*)(entry + 192);
-                array[num].nPortNumber = *(int*)(entry + 196);
+                byte* entry = (byte*)records + index * 200;
+                devices[index] = new DEVICE_INFO();
+                devices[index].chDNS = ReadAnsi(entry + 128);
+                devices[index].chGateWay = ReadAnsi(entry + 96);
+                devices[index].chIPAddress = ReadAnsi(entry);
+                devices[index].chMAC = ReadAnsi(entry + 32);
+                devices[index].chNetMask = ReadAnsi(entry + 64);
+                devices[index].chPassword = ReadAnsi(entry + 176);
+                devices[index].chUserName = ReadAnsi(entry + 160);
+                devices[index].nID = *(int*)(entry + 192);
+                devices[index].nPortNumber = *(int*)(entry + 196);
             }
         }
         finally
         {
             // Runs on every path, including the early empty return.
-            Module1.free((void*)ptr);
+            Module1.free((void*)records);
         }
 
-        return array;
+        return devices;
     }
 
     private static unsafe string ReadAnsi(byte* field)
@@ -111,21 +108,21 @@ public class SearchDevice : IDisposable
     public unsafe int SetDeviceInfo(DEVICE_INFO info, string userId, string userPw)
     {
         IntPtr macHandle = Marshal.StringToHGlobalAnsi(info.chMAC);
-        sbyte* ptr = (sbyte*)(void*)macHandle;
+        sbyte* macAnsi = (sbyte*)(void*)macHandle;
         IntPtr ipHandle = Marshal.StringToHGlobalAnsi(info.chIPAddress);
-        sbyte* ptr2 = (sbyte*)(void*)ipHandle;
+        sbyte* ipAnsi = (sbyte*)(void*)ipHandle;
         IntPtr netMaskHandle = Marshal.StringToHGlobalAnsi(info.chNetMask);
-        sbyte* ptr3 = (sbyte*)(void*)netMaskHandle;
+        sbyte* netMaskAnsi = (sbyte*)(void*)netMaskHandle;
         IntPtr gateWayHandle = Marshal.StringToHGlobalAnsi(info.chGateWay);
-        sbyte* ptr4 = (sbyte*)(void*)gateWayHandle;
+        sbyte* gateWayAnsi = (sbyte*)(void*)gateWayHandle;
         IntPtr dnsHandle = Marshal.StringToHGlobalAnsi(info.chDNS);
-        sbyte* ptr5 = (sbyte*)(void*)dnsHandle;
+        sbyte* dnsAnsi = (sbyte*)(void*)dnsHandle;
         IntPtr userIdHandle = Marshal.StringToHGlobalAnsi(userId);
-        sbyte* ptr6 = (sbyte*)(void*)userIdHandle;
+        sbyte* userIdAnsi = (sbyte*)(void*)userIdHandle;
         IntPtr userPwHandle = Marshal.StringToHGlobalAnsi(userPw);
-        sbyte* ptr7 = (sbyte*)(void*)userPwHandle;
+        sbyte* userPwAnsi = (sbyte*)(void*)userPwHandle;
         // Arguments go in the order MAC, IP, mask, gateway, DNS, user, password, then port.
-        return Module1.CSearchDevice_SetDeviceInfo(this.m_Impl, ptr, ptr2, ptr3, ptr4, ptr5, ptr6, ptr7, info.nPortNumber);
+        return Module1.CSearchDevice_SetDeviceInfo(this.m_Impl, macAnsi, ipAnsi, netMaskAnsi, gateWayAnsi, dnsAnsi, userIdAnsi, userPwAnsi, info.nPortNumber);
     }
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
