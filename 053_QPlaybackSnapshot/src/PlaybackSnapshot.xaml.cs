@@ -34,9 +34,9 @@ namespace QPlaybackSnapshot
         public int Channel { get; set;}
 
         //多線程處理截圖
-        BackgroundWorker m_ThreadSnapshot1;
+        BackgroundWorker m_SnapshotWorker;
         //存放已經截圖的時間
-        List<DateTime> m_TemplateList1;
+        List<DateTime> m_SnapshotTimes;
 
         // 截圖儲存的資料夾
         string m_SnapshotDir;
@@ -54,11 +54,11 @@ namespace QPlaybackSnapshot
             // the files another instance in the same process wrote.
             m_SnapshotDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"playbacksnapshot\";
 
-            m_TemplateList1 = new List<DateTime>();
+            m_SnapshotTimes = new List<DateTime>();
 
-            m_ThreadSnapshot1 = new BackgroundWorker();
-            m_ThreadSnapshot1.DoWork += new DoWorkEventHandler(m_ThreadSnapshot1_DoWork);
-            m_ThreadSnapshot1.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_ThreadSnapshot1_RunWorkerCompleted);
+            m_SnapshotWorker = new BackgroundWorker();
+            m_SnapshotWorker.DoWork += new DoWorkEventHandler(m_SnapshotWorker_DoWork);
+            m_SnapshotWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_SnapshotWorker_RunWorkerCompleted);
         }
 
         public void Open()
@@ -73,17 +73,17 @@ namespace QPlaybackSnapshot
         /// Runs on the UI thread, so the overlay can be hidden here without Dispatcher. A failed
         /// frame never throws, so this runs after the whole list has been tried.
         /// </summary>
-        void m_ThreadSnapshot1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        void m_SnapshotWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             busy_snapshot.Visibility = Visibility.Collapsed;
         }
 
         //多線程 執行截圖
-        void m_ThreadSnapshot1_DoWork(object sender, DoWorkEventArgs e)
+        void m_SnapshotWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // The list is filled before RunWorkerAsync and not touched again until the next
             // search, which may only start after this loop ends.
-            foreach (var time in m_TemplateList1)
+            foreach (var time in m_SnapshotTimes)
             {
                 NVRRecordSnapshot snapshot = new NVRRecordSnapshot();
                 snapshot.IP = IP;
@@ -122,7 +122,7 @@ namespace QPlaybackSnapshot
                 {
                     image_show.Source = null;
                     PlaybackSnapshotUIdata.List.Clear();
-                    m_TemplateList1.Clear();
+                    m_SnapshotTimes.Clear();
                     PlaybackSnapshotUIdata.SnapshotProgress = 0;
 
                     // Old frames are deleted before the new search so the folder holds only this
@@ -147,15 +147,15 @@ namespace QPlaybackSnapshot
                 // and 10:00:20, three frames.
                 for (DateTime time = PlaybackSnapshotUIdata.Begin; time <= PlaybackSnapshotUIdata.End; time = time.AddSeconds(10))
                 {
-                    m_TemplateList1.Add(time);
+                    m_SnapshotTimes.Add(time);
                 }
 
                 busy_snapshot.Visibility = Visibility.Visible;
 
-                PlaybackSnapshotUIdata.SnapshotCount = m_TemplateList1.Count;
+                PlaybackSnapshotUIdata.SnapshotCount = m_SnapshotTimes.Count;
                 // RunWorkerAsync throws if the worker is still busy; the full-screen overlay
                 // covers the Set button until it finishes.
-                m_ThreadSnapshot1.RunWorkerAsync();
+                m_SnapshotWorker.RunWorkerAsync();
             }
 
             childwindow_searchtime.Close();
@@ -176,8 +176,8 @@ namespace QPlaybackSnapshot
                 // the next search can delete the file.
                 MemoryStream stream = new MemoryStream();
                 BitmapImage bitmapimage = new BitmapImage();
-                byte[] array = File.ReadAllBytes(data.FullName);
-                stream.Write(array, 0, array.Length);
+                byte[] bytes = File.ReadAllBytes(data.FullName);
+                stream.Write(bytes, 0, bytes.Length);
                 stream.Position = 0;
                 bitmapimage.BeginInit();
                 bitmapimage.StreamSource = stream;

@@ -15,8 +15,8 @@ namespace QPlaybackSnapshot.Define
             // UI thread through Dispatcher.Invoke.
             MemoryStream stream = new MemoryStream();
             BitmapImage bitmapimage = new BitmapImage();
-            byte[] array = System.IO.File.ReadAllBytes(fullname);
-            stream.Write(array, 0, array.Length);
+            byte[] bytes = System.IO.File.ReadAllBytes(fullname);
+            stream.Write(bytes, 0, bytes.Length);
             stream.Position = 0;
             bitmapimage.BeginInit();
             bitmapimage.StreamSource = stream;
