@@ -125,13 +125,13 @@ namespace LayoutSetupWindow
             InitLayout(ILayout);
 
             //Combine combobox items
-            List<string> list = new List<string>();
+            List<string> layoutItems = new List<string>();
             string strBlockLang = " Block Layout";
-            list.Add(1 + strBlockLang);
-            list.Add(4 + strBlockLang);
-            list.Add(6 + strBlockLang);
+            layoutItems.Add(1 + strBlockLang);
+            layoutItems.Add(4 + strBlockLang);
+            layoutItems.Add(6 + strBlockLang);
 
-            cbLayout.ItemsSource = list;
+            cbLayout.ItemsSource = layoutItems;
             cbLayout.Items.Refresh();
             cbLayout.SelectedValue = ILayout + strBlockLang;
             #endregion
@@ -153,9 +153,9 @@ namespace LayoutSetupWindow
                 HtLang.Clear();
                 ListWord = System.IO.File.ReadAllLines(strLangPath).ToList();
             }
-            foreach (string str in ListWord)
+            foreach (string line in ListWord)
             {
-                HtLang.Add(str.Split(',')[0], str.Split(',')[1]);
+                HtLang.Add(line.Split(',')[0], line.Split(',')[1]);
             }
 
             txtDeviceList.Text = HtLang["MW:lblDeviceList"].ToString();
