@@ -55,7 +55,7 @@ namespace QuickPlay.DB
         /// Filled by Get306Data1 and read by Get306Data2, so Get306Data1 must run for each wanted
         /// group first.
         /// </summary>
-        List<CameraData1> m_List1 = new List<CameraData1>();
+        List<CameraData1> m_GroupDevices = new List<CameraData1>();
         public DataBase()
         {        
             m_Mutex = new Object();
@@ -67,7 +67,7 @@ namespace QuickPlay.DB
         public bool GetSnapshotPath( out string path)
         {
             path = "";
-            bool flag = true;
+            bool success = true;
             Monitor.Enter(m_Mutex);
             try
             {
@@ -83,13 +83,13 @@ namespace QuickPlay.DB
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -98,53 +98,53 @@ namespace QuickPlay.DB
         /// </summary>
         public void LoadCamera(bool all)
         {
-            List<CameraData> list;
+            List<CameraData> cameras;
             if (all)
             {
-            GetStroageCamera(out list);
-            m_List.AddRange(list);
+            GetStroageCamera(out cameras);
+            m_List.AddRange(cameras);
             // AddRange has already copied the items into m_List, so clearing the local list does
             // not remove them from m_List.
-            list.Clear();
+            cameras.Clear();
             
             }
 
-            GetDVR(out list);
-            m_List.AddRange(list);
-            list.Clear();
-            GetNVR(out list);
+            GetDVR(out cameras);
+            m_List.AddRange(cameras);
+            cameras.Clear();
+            GetNVR(out cameras);
 
-            m_List.AddRange(list);
-            list.Clear();
+            m_List.AddRange(cameras);
+            cameras.Clear();
 
 
         }
 
         /// <summary>
         /// Three steps: groups with is_CameraStorage 1, then the devices of each group, then each
-        /// device's avmediaserver row and MAC. Returns false on the first exception, with list
+        /// device's avmediaserver row and MAC. Returns false on the first exception, with cameras
         /// holding the cameras built so far.
         /// </summary>
-        public bool GetStroageCamera(out List<CameraData> list)
+        public bool GetStroageCamera(out List<CameraData> cameras)
         {
-            bool flag = true;
+            bool success = true;
             Monitor.Enter(m_Mutex);
-            list = new List<CameraData>();
+            cameras = new List<CameraData>();
             try
             {
                 // Group ids are gathered first so this table is disposed before the per-group
                 // queries run.
-                List<int> l = new List<int>();
+                List<int> groupIds = new List<int>();
                 string strSQL = string.Format("select * from privilege_device_group  where is_CameraStorage='1'");
                 DataTable table = m_DB.GetInfoData(strSQL).Tables[0];
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
-                   l.Add( Convert.ToInt32(table.Rows[i]["device_group_id"]));
+                   groupIds.Add( Convert.ToInt32(table.Rows[i]["device_group_id"]));
                 }
                 table.Dispose();
 
-                List<CameraData1> l1 = new List<CameraData1>();
-                foreach (int id in l)
+                List<CameraData1> devices = new List<CameraData1>();
+                foreach (int id in groupIds)
                 {
 
                     strSQL = string.Format("select * from privilege_device  where device_group_id='{0}'",id);
@@ -154,7 +154,7 @@ namespace QuickPlay.DB
                         int device_id = Convert.ToInt32(table.Rows[i]["device_id"]);
 
                         string device_name = table.Rows[i]["device_name"].ToString();
-                        l1.Add(new CameraData1(device_id,device_name));
+                        devices.Add(new CameraData1(device_id,device_name));
 
                     }
                     table.Dispose();
@@ -162,104 +162,104 @@ namespace QuickPlay.DB
                 }
 
 
-                foreach (CameraData1 cd1 in l1)
+                foreach (CameraData1 device in devices)
                 {
-                    strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", cd1.Device_id);
+                    strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", device.Device_id);
                     table = m_DB.GetInfoData(strSQL).Tables[0];
                     // A device with no avmediaserver row is still added, with default fields apart
                     // from Mac. With several rows, the values of the last row win.
-                    CameraData cd = new CameraData();
+                    CameraData camera = new CameraData();
                     for (int i = 0; i < table.Rows.Count; i++)
                     {
-                        cd.DeviceName = cd1.DeviceName;
-                        cd.IP = table.Rows[i]["SourceIp"].ToString();
-                        cd.UserName = table.Rows[i]["SourceUserId"].ToString();
-                        cd.Password = table.Rows[i]["SourceUserPw"].ToString();
+                        camera.DeviceName = device.DeviceName;
+                        camera.IP = table.Rows[i]["SourceIp"].ToString();
+                        camera.UserName = table.Rows[i]["SourceUserId"].ToString();
+                        camera.Password = table.Rows[i]["SourceUserPw"].ToString();
                         // Convert.ToInt32 throws on a DBNull or non-numeric SourcePort, which ends
                         // the whole method rather than skipping this device.
-                        cd.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
-                        cd.Channel = table.Rows[i]["SourceCh"].ToString();
-                        cd.Device_id = cd1.Device_id;
+                        camera.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
+                        camera.Channel = table.Rows[i]["SourceCh"].ToString();
+                        camera.Device_id = device.Device_id;
                     }
                     table.Dispose();
-                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", cd1.Device_id);
+                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", device.Device_id);
                     table = m_DB.GetInfoData(strSQL).Tables[0];
                     // Only the first privilege_device_additional row supplies the MAC. With no
                     // row, Mac keeps its default.
                     if (table.Rows.Count > 0)
                     {
-                        cd.Mac = table.Rows[0]["device_mac"].ToString();
+                        camera.Mac = table.Rows[0]["device_mac"].ToString();
                     }
                     table.Dispose();
-                    list.Add(cd);
+                    cameras.Add(camera);
                   
                 }
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
 
         /// <summary>
-        /// Builds one camera per entry of m_List1 and appends it straight to m_List, using the same
-        /// steps as the device loop in GetStroageCamera. Entries already in m_List1 are never
+        /// Builds one camera per entry of m_GroupDevices and appends it straight to m_List, using the same
+        /// steps as the device loop in GetStroageCamera. Entries already in m_GroupDevices are never
         /// removed here.
         /// </summary>
         public bool Get306Data2()
         {
-            bool flag = true;
+            bool success = true;
             Monitor.Enter(m_Mutex);
             try
             {
-                foreach (CameraData1 cd1 in m_List1)
+                foreach (CameraData1 device in m_GroupDevices)
                 {
-                    CameraData cd = new CameraData();
-                    string strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", cd1.Device_id);
+                    CameraData camera = new CameraData();
+                    string strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", device.Device_id);
                     DataTable table = m_DB.GetInfoData(strSQL).Tables[0];
                     for (int i = 0; i < table.Rows.Count; i++)
                     {
-                        cd.DeviceName = cd1.DeviceName;
-                        cd.IP = table.Rows[i]["SourceIp"].ToString();
-                        cd.UserName = table.Rows[i]["SourceUserId"].ToString();
-                        cd.Password = table.Rows[i]["SourceUserPw"].ToString();
-                        cd.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
-                        cd.Channel = table.Rows[i]["SourceCh"].ToString();
-                        cd.Device_id = cd1.Device_id;                      
+                        camera.DeviceName = device.DeviceName;
+                        camera.IP = table.Rows[i]["SourceIp"].ToString();
+                        camera.UserName = table.Rows[i]["SourceUserId"].ToString();
+                        camera.Password = table.Rows[i]["SourceUserPw"].ToString();
+                        camera.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
+                        camera.Channel = table.Rows[i]["SourceCh"].ToString();
+                        camera.Device_id = device.Device_id;                      
                     }
                     table.Dispose();
-                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", cd1.Device_id);
+                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", device.Device_id);
                     table = m_DB.GetInfoData(strSQL).Tables[0];
                     if (table.Rows.Count > 0)
                     {
-                        cd.Mac = table.Rows[0]["device_mac"].ToString();
+                        camera.Mac = table.Rows[0]["device_mac"].ToString();
                     }
                     table.Dispose();
-                    m_List.Add(cd);
+                    m_List.Add(camera);
                     
                 }
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
 
         /// <summary>
-        /// Appends the devices of group id to m_List1. Calling it twice with the same id adds those
+        /// Appends the devices of group id to m_GroupDevices. Calling it twice with the same id adds those
         /// devices twice.
         /// </summary>
         public bool Get306Data1(int id)
         {
-            bool flag = true;
+            bool success = true;
             Monitor.Enter(m_Mutex);
             try
             {
@@ -270,19 +270,19 @@ namespace QuickPlay.DB
                     int device_id = Convert.ToInt32(table.Rows[i]["device_id"]);
 
                     string device_name = table.Rows[i]["device_name"].ToString();
-                    m_List1.Add(new CameraData1(device_id, device_name));
+                    m_GroupDevices.Add(new CameraData1(device_id, device_name));
                    
                 }
                 table.Dispose();
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
 
 
@@ -292,7 +292,7 @@ namespace QuickPlay.DB
         /// </summary>
         public bool Get306Info( out int id, out string info)
         {
-            bool flag = true;
+            bool success = true;
             id = -1;
             info = string.Empty;
             Monitor.Enter(m_Mutex);
@@ -309,12 +309,12 @@ namespace QuickPlay.DB
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
         /// <summary>
         /// 取得備份路徑
@@ -323,7 +323,7 @@ namespace QuickPlay.DB
         public bool GetBackupPath(out string path)
         {
             path = "";
-            bool flag = true;
+            bool success = true;
             Monitor.Enter(m_Mutex);
             try
             {
@@ -337,39 +337,39 @@ namespace QuickPlay.DB
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
 
         /// <summary>
         /// Same steps as GetStroageCamera, but over groups with is_DVR 1, and every camera leaves
         /// with IsNVR false.
         /// </summary>
-        public bool GetDVR(out List<CameraData> list)
+        public bool GetDVR(out List<CameraData> cameras)
         {
-            bool flag = true;
+            bool success = true;
             Monitor.Enter(m_Mutex);
             // The list is created before the try, so on failure the caller still gets a non-null
             // list with the cameras built so far.
-            list = new List<CameraData>();
+            cameras = new List<CameraData>();
             try
             {
-                List<int> l = new List<int>();
+                List<int> groupIds = new List<int>();
                 string strSQL = string.Format("select * from privilege_device_group  where is_DVR='{0}'", 1);
                 DataTable table = m_DB.GetInfoData(strSQL).Tables[0];
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
-                    l.Add( Convert.ToInt32( table.Rows[i]["device_group_id"]));
+                    groupIds.Add( Convert.ToInt32( table.Rows[i]["device_group_id"]));
                 }
                 table.Dispose();
 
-                List<CameraData1> l1 = new List<CameraData1>(); 
-                foreach(int id in l)
+                List<CameraData1> devices = new List<CameraData1>(); 
+                foreach(int id in groupIds)
                 {
 
                     strSQL = string.Format("select * from privilege_device   where device_group_id='{0}'", id);
@@ -379,7 +379,7 @@ namespace QuickPlay.DB
                         int device_id = Convert.ToInt32(table.Rows[i]["device_id"]);
 
                         string device_name = table.Rows[i]["device_name"].ToString();
-                        l1.Add(new CameraData1(device_id, device_name));
+                        devices.Add(new CameraData1(device_id, device_name));
 
                     }
                     table.Dispose();
@@ -387,62 +387,62 @@ namespace QuickPlay.DB
                 }
 
 
-                foreach (CameraData1 cd1 in l1)
+                foreach (CameraData1 device in devices)
                 {
-                    CameraData cd = new CameraData();
-                    strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", cd1.Device_id);
+                    CameraData camera = new CameraData();
+                    strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", device.Device_id);
                     table = m_DB.GetInfoData(strSQL).Tables[0];
                     for (int i = 0; i < table.Rows.Count; i++)
                     {
-                        cd.DeviceName = cd1.DeviceName;
-                        cd.IP = table.Rows[i]["SourceIp"].ToString();
-                        cd.UserName = table.Rows[i]["SourceUserId"].ToString();
-                        cd.Password = table.Rows[i]["SourceUserPw"].ToString();
-                        cd.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
-                        cd.Channel = table.Rows[i]["SourceCh"].ToString();
-                        cd.Device_id =  cd1.Device_id;
+                        camera.DeviceName = device.DeviceName;
+                        camera.IP = table.Rows[i]["SourceIp"].ToString();
+                        camera.UserName = table.Rows[i]["SourceUserId"].ToString();
+                        camera.Password = table.Rows[i]["SourceUserPw"].ToString();
+                        camera.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
+                        camera.Channel = table.Rows[i]["SourceCh"].ToString();
+                        camera.Device_id =  device.Device_id;
                     }
                     table.Dispose();
-                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", cd1.Device_id);
+                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", device.Device_id);
                     table = m_DB.GetInfoData(strSQL).Tables[0];
                     if (table.Rows.Count > 0)
                     {
-                        cd.Mac = table.Rows[0]["device_mac"].ToString();
+                        camera.Mac = table.Rows[0]["device_mac"].ToString();
                     }
                     table.Dispose();
-                    cd.IsNVR = false;
-                    list.Add(cd);
+                    camera.IsNVR = false;
+                    cameras.Add(camera);
                 }
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
 
-        public bool GetNVR(out List<CameraData> list)
+        public bool GetNVR(out List<CameraData> cameras)
         {
-            bool flag = true;
+            bool success = true;
             Monitor.Enter(m_Mutex);
-            list = new List<CameraData>();
+            cameras = new List<CameraData>();
             try
             {
-                List<int> l = new List<int>();
+                List<int> groupIds = new List<int>();
                 string strSQL = string.Format("select * from privilege_device_group  where is_NVR='{0}'", 1);
                 DataTable table = m_DB.GetInfoData(strSQL).Tables[0];
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
-                    l.Add(Convert.ToInt32(table.Rows[i]["device_group_id"]));
+                    groupIds.Add(Convert.ToInt32(table.Rows[i]["device_group_id"]));
                 }
                 table.Dispose();
 
-                List<CameraData1> l1 = new List<CameraData1>();
-                foreach (int id in l)
+                List<CameraData1> devices = new List<CameraData1>();
+                foreach (int id in groupIds)
                 {
 
                     strSQL = string.Format("select * from privilege_device   where device_group_id='{0}'", id);
@@ -452,7 +452,7 @@ namespace QuickPlay.DB
                         int device_id = Convert.ToInt32(table.Rows[i]["device_id"]);
 
                         string device_name = table.Rows[i]["device_name"].ToString();
-                        l1.Add(new CameraData1(device_id, device_name));
+                        devices.Add(new CameraData1(device_id, device_name));
 
                     }
                     table.Dispose();
@@ -460,44 +460,44 @@ namespace QuickPlay.DB
                 }
 
 
-                foreach (CameraData1 cd1 in l1)
+                foreach (CameraData1 device in devices)
                 {
-                    CameraData cd = new CameraData();
-                    strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", cd1.Device_id);
+                    CameraData camera = new CameraData();
+                    strSQL = string.Format("select * from avmediaserver where DeviceId='{0}'", device.Device_id);
                     table = m_DB.GetInfoData(strSQL).Tables[0];
                     for (int i = 0; i < table.Rows.Count; i++)
                     {
-                        cd.IsNVR = true;
-                        cd.DeviceName = cd1.DeviceName;
-                        cd.IP = table.Rows[i]["SourceIp"].ToString();
-                        cd.UserName = table.Rows[i]["SourceUserId"].ToString();
-                        cd.Password = table.Rows[i]["SourceUserPw"].ToString();
-                        cd.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
-                        cd.Channel = table.Rows[i]["SourceCh"].ToString();
-                        cd.Device_id = cd1.Device_id;
+                        camera.IsNVR = true;
+                        camera.DeviceName = device.DeviceName;
+                        camera.IP = table.Rows[i]["SourceIp"].ToString();
+                        camera.UserName = table.Rows[i]["SourceUserId"].ToString();
+                        camera.Password = table.Rows[i]["SourceUserPw"].ToString();
+                        camera.Port = Convert.ToInt32(table.Rows[i]["SourcePort"]);
+                        camera.Channel = table.Rows[i]["SourceCh"].ToString();
+                        camera.Device_id = device.Device_id;
                     }
                     table.Dispose();
-                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", cd1.Device_id);
+                    strSQL = string.Format("select * from privilege_device_additional where device_id='{0}'", device.Device_id);
                     table = m_DB.GetInfoData(strSQL).Tables[0];
                     if (table.Rows.Count > 0)
                     {
-                        cd.Mac = table.Rows[0]["device_mac"].ToString();
+                        camera.Mac = table.Rows[0]["device_mac"].ToString();
                     }
                     table.Dispose();
-                    cd.IsNVR = true;
+                    camera.IsNVR = true;
 
-                    list.Add(cd);
+                    cameras.Add(camera);
                 }
             }
             catch (Exception ex)
             {
-                flag = false;
+                success = false;
                 DB_Expection = ex;
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
             }
             Monitor.Exit(m_Mutex);
-            return flag;
+            return success;
         }
 
 
