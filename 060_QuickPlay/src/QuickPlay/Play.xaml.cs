@@ -91,8 +91,7 @@ namespace QuickPlay
             IsAutoReplay = true;
 
 
-            var RecordTemp = Environment.GetFolderPath(Environment.SpecialFolder.Templates);
-            Trace.WriteLine(RecordTemp);
+            Trace.WriteLine(Environment.GetFolderPath(Environment.SpecialFolder.Templates));
 
             InitializeComponent();
 
@@ -149,11 +148,10 @@ namespace QuickPlay
                         {
                             #region 除以0通道問題
                             //通道先加一個，取清單最後一個通道，沒有就0通道
-                            var list = from qq in m_DB.m_List where (qq.IP == Quickplayui.QuickPlaycontent.IP && qq.Port == Quickplayui.QuickPlaycontent.Port) select qq;
-                            var newlist = list.ToList();
+                            var matches = from qq in m_DB.m_List where (qq.IP == Quickplayui.QuickPlaycontent.IP && qq.Port == Quickplayui.QuickPlaycontent.Port) select qq;
+                            var matchList = matches.ToList();
                             //--一個通道的設備 這樣會+1造成播錯，所以改成這樣
-                            var ListLastCount = newlist.Count - 1;
-                            newChannel = ListLastCount;
+                            newChannel = matchList.Count - 1;
                             #endregion
                         }
                         else
@@ -406,7 +404,7 @@ namespace QuickPlay
             }
             else
             {
-                Trace.WriteLine((string)e.Result);
+                Trace.WriteLine(msg);
             }
         }
 
@@ -417,14 +415,14 @@ namespace QuickPlay
                 //---取得AVC2AVI元件
                 Quickplayui.QuickPlaycontent.FileName_AVI = string.Format("{0}{1}-{2}.avi", Quickplayui.QuickPlaycontent.Savepath, Quickplayui.QuickPlaycontent.StartTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo), Quickplayui.QuickPlaycontent.EndTime.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo));
                 Thread.Sleep(1000);
-                CQAVITestODS m_avi = new CQAVITestODS();
+                CQAVITestODS conversion = new CQAVITestODS();
                 Quickplayui.QuickPlaycontent.SaveAVC();
-                m_avi.AVCs.Add(Quickplayui.QuickPlaycontent.FileName1);
-                m_avi.OutputAVI = Quickplayui.QuickPlaycontent.FileName_AVI;
+                conversion.AVCs.Add(Quickplayui.QuickPlaycontent.FileName1);
+                conversion.OutputAVI = Quickplayui.QuickPlaycontent.FileName_AVI;
 
-                AVC2AVI_Interop.AVC2AVI m_AVC2AVI = new AVC2AVI_Interop.AVC2AVI();
-                m_AVC2AVI.OnProgress += new AVC2AVI_Interop.AVC2AVI.ProgressDelegate(av_OnProgress);
-                m_AVC2AVI.TransfomeAVI_NoOSD(m_avi, "Play30Tr.txt", TimeSpan.FromMinutes(5));
+                AVC2AVI_Interop.AVC2AVI converter = new AVC2AVI_Interop.AVC2AVI();
+                converter.OnProgress += new AVC2AVI_Interop.AVC2AVI.ProgressDelegate(av_OnProgress);
+                converter.TransfomeAVI_NoOSD(conversion, "Play30Tr.txt", TimeSpan.FromMinutes(5));
 
 
 
@@ -602,9 +600,9 @@ namespace QuickPlay
             #region 選擇通道重加資料
             Quickplayui.SelectList.Clear();
 
-            var list1 = from v in m_DB.m_List where (v.IP == Quickplayui.QuickPlaycontent.IP && v.Port == Quickplayui.QuickPlaycontent.Port) select v;
-            var newlist1 = from p in list1 orderby p.Device_id ascending select p;
-            var list = newlist1.ToList();
+            var matches = from v in m_DB.m_List where (v.IP == Quickplayui.QuickPlaycontent.IP && v.Port == Quickplayui.QuickPlaycontent.Port) select v;
+            var sortedMatches = from p in matches orderby p.Device_id ascending select p;
+            var channels = sortedMatches.ToList();
 
 
             Quickplayui.SelectList.Clear();
@@ -612,20 +610,20 @@ namespace QuickPlay
             // Preview snapshots are read from a per-device folder under the application base:
             // tempSnap\<Deiveid>\.
             string path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "tempSnap\\" + Quickplayui.QuickPlaycontent.Deiveid + "\\";
-            Dictionary<string, string> FileInfoList = new Dictionary<string, string>();
+            Dictionary<string, string> previewFiles = new Dictionary<string, string>();
 
             try
             {
                 if (Directory.Exists(path))
                 {
-                    List<string> FilesName = Directory.GetFiles(path).ToList();
-                    foreach (var File in FilesName)
+                    List<string> fileNames = Directory.GetFiles(path).ToList();
+                    foreach (var file in fileNames)
                     {
                         // The key is the last five characters of the full path, so "...\3.jpg"
                         // becomes "3.jpg". Only one-digit channel names match the lookup below.
                         // Two files with the same last five characters make Add throw. The catch
                         // then stops reading, and later files get no entry.
-                        FileInfoList.Add(File.Remove(0, File.Length - 5), File);
+                        previewFiles.Add(file.Remove(0, file.Length - 5), file);
                     }
 
                 }
@@ -636,44 +634,44 @@ namespace QuickPlay
             }
 
 
-            foreach (var bb in list)
+            foreach (var camera in channels)
             {
 
 
-                if (bb.Channel != "/ch0")
+                if (camera.Channel != "/ch0")
                 {
                     // Channel strings start with the three characters "/ch", so "/ch3" becomes
                     // "3". Entries whose number doesn't parse are still listed, just without a
                     // preview image.
-                    string test = bb.Channel.Remove(0, 3);
+                    string channelText = camera.Channel.Remove(0, 3);
 
                     int ch;
 
-                    if (int.TryParse(test, out ch))
+                    if (int.TryParse(channelText, out ch))
                     {
-                        string textpath = ch + ".jpg";
+                        string imageName = ch + ".jpg";
 
-                        if (FileInfoList.ContainsKey(textpath))
+                        if (previewFiles.ContainsKey(imageName))
                         {
 
                             // The bytes are copied into memory so the image does not depend on the
                             // file once the using block closes it.
-                            using (System.IO.BinaryReader cmp2 = new System.IO.BinaryReader(System.IO.File.Open(FileInfoList[textpath], System.IO.FileMode.Open)))
+                            using (System.IO.BinaryReader reader = new System.IO.BinaryReader(System.IO.File.Open(previewFiles[imageName], System.IO.FileMode.Open)))
                             {
-                                System.IO.FileInfo aa = new System.IO.FileInfo(FileInfoList[textpath]);
-                                byte[] buffer = cmp2.ReadBytes((int)aa.Length);
-                                cmp2.Close();
+                                System.IO.FileInfo fileInfo = new System.IO.FileInfo(previewFiles[imageName]);
+                                byte[] buffer = reader.ReadBytes((int)fileInfo.Length);
+                                reader.Close();
 
 
-                                BitmapImage bi = new BitmapImage();
+                                BitmapImage image = new BitmapImage();
                                 // BitmapImage.BeginInit() and EndInit() must
                                 // surround any property initialization. 
-                                bi.BeginInit();
-                                bi.StreamSource = new MemoryStream(buffer);
-                                bi.EndInit();
-                                bi.CacheOption = BitmapCacheOption.OnLoad;
+                                image.BeginInit();
+                                image.StreamSource = new MemoryStream(buffer);
+                                image.EndInit();
+                                image.CacheOption = BitmapCacheOption.OnLoad;
 
-                                bb.PreviewImage = bi;
+                                camera.PreviewImage = image;
                             }
                         }
                     }
@@ -683,7 +681,7 @@ namespace QuickPlay
 
 
 
-                    Quickplayui.SelectList.Add(bb);
+                    Quickplayui.SelectList.Add(camera);
                 }
             }
 
@@ -886,17 +884,17 @@ namespace QuickPlay
             // false, do nothing.
             if (Quickplayui.SelectEnable)
             {
-                QuickPlay.DB.CameraData list = (QuickPlay.DB.CameraData)Listbox_selectchannel.SelectedItem;
-                int result;
+                QuickPlay.DB.CameraData camera = (QuickPlay.DB.CameraData)Listbox_selectchannel.SelectedItem;
+                int channel;
                 // A channel string that doesn't parse after "/ch" leaves the current channel
                 // unchanged, but the download still starts.
-                if (int.TryParse(list.Channel.Remove(0, 3), out result))
+                if (int.TryParse(camera.Channel.Remove(0, 3), out channel))
                 {
-                    Quickplayui.QuickPlaycontent.Channel = result;
+                    Quickplayui.QuickPlaycontent.Channel = channel;
                 }
 
                 Quickplayui.SelectEnable = false;
-                Quickplayui.QuickPlaycontent.DeviceName = list.DeviceName;
+                Quickplayui.QuickPlaycontent.DeviceName = camera.DeviceName;
                 this.m_TimerPlay.Start();
                 this.grid_selectchannel.Visibility = System.Windows.Visibility.Collapsed;
                 this.ui_zoomplayer.Visibility = Visibility.Visible;
@@ -1163,8 +1161,8 @@ namespace QuickPlay
             Quickplayui.IsBusy = false;
 
             // This is the total length of the chosen range, used as the 100 percent mark.
-            long ticks = (Quickplayui.QuickPlaycontent.EndTime - Quickplayui.QuickPlaycontent.StartTime).Ticks;
-            long ticks1;
+            long rangeTicks = (Quickplayui.QuickPlaycontent.EndTime - Quickplayui.QuickPlaycontent.StartTime).Ticks;
+            long offsetTicks;
             try
             {
                 // Subtracting 1600 years from playtime gives the offset into the clip, which is
@@ -1172,9 +1170,9 @@ namespace QuickPlay
                 // of 3 minutes (1,800,000,000 ticks) gives 100 * 1.8e9 / 6e9 = 30 percent. If
                 // AddYears goes out of range or the range is zero, the exception is caught and
                 // logged, and PlayPercent and PlayTime keep their old values.
-                ticks1 = playtime.AddYears(-1600).Ticks;
-                Quickplayui.QuickPlaycontent.PlayPercent = (int)(100 * ticks1 / ticks);
-                Quickplayui.QuickPlaycontent.PlayTime = Quickplayui.QuickPlaycontent.StartTime.AddTicks(ticks1);
+                offsetTicks = playtime.AddYears(-1600).Ticks;
+                Quickplayui.QuickPlaycontent.PlayPercent = (int)(100 * offsetTicks / rangeTicks);
+                Quickplayui.QuickPlaycontent.PlayTime = Quickplayui.QuickPlaycontent.StartTime.AddTicks(offsetTicks);
             }
             catch (Exception ex)
             {
