@@ -22,43 +22,43 @@ namespace QRecordService.HTTP.MELBETRA
 
 		public bool Process(CQHttpRequest request, CQHttpResponse response, object obj)
 		{
-			var pp = obj as Dictionary<string, string>;
+			var parameters = obj as Dictionary<string, string>;
 
 			bool pass = true;
 			// The command is matched without regard to case; the event types keep theirs, as the
 			// recorder stored the names.
 			var url = request.RawUrl;
 
-			var tt = url.Split(new[] { "?" }, StringSplitOptions.None);
+			var urlParts = url.Split(new[] { "?" }, StringSplitOptions.None);
 
-			if (tt[0].Length > 0)
+			if (urlParts[0].Length > 0)
 			{
-				var data = tt.Length > 1 ? tt[1] : "";
+				var data = urlParts.Length > 1 ? urlParts[1] : "";
 
 				if (request.ConentLength > 0)
 				{
 					request.Content.Position = 0;
 					// The read is bounded by both the declared length and the stream's real
 					// length, then clamped to what Read accepts.
-					long length = Math.Min((long)request.ConentLength, request.Content.Length);
+					long length = Math.Min(request.ConentLength, request.Content.Length);
 					if (length > Int32.MaxValue)
 					{
 						length = Int32.MaxValue;
 					}
-					byte[] bytes1 = new byte[length];
-					var iii = request.Content.Read(bytes1, 0, (Int32)length);
+					byte[] content = new byte[length];
+					var count = request.Content.Read(content, 0, (Int32)length);
 
-					data = Encoding.UTF8.GetString(bytes1, 0, iii);
+					data = Encoding.UTF8.GetString(content, 0, count);
 				}
 				System.Diagnostics.Trace.WriteLine(string.Format("{0} {1}", url, data));
 
-				CQRecordService.Parseargs_MELBETRA(data, out pp);
-				BuildResponse(pp, response);
+				CQRecordService.Parseargs_MELBETRA(data, out parameters);
+				BuildResponse(parameters, response);
 			}
 			return pass;
 		}
 
-		private void BuildResponse(Dictionary<string, string> pp, CQHttpResponse response)
+		private void BuildResponse(Dictionary<string, string> parameters, CQHttpResponse response)
 		{
 			int listnum = 0;
 			string listcommand = "";
@@ -66,68 +66,68 @@ namespace QRecordService.HTTP.MELBETRA
 			List<int> listch = new List<int>();
 			string id = DateTime.Now.ToString("yyyyMMddHHmmssfff", DateTimeFormatInfo.InvariantInfo);
 
-			if (pp.ContainsKey("CHANNEL"))
+			if (parameters.ContainsKey("CHANNEL"))
 			{
-				var cc = pp["CHANNEL"].Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-				foreach (var ii in cc)
+				var channels = parameters["CHANNEL"].Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+				foreach (var channelText in channels)
 				{
-					int jj;
-					if (int.TryParse(ii, out jj))
+					int channel;
+					if (int.TryParse(channelText, out channel))
 					{
-						listch.Add(jj);
+						listch.Add(channel);
 					}
 				}
 			}
-			if (pp.ContainsKey("LIST_NUM"))
+			if (parameters.ContainsKey("LIST_NUM"))
 			{
-				int.TryParse(pp["LIST_NUM"], out listnum);
+				int.TryParse(parameters["LIST_NUM"], out listnum);
 			}
 
-			if (pp.ContainsKey("COMMAND"))
+			if (parameters.ContainsKey("COMMAND"))
 			{
-				listcommand = pp["COMMAND"].ToUpperInvariant();
+				listcommand = parameters["COMMAND"].ToUpperInvariant();
 			}
 
-			if (pp.ContainsKey("ID"))
+			if (parameters.ContainsKey("ID"))
 			{
-				id = pp["ID"];
+				id = parameters["ID"];
 			}
 
-			if (pp.ContainsKey("LIST_TYPE"))
+			if (parameters.ContainsKey("LIST_TYPE"))
 			{
 				// Commas with or without surrounding spaces separate the types.
-				var kk = pp["LIST_TYPE"].Split(new[] { " , ", ", ", " ,", "," }, StringSplitOptions.RemoveEmptyEntries);
-				for (int i = 0; i < kk.Length; ++i)
+				var types = parameters["LIST_TYPE"].Split(new[] { " , ", ", ", " ,", "," }, StringSplitOptions.RemoveEmptyEntries);
+				for (int i = 0; i < types.Length; ++i)
 				{
-					lsttype.Add(kk[i]);
+					lsttype.Add(types[i]);
 				}
 			}
-			StringBuilder data1 = new StringBuilder();
+			StringBuilder text = new StringBuilder();
 			// result code
 			// 第一行回傳的字串代表要求結果，例如爲0表示為LIST_COMMAND下沒有任何資料，或是LIST_RESULT下一切正常。
-			data1.Append("0\n");
-			data1.Append("OK\n");
+			text.Append("0\n");
+			text.Append("OK\n");
 			if (listcommand == "LATEST")
 			{
 				// The ID of the last LATEST request is kept so ProcessCache can answer a repeat of
 				// that ID by rebuilding the list.
 				m_ID = id;
-				data1.Append(string.Format("EVENT_ID={0}\n", m_ID));
+				text.Append(string.Format("EVENT_ID={0}\n", m_ID));
 			}
-			Dictionary<QRecordComponent.DB.Define.CQEventManagerData, int> result = new Dictionary<QRecordComponent.DB.Define.CQEventManagerData, int>();
-			for (int chi = 0; chi < m_Devices.Count; ++chi)
+			Dictionary<QRecordComponent.DB.Define.CQEventManagerData, int> eventDevices = new Dictionary<QRecordComponent.DB.Define.CQEventManagerData, int>();
+			for (int deviceIndex = 0; deviceIndex < m_Devices.Count; ++deviceIndex)
 			{
-				var pdb = new QRecordComponent.DB.CQPlayFileManager();
-				pdb.Open(m_Devices[chi].DB_PlayFileManager);
+				var playFiles = new QRecordComponent.DB.CQPlayFileManager();
+				playFiles.Open(m_Devices[deviceIndex].DB_PlayFileManager);
 
-				List<QRecordComponent.DB.Define.CQEventManagerData> data2 = null;
+				List<QRecordComponent.DB.Define.CQEventManagerData> events = null;
 				switch (listcommand)
 				{
 					case "LATEST":
-						pdb.GetLastEvents(listnum, lsttype, out data2);
+						playFiles.GetLastEvents(listnum, lsttype, out events);
 						break;
 					case "BACKWARD":
-						pdb.GetEvents_Back(m_LastTime, listnum, lsttype, out data2);
+						playFiles.GetEvents_Back(m_LastTime, listnum, lsttype, out events);
 						break;
 					default:
 						System.Diagnostics.Trace.WriteLine("");
@@ -136,11 +136,11 @@ namespace QRecordService.HTTP.MELBETRA
 
 				// 只接受所有channel中離時間現在最近的listnum 筆資料
 				// 不排重複
-				if (data2 != null)
+				if (events != null)
 				{
-					for (int jj = 0; jj < data2.Count; ++jj)
+					for (int i = 0; i < events.Count; ++i)
 					{
-						result.Add(data2[jj], chi);
+						eventDevices.Add(events[i], deviceIndex);
 					}
 				}
 			}
@@ -148,26 +148,26 @@ namespace QRecordService.HTTP.MELBETRA
 			// The per-channel results are merged newest first, and listnum caps the merged total,
 			// not each channel. With two channels returning 5 events each and listnum 5, only the
 			// 5 newest of the 10 are sent.
-			var list1 = result.Keys.ToList().OrderByDescending(x => x.Time).Take(listnum);
-			for (int ii = 0; ii < list1.Count(); ++ii)
+			var newest = eventDevices.Keys.ToList().OrderByDescending(x => x.Time).Take(listnum);
+			for (int i = 0; i < newest.Count(); ++i)
 			{
 				// The channel number is the device index plus one, so the first camera is reported
 				// as channel 1.
-				data1.Append(string.Format("{0} {1} {2}\n", list1.ElementAt(ii).Name, (result[list1.ElementAt(ii)] + 1), list1.ElementAt(ii).Time.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo)));
-				result.Remove(list1.ElementAt(ii));
+				text.Append(string.Format("{0} {1} {2}\n", newest.ElementAt(i).Name, (eventDevices[newest.ElementAt(i)] + 1), newest.ElementAt(i).Time.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo)));
+				eventDevices.Remove(newest.ElementAt(i));
 			}
 
-			if (list1.Count() > 0)
+			if (newest.Count() > 0)
 			{
 				// The oldest time returned becomes the cursor for the next BACKWARD page. For
 				// example, if events at 10:05, 10:03 and 10:01 are sent, the next page asks for
 				// events before 10:01.
-				m_LastTime = list1.Min(x => x.Time);
+				m_LastTime = newest.Min(x => x.Time);
 			}
 
 			// Characters outside ASCII in event names are not kept as sent.
-			var bytes2 = Encoding.ASCII.GetBytes(data1.ToString());
-			response.Content.Write(bytes2, 0, bytes2.Length);
+			var bytes = Encoding.ASCII.GetBytes(text.ToString());
+			response.Content.Write(bytes, 0, bytes.Length);
 
 			// The stream is rewound so the response is sent from its start.
 			response.Content.Position = 0;
@@ -187,13 +187,13 @@ namespace QRecordService.HTTP.MELBETRA
 
 		public QHttpCacheResults ProcessCache(CQHttpRequest request, CQHttpResponse response, object obj)
 		{
-			var pp = obj as Dictionary<string, string>;
+			var parameters = obj as Dictionary<string, string>;
 			QHttpCacheResults ret = QHttpCacheResults.Continue;
 			// Only a request whose ID equals the stored LATEST ID is handled here. Any other
 			// request continues to Process.
-			if (pp.ContainsKey("ID") && pp["ID"] == m_ID)
+			if (parameters.ContainsKey("ID") && parameters["ID"] == m_ID)
 			{
-				BuildResponse(pp, response);
+				BuildResponse(parameters, response);
 				ret = QHttpCacheResults.OK;
 			}
 			else
