@@ -38,7 +38,7 @@ namespace QRecordService.HTTP.MELBETRA
         private int m_DelayCtrl;
         bool m_CGIPlayback = true;
         static int m_IDD = 5;
-        byte[] prefix1 = new byte[] { 0x00, 0x00, 0x00, 0x01, };
+        byte[] m_StartCode = new byte[] { 0x00, 0x00, 0x00, 0x01, };
         int m_InitCount = 5;
         private PLAY_MODE_TYPE m_PlayMode = PLAY_MODE_TYPE.PLAY_MODE_NORMAL;
 
@@ -85,7 +85,7 @@ namespace QRecordService.HTTP.MELBETRA
 
         private void DownloadPB(MemoryStream fs,bool isfirst,byte[] sendbuf)
         {
-            int l=0;
+            int read=0;
             while (m_IsEnd == false)
             {
                 if (m_IsPause == false)
@@ -119,11 +119,11 @@ namespace QRecordService.HTTP.MELBETRA
                         fs.Position = 0;
                         do
                         {
-                            l = fs.Read(sendbuf, 0, sendbuf.Length);
-                            if (l > 0)
-                                m_Socket.Send(sendbuf, 0, l, 0);
+                            read = fs.Read(sendbuf, 0, sendbuf.Length);
+                            if (read > 0)
+                                m_Socket.Send(sendbuf, 0, read, 0);
                         }
-                        while (l == sendbuf.Length);
+                        while (read == sendbuf.Length);
                         fs.SetLength(0);
                     }
                     if (m_CGIPlayback)
@@ -148,7 +148,7 @@ namespace QRecordService.HTTP.MELBETRA
             try
             {
                 PLAY_MODE_TYPE playmode = m_PlayMode;
-                TimeSpan OneSendDuration = TimeSpan.Zero;
+                TimeSpan sentDuration = TimeSpan.Zero;
                 System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
                 int pausecount = 0;
 
@@ -197,7 +197,7 @@ namespace QRecordService.HTTP.MELBETRA
                         }
                         playmode = m_PlayMode;
 
-                        bool IsGOP = false;
+                        bool isGOP = false;
                         switch (playmode)
                         {
                             case PLAY_MODE_TYPE.PLAY_MODE_FF_4X:
@@ -210,11 +210,11 @@ namespace QRecordService.HTTP.MELBETRA
                             case PLAY_MODE_TYPE.PLAY_MODE_REW_32X:
                             case PLAY_MODE_TYPE.PLAY_MODE_FF_2X:
                             case PLAY_MODE_TYPE.PLAY_MODE_REW_2X:
-                                IsGOP = true;
+                                isGOP = true;
                                 break;
                         }
-                        m_RecordFile.GetMediaData(IsGOP, true);
-                        if (IsGOP)
+                        m_RecordFile.GetMediaData(isGOP, true);
+                        if (isGOP)
                             m_RecordFile.Frame.Index.Duration = m_RecordFile.Frame.Index.GOP_Duration;
                         if (m_RecordFile.Frame.IsAddStartCode == false)
                         {
@@ -247,15 +247,15 @@ namespace QRecordService.HTTP.MELBETRA
                         fs.Position = 0;
                         Send(fs);
 
-                        OneSendDuration += m_RecordFile.Frame.Index.Duration;
+                        sentDuration += m_RecordFile.Frame.Index.Duration;
                         TimeSpan skip = m_OneSendDuration.Add(TimeSpan.FromMilliseconds(m_DelayCtrl * 50));
                         try
                         {
-                            if (OneSendDuration >= skip)
+                            if (sentDuration >= skip)
                             {
                                 sw.Stop();
                                 System.Threading.Thread.Sleep(900 + (int)sw.ElapsedMilliseconds);
-                                OneSendDuration = TimeSpan.Zero;
+                                sentDuration = TimeSpan.Zero;
                                 sw = System.Diagnostics.Stopwatch.StartNew();
                             }
                         }
@@ -280,18 +280,18 @@ namespace QRecordService.HTTP.MELBETRA
         private void Send(Stream data)
         {
             if (m_Socket == null) return;
-            int l;
+            int read;
 
             do
             {
-                l = data.Read(m_SendBuf, 0, m_SendBuf.Length);
-                if (l > 0)
+                read = data.Read(m_SendBuf, 0, m_SendBuf.Length);
+                if (read > 0)
                 {
-                    if(m_Socket.Send(m_SendBuf, 0, l, 0)!=l)
+                    if(m_Socket.Send(m_SendBuf, 0, read, 0)!=read)
                         System.Diagnostics.Trace.WriteLine("");
                 }
             }
-            while (l == m_SendBuf.Length);
+            while (read == m_SendBuf.Length);
 
         }
 
@@ -383,7 +383,7 @@ namespace QRecordService.HTTP.MELBETRA
             nTotalLen = index.Size;
             BinaryWriter bw = new BinaryWriter(data);
 
-            bw.Write(prefix1);
+            bw.Write(m_StartCode);
 
             bw.Write((byte)0X1F);
             bw.Write((byte)0X0F);
@@ -416,9 +416,9 @@ namespace QRecordService.HTTP.MELBETRA
             bw.Write(m_LastTimeStamp.Milliseconds * 1000);
 
             //Time stamp type 02
-            var m_FrameTime = m_LastTimeStamp;
-            bw.Write((int)(m_FrameTime.TotalSeconds));
-            bw.Write(m_FrameTime.Milliseconds * 1000);
+            var frameTime = m_LastTimeStamp;
+            bw.Write((int)(frameTime.TotalSeconds));
+            bw.Write(frameTime.Milliseconds * 1000);
 
             //Time stamp type 03
             bw.Write((int)((datetime - m_SeekTime).TotalMilliseconds));
@@ -430,13 +430,13 @@ namespace QRecordService.HTTP.MELBETRA
                 bw.Write(Encoding.ASCII.GetBytes(ipstring));
             }
 
-            DateTime ddd = DateTime.Now;
+            DateTime now = DateTime.Now;
             if (m_CGIPlayback)
             {
                 bw.Write((byte)playmode);
                 bw.Write((byte)subchannel);
-                ddd = new DateTime(ddd.Year, ddd.Month, ddd.Day,
-                    ddd.Hour, ddd.Minute, ddd.Second, ddd.Millisecond);
+                now = new DateTime(now.Year, now.Month, now.Day,
+                    now.Hour, now.Minute, now.Second, now.Millisecond);
                 var stamp = DateTime.Now - new DateTime(1970, 1, 1);
                 bw.Write((int)(stamp.TotalSeconds));
                 bw.Write(stamp.Milliseconds * 1000);
@@ -448,7 +448,7 @@ namespace QRecordService.HTTP.MELBETRA
                 (int)(datetime - m_SeekTime).TotalMilliseconds,
                 index.FrameDateTime.ToString("yyyy/MM/dd HH:mm:ss.fff"),
                 index.IsKeyFrame, playmode, fr, width, height, nTotalLen, Header_Live, subchannel, Header_Key,
-                ddd.ToString("yyyy/MM/dd HH:mm:ss.fff",
+                now.ToString("yyyy/MM/dd HH:mm:ss.fff",
                 DateTimeFormatInfo.InvariantInfo),
                 datetime.ToString("yyyy/MM/dd HH:mm:ss.fff",
                 DateTimeFormatInfo.InvariantInfo)));
@@ -460,7 +460,7 @@ namespace QRecordService.HTTP.MELBETRA
         {
             BinaryWriter bw = new BinaryWriter(data);
 
-            bw.Write(prefix1);
+            bw.Write(m_StartCode);
             bw.Write((byte)0X1E); bw.Write((byte)0x0F); bw.Write((byte)0X0C);
             //non time info
             bw.Write((byte)subchannel); bw.Write((int)index.Size);
@@ -639,16 +639,16 @@ namespace QRecordService.HTTP.MELBETRA
             string args = "";
             if (Request.Method == "POST")
             {
-                byte[] bbb = new byte[(int)Request.ConentLength];
+                byte[] content = new byte[(int)Request.ConentLength];
                 Request.Content.Seek(0, SeekOrigin.Begin);
-                Request.Content.Read(bbb, 0, bbb.Length);
-                args = Encoding.UTF8.GetString(bbb);
+                Request.Content.Read(content, 0, content.Length);
+                args = Encoding.UTF8.GetString(content);
             }
             else
             {
-                var tmp = Request.RawUrl.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
-                if (tmp.Length > 1)
-                    args = tmp[1];
+                var urlParts = Request.RawUrl.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
+                if (urlParts.Length > 1)
+                    args = urlParts[1];
             }
             System.Diagnostics.Trace.WriteLine(string.Format("{0} {1}",
                 Request.RawUrl, args));
@@ -656,38 +656,38 @@ namespace QRecordService.HTTP.MELBETRA
             CQRecordService.Parseargs_MELBETRA(args, out values);
             if (values.ContainsKey("START_TIME"))
             {
-                var sp = values["START_TIME"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                string tt = string.Format("{0}/{1}/{2} {3}:{4}:{5}",
-                    sp[0], sp[1], sp[2], sp[3], sp[4], sp[5]);
-                DateTime.TryParse(tt, out m_SeekTime);
+                var parts = values["START_TIME"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                string dateText = string.Format("{0}/{1}/{2} {3}:{4}:{5}",
+                    parts[0], parts[1], parts[2], parts[3], parts[4], parts[5]);
+                DateTime.TryParse(dateText, out m_SeekTime);
                 m_CGIPlayback = true;
             }
             if (values.ContainsKey("END_TIME"))
             {
-                var sp = values["END_TIME"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                string tt = string.Format("{0}/{1}/{2} {3}:{4}:{5}",
-                    sp[0], sp[1], sp[2], sp[3], sp[4], sp[5]);
-                DateTime.TryParse(tt, out m_EndTime);
+                var parts = values["END_TIME"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                string dateText = string.Format("{0}/{1}/{2} {3}:{4}:{5}",
+                    parts[0], parts[1], parts[2], parts[3], parts[4], parts[5]);
+                DateTime.TryParse(dateText, out m_EndTime);
                 m_CGIPlayback = false;
             }
             if (values.ContainsKey("CH"))
             {
                 int.TryParse(values["CH"], out m_Channel);
             }
-            int cx = 800;
+            int maxResolutionX = 800;
             if (values.ContainsKey("MAXRESOLUTION-X"))
             {
-                int.TryParse(values["MAXRESOLUTION-X"], out cx);
+                int.TryParse(values["MAXRESOLUTION-X"], out maxResolutionX);
             }
 
             m_RecordFile = new CQGetRecordFile();
             {
-                int cxx = (cx > 800) ? int.MinValue : int.MaxValue;
-                int chdecode = m_Channel - 1;
-                if (chdecode < 0) chdecode = 0;
-                if (Devices == null || chdecode >= Devices.Count)
+                int resolution = (maxResolutionX > 800) ? int.MinValue : int.MaxValue;
+                int deviceIndex = m_Channel - 1;
+                if (deviceIndex < 0) deviceIndex = 0;
+                if (Devices == null || deviceIndex >= Devices.Count)
                     return false;
-                m_RecordFile.Open(Devices[chdecode], m_SeekTime, cxx,
+                m_RecordFile.Open(Devices[deviceIndex], m_SeekTime, resolution,
                     CQPlayBackCommand.Orientations.Forward, false);
                 if (m_Thread.IsBusy == false)
                     m_Thread.RunWorkerAsync();
@@ -732,9 +732,9 @@ namespace QRecordService.HTTP.MELBETRA
                 }
                 else if (request.Method == "GET")
                 {
-                    var tmp = request.RawUrl.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
-                    if (tmp.Length > 1)
-                        body = tmp[1];
+                    var urlParts = request.RawUrl.Split(new string[] { "?" }, StringSplitOptions.RemoveEmptyEntries);
+                    if (urlParts.Length > 1)
+                        body = urlParts[1];
                 }
             }
              Dictionary<string,string> values;
@@ -767,8 +767,8 @@ namespace QRecordService.HTTP.MELBETRA
                                 m_IsPause = true;
                                 break;
                             case "SPEEDCTRL":
-                                int left = int.Parse(values["ADJUST"]);
-                                m_DelayCtrl += left;
+                                int adjust = int.Parse(values["ADJUST"]);
+                                m_DelayCtrl += adjust;
                                 break;
                             case "FORWARD":
                                 m_Oretetion = Oretetions.Forward;
@@ -855,10 +855,10 @@ namespace QRecordService.HTTP.MELBETRA
                     }
                     if(values.ContainsKey("DATE"))
                     {
-                        var sp = values["DATE"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                        string tt = string.Format("{0}/{1}/{2} {3}:{4}:{5}",
-                            sp[0], sp[1], sp[2], sp[3], sp[4], sp[5]);
-                        DateTime.TryParse(tt,out m_CtrlDate);
+                        var parts = values["DATE"].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                        string dateText = string.Format("{0}/{1}/{2} {3}:{4}:{5}",
+                            parts[0], parts[1], parts[2], parts[3], parts[4], parts[5]);
+                        DateTime.TryParse(dateText,out m_CtrlDate);
                     }
                 }
             }
