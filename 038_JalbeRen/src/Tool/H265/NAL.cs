@@ -155,7 +155,7 @@ namespace JalbeRen.Tool.H265{
         public Boolean ParseSPS(byte[] data, out int width, out int height){
             width = 720;//默认不可能出错的值
             height = 480;//默认不可能出错的值
-            vc_params_t m_params = new vc_params_t();
+            vc_params_t parameters = new vc_params_t();
             // Fewer than 20 bytes cannot hold the fixed profile, tier and level fields read below.
             if (data.Length < 20)
             {
@@ -176,14 +176,14 @@ namespace JalbeRen.Tool.H265{
             bs.GetWord(2);
             bs.GetWord(1);
             /* Profile Tier Level */
-            m_params.profile = (Int32)bs.GetWord(5);
+            parameters.profile = (Int32)bs.GetWord(5);
             bs.GetWord(32);
             bs.GetWord(1);//progressive_source_flag
             bs.GetWord(1);//interlaced_source_flag
             bs.GetWord(1);//non_packed_constraint_flag
             bs.GetWord(1);//frame_only_constraint_flag
             bs.GetWord(44);//Reserved
-            m_params.level = (Int32)bs.GetWord(8);
+            parameters.level = (Int32)bs.GetWord(8);
 
             byte[] profile_present_flag = new byte[6];
             byte[] level_present_flag = new byte[6];
@@ -238,16 +238,13 @@ namespace JalbeRen.Tool.H265{
                 separate_colour_plane_flag = bs.GetWord(1);
             }
             // Luma width and height in samples, with no conformance-window cropping applied.
-            uint m_width = bs.GetUE();
-            Int32 cast;
+            uint pic_width_in_luma_samples = bs.GetUE();
             // A value above Int32.MaxValue becomes negative after the cast.
-            cast = (Int32)m_width;
-            m_params.width = (Int32)m_width;
-            width = cast;
-            uint m_height = bs.GetUE();
-            cast = (Int32)m_height;
-            m_params.height = (Int32)m_height;
-            height = cast;
+            parameters.width = (Int32)pic_width_in_luma_samples;
+            width = (Int32)pic_width_in_luma_samples;
+            uint pic_height_in_luma_samples = bs.GetUE();
+            parameters.height = (Int32)pic_height_in_luma_samples;
+            height = (Int32)pic_height_in_luma_samples;
             // When the conformance window flag is set, its four offsets are skipped.
             if (bs.GetWord(1) == 1)
             {
@@ -256,10 +253,10 @@ namespace JalbeRen.Tool.H265{
                 bs.GetUE();
                 bs.GetUE();
             }
-            uint m_luma_bits = bs.GetUE();
-            uint m_chroma_bits = bs.GetUE();
+            uint bit_depth_luma_minus8 = bs.GetUE();
+            uint bit_depth_chroma_minus8 = bs.GetUE();
             // Luma and chroma bit depths must match for the stream to be accepted.
-            if (m_luma_bits != m_chroma_bits)
+            if (bit_depth_luma_minus8 != bit_depth_chroma_minus8)
             {
                 return false;
             }
