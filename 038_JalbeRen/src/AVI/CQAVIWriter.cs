@@ -74,17 +74,17 @@ namespace JalbeRen.AVI
 
         private void AddPreCalculateData_AVI(int framecount, int movisize, int hdrlsize)
         {
-            var s = new CQPreCalculateData();
-            s.SubTye = Subypes.AVI;
-            s.TotalFrameCount = framecount;
+            var segment = new CQPreCalculateData();
+            segment.SubTye = Subypes.AVI;
+            segment.TotalFrameCount = framecount;
             // 12 covers the LIST header and the "movi" type. idx1 needs 8 header bytes plus one
             // entry per frame.
             int avisize = movisize + 12;
-            s.idx1Size = 8 + framecount * CQAvioldindex_entry.Size;
+            segment.idx1Size = 8 + framecount * CQAvioldindex_entry.Size;
             // The 12 and 8 are fixed header bytes added on top of movi, idx1 and hdrl.
-            s.Riff_Size = avisize + s.idx1Size + hdrlsize + 12 + 8;
-            s.Movi_Size = avisize;
-            m_Roots.Add(s);
+            segment.Riff_Size = avisize + segment.idx1Size + hdrlsize + 12 + 8;
+            segment.Movi_Size = avisize;
+            m_Roots.Add(segment);
         }
 
         private void AddPreCalculateData_AVIX(int framecount, int movisize)
@@ -97,17 +97,17 @@ namespace JalbeRen.AVI
                 m_Roots[0].Movi_Size = m_Roots[0].Movi_Size + m_Roots[0].ix__size;
                 m_Roots[0].Riff_Size = m_Roots[0].Riff_Size + m_Roots[0].ix__size;
             }
-            var s = new CQPreCalculateData();
-            s.SubTye = Subypes.AVIX;
+            var segment = new CQPreCalculateData();
+            segment.SubTye = Subypes.AVIX;
             // The same 32 + 8 per frame is used by CreateIndx for dwSize, so the precomputed sizes
             // and the written index agree.
-            s.ix__size = framecount * 8 + 32;
-            int avisize = movisize + 12 + s.ix__size;
+            segment.ix__size = framecount * 8 + 32;
+            int avisize = movisize + 12 + segment.ix__size;
             // An AVIX segment holds only its RIFF header with type (12 bytes) and the movi list.
-            s.Riff_Size = avisize + 12;
-            s.Movi_Size = avisize;
-            s.TotalFrameCount = framecount;
-            m_Roots.Add(s);
+            segment.Riff_Size = avisize + 12;
+            segment.Movi_Size = avisize;
+            segment.TotalFrameCount = framecount;
+            m_Roots.Add(segment);
         }
 
         ///总帧大小
@@ -275,8 +275,7 @@ namespace JalbeRen.AVI
             m_strl_video_size = 116;
             m_strl_video_size += CQAVIWriter.VideoIndxSize;
             m_strl_video_size += m_vprp_size;
-            int hdrlsize = 64 + m_strl_video_size + 12 + m_odml_size;
-            return hdrlsize;
+            return 64 + m_strl_video_size + 12 + m_odml_size;
         }
         CQAvimetaIndex m_Indx_Video = null;
         void Write_hdrl()
@@ -434,22 +433,22 @@ namespace JalbeRen.AVI
             indx.dwChunkId = "00dc";
             // The 64-bit base offset of the standard index is split into the two reserved words,
             // low half first.
-            UInt64 l = (UInt64)m_MoviPos;
-            indx.dwReserved[0] = (UInt32)(l & 0xFFFFFFFF);
-            indx.dwReserved[1] = (UInt32)((l & 0xFFFFFFFF00000000) >> 32);
+            UInt64 baseOffset = (UInt64)m_MoviPos;
+            indx.dwReserved[0] = (UInt32)(baseOffset & 0xFFFFFFFF);
+            indx.dwReserved[1] = (UInt32)((baseOffset & 0xFFFFFFFF00000000) >> 32);
             Int64 indxpos = m_Writer.BaseStream.Position;
             indx.WriteTo(m_Writer);
             foreach (CQAvioldindex_entry entry in m_Indexs)
             {
-                CQAvistdindex_entry v = new CQAvistdindex_entry();
+                CQAvistdindex_entry stdEntry = new CQAvistdindex_entry();
                 // A frame counts as key only when its flags equal exactly AVIIF_KEYFRAME.
-                v.IsKeyFrame = (entry.dwFlags == (uint)AVIM_INDEX.AVIIF_KEYFRAME);
-                v.Size = (UInt32)entry.dwSize;
+                stdEntry.IsKeyFrame = (entry.dwFlags == (uint)AVIM_INDEX.AVIIF_KEYFRAME);
+                stdEntry.Size = (UInt32)entry.dwSize;
                 // idx1 offsets count from the "movi" type and point at the chunk header, while
                 // ix00 offsets count from the movi LIST header and point at the data. The first
                 // frame has idx1 offset 4, giving 4 + 16 = 20 from the base.
-                v.dwOffset = (UInt32)(entry.dwOffset + 16);
-                v.WriteTo(m_Writer);
+                stdEntry.dwOffset = (UInt32)(entry.dwOffset + 16);
+                stdEntry.WriteTo(m_Writer);
             }
             ///更新当AVI分段
             if (IsPreCalac == false)
@@ -464,17 +463,17 @@ namespace JalbeRen.AVI
         ///key帧用于判断分割播放位置
         public bool WriteVideo(byte[] data, bool key,bool calactotalframe=false ,bool resfresh=true)
         {
-            int flag = (int)AVIM_INDEX.AVIIF_KEYFRAME;
+            int keyFrameFlag = (int)AVIM_INDEX.AVIIF_KEYFRAME;
             bool bRet = true;
             try
             {
                 int pad = data.Length & 1;
                 ///总大小大于1024*1024*1024
-                Int64 pcmsize = m_MoviSize + data.Length + 8 + (pad == 1 ? 1 : 0);
+                Int64 moviSize = m_MoviSize + data.Length + 8 + (pad == 1 ? 1 : 0);
                 // Rollover order matters: the current segment's ix00 is written first, then the
                 // segment is closed, and only then is the new AVIX started. The frame that caused
                 // the rollover becomes the first in the new segment.
-                if (pcmsize > CQAVIWriter.Max_movi_Size)
+                if (moviSize > CQAVIWriter.Max_movi_Size)
                 {
                     m_NonKeyFull = false;
                     UpdateIndx();//更新数据
@@ -493,7 +492,7 @@ namespace JalbeRen.AVI
                 }
                 else
                 {
-                    m_MoviSize = pcmsize;
+                    m_MoviSize = moviSize;
  
                 }
                 CQRIFF_Chunk chunk = new CQRIFF_Chunk();
@@ -526,13 +525,13 @@ namespace JalbeRen.AVI
                 // is 1014.
                 if (m_Indexs.Count > 0)
                 {
-                    int mv = m_Indexs.Last().dwSize & 1;
-                    entry.dwOffset = m_Indexs.Last().dwSize + m_Indexs.Last().dwOffset + 8 + mv;
+                    int lastPad = m_Indexs.Last().dwSize & 1;
+                    entry.dwOffset = m_Indexs.Last().dwSize + m_Indexs.Last().dwOffset + 8 + lastPad;
                 }
                 else
                     entry.dwOffset = 4;
                 entry.dwChunkId = chunk.Name;
-                entry.dwFlags = key ? flag : 0;
+                entry.dwFlags = key ? keyFrameFlag : 0;
                 m_Indexs.Add(entry);
                 // The suggested buffer size tracks the largest frame written so far.
                 if (m_VideoHeader.dwSuggestedBufferSize < data.Length)
@@ -579,13 +578,13 @@ namespace JalbeRen.AVI
         }
         private void Calc()
         {
-            var width = (double)m_VideoHeader.dwRate;
-            var height = (double)m_VideoHeader.dwScale;
-            double v1 = width / height;
-            double v2 = 1 / v1;
+            var rate = (double)m_VideoHeader.dwRate;
+            var scale = (double)m_VideoHeader.dwScale;
+            double framesPerSecond = rate / scale;
+            double secondsPerFrame = 1 / framesPerSecond;
             // Microseconds per frame are scale over rate times one million; 300 frames over 10 s
             // gives 33333.
-            m_MainHeader.dwMicroSecPerFrame = (UInt32)(v2 * 1000000);
+            m_MainHeader.dwMicroSecPerFrame = (UInt32)(secondsPerFrame * 1000000);
         }
         bool CloseRIFF_AVI()
         {
