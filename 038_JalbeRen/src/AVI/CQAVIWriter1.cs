@@ -194,12 +194,12 @@ namespace JalbeRen.AVI
         public long Calc(List<CQMediaSampleIndex> datas)
         {
             // This value is overwritten below before it is used.
-            long two = datas.Sum(x => x.Size) / RiffMaxSize;
+            long extraRiffs = datas.Sum(x => x.Size) / RiffMaxSize;
 
             List<Define._rifflist> movis = new List<Define._rifflist>();
             Define._rifflist riff_movi = new Define._rifflist();
 
-            Define._riffchunk dc = new Define._riffchunk();
+            Define._riffchunk chunk = new Define._riffchunk();
 
 
             movis.Add(new Define._rifflist());
@@ -227,9 +227,9 @@ namespace JalbeRen.AVI
                 count++;
                 // RIFF chunks are padded to an even length, so an odd-sized sample takes one extra
                 // byte.
-                int overone = datas[i].Size & 1;
+                int padding = datas[i].Size & 1;
 
-                riff_movi.cb += (uint)datas[i].Size + (uint)dc.Sizeof()  + (uint)overone;
+                riff_movi.cb += (uint)datas[i].Size + chunk.Sizeof()  + (uint)padding;
 
                 if (movis.Count == 1)
                 {
@@ -256,9 +256,9 @@ namespace JalbeRen.AVI
 
             long filesize = movis.Sum(x => x.cb) + 8;
 
-            two = movis.Count - 1;
+            extraRiffs = movis.Count - 1;
 
-            return (long)(filesize + two * 24);
+            return (long)(filesize + extraRiffs * 24);
         }
 
         /// <summary>
@@ -326,9 +326,9 @@ namespace JalbeRen.AVI
                             CheckHasAudio();
 
                             //这里是判断视频目前的大小是否超出RIFF最大值
-                            int overone;
+                            int padding;
                             writeindex ix;
-                            Define._riffchunk dc;
+                            Define._riffchunk chunk;
                             if (m_Riffs.Last().cb + indexs[i].Size >= RiffMaxSize)
                             {
                                 // Records how many samples this RIFF holds, so WriteSample can
@@ -354,10 +354,10 @@ namespace JalbeRen.AVI
 
                             //写入视频索引
                             m_strh_video.dwLength++;
-                            Create_writeindex(pos, indexs[i], out ix, out overone);
+                            Create_writeindex(pos, indexs[i], out ix, out padding);
                             m_WriteIndexs.Add(ix);
                             m_WriteIndexs_Video.Add(ix);
-                            dc = new Define._riffchunk();
+                            chunk = new Define._riffchunk();
                           
                             
 
@@ -366,9 +366,9 @@ namespace JalbeRen.AVI
                                 m_avih.dwTotalFrames = m_strh_video.dwLength;
                             }
 
-                            pos += indexs[i].Size + (uint)dc.Sizeof() + overone;
+                            pos += indexs[i].Size + chunk.Sizeof() + padding;
 
-                            m_Movis.Last().cb += (uint)indexs[i].Size + (uint)dc.Sizeof() + (uint)overone;
+                            m_Movis.Last().cb += (uint)indexs[i].Size + chunk.Sizeof() + (uint)padding;
 
                             UpdateMovi1();
 
@@ -383,16 +383,16 @@ namespace JalbeRen.AVI
                             }
                             ////写入音频索引
                             m_strh_audio.dwLength += (uint)indexs[i].Size;
-                            int overone;
+                            int padding;
                             writeindex ix;
-                            Create_writeindex(pos, indexs[i], out ix, out overone);
+                            Create_writeindex(pos, indexs[i], out ix, out padding);
                             m_WriteIndexs.Add(ix);
                             m_WriteIndexs_Audio.Add(ix);
 
-                            Define._riffchunk dc = new Define._riffchunk();
+                            Define._riffchunk chunk = new Define._riffchunk();
 
-                            pos += indexs[i].Size + (uint)dc.Sizeof() +overone; //8
-                            m_Movis.Last().cb += (uint)indexs[i].Size + (uint)dc.Sizeof()  + (uint)overone;
+                            pos += indexs[i].Size + chunk.Sizeof() +padding; //8
+                            m_Movis.Last().cb += (uint)indexs[i].Size + chunk.Sizeof()  + (uint)padding;
 
                             UpdateMovi1();
                         }
@@ -837,9 +837,9 @@ namespace JalbeRen.AVI
         /// </summary>
         private int WriteSampleIndex(CQMediaSampleIndex data)
         {
-            int overone;
+            int padding;
             writeindex ix;
-            Create_writeindex(m_VirtualPos, data, out ix, out overone);
+            Create_writeindex(m_VirtualPos, data, out ix, out padding);
 
             m_WriteIndexs.Add(ix);
 
@@ -856,9 +856,9 @@ namespace JalbeRen.AVI
             m_VirtualPos += data.Size;
 
 
-            if (overone == 1) m_VirtualPos ++;
+            if (padding == 1) m_VirtualPos ++;
 
-            return overone;
+            return padding;
         }
         private void WriteSample(CQMediaSample data)
         {
@@ -881,7 +881,7 @@ namespace JalbeRen.AVI
                 }
                 m_VirtualFrameCount++;
 
-                int overone = WriteSampleIndex(data.Index);
+                int padding = WriteSampleIndex(data.Index);
 
                 Define._riffchunk ck = new Define._riffchunk();
 
@@ -896,13 +896,13 @@ namespace JalbeRen.AVI
                 }
 
                 Write_riffchunk(ck);
-                byte[] write = new byte[data.Index.Size];
+                byte[] sampleBytes = new byte[data.Index.Size];
                 // The frame stream is rewound and read once. A short Read would leave zero bytes
                 // at the end of the chunk, since the return value is not checked.
                 data.Frame.Position = 0;
-                data.Frame.Read(write, 0, write.Length);
-                m_Writer.Write(write, 0, write.Length);
-                if (overone == 1)
+                data.Frame.Read(sampleBytes, 0, sampleBytes.Length);
+                m_Writer.Write(sampleBytes, 0, sampleBytes.Length);
+                if (padding == 1)
                 {
                     byte pad = 0;
                     m_Writer.Write(pad);
@@ -921,8 +921,7 @@ namespace JalbeRen.AVI
         /// <param name="data">要写入的数据</param>
         public int WriteNextSample(CQMediaSample data)
         {
-            QSampleTypes Type = data.Index.SampleType;
-            switch (Type)
+            switch (data.Index.SampleType)
             {
                 case QSampleTypes.Video:
                     {
@@ -955,13 +954,13 @@ namespace JalbeRen.AVI
         }
 
 
-        void Create_writeindex(long pos, CQMediaSampleIndex sampleindex, out writeindex data, out int overone)
+        void Create_writeindex(long pos, CQMediaSampleIndex sampleindex, out writeindex data, out int padding)
         {
-            // overone is 1 for odd sizes. The stored size includes the pad byte, so the index
+            // padding is 1 for odd sizes. The stored size includes the pad byte, so the index
             // sizes are even.
-            overone = sampleindex.Size & 1;
+            padding = sampleindex.Size & 1;
             data = new writeindex();
-            data.size = sampleindex.Size + overone;
+            data.size = sampleindex.Size + padding;
             data.key = sampleindex.IsKeyFrame;
             data.mediatype = sampleindex.SampleType;
             data.pos = pos;
@@ -974,32 +973,32 @@ namespace JalbeRen.AVI
             {
                 m_Writer.Seek(0, SeekOrigin.End);
                 writeindex ix;
-                int overone;
-                Create_writeindex(m_Writer.BaseStream.Position, data.Index, out ix, out overone);
+                int padding;
+                Create_writeindex(m_Writer.BaseStream.Position, data.Index, out ix, out padding);
                 m_WriteIndexs.Add(ix);
                 m_WriteIndexs_Audio.Add(ix);
 
-                Define._riffchunk dc = new Define._riffchunk();
+                Define._riffchunk chunk = new Define._riffchunk();
 
 
                 m_Writer.Seek(0, SeekOrigin.End);
-                dc.cb = (uint)data.Index.Size;
+                chunk.cb = (uint)data.Index.Size;
 
-                dc.fcc = "01wb";
+                chunk.fcc = "01wb";
 
 
-                Write_riffchunk(dc);
-                byte[] write = new byte[data.Index.Size];
+                Write_riffchunk(chunk);
+                byte[] sampleBytes = new byte[data.Index.Size];
                 data.Frame.Position = 0;
-                data.Frame.Read(write, 0, write.Length);
-                m_Writer.Write(write, 0, write.Length);
-                if (overone == 1)
+                data.Frame.Read(sampleBytes, 0, sampleBytes.Length);
+                m_Writer.Write(sampleBytes, 0, sampleBytes.Length);
+                if (padding == 1)
                 {
                     byte pad = 0;
                     m_Writer.Write(pad);
                 }
 
-                m_Movis.Last().cb += (uint)data.Index.Size + (uint)dc.Sizeof() + (uint)overone;
+                m_Movis.Last().cb += (uint)data.Index.Size + chunk.Sizeof() + (uint)padding;
                 m_strh_audio.dwLength += (uint)data.Index.Size;
                 UpdateMovi();
             }
@@ -1042,33 +1041,33 @@ namespace JalbeRen.AVI
 
                 //写入视频索引
                 writeindex ix;
-                int overone;
-                Create_writeindex(m_Writer.BaseStream.Position, data.Index, out ix, out overone);
+                int padding;
+                Create_writeindex(m_Writer.BaseStream.Position, data.Index, out ix, out padding);
                 m_WriteIndexs.Add(ix);
                 m_WriteIndexs_Video.Add(ix);
 
                 m_strh_video.dwLength += 1;
-                Define._riffchunk dc = new Define._riffchunk();
+                Define._riffchunk chunk = new Define._riffchunk();
 
                 if (!m_IsAVIX)
                 {
                     m_avih.dwTotalFrames = m_strh_video.dwLength;
                 }
 
-                m_Movis.Last().cb += (uint)data.Index.Size + (uint)dc.Sizeof() + (uint)overone;
+                m_Movis.Last().cb += (uint)data.Index.Size + chunk.Sizeof() + (uint)padding;
 
                 m_Writer.Seek(0, SeekOrigin.End);
-                dc.cb = (uint)data.Index.Size;
-                dc.fcc = data.Index.IsKeyFrame ? "00db" : "00dc";
+                chunk.cb = (uint)data.Index.Size;
+                chunk.fcc = data.Index.IsKeyFrame ? "00db" : "00dc";
 
-                Write_riffchunk(dc);
+                Write_riffchunk(chunk);
 
-                byte[] write = new byte[data.Index.Size];
+                byte[] sampleBytes = new byte[data.Index.Size];
                 data.Frame.Position = 0;
-                data.Frame.Read(write, 0, write.Length);
-                m_Writer.Write(write, 0, write.Length);
+                data.Frame.Read(sampleBytes, 0, sampleBytes.Length);
+                m_Writer.Write(sampleBytes, 0, sampleBytes.Length);
 
-                if (overone == 1)
+                if (padding == 1)
                 {
                     byte pad = 0;
                     m_Writer.Write(pad);
@@ -1220,7 +1219,7 @@ namespace JalbeRen.AVI
                     entry.dwChunkId = item.key ? "00db" : "00dc";
                     // dwSuggestedBufferSize grows to the largest padded sample size seen for each
                     // stream, and Calc() copies the larger of the two into avih.
-                    if ((uint)m_strh_video.dwSuggestedBufferSize < item.size)
+                    if (m_strh_video.dwSuggestedBufferSize < item.size)
                     {
                         m_strh_video.dwSuggestedBufferSize = (uint)item.size;
                     }
@@ -1228,7 +1227,7 @@ namespace JalbeRen.AVI
                 else
                 {
                     entry.dwChunkId = "01wb";
-                    if ((uint)m_strh_audio.dwSuggestedBufferSize < item.size)
+                    if (m_strh_audio.dwSuggestedBufferSize < item.size)
                     {
                         m_strh_audio.dwSuggestedBufferSize = (uint)item.size;
                     }
@@ -1254,14 +1253,14 @@ namespace JalbeRen.AVI
             ix00_pos = pos_current;
             if (m_WriteIndexs_Video.Count > 0)
             {
-                Define._avitimedindex1 _avitimedindex1;
-                List<Define._avistdindex_entry> __avistdindex_entry;
+                Define._avitimedindex1 indexChunk;
+                List<Define._avistdindex_entry> indexEntries;
                 
 
-                Create_video(m_WriteIndexs_Video, pos_current,pos_movi, out _avitimedindex1, out __avistdindex_entry);
+                Create_video(m_WriteIndexs_Video, pos_current,pos_movi, out indexChunk, out indexEntries);
 
-                m_Movis.Last().cb += _avitimedindex1.cb + 8;
-                pos_current += _avitimedindex1.cb + 8;
+                m_Movis.Last().cb += indexChunk.cb + 8;
+                pos_current += indexChunk.cb + 8;
             }
 
             ix01_pos = pos_current;
@@ -1270,18 +1269,18 @@ namespace JalbeRen.AVI
             // which case it holds a 24-byte header and no entries.
             if (m_HasAudio)
             {
-                Define._avitimedindex1 _avitimedindex1;
-                List<Define._avistdindex_entry> __avistdindex_entry;
-                Create_audio(m_WriteIndexs_Audio, pos_current,pos_movi, out _avitimedindex1, out __avistdindex_entry);
+                Define._avitimedindex1 indexChunk;
+                List<Define._avistdindex_entry> indexEntries;
+                Create_audio(m_WriteIndexs_Audio, pos_current,pos_movi, out indexChunk, out indexEntries);
 
-                m_Movis.Last().cb += _avitimedindex1.cb + 8;//ix01打上的头部数据
-                pos_current += _avitimedindex1.cb + 8;
+                m_Movis.Last().cb += indexChunk.cb + 8;//ix01打上的头部数据
+                pos_current += indexChunk.cb + 8;
             }
 
             if (!m_IsAVIX && m_WriteIndexs.Count > 0)
             {
-                List<Define._avioldindex_entry> _avioldindex_entrys;
-                Create_avioldindexs(m_WriteIndexs, out m_idx1, out _avioldindex_entrys);
+                List<Define._avioldindex_entry> oldIndexEntries;
+                Create_avioldindexs(m_WriteIndexs, out m_idx1, out oldIndexEntries);
 
                 pos_current += m_idx1.cb + 8;
             }
@@ -1306,48 +1305,48 @@ namespace JalbeRen.AVI
 
             if (m_WriteIndexs_Video.Count > 0)
             {
-                Define._avitimedindex1 _avitimedindex1;
-                List<Define._avistdindex_entry> __avistdindex_entry;
-                Create_video(m_WriteIndexs_Video, ix00_pos, pos_movi, out _avitimedindex1, out __avistdindex_entry);
+                Define._avitimedindex1 indexChunk;
+                List<Define._avistdindex_entry> indexEntries;
+                Create_video(m_WriteIndexs_Video, ix00_pos, pos_movi, out indexChunk, out indexEntries);
 
-                Write_avitimedindex1(_avitimedindex1);
+                Write_avitimedindex1(indexChunk);
 
-                for (int i = 0; i < __avistdindex_entry.Count; i++)
+                for (int i = 0; i < indexEntries.Count; i++)
                 {
-                    Write_avistdindex_entry(__avistdindex_entry[i]);
+                    Write_avistdindex_entry(indexEntries[i]);
                 }
        
-                pos_current += _avitimedindex1.cb + 8;
+                pos_current += indexChunk.cb + 8;
             }
 
             if (m_HasAudio)
             {
-                Define._avitimedindex1 _avitimedindex1;
-                List<Define._avistdindex_entry> __avistdindex_entry;
+                Define._avitimedindex1 indexChunk;
+                List<Define._avistdindex_entry> indexEntries;
                 // Audio entries are built with the ix00 position as their pos argument;
                 // Create_audio uses only pos_movi for offsets.
-                Create_audio(m_WriteIndexs_Audio, ix00_pos, pos_movi, out _avitimedindex1, out __avistdindex_entry);
+                Create_audio(m_WriteIndexs_Audio, ix00_pos, pos_movi, out indexChunk, out indexEntries);
 
-                Write_avitimedindex1(_avitimedindex1);
+                Write_avitimedindex1(indexChunk);
 
-                for (int i = 0; i < __avistdindex_entry.Count; i++)
+                for (int i = 0; i < indexEntries.Count; i++)
                 {
-                    Write_avistdindex_entry(__avistdindex_entry[i]);
+                    Write_avistdindex_entry(indexEntries[i]);
                 }
-                pos_current += _avitimedindex1.cb + 8;
+                pos_current += indexChunk.cb + 8;
             }
 
             if (!m_IsAVIX && m_WriteIndexs.Count > 0)
             {
-                List<Define._avioldindex_entry> _avioldindex_entrys;
-                Create_avioldindexs(m_WriteIndexs, out m_idx1, out _avioldindex_entrys);
+                List<Define._avioldindex_entry> oldIndexEntries;
+                Create_avioldindexs(m_WriteIndexs, out m_idx1, out oldIndexEntries);
 
 
                 Write_riffchunk(m_idx1);
 
-                for (int i = 0; i < _avioldindex_entrys.Count; i++)
+                for (int i = 0; i < oldIndexEntries.Count; i++)
                 {
-                    Write_avioldindex_entry(_avioldindex_entrys[i]);
+                    Write_avioldindex_entry(oldIndexEntries[i]);
                 }
 
                 pos_current += m_idx1.cb + 8;
@@ -1379,17 +1378,17 @@ namespace JalbeRen.AVI
                 // The super-index is updated before writing because the position taken must be
                 // where this ix00 chunk begins.
                 Update_superindex_video(m_WriteIndexs_Video.Count, m_Writer.BaseStream.Position);
-                Define._avitimedindex1 _avitimedindex1;
-                    List<Define._avistdindex_entry> __avistdindex_entry;
-                    Create_video(m_WriteIndexs_Video, m_Writer.BaseStream.Position, m_Pos_movi, out _avitimedindex1, out __avistdindex_entry);
+                Define._avitimedindex1 indexChunk;
+                    List<Define._avistdindex_entry> indexEntries;
+                    Create_video(m_WriteIndexs_Video, m_Writer.BaseStream.Position, m_Pos_movi, out indexChunk, out indexEntries);
 
-                Write_avitimedindex1(_avitimedindex1);
+                Write_avitimedindex1(indexChunk);
 
-                for (int i = 0; i < __avistdindex_entry.Count; i++)
+                for (int i = 0; i < indexEntries.Count; i++)
                 {
-                    Write_avistdindex_entry(__avistdindex_entry[i]);
+                    Write_avistdindex_entry(indexEntries[i]);
                 }
-                m_Movis.Last().cb += _avitimedindex1.cb + 8;
+                m_Movis.Last().cb += indexChunk.cb + 8;
             }
 
             // Seeking to the end again ensures ix01 follows ix00 directly, and its super-index
@@ -1399,31 +1398,31 @@ namespace JalbeRen.AVI
             {
                     Update_superindex_audio(m_WriteIndexs_Audio.Count, m_Writer.BaseStream.Position);
 
-                Define._avitimedindex1 _avitimedindex1;
-                List<Define._avistdindex_entry> __avistdindex_entry;
-                Create_audio(m_WriteIndexs_Audio, m_Writer.BaseStream.Position,m_Pos_movi, out _avitimedindex1, out __avistdindex_entry);
+                Define._avitimedindex1 indexChunk;
+                List<Define._avistdindex_entry> indexEntries;
+                Create_audio(m_WriteIndexs_Audio, m_Writer.BaseStream.Position,m_Pos_movi, out indexChunk, out indexEntries);
 
-                Write_avitimedindex1(_avitimedindex1);
+                Write_avitimedindex1(indexChunk);
 
-                for (int i = 0; i < __avistdindex_entry.Count; i++)
+                for (int i = 0; i < indexEntries.Count; i++)
                 {
-                    Write_avistdindex_entry(__avistdindex_entry[i]);
+                    Write_avistdindex_entry(indexEntries[i]);
                 }
 
-                m_Movis.Last().cb += _avitimedindex1.cb + 8;//ix01打上的头部数据
+                m_Movis.Last().cb += indexChunk.cb + 8;//ix01打上的头部数据
             }
 
             if (!m_IsAVIX && m_WriteIndexs.Count > 0)
             {
-                List<Define._avioldindex_entry> _avioldindex_entrys;
-                Create_avioldindexs(m_WriteIndexs, out m_idx1, out _avioldindex_entrys);
+                List<Define._avioldindex_entry> oldIndexEntries;
+                Create_avioldindexs(m_WriteIndexs, out m_idx1, out oldIndexEntries);
 
 
                 Write_riffchunk(m_idx1);
 
-                for (int i = 0; i < _avioldindex_entrys.Count; i++)
+                for (int i = 0; i < oldIndexEntries.Count; i++)
                 {
-                    Write_avioldindex_entry(_avioldindex_entrys[i]);
+                    Write_avioldindex_entry(oldIndexEntries[i]);
                 }
 
             }
@@ -1455,15 +1454,16 @@ namespace JalbeRen.AVI
             m_avih.dwSuggestedBufferSize = Math.Max(m_strh_audio.dwSuggestedBufferSize, m_strh_video.dwSuggestedBufferSize);
             double rate = m_strh_video.dwRate;
             double scale = m_strh_video.dwScale;
-            double rs = rate / scale;
+            double framesPerSecond = rate / scale;
 
-            // When dwScale is zero (as AddVideoStream_H264 leaves it until Open sets it), rs is
-            // infinite and freq becomes zero; when dwRate is zero, rs is zero and freq is
-            // infinite, so the cast to uint gives an unspecified value.
-            double freq = 1d / rs;
+            // When dwScale is zero (as AddVideoStream_H264 leaves it until Open sets it),
+            // framesPerSecond is infinite and secondsPerFrame becomes zero; when dwRate is zero,
+            // framesPerSecond is zero and secondsPerFrame is infinite, so the cast to uint gives an
+            // unspecified value.
+            double secondsPerFrame = 1d / framesPerSecond;
 
 
-            m_avih.dwMicroSecPerFrame = (uint)(freq * 1000000);
+            m_avih.dwMicroSecPerFrame = (uint)(secondsPerFrame * 1000000);
             m_avih.dwMaxBytesPerSec = 295479;
    
         }
@@ -1487,8 +1487,8 @@ namespace JalbeRen.AVI
             m_Writer.Write(data.bIndexType);                //  BYTE    bIndexType      one of AVI_INDEX_OF_CHUNKS*
             m_Writer.Write(data.nEntriesInUse);               //  ULONG   nEntriesInUse   index of first unused member in aIndex array
 
-            var byte_data = Encoding.UTF8.GetBytes(data.dwChunkId);
-            m_Writer.Write(byte_data);                  //  DWORD   dwChunkId       fcc of what is indexed
+            var chunkId = Encoding.UTF8.GetBytes(data.dwChunkId);
+            m_Writer.Write(chunkId);                  //  DWORD   dwChunkId       fcc of what is indexed
             for (int i = 0; i < data.qwBaseOffset.Length; i++)
             {
                 m_Writer.Write(data.qwBaseOffset[i]);
