@@ -22,8 +22,8 @@ namespace JalbeRen.MKV
         TimeSpan m_Duration;
         TimeSpan m_ClusterTime;
         Dictionary<int, TimeSpan> m_StreamTime = new Dictionary<int, TimeSpan>();
-        Dictionary<int, CQSimpleBlock> old_sbs = new Dictionary<int, CQSimpleBlock>();
-        Dictionary<int, uint> old_timecodes = new Dictionary<int, uint>();
+        Dictionary<int, CQSimpleBlock> m_LastBlocks = new Dictionary<int, CQSimpleBlock>();
+        Dictionary<int, uint> m_LastTimecodes = new Dictionary<int, uint>();
 
         bool m_IsWaitNewCluster = true;
         bool m_IsFirst = true;
@@ -42,15 +42,15 @@ namespace JalbeRen.MKV
             data.Offset = writer.BaseStream.Position;
 
             // The ID is held as dash-separated hex pairs; each pair becomes one byte, in order.
-            var tes = data.ID.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
-            var tmps = new byte[tes.Length];
-            for (int i = 0; i < tes.Length; i++)
+            var idPairs = data.ID.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+            var idBytes = new byte[idPairs.Length];
+            for (int i = 0; i < idPairs.Length; i++)
             {
-                tmps[i] = Convert.ToByte(tes[i], 16);
+                idBytes[i] = Convert.ToByte(idPairs[i], 16);
             }
-            writer.Write(tmps);
+            writer.Write(idBytes);
             
-            byte[] bs = null;
+            byte[] sizeField = null;
             int size_count = CQEbmlData.GetSizeCount(data.Size);
 
             // A forced width keeps the size field the same length on every rewrite, so rewriting a
@@ -64,56 +64,56 @@ namespace JalbeRen.MKV
             switch (size_count)
             {
                 case 1:
-                    bs = new byte[1];
-                    bs[0] = (byte)data.Size; bs[0] |= 0x80;
+                    sizeField = new byte[1];
+                    sizeField[0] = (byte)data.Size; sizeField[0] |= 0x80;
                     break;
                 case 2:
-                    bs = BitConverter.GetBytes((UInt16)data.Size);
-                    Array.Reverse(bs);
-                    bs[0] |= 0x40;
+                    sizeField = BitConverter.GetBytes((UInt16)data.Size);
+                    Array.Reverse(sizeField);
+                    sizeField[0] |= 0x40;
                     break;
                 case 3:
                     // GetBytes gives little-endian bytes. Resizing to 3 keeps the three low bytes
                     // before reversal puts them in big-endian order.
-                    bs = BitConverter.GetBytes((UInt32)data.Size);
-                    Array.Resize(ref bs, 3);
-                    Array.Reverse(bs);
-                    bs[0] |= 0x20;
+                    sizeField = BitConverter.GetBytes((UInt32)data.Size);
+                    Array.Resize(ref sizeField, 3);
+                    Array.Reverse(sizeField);
+                    sizeField[0] |= 0x20;
                     break;
                 case 4:
-                    bs = BitConverter.GetBytes((UInt32)data.Size);
-                    Array.Reverse(bs);
-                    bs[0] |= 0x10;
+                    sizeField = BitConverter.GetBytes((UInt32)data.Size);
+                    Array.Reverse(sizeField);
+                    sizeField[0] |= 0x10;
                     break;
                 case 5:
-                    bs = BitConverter.GetBytes((UInt64)data.Size);
-                    Array.Resize(ref bs, 5);
-                    Array.Reverse(bs);
-                    bs[0] |= 0x08;
+                    sizeField = BitConverter.GetBytes((UInt64)data.Size);
+                    Array.Resize(ref sizeField, 5);
+                    Array.Reverse(sizeField);
+                    sizeField[0] |= 0x08;
                     break;
                 case 6:
-                    bs = BitConverter.GetBytes((UInt64)data.Size);
-                    Array.Resize(ref bs, 6);
-                    Array.Reverse(bs);
-                    bs[0] |= 0x04;
+                    sizeField = BitConverter.GetBytes((UInt64)data.Size);
+                    Array.Resize(ref sizeField, 6);
+                    Array.Reverse(sizeField);
+                    sizeField[0] |= 0x04;
                     break;
                 case 7:
-                    bs = BitConverter.GetBytes((UInt64)data.Size);
-                    Array.Resize(ref bs, 7);
-                    Array.Reverse(bs);
-                    bs[0] |= 0x02;
+                    sizeField = BitConverter.GetBytes((UInt64)data.Size);
+                    Array.Resize(ref sizeField, 7);
+                    Array.Reverse(sizeField);
+                    sizeField[0] |= 0x02;
                     break;
                 case 8:
-                    bs = BitConverter.GetBytes((UInt64)data.Size);
-                    Array.Reverse(bs);
-                    bs[0] |= 0x01;
+                    sizeField = BitConverter.GetBytes((UInt64)data.Size);
+                    Array.Reverse(sizeField);
+                    sizeField[0] |= 0x01;
                     break;
             }
 
             // A width outside 1..8 leaves bs null, and then no size field is written at all.
-            if (bs != null)
+            if (sizeField != null)
             {
-                writer.Write(bs);
+                writer.Write(sizeField);
             }
 
             data.Offset1 = writer.BaseStream.Position;
@@ -213,15 +213,15 @@ namespace JalbeRen.MKV
             ms.Write(codecPrivateData, 0, codecPrivateData.Length);
 
             // Reversing the little-endian short gives the big-endian length the record requires.
-            byte[] b = BitConverter.GetBytes((short)sps.Length);
-            Array.Reverse(b);
-            ms.Write(b, 0, b.Length);
+            byte[] lengthBytes = BitConverter.GetBytes((short)sps.Length);
+            Array.Reverse(lengthBytes);
+            ms.Write(lengthBytes, 0, lengthBytes.Length);
             ms.Write(sps.ToArray(), 0, sps.Length);
 
             ms.WriteByte(1);
-            b = BitConverter.GetBytes((short)pps.Length);
-            Array.Reverse(b);
-            ms.Write(b, 0, b.Length);
+            lengthBytes = BitConverter.GetBytes((short)pps.Length);
+            Array.Reverse(lengthBytes);
+            ms.Write(lengthBytes, 0, lengthBytes.Length);
             ms.Write(pps.ToArray(), 0, pps.Length);
             result = ms.ToArray();
             ms.Close();
@@ -294,20 +294,18 @@ namespace JalbeRen.MKV
 
             // Field order and widths must match the WAVEFORMATEX layout (2,2,4,4,2,2,2 bytes),
             // since BinaryWriter writes exactly the declared types.
-            var wbw = new BinaryWriter(new MemoryStream());
-            wbw.Write(fmt.wFormatTag);
-            wbw.Write(fmt.nChannels);
-            wbw.Write(fmt.nSamplesPerSec);
-            wbw.Write(fmt.nAvgBytesPerSec);
-            wbw.Write(fmt.nBlockAlign);
-            wbw.Write(fmt.wBitsPerSample);
-            wbw.Write(fmt.cbSize);
-            var data = (wbw.BaseStream as MemoryStream).ToArray();
-
-            track.CodecPrivate.Value = data;
+            var formatWriter = new BinaryWriter(new MemoryStream());
+            formatWriter.Write(fmt.wFormatTag);
+            formatWriter.Write(fmt.nChannels);
+            formatWriter.Write(fmt.nSamplesPerSec);
+            formatWriter.Write(fmt.nAvgBytesPerSec);
+            formatWriter.Write(fmt.nBlockAlign);
+            formatWriter.Write(fmt.wBitsPerSample);
+            formatWriter.Write(fmt.cbSize);
+            track.CodecPrivate.Value = (formatWriter.BaseStream as MemoryStream).ToArray();
 
             this.m_Segment.Track.Datas.Add(track);
-            wbw.BaseStream.Dispose();
+            formatWriter.BaseStream.Dispose();
 
             this.m_StreamTime.Add((int)track.TrackNumber.Value, new TimeSpan());
             return result;
@@ -321,11 +319,11 @@ namespace JalbeRen.MKV
         public bool WriteGOP(byte[] data, List<CQMediaFrameData> gops, TimeSpan duration)
         {
             var result = true;
-            var temp = new MemoryStream();
-            int offs = 0;
+            var frame = new MemoryStream();
+            int offset = 0;
             // Stream 1 is treated as video. With no stream-1 frames the division gives infinity.
-            int vcount = gops.Count(x => x.Stream == 1);
-            double vduration = duration.TotalSeconds / vcount;
+            int videoCount = gops.Count(x => x.Stream == 1);
+            double videoFrameSeconds = duration.TotalSeconds / videoCount;
 
             // Resets every track's running time, so block timecodes in this batch are relative to
             // the batch start.
@@ -338,10 +336,10 @@ namespace JalbeRen.MKV
             {
                 // Audio duration assumes one byte per sample at 8000 Hz. For example, 1600 bytes
                 // gives 0.2 s.
-                double adduration = gops[i].Size / 8000.0;
-                temp.SetLength(0);
-                temp.Write(data, offs, (int)gops[i].Size);
-                offs += (int)gops[i].Size;
+                double audioSeconds = gops[i].Size / 8000.0;
+                frame.SetLength(0);
+                frame.Write(data, offset, (int)gops[i].Size);
+                offset += (int)gops[i].Size;
 
                 int stream = gops[i].Stream;
                 bool iskey = gops[i].IsKey;
@@ -363,35 +361,35 @@ namespace JalbeRen.MKV
                     this.m_ClusterTime = this.m_Duration;
                 }
 
-                var sb = new CQSimpleBlock((ulong)temp.Length);
-                sb.TrackNumber = (byte)stream;
-                sb.IsKeyFrame = iskey;
+                var block = new CQSimpleBlock((ulong)frame.Length);
+                block.TrackNumber = (byte)stream;
+                block.IsKeyFrame = iskey;
                 // The block timecode is a signed 16-bit millisecond offset from the cluster time,
                 // so a cluster must span less than about 32.7 s.
-                sb.Timecode = (short)(this.m_StreamTime[stream]).TotalMilliseconds;
+                block.Timecode = (short)(this.m_StreamTime[stream]).TotalMilliseconds;
 
-                if (!old_sbs.ContainsKey((int)sb.TrackNumber))
+                if (!m_LastBlocks.ContainsKey(block.TrackNumber))
                 {
-                    old_sbs.Add((int)sb.TrackNumber, sb);
-                    old_timecodes.Add((int)sb.TrackNumber, (uint)sb.Timecode + this.m_Cluster.Timecode.Value);
+                    m_LastBlocks.Add(block.TrackNumber, block);
+                    m_LastTimecodes.Add(block.TrackNumber, (uint)block.Timecode + this.m_Cluster.Timecode.Value);
                 }
                 else
                 {
-                    var curtimecode = (uint)sb.Timecode + this.m_Cluster.Timecode.Value;
+                    var curtimecode = (uint)block.Timecode + this.m_Cluster.Timecode.Value;
 
-                    this.old_timecodes[(int)sb.TrackNumber] = curtimecode;
-                    this.old_sbs[(int)sb.TrackNumber] = sb;
+                    this.m_LastTimecodes[block.TrackNumber] = curtimecode;
+                    this.m_LastBlocks[block.TrackNumber] = block;
 
                 }
 
-                if(sb.Timecode < 0)
+                if(block.Timecode < 0)
                 {
                     System.Diagnostics.Trace.WriteLine("");
                 }
 
                 // The cluster header is rewritten after every block so its size covers the new
                 // block. The size width must therefore stay constant across rewrites.
-                this.m_Cluster.SimpleBlocks.Add(sb);
+                this.m_Cluster.SimpleBlocks.Add(block);
                 this.m_Cluster.CalculateSize();
 
                 if (iskey)
@@ -427,16 +425,16 @@ namespace JalbeRen.MKV
                 }
                 
                 this.m_Writer.Seek(0, SeekOrigin.End);
-                WriteSimpleBlock(sb, m_Writer);
-                this.m_Writer.Write(temp.ToArray(), 0, (int)temp.Length);
+                WriteSimpleBlock(block, m_Writer);
+                this.m_Writer.Write(frame.ToArray(), 0, (int)frame.Length);
 
                 if(stream == 1)
                 {
-                    this.m_StreamTime[stream] += TimeSpan.FromSeconds(vduration);
+                    this.m_StreamTime[stream] += TimeSpan.FromSeconds(videoFrameSeconds);
                 }
                 else
                 {
-                    this.m_StreamTime[stream] += TimeSpan.FromSeconds(adduration);
+                    this.m_StreamTime[stream] += TimeSpan.FromSeconds(audioSeconds);
                 }
             }
 
@@ -444,8 +442,8 @@ namespace JalbeRen.MKV
             // offset. Their encoded length must not change, or the data after them is overwritten.
             this.m_Duration += duration;
             this.m_Segment.Info.Duration.Value = this.m_Duration.TotalMilliseconds;
-            temp.Close();
-            temp.Dispose();
+            frame.Close();
+            frame.Dispose();
 
             this.m_Segment.CalculateSize(false);
             this.m_Writer.BaseStream.Position = m_Segment.Offset;
@@ -485,17 +483,17 @@ namespace JalbeRen.MKV
                 this.m_ClusterTime = this.m_Duration;
             }
 
-            var sb = new CQSimpleBlock((ulong)data.Index.Size);
-            sb.TrackNumber = (byte)data.Index.StreamIndex;
-            sb.IsKeyFrame = data.Index.IsKeyFrame;
-            sb.Timecode = (short)(this.m_StreamTime[data.Index.StreamIndex] - this.m_ClusterTime).TotalMilliseconds;
+            var block = new CQSimpleBlock((ulong)data.Index.Size);
+            block.TrackNumber = (byte)data.Index.StreamIndex;
+            block.IsKeyFrame = data.Index.IsKeyFrame;
+            block.Timecode = (short)(this.m_StreamTime[data.Index.StreamIndex] - this.m_ClusterTime).TotalMilliseconds;
             
-            if(sb.Timecode < 0)
+            if(block.Timecode < 0)
             {
                 System.Diagnostics.Trace.WriteLine("");
             }
 
-            this.m_Cluster.SimpleBlocks.Add(sb);
+            this.m_Cluster.SimpleBlocks.Add(block);
             this.m_Cluster.CalculateSize();
 
             this.m_Segment.CalculateSize(false);
@@ -542,7 +540,7 @@ namespace JalbeRen.MKV
             }
 
             this.m_Writer.Seek(0, SeekOrigin.End);
-            WriteSimpleBlock(sb, m_Writer);
+            WriteSimpleBlock(block, m_Writer);
             this.m_Writer.Write(data.Frame.ToArray(), 0, data.Index.Size);
 
             this.m_Duration = this.m_StreamTime.Values.Max();
@@ -577,24 +575,24 @@ namespace JalbeRen.MKV
             Array.Reverse(timecode);
             writer.Write(timecode);
 
-            int flag = 0;
+            int flags = 0;
 
             if (data.IsKeyFrame)
             {
-                flag |= 0x80;
+                flags |= 0x80;
             }
 
             if (data.Invisible)
             {
-                flag |= 0x08;
+                flags |= 0x08;
             }
 
             if (data.Discardable)
             {
-                flag |= 0x01;
+                flags |= 0x01;
             }
 
-            writer.Write((byte)flag);
+            writer.Write((byte)flags);
         }
 
         /// <summary>
