@@ -61,15 +61,15 @@ namespace JalbeRen.MP4 {
         /// </summary>
         public bool IsFreeSizetoosmall {
             get {
-                bool s = false;
+                bool tooSmall = false;
                 if (IsQuickStart) {
                     if (m_Box_moov != null) {
                         if (m_Box_free != null) {
-                            s = m_Box_free.FreeSize < 512;
+                            tooSmall = m_Box_free.FreeSize < 512;
                         }
                     }
                 }
-                return s;
+                return tooSmall;
             }
         }
 
@@ -105,7 +105,7 @@ namespace JalbeRen.MP4 {
         /// m_VideoTrack is dereferenced here, so AddVideoStream must run first.
         /// </summary>
         public bool Open(System.IO.Stream data) {
-            bool s = true;
+            bool result = true;
             // The track list is rebuilt from m_VideoTrack, so opening again does not add a second
             // copy of the track.
             m_Box_moov.traks.Clear();
@@ -136,7 +136,7 @@ namespace JalbeRen.MP4 {
             m_VideoTrack.mdia.minf.stbl.stsc.Entries = (uint)m_Box_moov.traks.First().mdia.minf.stbl.stsc.Table.Count;
             // Each sample write updates m_ChunkOffset when it starts a new chunk.
             m_ChunkOffset = m_Writer.BaseStream.Position;
-            return s;
+            return result;
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace JalbeRen.MP4 {
         /// arrive.
         /// </summary>
         public bool AddVideoStream(TimeSpan duration, uint width, uint height, string codec) {
-            bool s = true;
+            bool result = true;
             m_VideoDuration = 0;
             m_VideoTrack = new CQMP4Box_trak();
             m_Box_moov.mvhd.TimeScale = 1000;
@@ -177,7 +177,7 @@ namespace JalbeRen.MP4 {
 
             m_VideoTrack.mdia.minf.stbl.stsd.Entries++;
             Intranl_AddVideoCodec(width, height, codec);
-            return s;
+            return result;
         }
 
         private void Intranl_AddVideoCodec(uint width, uint height, string codec) {
@@ -285,7 +285,7 @@ namespace JalbeRen.MP4 {
         /// attached as given and the width and height are used as passed.
         /// </summary>
         public bool AddVideoStream(TimeSpan duration, int width, int height, CQMP4Box_hvcC hvcC) {
-            bool s = true;
+            bool result = true;
             m_VideoDuration = 0;
             m_VideoTrack = new CQMP4Box_trak();
             m_Box_moov.mvhd.TimeScale = 1000;
@@ -321,7 +321,7 @@ namespace JalbeRen.MP4 {
             m_VideoTrack.mdia.minf.stbl.stsd.hvc1.HorizontalResolution = 0;
             m_VideoTrack.mdia.minf.stbl.stsd.hvc1.VerticalResolution = 0;
             m_VideoTrack.mdia.minf.stbl.stsd.hvc1.hvcC = hvcC;
-            return s;
+            return result;
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace JalbeRen.MP4 {
         /// avcC rather than being attached.
         /// </summary>
         public bool AddVideoStream(TimeSpan duration, int width, int height, CQMP4Box_avcC avcC) {
-            bool s = true;
+            bool result = true;
             m_VideoDuration = 0;
             m_VideoTrack = new CQMP4Box_trak();
             m_Box_moov.mvhd.TimeScale = 1000;
@@ -365,7 +365,7 @@ namespace JalbeRen.MP4 {
             m_VideoTrack.mdia.minf.stbl.stsd.avc1.HorizontalResolution = 0;
             m_VideoTrack.mdia.minf.stbl.stsd.avc1.VerticalResolution = 0;
             m_VideoTrack.mdia.minf.stbl.stsd.avc1.avcC.Copy(avcC);
-            return s;
+            return result;
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace JalbeRen.MP4 {
         /// entry of 25 × 40000.
         /// </summary>
         public bool WriteVideoGOP(byte[] gop, List<uint> sizes, TimeSpan duration) {
-            bool s = true;
+            bool result = true;
             long gop_size = gop.Length;
             // Sync sample numbers are 1-based. The sample count before this group is added, plus
             // one, is the number of the group's first sample.
@@ -435,23 +435,22 @@ namespace JalbeRen.MP4 {
                     m_Writer.BaseStream.Position = m_Box_moov.Offset;
                     Write_moov(m_Box_moov, m_Writer);
                     long used_free = m_Writer.BaseStream.Position - m_Box_free.Offset;
-                    long f = m_Box_free.FreeSize - used_free;
-                    m_Box_free.FreeSize = (int)f;
+                    m_Box_free.FreeSize = (int)(m_Box_free.FreeSize - used_free);
                     Write_free(m_Box_free, m_Writer, false);
                     m_Writer.BaseStream.Position = m_Box_mdat.Offset;
                     Write_mdat(m_Box_mdat, m_Writer);
                     m_Writer.BaseStream.Position = pos;
                 }
             }
-            return s;
+            return result;
         }
         
         /// <summary>
         /// Appends one sample. A key frame adds its 1-based number to the sync table.
         /// </summary>
         public bool WriteNextSample(CQMediaSample data) {
-            bool s = true;
-            long gop_size = data.Frame.Length;
+            bool result = true;
+            long sample_size = data.Frame.Length;
             if (data.Index.IsKeyFrame) {
                 m_VideoTrack.mdia.minf.stbl.stss.Table.Add((uint)(m_VideoTrack.mdia.minf.stbl.stsz.Table.Count + 1));
             }
@@ -471,7 +470,7 @@ namespace JalbeRen.MP4 {
                 m_VideoTrack.mdia.minf.stbl.stts.Table.Add(new CQMP4Box_stts.TableData(1, (uint)sampledur));
             }
 
-            long size = m_ChunkSize + gop_size;
+            long size = m_ChunkSize + sample_size;
             if (MaxChunkSize > 0) {
                 // When the size limit is reached, a new chunk-to-sample entry starts at the new
                 // chunk with one sample. Otherwise the sample joins the last entry.
@@ -481,7 +480,7 @@ namespace JalbeRen.MP4 {
                     m_VideoTrack.mdia.minf.stbl.stsc.Table.Add(new CQMP4Box_stsc.TableData(m_VideoTrack.mdia.minf.stbl.co64.Entries, 0x01, 0x01));
                     m_VideoTrack.mdia.minf.stbl.stsc.Entries = (uint)m_Box_moov.traks.First().mdia.minf.stbl.stsc.Table.Count;
                     m_ChunkOffset = m_Writer.BaseStream.Position;
-                    m_ChunkSize = gop_size;
+                    m_ChunkSize = sample_size;
                 } else {
                     m_VideoTrack.mdia.minf.stbl.stsc.Table.Last().SamplePerChunk += 1;
                     m_ChunkSize = size;
@@ -492,7 +491,7 @@ namespace JalbeRen.MP4 {
             }
 
             m_Writer.Write(data.Frame.ToArray());
-            m_Box_mdat.Largesize += (ulong)gop_size;
+            m_Box_mdat.Largesize += (ulong)sample_size;
             if (IsRealUpdate) {
                 m_VideoDuration += (decimal)data.Index.Duration.Ticks;
                 if (IsRealUpdate) {
@@ -509,8 +508,7 @@ namespace JalbeRen.MP4 {
                     m_Writer.BaseStream.Position = m_Box_moov.Offset;
                     Write_moov(m_Box_moov, m_Writer);
                     long used_free = m_Writer.BaseStream.Position - m_Box_free.Offset;
-                    long f = m_Box_free.FreeSize - used_free;
-                    m_Box_free.FreeSize = (int)f;
+                    m_Box_free.FreeSize = (int)(m_Box_free.FreeSize - used_free);
                     Write_free(m_Box_free, m_Writer, false);
                     m_Writer.BaseStream.Position = m_Box_mdat.Offset;
                     Write_mdat(m_Box_mdat, m_Writer);
@@ -518,7 +516,7 @@ namespace JalbeRen.MP4 {
                 }
             }
 
-            return s;
+            return result;
         }
 
         /// <summary>
@@ -526,8 +524,8 @@ namespace JalbeRen.MP4 {
         /// duration are passed separately.
         /// </summary>
         public bool WriteVideo(MemoryStream data, bool iskey, TimeSpan duration) {
-            bool s = true;
-            long gop_size = data.Length;
+            bool result = true;
+            long sample_size = data.Length;
             if (iskey) {
                 m_VideoTrack.mdia.minf.stbl.stss.Table.Add((uint)(m_VideoTrack.mdia.minf.stbl.stsz.Table.Count + 1));
             }
@@ -543,7 +541,7 @@ namespace JalbeRen.MP4 {
                 m_VideoTrack.mdia.minf.stbl.stts.Table.Add(new CQMP4Box_stts.TableData(1, (uint)sampledur));
             }
 
-            long size = m_ChunkSize + gop_size;
+            long size = m_ChunkSize + sample_size;
             if (MaxChunkSize > 0) {
                 if (size >= MaxChunkSize) {
                     m_VideoTrack.mdia.minf.stbl.co64.Table.Add((ulong)m_Writer.BaseStream.Position);
@@ -551,7 +549,7 @@ namespace JalbeRen.MP4 {
                     m_VideoTrack.mdia.minf.stbl.stsc.Table.Add(new CQMP4Box_stsc.TableData(m_VideoTrack.mdia.minf.stbl.co64.Entries, 0x01, 0x01));
                     m_VideoTrack.mdia.minf.stbl.stsc.Entries = (uint)m_Box_moov.traks.First().mdia.minf.stbl.stsc.Table.Count;
                     m_ChunkOffset = m_Writer.BaseStream.Position;
-                    m_ChunkSize = gop_size;
+                    m_ChunkSize = sample_size;
                 } else {
                     m_VideoTrack.mdia.minf.stbl.stsc.Table.Last().SamplePerChunk += 1;
                     m_ChunkSize = size;
@@ -562,7 +560,7 @@ namespace JalbeRen.MP4 {
             }
 
             m_Writer.Write(data.ToArray());
-            m_Box_mdat.Largesize += (ulong)gop_size;
+            m_Box_mdat.Largesize += (ulong)sample_size;
             if (IsRealUpdate) {
                 m_VideoDuration += (decimal)duration.Ticks;
                 if (IsRealUpdate) {
@@ -579,8 +577,7 @@ namespace JalbeRen.MP4 {
                     m_Writer.BaseStream.Position = m_Box_moov.Offset;
                     Write_moov(m_Box_moov, m_Writer);
                     long used_free = m_Writer.BaseStream.Position - m_Box_free.Offset;
-                    long f = m_Box_free.FreeSize - used_free;
-                    m_Box_free.FreeSize = (int)f;
+                    m_Box_free.FreeSize = (int)(m_Box_free.FreeSize - used_free);
                     Write_free(m_Box_free, m_Writer, false);
                     m_Writer.BaseStream.Position = m_Box_mdat.Offset;
                     Write_mdat(m_Box_mdat, m_Writer);
@@ -588,13 +585,13 @@ namespace JalbeRen.MP4 {
                 }
             }
 
-            return s;
+            return result;
         }
 
         public bool Open(System.IO.Stream stream, TimeSpan duration, List<CQMediaSampleIndex> indexs, ref long filesize) {
-            bool s = true;
+            bool result = true;
             filesize = 0;
-            return s;
+            return result;
         }
 
         private void AddChunk(long chunkoffset, int framecount) {
@@ -612,7 +609,7 @@ namespace JalbeRen.MP4 {
         /// or at the end.
         /// </summary>
         public bool Close() {
-            bool s = true;
+            bool result = true;
             if (IsPreCalac) {
                 m_Writer.Seek(0, SeekOrigin.End);
                 Write_moov(m_Box_moov, m_Writer);
@@ -644,13 +641,12 @@ namespace JalbeRen.MP4 {
                     // contiguous up to the mdat.
                     if (IsQuickStart) {
                         long used_free = m_Writer.BaseStream.Position - m_Box_free.Offset;
-                        long f = m_Box_free.FreeSize - used_free;
-                        m_Box_free.FreeSize = (int)f;
+                        m_Box_free.FreeSize = (int)(m_Box_free.FreeSize - used_free);
                         Write_free(m_Box_free, m_Writer, false);
                     }
                 }
             }
-            return s;
+            return result;
         }
 
         public static void Write_ftyp(CQMP4Box_ftyp data, BinaryWriter writer) {
@@ -694,8 +690,8 @@ namespace JalbeRen.MP4 {
             WriteBox(data, writer);
             Write_mvhd(data.mvhd, writer);
 
-            foreach (var i in data.traks) {
-                Write_trak(i, writer);
+            foreach (var trak in data.traks) {
+                Write_trak(trak, writer);
             }
         }
 
@@ -707,9 +703,9 @@ namespace JalbeRen.MP4 {
                 writer.Write(ToBytes(data.TimeScale));
                 // The movie duration is in mvhd timescale units, truncated to 32 bits. At 1000
                 // this is milliseconds.
-                var x = (double)data.Duration.TotalSeconds;
-                x *= data.TimeScale;
-                writer.Write(ToBytes((uint)x));
+                var duration = data.Duration.TotalSeconds;
+                duration *= data.TimeScale;
+                writer.Write(ToBytes((uint)duration));
                 writer.Write(ToBytes(double2uint(data.Rate)));
                 writer.Write(ToBytes(double2ushort(data.Volume)));
                 writer.Write(data.Reserved);
@@ -765,10 +761,10 @@ namespace JalbeRen.MP4 {
         public static void Write_elst(CQMP4Box_elst data, BinaryWriter writer) {
             WriteBoxFull(data, writer);
             writer.Write(ToBytes(data.EntryCount));
-            foreach (var i in data.Table) {
-                writer.Write(ToBytes(i.SegmentDuration));
-                writer.Write(ToBytes(i.MediaTime));
-                writer.Write(ToBytes(i.MediaRate));
+            foreach (var entry in data.Table) {
+                writer.Write(ToBytes(entry.SegmentDuration));
+                writer.Write(ToBytes(entry.MediaTime));
+                writer.Write(ToBytes(entry.MediaRate));
             }
         }
 
@@ -905,21 +901,21 @@ namespace JalbeRen.MP4 {
             // bits. For example, space 0, tier 0 and idc 1 give 0x01.
             writer.Write((byte)((data.general_profile_space << 6) + (data.general_tier_flag ? 0x20 : 0) + data.general_profile_idc));
             writer.Write(ToBytes(data.general_profile_compatibility_flags));
-            long tmp = data.general_constraint_indicator_flags;
+            long constraintFlags = data.general_constraint_indicator_flags;
             if (data.frame_only_constraint_flag) {
-                tmp |= 0x800000000000;
+                constraintFlags |= 0x800000000000;
             }
             if (data.non_packed_constraint_flag) {
-                tmp |= 0x400000000000;
+                constraintFlags |= 0x400000000000;
             }
             if (data.interlaced_source_flag) {
-                tmp |= 0x200000000000;
+                constraintFlags |= 0x200000000000;
             }
             if (data.progressive_source_flag) {
-                tmp |= 0x100000000000;
+                constraintFlags |= 0x100000000000;
             }
-            // The 6-byte constraint indicator field is the low 48 bits of tmp.
-            writer.Write(ToBytes((ulong)tmp), 2, 6);
+            // The 6-byte constraint indicator field is the low 48 bits of constraintFlags.
+            writer.Write(ToBytes((ulong)constraintFlags), 2, 6);
             writer.Write(data.general_level_idc);
             writer.Write(ToBytes((ushort)((data.reserved1 << 12) + data.min_spatial_segmentation_idc)));
             writer.Write((byte)((data.reserved2 << 2) + data.parallelismType));
@@ -934,14 +930,14 @@ namespace JalbeRen.MP4 {
                                 (data.temporalIdNested ? (1 << 2) : 0) + data.lengthSizeMinusOne));
             writer.Write((byte)data.NalInfos.Count);
 
-            foreach (var i in data.NalInfos) {
+            foreach (var nalInfo in data.NalInfos) {
                 // Array completeness goes in bit 7, reserved in bit 6, and the NAL type in the low
                 // 6 bits.
-                writer.Write((byte)((i.array_completeness ? 1 << 7 : 0) + (i.reserved ? 1 << 6 : 0) + i.nal_unit_type));
-                writer.Write(ToBytes((UInt16)i.nalUnits.Count));
-                foreach (var j in i.nalUnits) {
-                    writer.Write(ToBytes((UInt16)j.Length));
-                    writer.Write(j);
+                writer.Write((byte)((nalInfo.array_completeness ? 1 << 7 : 0) + (nalInfo.reserved ? 1 << 6 : 0) + nalInfo.nal_unit_type));
+                writer.Write(ToBytes((UInt16)nalInfo.nalUnits.Count));
+                foreach (var nalUnit in nalInfo.nalUnits) {
+                    writer.Write(ToBytes((UInt16)nalUnit.Length));
+                    writer.Write(nalUnit);
                 }
             }
         }
@@ -997,9 +993,9 @@ namespace JalbeRen.MP4 {
             // stsc and the chunk offset boxes, the callers keep the count up to date.
             data.Entries = (uint)data.Table.Count;
             writer.Write(ToBytes(data.Entries));
-            foreach (var i in data.Table) {
-                writer.Write(ToBytes(i.Count));
-                writer.Write(ToBytes(i.Duration));
+            foreach (var entry in data.Table) {
+                writer.Write(ToBytes(entry.Count));
+                writer.Write(ToBytes(entry.Duration));
             }
         }
 
@@ -1007,18 +1003,18 @@ namespace JalbeRen.MP4 {
             WriteBoxFull(data, writer);
             data.Entries = (uint)data.Table.Count;
             writer.Write(ToBytes(data.Entries));
-            foreach (var i in data.Table) {
-                writer.Write(ToBytes(i));
+            foreach (var entry in data.Table) {
+                writer.Write(ToBytes(entry));
             }
         }
 
         public static void Write_stsc(CQMP4Box_stsc data, BinaryWriter writer) {
             WriteBoxFull(data, writer);
             writer.Write(ToBytes(data.Entries));
-            foreach (var i in data.Table) {
-                writer.Write(ToBytes(i.FirstChunk));
-                writer.Write(ToBytes(i.SamplePerChunk));
-                writer.Write(ToBytes(i.SampleDescriptionID));
+            foreach (var entry in data.Table) {
+                writer.Write(ToBytes(entry.FirstChunk));
+                writer.Write(ToBytes(entry.SamplePerChunk));
+                writer.Write(ToBytes(entry.SampleDescriptionID));
             }
         }
 
@@ -1027,24 +1023,24 @@ namespace JalbeRen.MP4 {
             writer.Write(ToBytes(data.SampleSize));
             data.Entries = (uint)data.Table.Count;
             writer.Write(ToBytes(data.Entries));
-            foreach (var i in data.Table) {
-                writer.Write(ToBytes(i));
+            foreach (var entry in data.Table) {
+                writer.Write(ToBytes(entry));
             }
         }
 
         public static void Write_stco(CQMP4Box_stco data, BinaryWriter writer) {
             WriteBoxFull(data, writer);
             writer.Write(ToBytes(data.Entries));
-            foreach (var i in data.Table) {
-                writer.Write(ToBytes(i));
+            foreach (var entry in data.Table) {
+                writer.Write(ToBytes(entry));
             }
         }
 
         public static void Write_co64(CQMP4Box_co64 data, BinaryWriter writer) {
             WriteBoxFull(data, writer);
             writer.Write(ToBytes(data.Entries));
-            foreach (var i in data.Table) {
-                writer.Write(ToBytes(i));
+            foreach (var entry in data.Table) {
+                writer.Write(ToBytes(entry));
             }
         }
 
@@ -1053,9 +1049,9 @@ namespace JalbeRen.MP4 {
         /// 1000 gives 2500.
         /// </summary>
         public static byte[] ToBytes(TimeSpan data, uint scale = 1) {
-            byte[] d = BitConverter.GetBytes((uint)(data.TotalSeconds * scale));
-            Array.Reverse(d);
-            return d;
+            byte[] bytes = BitConverter.GetBytes((uint)(data.TotalSeconds * scale));
+            Array.Reverse(bytes);
+            return bytes;
         }
 
         /// <summary>
@@ -1063,32 +1059,32 @@ namespace JalbeRen.MP4 {
         /// 0x00010000.
         /// </summary>
         public static uint double2uint(double data) {
-            uint d = 0x00;
+            uint result = 0x00;
             string[] expStrArr = Convert.ToString(data, CultureInfo.InvariantCulture).Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
             if (expStrArr.Length == 1) {
-                d = Convert.ToUInt32(expStrArr[0]) << 16;
+                result = Convert.ToUInt32(expStrArr[0]) << 16;
             }
 
             if (expStrArr.Length == 2) {
-                d = d & (Convert.ToUInt32(expStrArr[1]) & 0xFFFF);
+                result = result & (Convert.ToUInt32(expStrArr[1]) & 0xFFFF);
             }
-            return d;
+            return result;
         }
 
         /// <summary>
         /// Encodes as 8.8 fixed point. For example, 1.0 becomes 0x0100.
         /// </summary>
         public static ushort double2ushort(double data) {
-            ushort d = 0x00;
+            ushort result = 0x00;
             string[] expStrArr = Convert.ToString(data, CultureInfo.InvariantCulture).Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
             if (expStrArr.Length == 1) {
-                d = (ushort)(Convert.ToUInt16(expStrArr[0]) << 8);
+                result = (ushort)(Convert.ToUInt16(expStrArr[0]) << 8);
             }
 
             if (expStrArr.Length == 2) {
-                d = (ushort)(d & (Convert.ToUInt16(expStrArr[1]) & 0xFF));
+                result = (ushort)(result & (Convert.ToUInt16(expStrArr[1]) & 0xFF));
             }
-            return d;
+            return result;
         }
 
         /// <summary>
@@ -1113,9 +1109,9 @@ namespace JalbeRen.MP4 {
         /// </summary>
         public static void WriteBoxFull(CQMP4BoxFull data, BinaryWriter writer) {
             WriteBox(data, writer);
-            int _temp = data.Flags;
-            _temp |= (data.Version << 24);
-            writer.Write(ToBytes((uint)_temp));
+            int versionAndFlags = data.Flags;
+            versionAndFlags |= (data.Version << 24);
+            writer.Write(ToBytes((uint)versionAndFlags));
         }
 
         /// <summary>
@@ -1123,21 +1119,21 @@ namespace JalbeRen.MP4 {
         /// order the format needs on little-endian hosts.
         /// </summary>
         public static byte[] ToBytes(uint data) {
-            var _data = BitConverter.GetBytes(data);
-            Array.Reverse(_data);
-            return _data;
+            var bytes = BitConverter.GetBytes(data);
+            Array.Reverse(bytes);
+            return bytes;
         }
 
         public static byte[] ToBytes(ushort data) {
-            var _data = BitConverter.GetBytes(data);
-            Array.Reverse(_data);
-            return _data;
+            var bytes = BitConverter.GetBytes(data);
+            Array.Reverse(bytes);
+            return bytes;
         }
 
         public static byte[] ToBytes(ulong data) {
-            var _data = BitConverter.GetBytes(data);
-            Array.Reverse(_data);
-            return _data;
+            var bytes = BitConverter.GetBytes(data);
+            Array.Reverse(bytes);
+            return bytes;
         }
     }
 }
