@@ -323,8 +323,7 @@ namespace RecordSetting
             popupDragHelper.PlacementRectangle = new Rect((e.GetPosition(this)), helperSize);
 
             // Also update the drop target
-            Point p2 = e.GetPosition(dgNvrChannel);
-            DataGridRow row = UIHelpers.TryFindFromPoint<DataGridRow>(dgNvrChannel, p2);
+            DataGridRow row = UIHelpers.TryFindFromPoint<DataGridRow>(dgNvrChannel, e.GetPosition(dgNvrChannel));
             if (row != null)
             {
                 TargetDevice = (PCBDevice)row.DataContext;
@@ -351,20 +350,20 @@ namespace RecordSetting
                 if (TargetDevice.ID > 0 && TargetDevice.ID != DraggedDevice.ID)
                 {
                     // the target channel already holds another device, release it in the left side grid
-                    Device target = m_WinUI.ListIPCAM.Where(x => x.ID == TargetDevice.ID).FirstOrDefault();
-                    if (target != null)
-                        target.IsDropped = false;
+                    Device replacedDevice = m_WinUI.ListIPCAM.Where(x => x.ID == TargetDevice.ID).FirstOrDefault();
+                    if (replacedDevice != null)
+                        replacedDevice.IsDropped = false;
                 }
 
                 // A device may sit on only one channel, so any other channel holding it is
                 // emptied.
-                PCBDevice pcbNvr = m_WinUI.ListNvrCh.Where(x => x.ID == DraggedDevice.ID && x.ChannelNum != TargetDevice.ChannelNum).FirstOrDefault();
-                if (pcbNvr != null)
-                    pcbNvr.Set(-1, "", "", "", "", "");
+                PCBDevice oldChannel = m_WinUI.ListNvrCh.Where(x => x.ID == DraggedDevice.ID && x.ChannelNum != TargetDevice.ChannelNum).FirstOrDefault();
+                if (oldChannel != null)
+                    oldChannel.Set(-1, "", "", "", "", "");
 
-                PCBDevice target2 = m_WinUI.ListNvrCh.Where(x => x.ChannelNum == TargetDevice.ChannelNum).FirstOrDefault();
+                PCBDevice targetChannel = m_WinUI.ListNvrCh.Where(x => x.ChannelNum == TargetDevice.ChannelNum).FirstOrDefault();
 
-                target2.Set(DraggedDevice.ID, DraggedDevice.Name, DraggedDevice.ModelName, "", "", "");
+                targetChannel.Set(DraggedDevice.ID, DraggedDevice.Name, DraggedDevice.ModelName, "", "", "");
 
                 UpdatePCBCount();
             }
