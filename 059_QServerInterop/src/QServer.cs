@@ -144,11 +144,11 @@ namespace QServer_Interop
                 started = Define.MangerData.Recorders.ToArray();
                 Define.MangerData.Recorders.Clear();
             }
-            foreach (Process item in Process.GetProcessesByName("QRecord_sd").Concat(started))
+            foreach (Process process in Process.GetProcessesByName("QRecord_sd").Concat(started))
             {
                 try
                 {
-                    item.Kill();
+                    process.Kill();
                 }
                 catch (Exception ec)
                 {
@@ -156,11 +156,11 @@ namespace QServer_Interop
                 }
             }
 
-            foreach (Process item in Process.GetProcessesByName("QRecord_sd_Edge"))
+            foreach (Process process in Process.GetProcessesByName("QRecord_sd_Edge"))
             {
                 try
                 {
-                    item.Kill();
+                    process.Kill();
                 }
                 catch (Exception ec)
                 {
@@ -466,11 +466,11 @@ namespace QServer_Interop
 
                     try
                     {
-                        foreach (var item in clearurl)
+                        foreach (var url in clearurl)
                         {
-                            if (this.m_RecordMap.ContainsKey(item))
+                            if (this.m_RecordMap.ContainsKey(url))
                             {
-                                this.m_RecordMap.Remove(item);
+                                this.m_RecordMap.Remove(url);
                             }
                         }
                     }
@@ -599,21 +599,21 @@ namespace QServer_Interop
                 }
 
 
-                CQPlayFileManager pfm = new CQPlayFileManager();
+                CQPlayFileManager playFiles = new CQPlayFileManager();
                 // If the camera records itself and the last stored file for this stream is the
                 // recorder's own (all-in-one) MKV, recovery is
                 // prepared from that file's end up to now. Its video size is read so recovered
                 // footage can match it. The End set here is replaced with the new session's first
                 // record time when the recorder reaches RecordEnd.
-                pfm.Open(data.Args_Edge.SQLiteDB);
+                playFiles.Open(data.Args_Edge.SQLiteDB);
                 CQPlayFileMangerData last_file;
                 try
                 {
-                    pfm.GetLastFile(data.Args_Edge.StreamKey, out last_file);
+                    playFiles.GetLastFile(data.Args_Edge.StreamKey, out last_file);
                 }
                 finally
                 {
-                    pfm.Close();
+                    playFiles.Close();
                 }
                 if(data.Stream.Camera_Parent.IsEdgeRecord && last_file.MelbetraEdge == CQPlayFileMangerData.MelbetraEdgeTypes.MKVAllInOne)
                 {
@@ -812,11 +812,11 @@ namespace QServer_Interop
                 break;
             }
 
-            foreach (var item in RecordStateEvents)
+            foreach (var listener in RecordStateEvents)
             {
-                if (item != null)
+                if (listener != null)
                 {
-                    item.Push(data.Stream);
+                    listener.Push(data.Stream);
                 }
             }
         }
@@ -832,15 +832,15 @@ namespace QServer_Interop
                     // deleted keeps its database row; the row of a missing image is removed.
                     data.PlayFileManager.GetEventFromCanDelete(out events, true, 100);
                     List<int> keys = new List<int>();
-                    foreach (var item in events)
+                    foreach (var eventData in events)
                     {
-                        if (File.Exists(item.ImageL))
+                        if (File.Exists(eventData.ImageL))
                         {
                             try
                             {
-                                Trace.WriteLine(string.Format("Recorder DeleteEvent url:{0} ImageL:{1}", data.Stream.URL, item.ImageL));
-                                File.Delete(item.ImageL);
-                                keys.Add(item.Key);
+                                Trace.WriteLine(string.Format("Recorder DeleteEvent url:{0} ImageL:{1}", data.Stream.URL, eventData.ImageL));
+                                File.Delete(eventData.ImageL);
+                                keys.Add(eventData.Key);
                             }
                             catch (Exception ec)
                             {
@@ -849,7 +849,7 @@ namespace QServer_Interop
                         }
                         else
                         {
-                            keys.Add(item.Key);
+                            keys.Add(eventData.Key);
                         }
                     }
                     if (keys.Count > 0)
@@ -880,24 +880,24 @@ namespace QServer_Interop
                     // recording are skipped. A file that fails to delete is marked CantBeDelete so
                     // it is not offered again.
                     data.PlayFileManager.GetDeleteFile(new TimeSpan(0, 30, 0), out datas, data.Stream.Key);
-                    foreach (CQPlayFileMangerData item in datas)
+                    foreach (CQPlayFileMangerData file in datas)
                     {
-                        if (item.IsRecording == false)
+                        if (file.IsRecording == false)
                         {
                             bool isdel = false;
                             try
                             {
 
-                                Trace.WriteLine(string.Format("Record delete url={0} File={1} Begin={2} End={3}", data.Stream.URL, item.File, item.Begin.ToString("yyyy/MM/dd HH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo), item.End.ToString("yyyy/MM/dd HH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo)));
+                                Trace.WriteLine(string.Format("Record delete url={0} File={1} Begin={2} End={3}", data.Stream.URL, file.File, file.Begin.ToString("yyyy/MM/dd HH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo), file.End.ToString("yyyy/MM/dd HH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo)));
 
-                                if (File.Exists(item.File))
+                                if (File.Exists(file.File))
                                 {
-                                    File.Delete(item.File);
+                                    File.Delete(file.File);
                                 }
 
-                                if(string.IsNullOrEmpty(item.PreviewSnapshotDB ) == false)
+                                if(string.IsNullOrEmpty(file.PreviewSnapshotDB ) == false)
                                 {
-                                    FileInfo fi = new FileInfo(item.PreviewSnapshotDB);
+                                    FileInfo fi = new FileInfo(file.PreviewSnapshotDB);
                                     if(Directory.Exists(fi.DirectoryName))
                                     {
                                         Directory.Delete(fi.DirectoryName , true);
@@ -906,10 +906,10 @@ namespace QServer_Interop
                                 
                                 // The database row is removed only after the file and its preview
                                 // snapshot folder are gone, and then overwrite listeners are told.
-                                data.PlayFileManager.DeleteFromPlayFile(item.File);
+                                data.PlayFileManager.DeleteFromPlayFile(file.File);
                                 foreach (var mgr in this.OverwriteEvents)
                                 {
-                                    mgr.Push(data.Stream, item);
+                                    mgr.Push(data.Stream, file);
                                 }
                                 isdel = true;
                             }
@@ -920,7 +920,7 @@ namespace QServer_Interop
 
                             if (isdel == false)
                             {
-                                data.PlayFileManager.UpdateCanDelete(item.File, CQPlayFileMangerData.CanDeleteStates.CantBeDelete);
+                                data.PlayFileManager.UpdateCanDelete(file.File, CQPlayFileMangerData.CanDeleteStates.CantBeDelete);
                             }
                         }
                     }
@@ -947,20 +947,20 @@ namespace QServer_Interop
 
                 List<HDDStatus> hdds = new List<HDDStatus>();
 
-                foreach (var item in group_disk)
+                foreach (var disk in group_disk)
                 {
-                    if (all_disk.ContainsKey(item.Key))
+                    if (all_disk.ContainsKey(disk.Key))
                     {
-                        HDDStatus hdd = new HDDStatus(item.Key, all_disk[item.Key].TotalFreeSpace, all_disk[item.Key].TotalSize);
+                        HDDStatus hdd = new HDDStatus(disk.Key, all_disk[disk.Key].TotalFreeSpace, all_disk[disk.Key].TotalSize);
 
                         if (calac_hddfull )
                         {
-                            if (m_OverWritePartitions.Contains(item.Key) == false)
+                            if (m_OverWritePartitions.Contains(disk.Key) == false)
                             {
                                 // Example: two cameras on a drive with 3 and 5 streams need 8 *
                                 // 52,428,800 = 419,430,400 bytes. If that much is not free, the
                                 // drive is reported full, unless it is an overwrite partition.
-                                long needsapce = item.Sum(x => x.Streams.Count) * ChannelMinSpace;
+                                long needsapce = disk.Sum(x => x.Streams.Count) * ChannelMinSpace;
 
                                 if (hdd.HDDFree_Real <= needsapce)
                                 {
@@ -1030,21 +1030,21 @@ namespace QServer_Interop
                     var all_disk = System.IO.DriveInfo.GetDrives().ToDictionary(x => (x.Name.ToUpperInvariant()), x => x);
 
 
-                    foreach (var item in this.m_RecordMap.Values.GroupBy(x => Directory.GetDirectoryRoot(x.CameraDir).ToUpperInvariant()))
+                    foreach (var disk in this.m_RecordMap.Values.GroupBy(x => Directory.GetDirectoryRoot(x.CameraDir).ToUpperInvariant()))
                     {
                         
-                        if (all_disk.ContainsKey(item.Key))
+                        if (all_disk.ContainsKey(disk.Key))
                         {
-                            DriveInfo info = all_disk[item.Key];
+                            DriveInfo info = all_disk[disk.Key];
                             HDDStatus hdd = new HDDStatus(info.Name, info.TotalFreeSpace, info.TotalSize);
 
                             hdds.Add(hdd);
-                            if (item.Any(x => x.IsDeleteRecordFile) == false)
+                            if (disk.Any(x => x.IsDeleteRecordFile) == false)
                             {
                                 // By default the channel count is the number of streams on this
                                 // drive. OnGetAllRecordSaveDir can supply a count keyed by drive
                                 // name instead, which may include streams not currently recording.
-                                int max = item.Count();
+                                int max = disk.Count();
                                 if (m_AllSaveCount.ContainsKey(hdd.HDDName))
                                 {
                                     max = m_AllSaveCount[hdd.HDDName];
@@ -1056,9 +1056,9 @@ namespace QServer_Interop
                                     // the drive for old-file deletion rather than stopping it.
                                     if (m_OverWritePartitions.Contains(hdd.HDDName))
                                     {
-                                        foreach (var e in item)
+                                        foreach (var streamData in disk)
                                         {
-                                            e.IsDeleteRecordFile = true;
+                                            streamData.IsDeleteRecordFile = true;
                                         }
 
                                         hdd.HDDState = QRecordUIDB.Define.HDDStatus.HDDStates.Overwrite;
@@ -1069,9 +1069,9 @@ namespace QServer_Interop
                                         {
                                             hdd.HDDState = QRecordUIDB.Define.HDDStatus.HDDStates.HDDFull;
 
-                                            for (int i = 0; i < item.Count(); i++)
+                                            for (int i = 0; i < disk.Count(); i++)
                                             {
-                                                item.ElementAt(i).IsHDDFull = true;
+                                                disk.ElementAt(i).IsHDDFull = true;
                                             }
                                         }
                                     }
@@ -1081,9 +1081,9 @@ namespace QServer_Interop
                                     // Enough space clears the full flag on every stream on the
                                     // drive, which lets HDDFullWait streams restart on the next
                                     // pass.
-                                    for (int i = 0; i < item.Count(); i++)
+                                    for (int i = 0; i < disk.Count(); i++)
                                     {
-                                        item.ElementAt(i).IsHDDFull = false;
+                                        disk.ElementAt(i).IsHDDFull = false;
                                     }
                                     hdd.HDDState = QRecordUIDB.Define.HDDStatus.HDDStates.None;
                                 }
@@ -1112,11 +1112,11 @@ namespace QServer_Interop
         /// </summary>
         private void UpdateHDD(List<HDDStatus> data)
         {
-            foreach (var item in HDDEvents)
+            foreach (var listener in HDDEvents)
             {
-                if (item != null)
+                if (listener != null)
                 {
-                    item.Push(data);
+                    listener.Push(data);
                 }
             }
         }
