@@ -26,27 +26,27 @@ namespace QRecordComponent.DB
         }
         public override bool Open(string filename)
         {
-            bool bstate = true;
+            bool success = true;
             // True when the file is missing. It is checked before base.Open so the result reflects
             // the disk as it was before opening, and it decides between creating the tables and
             // upgrading them.
-            bool bexist = !File.Exists(filename);
+            bool isNewFile = !File.Exists(filename);
             base.Open(filename);
 
             try
             {
-                if (bexist)
+                if (isNewFile)
                 {
                     try
                     {
                         Internal_Open(true);
-                        using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                        using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                         {
                             // Column order is a contract. ReadPlayFileMangerData reads ordinals 0
                             // to 10 in this order, and both insert methods supply eleven values by
                             // position with no column list. Any new column must go last, and every
                             // reader and insert must be extended to match.
-                            sqlCreateCommand.CommandText = "CREATE TABLE [FileList] ("
+                            command.CommandText = "CREATE TABLE [FileList] ("
                             + "[StreamKey] int, "
                             + "[BeginDateTime] datetime, "
                             + "[EndDateTime] datetime,"
@@ -58,16 +58,16 @@ namespace QRecordComponent.DB
                             + "[PostTime] int DEFAULT 0," 
                             + "[PreviewSnapshot] text," 
                             + "[MelbetraEdge] int DEFAULT 0)";
-                            sqlCreateCommand.ExecuteNonQuery();
+                            command.ExecuteNonQuery();
                         }
-                        using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                        using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                         {
                             // Key is INTEGER PRIMARY KEY, so it is the rowid that AddEvent reads
                             // back with last_insert_rowid. The event readers read Key, EventTime,
                             // Name and Image_L as ordinals 0 to 3, so those four columns must keep
                             // their positions.
-                            sqlCreateCommand.CommandText = "CREATE TABLE [EventList] ([Key] INTEGER PRIMARY KEY, [EventTime] datetime, [Name] text, [Image_L] text, [Image_M] text, [Image_S] text, [CanDelete] bool)";
-                            sqlCreateCommand.ExecuteNonQuery();
+                            command.CommandText = "CREATE TABLE [EventList] ([Key] INTEGER PRIMARY KEY, [EventTime] datetime, [Name] text, [Image_L] text, [Image_M] text, [Image_S] text, [CanDelete] bool)";
+                            command.ExecuteNonQuery();
                         }
                     }
                     catch (Exception ex)
@@ -75,7 +75,7 @@ namespace QRecordComponent.DB
                         // A failure while creating the tables is logged and reported as false. The
                         // partly created file stays on disk, so the next Open takes the upgrade
                         // branch instead.
-                        bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-Open 1");
+                        success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-Open 1");
                     }
                     finally
                     {
@@ -92,33 +92,33 @@ namespace QRecordComponent.DB
                     if (columns.Count((x) => { return x.Name == "PreviewSnapshot"; }) == 0)
                     {
                         AddColumn("FileList", "PreviewSnapshot", "text"); 
-                        using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                        using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                         {
                             // Existing rows get '' instead of NULL because ReadPlayFileMangerData
                             // calls GetString(9), which throws on a NULL value.
-                            sqlCreateCommand.CommandText = "update FileList set PreviewSnapshot=''";
-                            sqlCreateCommand.ExecuteNonQuery();
+                            command.CommandText = "update FileList set PreviewSnapshot=''";
+                            command.ExecuteNonQuery();
                         }
                     }
                     if (columns.Count((x) => { return x.Name == "MelbetraEdge"; }) == 0)
                     {
                         AddColumn("FileList", "MelbetraEdge", "int");
-                        using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                        using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                         {
                             // Existing rows get 0 so the enum cast in ReadPlayFileMangerData finds
                             // a value where the column would otherwise be NULL.
-                            sqlCreateCommand.CommandText = "update FileList set MelbetraEdge='0'";
-                            sqlCreateCommand.ExecuteNonQuery();
+                            command.CommandText = "update FileList set MelbetraEdge='0'";
+                            command.ExecuteNonQuery();
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-Open 2");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-Open 2");
             }
 
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Reports through hasevent whether any event falls within the file's span widened by its
@@ -126,7 +126,7 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool HasEvent(CQPlayFileMangerData data,out bool hasevent)
         {
-            bool bstate = true;
+            bool success = true;
             hasevent = false;
             try
             {
@@ -136,10 +136,10 @@ namespace QRecordComponent.DB
                 // from 09:59:50 to 10:05:05, both ends inclusive.
                 DateTime begin = data.Begin.AddSeconds(-data.PostTime);
                 DateTime end = data.End.AddSeconds(data.PreTime);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select count(*) from EventList where EventTime between {0} and {1}", BuildFleid(begin , true), BuildFleid(end, true));
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = string.Format("select count(*) from EventList where EventTime between {0} and {1}", BuildFleid(begin , true), BuildFleid(end, true));
+                    SQLiteDataReader reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         int count = reader.GetInt32(0);
@@ -152,7 +152,7 @@ namespace QRecordComponent.DB
             }
             catch (Exception ex)
             {
-                bstate = false; 
+                success = false; 
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-Open");
             }
             finally
@@ -160,7 +160,7 @@ namespace QRecordComponent.DB
                 Internal_Close(false); 
             }
 
-            return bstate;
+            return success;
 
         }
         /// <summary>
@@ -187,25 +187,25 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool UpdateEventCanDelete(int key,bool candelete)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0} where Key='{1}'", BuildFleid(candelete), key);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update EventList set CanDelete={0} where Key='{1}'", BuildFleid(candelete), key);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventCanDelete(int key, bool candelete)");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventCanDelete(int key, bool candelete)");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Marks every event at or before time plus one second. The extra second also covers events
@@ -214,57 +214,57 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool UpdateEventCanDelete(bool candelete, DateTime time, bool less=true)
         {//기록파일이 long stasy하지 않으면 이벤트의 candelete값이 갱신이 안되서 테리지 않는 문제가 생기므로...
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     if (less)
                     {
-                        sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<={1}", BuildFleid(candelete), BuildFleid(time.AddSeconds(1), true)); //초 최소한도 만큼 sec 넉넉하게.
+                        command.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<={1}", BuildFleid(candelete), BuildFleid(time.AddSeconds(1), true)); //초 최소한도 만큼 sec 넉넉하게.
                     }
                     else
                     {
-                        sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<={1}", BuildFleid(candelete), BuildFleid(time.AddSeconds(1), true)); //초 최소한도 만큼 sec 넉넉하게.
+                        command.CommandText = string.Format("update EventList set CanDelete={0} where EventTime<={1}", BuildFleid(candelete), BuildFleid(time.AddSeconds(1), true)); //초 최소한도 만큼 sec 넉넉하게.
                     }
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventCanDelete(bool candelete, DateTime time, bool less=true)");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventCanDelete(bool candelete, DateTime time, bool less=true)");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Sets the flag on every event regardless of time.
         /// </summary>
         public bool UpdateEventCanDelete(bool candelete)
         {//기록파일이 long stasy하지 않으면 이벤트의 candelete값이 갱신이 안되서 테리지 않는 문제가 생기므로...
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete={0}", BuildFleid(candelete));
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update EventList set CanDelete={0}", BuildFleid(candelete));
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventCanDelete(bool candelete)");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventCanDelete(bool candelete)");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
     
         /// <summary>
@@ -273,26 +273,26 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool UpdateCanDelete(string playfile_db, CQPlayFileMangerData.CanDeleteStates candeletestate)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update FileList set CanDeleteState={0} where File=@file", BuildFleid((int)candeletestate));
-                    sqlCreateCommand.Parameters.AddWithValue("@file", playfile_db);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update FileList set CanDeleteState={0} where File=@file", BuildFleid((int)candeletestate));
+                    command.Parameters.AddWithValue("@file", playfile_db);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateCanDelete");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateCanDelete");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Marks every file and every event as deletable in one command object. If the second
@@ -300,80 +300,80 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool UpdateAllCanDelete()
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update FileList set CanDeleteState={0}", BuildFleid((int)CQPlayFileMangerData.CanDeleteStates.Yes));
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update FileList set CanDeleteState={0}", BuildFleid((int)CQPlayFileMangerData.CanDeleteStates.Yes));
+                    command.ExecuteNonQuery();
                     // EventList.CanDelete is a bool column, compared as '0' and '1' throughout
                     // this class.
-                    sqlCreateCommand.CommandText = "update EventList set CanDelete='1'";
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = "update EventList set CanDelete='1'";
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateAllCanDelete");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateAllCanDelete");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Clears the recording flag on every file of one stream.
         /// </summary>
         public bool ClearIsRecording(int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update FileList set IsRecording='0' where  StreamKey='{0}'", streamkey);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update FileList set IsRecording='0' where  StreamKey='{0}'", streamkey);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-ClearIsRecording");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-ClearIsRecording");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Clears the recording flag on one file, matched by its exact stored path.
         /// </summary>
         public bool ClearIsRecording(string file)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = "update FileList set IsRecording='0' where  File=@file";
-                    sqlCreateCommand.Parameters.AddWithValue("@file", file);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = "update FileList set IsRecording='0' where  File=@file";
+                    command.Parameters.AddWithValue("@file", file);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-ClearIsRecording(string file)");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-ClearIsRecording(string file)");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -381,25 +381,25 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool ClearIsRecording()
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update FileList set IsRecording='0'" );
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update FileList set IsRecording='0'" );
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-ClearIsRecording");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-ClearIsRecording");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -409,14 +409,14 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool SearchYear(ref List<DateTime> data,int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select BeginDateTime from FileList where StreamKey='{0}' and CanDeleteState='{1}' group by strftime('%Y',BeginDateTime)",streamkey, (int)CQPlayFileMangerData.CanDeleteStates.No);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = string.Format("select BeginDateTime from FileList where StreamKey='{0}' and CanDeleteState='{1}' group by strftime('%Y',BeginDateTime)",streamkey, (int)CQPlayFileMangerData.CanDeleteStates.No);
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         DateTime datetime = reader.GetDateTime(0);
@@ -428,13 +428,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchYear");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -443,17 +443,17 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool SearchMonth(DateTime date, ref List<DateTime> data, int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     DateTime beginyear = new DateTime(date.Year, 01, 01);
-                    sqlCreateCommand.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime between DATE({0}) and DATE({1}) and StreamKey='{2}' and CanDeleteState='{3}' group by strftime('%Y-%m',BeginDateTime)",
+                    command.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime between DATE({0}) and DATE({1}) and StreamKey='{2}' and CanDeleteState='{3}' group by strftime('%Y-%m',BeginDateTime)",
                         BuildFleid(beginyear, true), BuildFleid(beginyear.AddYears(1), true), streamkey, (int)CQPlayFileMangerData.CanDeleteStates.No);
 
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         DateTime datetime = reader.GetDateTime(0);
@@ -466,13 +466,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchMonth");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -482,16 +482,16 @@ namespace QRecordComponent.DB
         public bool SearchOldDate(out List<DateTime> data,int streamkey)
         {
             data = new List<DateTime>();
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     // The grouped value is a 'yyyy-MM-dd' string, so each result is midnight of
                     // that day.
-                    sqlCreateCommand.CommandText = string.Format("select strftime('%Y-%m-%d', BeginDateTime) yr_mon from FileList where StreamKey='{0}' group by yr_mon", streamkey);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = string.Format("select strftime('%Y-%m-%d', BeginDateTime) yr_mon from FileList where StreamKey='{0}' group by yr_mon", streamkey);
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         DateTime datetime = reader.GetDateTime(0);
@@ -502,13 +502,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchOldDate");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
     
         /// <summary>
@@ -518,16 +518,16 @@ namespace QRecordComponent.DB
         public bool SearchDay(DateTime date, out List<DateTime> data)
         {
             data = new List<DateTime>();
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     DateTime begindate = new DateTime(date.Year, date.Month, 01);
-                    sqlCreateCommand.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime between DATE({0}) and DATE({1}) and CanDeleteState='{2}' group by strftime('%Y-%m-%d',BeginDateTime)",
+                    command.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime between DATE({0}) and DATE({1}) and CanDeleteState='{2}' group by strftime('%Y-%m-%d',BeginDateTime)",
                         BuildFleid(begindate, true), BuildFleid(begindate.AddMonths(1), true), (int)CQPlayFileMangerData.CanDeleteStates.No);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         DateTime datetime = reader.GetDateTime(0);
@@ -540,13 +540,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchDay");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -555,16 +555,16 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool SearchDay(DateTime date, ref List<DateTime> data,int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     DateTime begindate = new DateTime(date.Year, date.Month, 01);
-                    sqlCreateCommand.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime between DATE({0}) and DATE({1}) and StreamKey='{2}' and CanDeleteState='{3}' group by strftime('%Y-%m-%d',BeginDateTime)", 
+                    command.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime between DATE({0}) and DATE({1}) and StreamKey='{2}' and CanDeleteState='{3}' group by strftime('%Y-%m-%d',BeginDateTime)", 
                         BuildFleid(begindate, true), BuildFleid(begindate.AddMonths(1), true), streamkey, (int)CQPlayFileMangerData.CanDeleteStates.No);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         DateTime datetime = reader.GetDateTime(0);
@@ -575,13 +575,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchDay");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -590,56 +590,56 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool SearchRecordByDay(DateTime date, ref List<CQPlayFileMangerData> data, int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                List<CQPlayFileMangerData> temp = new List<CQPlayFileMangerData>();
+                List<CQPlayFileMangerData> files = new List<CQPlayFileMangerData>();
 
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     DateTime begin = new DateTime(date.Year, date.Month, date.Day, 0, 0, 0);
                     // The day ends at 23:59:59, so a clipped End is never later than that second.
                     DateTime end = new DateTime(date.Year, date.Month, date.Day, 23, 59, 59);
                     // This is an overlap test rather than containment. A file from 23:50 of the
                     // previous day to 00:10 is included, and its Begin becomes 00:00:00.
-                    sqlCreateCommand.CommandText = string.Format("select * from FileList where BeginDateTime<'{0}' and '{1}'<EndDateTime  and CanDeleteState='{2}' and StreamKey='{3}'",
+                    command.CommandText = string.Format("select * from FileList where BeginDateTime<'{0}' and '{1}'<EndDateTime  and CanDeleteState='{2}' and StreamKey='{3}'",
                         end.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo),
                         begin.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo), (int)CQPlayFileMangerData.CanDeleteStates.No, streamkey);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         CQPlayFileMangerData datafile = new CQPlayFileMangerData();
 
                         ReadPlayFileMangerData(reader, datafile);
 
-                        temp.Add(datafile);
-                        if (temp.Last().Begin < begin)
+                        files.Add(datafile);
+                        if (files.Last().Begin < begin)
                         {
                             // The clipping changes only the returned objects, never the stored
                             // row.
-                            temp.Last().Begin = begin;
+                            files.Last().Begin = begin;
                         }
-                        if (temp.Last().End > end)
+                        if (files.Last().End > end)
                         {
-                            temp.Last().End = end;
+                            files.Last().End = end;
                         }
                     }
                 }
                 // Sorting happens after clipping, so a file carried over from the previous day
                 // comes first.
-                data.AddRange(temp.OrderBy((x) => { return x.Begin; }));
+                data.AddRange(files.OrderBy((x) => { return x.Begin; }));
             }
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchRecordByDay");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -647,27 +647,27 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool DeleteFromPlayFile(string name)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = "delete from FileList where File=@file";
-                    sqlCreateCommand.Parameters.AddWithValue("@file", name);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = "delete from FileList where File=@file";
+                    command.Parameters.AddWithValue("@file", name);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-DeleteFromPlayFile");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -680,10 +680,10 @@ namespace QRecordComponent.DB
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select max(EndDateTime) from FileList where StreamKey='{0}'",streamkey);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = string.Format("select max(EndDateTime) from FileList where StreamKey='{0}'",streamkey);
+                    SQLiteDataReader reader = command.ExecuteReader();
                     // max() over no rows yields a single NULL row, hence the IsDBNull check.
                     if (reader.Read() && !reader.IsDBNull(0))
                     {
@@ -707,22 +707,22 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool GetAllNotNonePlayFile(out List<string> data, int streamkey,int maxcount)
         {
-            bool bstate = true;
+            bool success = true;
             data = new List<string>();
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     if (maxcount > 0)
                     {
-                        sqlCreateCommand.CommandText = string.Format("select File from FileList where CanDeleteState!='{0}' and StreamKey='{1}' limit {2}", (int)CQPlayFileMangerData.CanDeleteStates.No, streamkey,maxcount);
+                        command.CommandText = string.Format("select File from FileList where CanDeleteState!='{0}' and StreamKey='{1}' limit {2}", (int)CQPlayFileMangerData.CanDeleteStates.No, streamkey,maxcount);
                     }
                     else
                     {
-                        sqlCreateCommand.CommandText = string.Format("select File from FileList where CanDeleteState!='{0}' and StreamKey='{1}'", (int)CQPlayFileMangerData.CanDeleteStates.No, streamkey);
+                        command.CommandText = string.Format("select File from FileList where CanDeleteState!='{0}' and StreamKey='{1}'", (int)CQPlayFileMangerData.CanDeleteStates.No, streamkey);
                     }
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         data.Add(reader.GetString(0));
@@ -732,13 +732,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetCanDeletePlayFile");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Chooses files to delete. It takes one kept, non-recording file of the stream. If that
@@ -748,17 +748,17 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool GetDeleteFile(TimeSpan range, out List<CQPlayFileMangerData> pmds,int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             pmds = new List<CQPlayFileMangerData>();
             try
             {
                 // Opened for writing because the EventList update below runs inside the same open.
                 Internal_Open(true);                
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
 
-                    sqlCreateCommand.CommandText = string.Format("select * from FileList where CanDeleteState='{0}' and IsRecording='{1}' and StreamKey='{2}' limit 1", (int)CQPlayFileMangerData.CanDeleteStates.No, 0, streamkey);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = string.Format("select * from FileList where CanDeleteState='{0}' and IsRecording='{1}' and StreamKey='{2}' limit 1", (int)CQPlayFileMangerData.CanDeleteStates.No, 0, streamkey);
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         CQPlayFileMangerData pmd = new CQPlayFileMangerData();
@@ -775,14 +775,14 @@ namespace QRecordComponent.DB
                     // file of 30 minutes or more is returned on its own.
                     if ((pmds.First().End - pmds.First().Begin).TotalMinutes < 30)
                     {
-                        using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                        using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                         {
                             // This query has no StreamKey filter, so files from other streams can
                             // be included.
-                            sqlCreateCommand.CommandText = string.Format("select * from FileList where CanDeleteState='{0}' and IsRecording='{1}' and BeginDateTime <{2}", 
+                            command.CommandText = string.Format("select * from FileList where CanDeleteState='{0}' and IsRecording='{1}' and BeginDateTime <{2}", 
                                 (int)CQPlayFileMangerData.CanDeleteStates.No, 0,
                                 BuildFleid(pmds.First().Begin.AddMinutes(40), true));
-                            SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                            SQLiteDataReader reader = command.ExecuteReader();
                             while (reader.Read())
                             {
                                 CQPlayFileMangerData pmd = new CQPlayFileMangerData();
@@ -799,12 +799,12 @@ namespace QRecordComponent.DB
 
                 if (pmds.Count > 0)
                 {
-                    using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                    using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                     {
                         // Uses the End of the last list entry. Its position depends on the row
                         // order of the second query, not on a sort.
-                        sqlCreateCommand.CommandText = string.Format("update EventList set CanDelete='1' where EventTime<{0}", BuildFleid(pmds.Last().End, true));
-                        sqlCreateCommand.ExecuteNonQuery();
+                        command.CommandText = string.Format("update EventList set CanDelete='1' where EventTime<{0}", BuildFleid(pmds.Last().End, true));
+                        command.ExecuteNonQuery();
                     }
 
                 }
@@ -812,14 +812,14 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetDeleteFile");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(true);
             }
 
-            return bstate;
+            return success;
         }
         /// <summary>
         /// The file name is placed into the statement as given, without quoting, so playfile_db
@@ -827,26 +827,26 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool UpdateBeginEndDateTime(string playfile_db, DateTime begin, DateTime end, int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format(sqlCreateCommand.CommandText = "UPDATE FileList SET BeginDateTime ={0}, EndDateTime={1} where File ={2} and StreamKey='{3}'", BuildFleid(begin, true), BuildFleid(end, true), playfile_db, streamkey);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format(command.CommandText = "UPDATE FileList SET BeginDateTime ={0}, EndDateTime={1} where File ={2} and StreamKey='{3}'", BuildFleid(begin, true), BuildFleid(end, true), playfile_db, streamkey);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; 
+                success = false; 
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateBeginEndDateTime");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Sets only the end time. The name is passed through BuildFleid, unlike in
@@ -854,49 +854,49 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool UpdateLastPlayFileEndTime(string playfile_db, DateTime datetime)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format(sqlCreateCommand.CommandText = "UPDATE FileList SET EndDateTime ={0} where File ={1}", BuildFleid(datetime, true), BuildFleid(playfile_db));
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format(command.CommandText = "UPDATE FileList SET EndDateTime ={0} where File ={1}", BuildFleid(datetime, true), BuildFleid(playfile_db));
+                    command.ExecuteNonQuery();
                 }
 
             }
             catch (Exception ex)
             {
-                bstate = false;
+                success = false;
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateLastPlayFileEndTime");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// A streamkey of -1 returns files of every stream.
         /// </summary>
         public bool GetAllPlayFile(out List<CQPlayFileMangerData> data, int streamkey=-1)
         {
-            bool bstate = true;
+            bool success = true;
             data = new List<CQPlayFileMangerData>();
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     if (streamkey == -1)
                     {
-                        sqlCreateCommand.CommandText = "select * from FileList";
+                        command.CommandText = "select * from FileList";
                     }
                     else
                     {
-                         sqlCreateCommand.CommandText = string.Format("select * from FileList where StreamKey='{0}'", streamkey);
+                         command.CommandText = string.Format("select * from FileList where StreamKey='{0}'", streamkey);
                     }
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         CQPlayFileMangerData datafile = new CQPlayFileMangerData();
@@ -909,13 +909,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "GetAllPlayFile");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -925,15 +925,15 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool GetPlayFile(DateTime time, CQPlayFileMangerData data,out bool noreocorddata)
         {
-            bool bstate = true;
+            bool success = true;
             noreocorddata = true; 
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select * from FileList where EndDateTime>{0}", BuildFleid(time, true));
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = string.Format("select * from FileList where EndDateTime>{0}", BuildFleid(time, true));
+                    SQLiteDataReader reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         ReadPlayFileMangerData(reader, data);
@@ -944,13 +944,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchRecord");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Looks a file up by its exact stored path. When there is no match, data is unchanged and
@@ -958,16 +958,16 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool GetRecordDataFromFileName(string filename, CQPlayFileMangerData data, out bool noreocorddata)
         {
-            bool bstate = true;
+            bool success = true;
             noreocorddata = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = "select * from FileList where File=@file";
-                    sqlCreateCommand.Parameters.AddWithValue("@file", filename);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = "select * from FileList where File=@file";
+                    command.Parameters.AddWithValue("@file", filename);
+                    SQLiteDataReader reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         ReadPlayFileMangerData(reader, data);
@@ -982,13 +982,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchRecord");
-                bstate = false;
+                success = false;
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -998,14 +998,14 @@ namespace QRecordComponent.DB
         public bool NextDate(DateTime src, out DateTime dst)
         {
             dst = DateTime.MinValue;
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime>={0}", BuildFleid(src, true));
-                    using (SQLiteDataReader reader = sqlCreateCommand.ExecuteReader())
+                    command.CommandText = string.Format("select BeginDateTime from FileList where BeginDateTime>={0}", BuildFleid(src, true));
+                    using (SQLiteDataReader reader = command.ExecuteReader())
                     {
                         if (reader.Read())
                         {
@@ -1017,13 +1017,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchRecord");
-                bstate = false;
+                success = false;
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -1033,14 +1033,14 @@ namespace QRecordComponent.DB
         public bool PreviousDate(DateTime src, out DateTime dst)
         {
             dst = DateTime.MinValue;
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select EndDateTime from FileList where EndDateTime<=strftime('%Y-%m-%d',{0}) order by EndDateTime desc limit 1", BuildFleid(src, true));
-                    using (SQLiteDataReader reader = sqlCreateCommand.ExecuteReader())
+                    command.CommandText = string.Format("select EndDateTime from FileList where EndDateTime<=strftime('%Y-%m-%d',{0}) order by EndDateTime desc limit 1", BuildFleid(src, true));
+                    using (SQLiteDataReader reader = command.ExecuteReader())
                     {
                         if (reader.Read())
                         {
@@ -1052,13 +1052,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchRecord");
-                bstate = false;
+                success = false;
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -1069,35 +1069,35 @@ namespace QRecordComponent.DB
         public bool SearchRecordByPlayback(DateTime time, CQPlayFileMangerData data,int streamkey, SearchPlaybackTypes state, int type,out bool noreocorddata)
         {
             noreocorddata = false;
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     switch (state)
                     {
                         case SearchPlaybackTypes.Current:
                             if (type == 0)//last playblack time하고 gettime을 하면 날짜변경선에서 모호한 현장이 있으므로 그렇게 분기함.
                             {
-                                sqlCreateCommand.CommandText = string.Format("select * from FileList where EndDateTime>={0} and StreamKey='{1}' limit 1", BuildFleid(time, true), streamkey);
+                                command.CommandText = string.Format("select * from FileList where EndDateTime>={0} and StreamKey='{1}' limit 1", BuildFleid(time, true), streamkey);
                             }
                             else
                             {
                                 // Takes the latest file that started at or before time.
-                                sqlCreateCommand.CommandText = string.Format("select * from FileList where BeginDateTime<={0} and StreamKey='{1}' order by BeginDateTime desc  limit 1", BuildFleid(time, true), streamkey);
+                                command.CommandText = string.Format("select * from FileList where BeginDateTime<={0} and StreamKey='{1}' order by BeginDateTime desc  limit 1", BuildFleid(time, true), streamkey);
                             }
                             break;
                         case SearchPlaybackTypes.Next:  
                             // Next has no order by, so with several later files the row returned
                             // is whichever SQLite reads first.
-                            sqlCreateCommand.CommandText = string.Format("select * from FileList where BeginDateTime>={0} and StreamKey='{1}'", BuildFleid(data.End, true), streamkey);
+                            command.CommandText = string.Format("select * from FileList where BeginDateTime>={0} and StreamKey='{1}'", BuildFleid(data.End, true), streamkey);
                             break;
                         case SearchPlaybackTypes.Previous:
-                            sqlCreateCommand.CommandText = string.Format("select * from FileList where EndDateTime<={0} and StreamKey='{1}' order by EndDateTime desc limit 1", BuildFleid(data.Begin, true), streamkey);
+                            command.CommandText = string.Format("select * from FileList where EndDateTime<={0} and StreamKey='{1}' order by EndDateTime desc limit 1", BuildFleid(data.Begin, true), streamkey);
                             break;
                     }
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         ReadPlayFileMangerData(reader, data);
@@ -1111,13 +1111,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-SearchRecord");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Returns the files of the stream that overlap the open interval from begin to end. A file
@@ -1125,16 +1125,16 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool GetRecords(DateTime begin, DateTime end, out List<CQPlayFileMangerData> list, int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             list = new List<CQPlayFileMangerData>();
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select * from FileList where EndDateTime>{0} and BeginDateTime < {1} and StreamKey={2}", 
+                    command.CommandText = string.Format("select * from FileList where EndDateTime>{0} and BeginDateTime < {1} and StreamKey={2}", 
                         BuildFleid(begin, false), BuildFleid(end, false), streamkey);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
                         CQPlayFileMangerData data = new CQPlayFileMangerData();
@@ -1146,13 +1146,13 @@ namespace QRecordComponent.DB
             catch (Exception ex)
             {
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetDataRange");
-                bstate = false; 
+                success = false; 
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
 
         }
         /// <summary>
@@ -1161,19 +1161,19 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool AddNewPlayFile_Edge(int streamkey, DateTime begin_time, DateTime end_time, string playfiledb, string resetfile)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update FileList set MelbetraEdge='{0}' where File=@file", (int)CQPlayFileMangerData.MelbetraEdgeTypes.None);
-                    sqlCreateCommand.Parameters.AddWithValue("@file", resetfile);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update FileList set MelbetraEdge='{0}' where File=@file", (int)CQPlayFileMangerData.MelbetraEdgeTypes.None);
+                    command.Parameters.AddWithValue("@file", resetfile);
+                    command.ExecuteNonQuery();
                     // The parameter from the update is removed because the insert that reuses this
                     // command has no @file.
-                    sqlCreateCommand.Parameters.Clear();
-                    sqlCreateCommand.CommandText = "insert into FileList values("
+                    command.Parameters.Clear();
+                    command.CommandText = "insert into FileList values("
                     + BuildFleid(streamkey) + ", "
                     + BuildFleid(begin_time, true) + ", "
                     + BuildFleid(end_time, true) + ", "
@@ -1185,18 +1185,18 @@ namespace QRecordComponent.DB
                     + BuildFleid(0) + ", "
                     + BuildFleid("") + "," 
                     + BuildFleid((int)CQPlayFileMangerData.MelbetraEdgeTypes.Origin) + ");";
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-AddNewPlayFile");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-AddNewPlayFile");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -1206,17 +1206,17 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool AddNewPlayFile(int streamkey, DateTime begin_time, DateTime end_time, string playfiledb, CQPlayFileMangerData.EventRecordStates eventrecordstate,int pre_time,int post_time,string previewsnapshotdb, CQPlayFileMangerData.MelbetraEdgeTypes avtechedge)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update FileList set IsRecording='0' where StreamKey='{0}'", streamkey);
-                    sqlCreateCommand.ExecuteNonQuery();
-                    sqlCreateCommand.CommandText = string.Format("update FileList set MelbetraEdge='{0}' where BeginDateTime=(select max(BeginDateTime) from FileList where StreamKey='{1}')", (int)CQPlayFileMangerData.MelbetraEdgeTypes.None, streamkey);
-                    sqlCreateCommand.ExecuteNonQuery();
-                    sqlCreateCommand.CommandText = "insert into FileList values("
+                    command.CommandText = string.Format("update FileList set IsRecording='0' where StreamKey='{0}'", streamkey);
+                    command.ExecuteNonQuery();
+                    command.CommandText = string.Format("update FileList set MelbetraEdge='{0}' where BeginDateTime=(select max(BeginDateTime) from FileList where StreamKey='{1}')", (int)CQPlayFileMangerData.MelbetraEdgeTypes.None, streamkey);
+                    command.ExecuteNonQuery();
+                    command.CommandText = "insert into FileList values("
                     + BuildFleid(streamkey) + ", "
                     + BuildFleid(begin_time, true) + ", "
                     + BuildFleid(end_time, true) + ", "
@@ -1228,18 +1228,18 @@ namespace QRecordComponent.DB
                     + BuildFleid(post_time) + ", "
                     + BuildFleid(previewsnapshotdb) + "," 
                     + BuildFleid((int)avtechedge) + ");";
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-AddNewPlayFile");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-AddNewPlayFile");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Also moves the file to the Yes state, so the playback searches stop listing it and
@@ -1247,26 +1247,26 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool UpdateEventRecordStateFromPlayFile(CQPlayFileMangerData.EventRecordStates state, string playfile_name,int streamkey)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("update FileList set EventRecordState='{0}', CanDeleteState='{1}' where File=@file and StreamKey='{2}'", (int)state, (int)CQPlayFileMangerData.CanDeleteStates.Yes, streamkey);
-                    sqlCreateCommand.Parameters.AddWithValue("@file", playfile_name);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("update FileList set EventRecordState='{0}', CanDeleteState='{1}' where File=@file and StreamKey='{2}'", (int)state, (int)CQPlayFileMangerData.CanDeleteStates.Yes, streamkey);
+                    command.Parameters.AddWithValue("@file", playfile_name);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventRecordStateFromPlayFile");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-UpdateEventRecordStateFromPlayFile");
             }
             finally
             {
                 Internal_Close(true);
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -1275,42 +1275,42 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool GetEventFromCanDelete(out List<CQEventManagerData> data, bool candelete, int maxcount=100)
         {
-            bool bstate = true;
+            bool success = true;
             data = new List<CQEventManagerData>();
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     if (maxcount == -1)
                     {
-                        sqlCreateCommand.CommandText = string.Format("select * from EventList where CanDelete={0}", BuildFleid(candelete));
+                        command.CommandText = string.Format("select * from EventList where CanDelete={0}", BuildFleid(candelete));
                     }
                     else
                     {
-                        sqlCreateCommand.CommandText = string.Format("select * from EventList where CanDelete={0} limit '{1}'", BuildFleid(candelete), maxcount);
+                        command.CommandText = string.Format("select * from EventList where CanDelete={0} limit '{1}'", BuildFleid(candelete), maxcount);
                     }
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
-                        CQEventManagerData evmnDatafile = new CQEventManagerData();
-                        evmnDatafile.Key = reader.GetInt32(0);
-                        evmnDatafile.Time = reader.GetDateTime(1);
-                        evmnDatafile.Name = reader.GetString(2);
-                        evmnDatafile.ImageL = reader.GetString(3);
-                        data.Add(evmnDatafile);
+                        CQEventManagerData eventData = new CQEventManagerData();
+                        eventData.Key = reader.GetInt32(0);
+                        eventData.Time = reader.GetDateTime(1);
+                        eventData.Name = reader.GetString(2);
+                        eventData.ImageL = reader.GetString(3);
+                        data.Add(eventData);
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEventFromCanDelete");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEventFromCanDelete");
             }
             finally
             {
                 Internal_Close(false); ;
             }
-            return bstate;
+            return success;
         }
 
         /// <summary>
@@ -1320,22 +1320,22 @@ namespace QRecordComponent.DB
         public bool GetImage(int key, out string image_l,string keystr="")
         {
             image_l = "";
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     if (string.IsNullOrEmpty(keystr))
                     {
-                        sqlCreateCommand.CommandText = string.Format("select Image_L from EventList where Key='{0}'", key);
+                        command.CommandText = string.Format("select Image_L from EventList where Key='{0}'", key);
                     }
                     else
                     {
-                        sqlCreateCommand.CommandText = "select Image_L from EventList where Key=@key";
-                        sqlCreateCommand.Parameters.AddWithValue("@key", keystr);
+                        command.CommandText = "select Image_L from EventList where Key=@key";
+                        command.Parameters.AddWithValue("@key", keystr);
                     }
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         image_l = reader.GetString(0);
@@ -1344,13 +1344,13 @@ namespace QRecordComponent.DB
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetImage");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetImage");
             }
             finally
             {
                 Internal_Close(false); 
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Returns kept events on date's calendar day up to and including datetime. Only Key, Time
@@ -1359,33 +1359,33 @@ namespace QRecordComponent.DB
         public bool GetEvents(DateTime date, out List<CQEventManagerData> data, DateTime datetime)
         {
             data = new List<CQEventManagerData>();
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = "select * from EventList where CanDelete='0' and date(EventTime)=strftime('%Y-%m-%d'," + BuildFleid(date, true) + ") and EventTime<=" + BuildFleid(datetime, true); ;
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = "select * from EventList where CanDelete='0' and date(EventTime)=strftime('%Y-%m-%d'," + BuildFleid(date, true) + ") and EventTime<=" + BuildFleid(datetime, true); ;
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
-                        CQEventManagerData evmnDatafile = new CQEventManagerData()
+                        CQEventManagerData eventData = new CQEventManagerData()
                         {
                             Key = reader.GetInt32(0), Time = reader.GetDateTime(1), Name = reader.GetString(2),
                         };
-                        data.Add(evmnDatafile);
+                        data.Add(eventData);
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetData");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetData");
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
 
@@ -1396,16 +1396,16 @@ namespace QRecordComponent.DB
         public bool GetLastFile(int streamkey, out CQPlayFileMangerData data)
         {
             data = new CQPlayFileMangerData();
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     // The outer query matches only on the time value, so a row from another stream
                     // with the same EndDateTime can be returned.
-                    sqlCreateCommand.CommandText = string.Format("select * from FileList where EndDateTime=(select max(EndDateTIme) from FileList where StreamKey='{0}')",streamkey);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = string.Format("select * from FileList where EndDateTime=(select max(EndDateTIme) from FileList where StreamKey='{0}')",streamkey);
+                    SQLiteDataReader reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         ReadPlayFileMangerData(reader, data);
@@ -1414,13 +1414,13 @@ namespace QRecordComponent.DB
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetLastFile");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetLastFile");
             }
             finally
             {
                 Internal_Close(false); 
             }
-            return bstate;
+            return success;
         }
 
 
@@ -1432,17 +1432,17 @@ namespace QRecordComponent.DB
         {
             playfile = "";
             begintime = DateTime.MaxValue;
-            bool bstate = true;
+            bool success = true;
 
             try
             {
 
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("select * from FileList where BeginDateTime <= '{0}' and StreamKey='{1}' order by BeginDateTime desc limit 1",
+                    command.CommandText = string.Format("select * from FileList where BeginDateTime <= '{0}' and StreamKey='{1}' order by BeginDateTime desc limit 1",
                         time.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo), streamkey);
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     if (reader.Read())
                     {
                         playfile =reader.GetString(3);
@@ -1452,55 +1452,55 @@ namespace QRecordComponent.DB
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetSnapshotPlayFile");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetSnapshotPlayFile");
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
         public bool GetAllEvents(out List<CQEventManagerData> data)
         {
             data = new List<CQEventManagerData>();
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = "select * from EventList";
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = "select * from EventList";
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
-                        CQEventManagerData evmnDatafile = new CQEventManagerData() { 
+                        CQEventManagerData eventData = new CQEventManagerData() { 
                             Key = reader.GetInt32(0), 
                             Time = reader.GetDateTime(1), 
                             Name = reader.GetString(2), 
                             ImageL = reader.GetString(3) };
-                        data.Add(evmnDatafile);
+                        data.Add(eventData);
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetAllEvents");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetAllEvents");
             }
             finally
             {
                 Internal_Close(false);
             }
-            return bstate;
+            return success;
         }
 
         public bool GetEvents_Back(DateTime time,int count, List<string> types, out List<CQEventManagerData> data)
         {
-            bool bstate = true;
+            bool success = true;
             data = new List<CQEventManagerData>();
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     if (types.Count > 0)
                     {
@@ -1515,9 +1515,9 @@ namespace QRecordComponent.DB
                             {
                                 builder.Append(string.Format("or Name=@type{0} ", i));
                             }
-                            sqlCreateCommand.Parameters.AddWithValue("@type" + i, types[i]);
+                            command.Parameters.AddWithValue("@type" + i, types[i]);
                         }
-                        sqlCreateCommand.CommandText = string.Format("select * from EventList where EventTime<'{0}' and CanDelete='0' and ({1}) order by EventTime desc limit {2}", 
+                        command.CommandText = string.Format("select * from EventList where EventTime<'{0}' and CanDelete='0' and ({1}) order by EventTime desc limit {2}", 
                             time.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo),
                             builder.ToString(), count);
                     }
@@ -1525,43 +1525,43 @@ namespace QRecordComponent.DB
                     {
                         // With an empty type list, this query has no time bound either and returns
                         // the newest kept events.
-                        sqlCreateCommand.CommandText = string.Format("select * from EventList where CanDelete='0' order by EventTime desc limit {0}", count);
+                        command.CommandText = string.Format("select * from EventList where CanDelete='0' order by EventTime desc limit {0}", count);
                     }
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
-                        CQEventManagerData evmnDatafile = new CQEventManagerData()
+                        CQEventManagerData eventData = new CQEventManagerData()
                         {
                             Key = reader.GetInt32(0),
                             Time = reader.GetDateTime(1), 
                             Name = reader.GetString(2), 
                             ImageL = reader.GetString(3)
                         };
-                        data.Add(evmnDatafile);
+                        data.Add(eventData);
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEvents");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEvents");
             }
             finally
             {
                 Internal_Close(false); ;
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Returns up to count of the newest kept events, filtered by Name when types is not empty.
         /// </summary>
         public bool GetLastEvents(int count,List<string> types, out List<CQEventManagerData> data)
         {
-            bool bstate = true;
+            bool success = true;
             data = new List<CQEventManagerData>();
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     if(types.Count>0)
                     {
@@ -1576,98 +1576,98 @@ namespace QRecordComponent.DB
                             {
                                 builder.Append(string.Format("or Name=@type{0} ", i));
                             }
-                            sqlCreateCommand.Parameters.AddWithValue("@type" + i, types[i]);
+                            command.Parameters.AddWithValue("@type" + i, types[i]);
                         }
-                        sqlCreateCommand.CommandText = string.Format("select * from EventList where CanDelete='0' and ({0}) order by EventTime desc limit {1}", builder.ToString(), count); 
+                        command.CommandText = string.Format("select * from EventList where CanDelete='0' and ({0}) order by EventTime desc limit {1}", builder.ToString(), count); 
                     }
                     else
                     {
-                        sqlCreateCommand.CommandText = string.Format("select * from EventList where CanDelete='0' order by EventTime desc limit {0}", count);
+                        command.CommandText = string.Format("select * from EventList where CanDelete='0' order by EventTime desc limit {0}", count);
                     }
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
-                        CQEventManagerData evmnDatafile = new CQEventManagerData()
+                        CQEventManagerData eventData = new CQEventManagerData()
                         {
                             Key = reader.GetInt32(0),
                             Time = reader.GetDateTime(1),
                             Name = reader.GetString(2),
                             ImageL = reader.GetString(3)
                         };
-                        data.Add(evmnDatafile);
+                        data.Add(eventData);
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEvents");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEvents");
             }
             finally
             {
                 Internal_Close(false); ;
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Returns all events within begin and end inclusive, whatever their CanDelete value.
         /// </summary>
         public bool GetEvents(DateTime begin, DateTime end, out List<CQEventManagerData> data)
         {
-            bool bstate = true;
+            bool success = true;
             data = new List<CQEventManagerData>();
             try
             {
                 Internal_Open(false);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = "select * from EventList where EventTime>= strftime('%Y-%m-%d %H:%M:%S'," + BuildFleid(begin, true) + ") and EventTime<= strftime('%Y-%m-%d %H:%M:%S'," + BuildFleid(end, true) + ")";
-                    SQLiteDataReader reader = sqlCreateCommand.ExecuteReader();
+                    command.CommandText = "select * from EventList where EventTime>= strftime('%Y-%m-%d %H:%M:%S'," + BuildFleid(begin, true) + ") and EventTime<= strftime('%Y-%m-%d %H:%M:%S'," + BuildFleid(end, true) + ")";
+                    SQLiteDataReader reader = command.ExecuteReader();
                     while (reader.Read())
                     {
-                        CQEventManagerData evmnDatafile = new CQEventManagerData()
+                        CQEventManagerData eventData = new CQEventManagerData()
                         {
                             Key = reader.GetInt32(0),
                             Time = reader.GetDateTime(1),
                             Name = reader.GetString(2),
                             ImageL = reader.GetString(3)
                         };
-                        data.Add(evmnDatafile);
+                        data.Add(eventData);
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEvents");
+                success = false; ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-GetEvents");
             }
             finally
             {
                 Internal_Close(false); ;
             }
-            return bstate;
+            return success;
         }
 
         public bool DeleteEvent(int key)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
-                    sqlCreateCommand.CommandText = string.Format("delete from EventList where Key='{0}'", key);
-                    sqlCreateCommand.ExecuteNonQuery();
+                    command.CommandText = string.Format("delete from EventList where Key='{0}'", key);
+                    command.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; 
+                success = false; 
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-DeleteEvent");
             }
             finally
             {
                 Internal_Close(true); ;
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Deletes keys one at a time. If one delete fails, those already made remain and the rest
@@ -1675,29 +1675,29 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool DeleteEvents(List<int> Keys)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     foreach (int key in Keys)
                     {
-                            sqlCreateCommand.CommandText = string.Format("delete from EventList where Key='{0}'", key);
-                            sqlCreateCommand.ExecuteNonQuery();
+                            command.CommandText = string.Format("delete from EventList where Key='{0}'", key);
+                            command.ExecuteNonQuery();
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false;
+                success = false;
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-DeleteEvent");
             }
             finally
             {
                 Internal_Close(true); 
             }
-            return bstate;
+            return success;
         }
         /// <summary>
         /// Inserts each event and writes the new rowid back into its Key. If an insert fails,
@@ -1705,15 +1705,15 @@ namespace QRecordComponent.DB
         /// </summary>
         public bool AddEvent(List<CQEventManagerData> data)
         {
-            bool bstate = true;
+            bool success = true;
             try
             {
                 Internal_Open(true);
-                using (SQLiteCommand sqlCreateCommand = new SQLiteCommand(this.m_DB))
+                using (SQLiteCommand command = new SQLiteCommand(this.m_DB))
                 {
                     foreach (CQEventManagerData dt in data)
                     {
-                        sqlCreateCommand.CommandText = "insert into EventList (EventTime, Name, Image_L, Image_M, Image_S, CanDelete) values("
+                        command.CommandText = "insert into EventList (EventTime, Name, Image_L, Image_M, Image_S, CanDelete) values("
                         + BuildFleid(dt.Time, true) + ","
                         + BuildFleid(dt.Name) + ", "
                         + BuildFleid(dt.ImageL) + ", "
@@ -1722,21 +1722,21 @@ namespace QRecordComponent.DB
                         + BuildFleid(false) + "); select last_insert_rowid();";
                         // The statement holds both the insert and the rowid select, and
                         // ExecuteScalar returns the first column of the select's result.
-                        object id = sqlCreateCommand.ExecuteScalar();
+                        object id = command.ExecuteScalar();
                         dt.Key = Convert.ToInt32(id);
                     }
                 }
             }
             catch (Exception ex)
             {
-                bstate = false; 
+                success = false; 
                 ErrorLog.WriteErrorLog(ex, "CQPlayFileManager-AddEvent");
             }
             finally
             {
                 Internal_Close(true); 
             }
-            return bstate;
+            return success;
         }
     }
 }
