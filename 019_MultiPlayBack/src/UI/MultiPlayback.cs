@@ -172,11 +172,9 @@ namespace MultiPlayBack.UI
 
         private bool CheckAllPlay()
         {
-            bool f = true;
             int play = m_ManagerPlayback.Values.Where(x => x.CGIState == PlaybackData.Statess.Play).Count();
-            f = play > 0;
 
-            return f;
+            return play > 0;
         }
 
         private void m_ThreadExport_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -194,12 +192,12 @@ namespace MultiPlayBack.UI
 
             // Exports run one at a time: each completion starts the next unexported item. A failed
             // item keeps IsExported false but is skipped by the search below.
-            ExportData ex2 = SearchCanExportData();
-            if(ex2 != null)
+            ExportData nextExport = SearchCanExportData();
+            if(nextExport != null)
             {
                 if (!m_ThreadExport.IsBusy)
                 {
-                    m_ThreadExport.RunWorkerAsync(ex2);
+                    m_ThreadExport.RunWorkerAsync(nextExport);
                 }
             }
         }
@@ -271,12 +269,12 @@ namespace MultiPlayBack.UI
 
             if (data != null)
             {
-                double devalue = 100;
+                double percentPerByte = 100;
                 // Percentage = 100 / size * value, for example size 2,000,000 and value 500,000
                 // give 25. The math is in double, so a size of zero gives Infinity (NaN when value
                 // is also zero) instead of throwing.
-                devalue /= size;
-                data.Progress = devalue * value;
+                percentPerByte /= size;
+                data.Progress = percentPerByte * value;
             }
 
             return true;
@@ -408,12 +406,12 @@ namespace MultiPlayBack.UI
         {
             try
             {
-                var query0 = m_ManagerPlayback.Values.GroupBy(x => x.IP);
+                var devicesByIP = m_ManagerPlayback.Values.GroupBy(x => x.IP);
 
-                int c = 0;
-                foreach (var data in query0)
+                int notLastTimeCount = 0;
+                foreach (var data in devicesByIP)
                 {
-                    c = data.Where(x => x.IsNVRLastTime == false).Count();
+                    notLastTimeCount = data.Where(x => x.IsNVRLastTime == false).Count();
                 }
             }
             catch (Exception ex)
@@ -443,7 +441,7 @@ namespace MultiPlayBack.UI
                 CQSearchRecordResult result;
                 // Searches the whole calendar day containing time.
                 m_CGI.SearchRecordByDay(time, out result);
-                List<List<RecordData>> lretdata = result.Datas.Select(x => x.Records).ToList();
+                List<List<RecordData>> recordLists = result.Datas.Select(x => x.Records).ToList();
 
                 if (!data.Timeline.TotalDeviceData.ContainsKey(key))
                 {
@@ -454,14 +452,14 @@ namespace MultiPlayBack.UI
                 // the play-file list and the timeline segments grow.
                 if (!update)
                 {
-                    foreach (List<RecordData> ldata in lretdata)
+                    foreach (List<RecordData> records in recordLists)
                     {
-                        foreach (RecordData udata in ldata)
+                        foreach (RecordData record in records)
                         {
-                            data.RecordList.PlayFiles.Add(new CQPlayFileData(udata.ID, udata.Begin, udata.End, udata.File));
+                            data.RecordList.PlayFiles.Add(new CQPlayFileData(record.ID, record.Begin, record.End, record.File));
                             data.RecordList.PlayFiles = data.RecordList.PlayFiles.OrderBy(x => x.Begin).ToList();
 
-                            data.Timeline.TotalDeviceData[key].Add(new BufferShowData(udata.Begin, udata.End));
+                            data.Timeline.TotalDeviceData[key].Add(new BufferShowData(record.Begin, record.End));
                         }
                     }
                 }
@@ -469,12 +467,12 @@ namespace MultiPlayBack.UI
                 //調整結尾位置 23:59:00 之後
                 if (data.Timeline.TotalDeviceData[key].Count > 0)
                 {
-                    DateTime dtlastend = data.Timeline.TotalDeviceData[key].Last().End;
+                    DateTime lastEnd = data.Timeline.TotalDeviceData[key].Last().End;
 
                     // An end in the 23:59 minute is pushed one minute later, so 23:59:20 becomes
                     // 00:00:20 of the next day and the bar reaches midnight. This check uses the
                     // last segment in insertion order, since sorting happens below.
-                    if (dtlastend.Hour == 23 &
+                    if (lastEnd.Hour == 23 &
                         data.Timeline.TotalDeviceData[key].Last().End.Minute == 59)
                     {
                         data.Timeline.TotalDeviceData[key].Last().End = data.Timeline.TotalDeviceData[key].Last().End.AddMinutes(1);
@@ -482,7 +480,7 @@ namespace MultiPlayBack.UI
                 }
 
                 // Sorting only happens when the search returned something.
-                if (lretdata.Count > 0)
+                if (recordLists.Count > 0)
                 {
                     data.Timeline.TotalDeviceData[key].Sort();
                 }
@@ -509,21 +507,21 @@ namespace MultiPlayBack.UI
                     this.DataContext = m_MultiPlayBackUIData;
 
                     //取得通道
-                    List<CQRecordDevice> lcqrecorddevice;
-                    m_CGI.GetDeviceList(out lcqrecorddevice);
-                    foreach (var data in lcqrecorddevice)
+                    List<CQRecordDevice> recordDevices;
+                    m_CGI.GetDeviceList(out recordDevices);
+                    foreach (var data in recordDevices)
                     {
-                        IPDeviceItem di = new IPDeviceItem();
-                        di.IP = data.IP;
-                        di.Port = data.Port;
-                        di.Account = data.Account;
-                        di.Password = data.Password;
-                        di.DeviceName = data.Name;
+                        IPDeviceItem deviceItem = new IPDeviceItem();
+                        deviceItem.IP = data.IP;
+                        deviceItem.Port = data.Port;
+                        deviceItem.Account = data.Account;
+                        deviceItem.Password = data.Password;
+                        deviceItem.DeviceName = data.Name;
                         // Every channel from the service is offered for both playback and backup.
-                        di.CanBackup = di.CanPlayback = true;
-                        di.DeviceID = data.ID;
+                        deviceItem.CanBackup = deviceItem.CanPlayback = true;
+                        deviceItem.DeviceID = data.ID;
 
-                        m_MultiPlayBackUIData.DeviceList.Add(di);
+                        m_MultiPlayBackUIData.DeviceList.Add(deviceItem);
                     }
 
                     // The CMS database: how many channels play at once, and the NVRs of NVR mode with what the
@@ -610,11 +608,11 @@ namespace MultiPlayBack.UI
                 //超過選取上限清掉
                 if (c > total)
                 {
-                    IPDeviceItem di = cb.DataContext as IPDeviceItem;
-                    if (di != null)
+                    IPDeviceItem deviceItem = cb.DataContext as IPDeviceItem;
+                    if (deviceItem != null)
                     {
-                        di.IsSelect = false;
-                        di.SelectType = IPDeviceItem.SelectTypes.None;
+                        deviceItem.IsSelect = false;
+                        deviceItem.SelectType = IPDeviceItem.SelectTypes.None;
                     }
                 }
             }
@@ -782,21 +780,21 @@ namespace MultiPlayBack.UI
 
         private void milstonebar_OnDragEnd(object sender)
         {
-            MilestoneBar mb = sender as MilestoneBar;
-            if (mb != null)
+            MilestoneBar milestoneBar = sender as MilestoneBar;
+            if (milestoneBar != null)
             {
-                TimelineControl lp = mb.DataContext as TimelineControl;
-                if (lp != null)
+                TimelineControl timeline = milestoneBar.DataContext as TimelineControl;
+                if (timeline != null)
                 {
                     // Nothing is searched or seeked when the drag ended where it began.
-                    if (m_TemplateSeekTime != lp.CurrentDateTime)
+                    if (m_TemplateSeekTime != timeline.CurrentDateTime)
                     {
                         CheckPlayselectRange();
 
                         SearchNew();
                     }
 
-                    m_TemplateSeekTime = lp.CurrentDateTime;
+                    m_TemplateSeekTime = timeline.CurrentDateTime;
                 }
             }
 
@@ -814,12 +812,12 @@ namespace MultiPlayBack.UI
             bool isnew = false;
             foreach (var data in m_ManagerPlayback.Values)
             {
-                List<DateTime> lcheckdatetime = data.SearchedList;
+                List<DateTime> searchedDays = data.SearchedList;
 
                 // A day already searched is seeked directly. Seek(DateTime) moves every entry, not
                 // only this one. An unsearched day defers the work to the search thread.
-                int c = lcheckdatetime.Count(x => x.Date == data.Timeline.CurrentDateTime.Date);
-                if (c == 0)
+                int searchedCount = searchedDays.Count(x => x.Date == data.Timeline.CurrentDateTime.Date);
+                if (searchedCount == 0)
                 {
                     isnew = true;
                 }
@@ -997,16 +995,16 @@ namespace MultiPlayBack.UI
         #region Timeline
         private void milstonebar_OnDragBegin(object sender)
         {
-            MilestoneBar mb = sender as MilestoneBar;
-            if (mb != null)
+            MilestoneBar milestoneBar = sender as MilestoneBar;
+            if (milestoneBar != null)
             {
-                TimelineControl lp = mb.DataContext as TimelineControl;
-                if (lp != null)
+                TimelineControl timeline = milestoneBar.DataContext as TimelineControl;
+                if (timeline != null)
                 {
                     // The start time is kept so OnDragEnd can tell whether the drag moved the
                     // time.
-                    lp.TemplateSeekTime = lp.CurrentDateTime;
-                    m_TemplateSeekTime = lp.CurrentDateTime;
+                    timeline.TemplateSeekTime = timeline.CurrentDateTime;
+                    m_TemplateSeekTime = timeline.CurrentDateTime;
                 }
             }
 
@@ -1021,30 +1019,30 @@ namespace MultiPlayBack.UI
 
         private void milstonebar_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            MilestoneBar mb = sender as MilestoneBar;
-            if (mb != null)
+            MilestoneBar milestoneBar = sender as MilestoneBar;
+            if (milestoneBar != null)
             {
-                TimelineControl lp = mb.DataContext as TimelineControl;
-                if (lp != null)
+                TimelineControl timeline = milestoneBar.DataContext as TimelineControl;
+                if (timeline != null)
                 {
-                    if (lp.IsShowSelectRange)
+                    if (timeline.IsShowSelectRange)
                     {
-                        Point pos = e.GetPosition(mb);
-                        DateTime t = mb.GetDateTimeFromPos(pos);
+                        Point pos = e.GetPosition(milestoneBar);
+                        DateTime clickedTime = milestoneBar.GetDateTimeFromPos(pos);
                         // Range actions are enabled only for a right-click strictly inside the
                         // shown range.
-                        if (lp.SelectBegin < t & t < lp.SelectEnd)
+                        if (timeline.SelectBegin < clickedTime & clickedTime < timeline.SelectEnd)
                         {
-                            lp.IsShowSelectRangeFeature = true;
+                            timeline.IsShowSelectRangeFeature = true;
                         }
                         else
                         {
-                            lp.IsShowSelectRangeFeature = false;
+                            timeline.IsShowSelectRangeFeature = false;
                         }
                     }
                     else
                     {
-                        lp.IsShowSelectRangeFeature = false;
+                        timeline.IsShowSelectRangeFeature = false;
                     }
                 }
             }
@@ -1058,11 +1056,11 @@ namespace MultiPlayBack.UI
             m_Window_GotoDateTime.Closing += new System.ComponentModel.CancelEventHandler(m_Window_GotoDateTime_Closing);
             m_Window_GotoDateTime.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             m_Window_GotoDateTime.DataContext = m_MultiPlayBackUIData;
-            MenuItem mi = sender as MenuItem;
-            TimelineControl tl = mi.DataContext as TimelineControl;
-            if (tl != null)
+            MenuItem menuItem = sender as MenuItem;
+            TimelineControl timeline = menuItem.DataContext as TimelineControl;
+            if (timeline != null)
             {
-                m_Window_GotoDateTime.CurrentDateTime = tl.CurrentDateTime;
+                m_Window_GotoDateTime.CurrentDateTime = timeline.CurrentDateTime;
                 m_Window_GotoDateTime.Show();
             }
         }
@@ -1112,15 +1110,15 @@ namespace MultiPlayBack.UI
         {
             // Returns when no entry may back up, including when there are no entries at all (0 ==
             // 0).
-            int p = m_ManagerPlayback.Values.Where(x => x.CanBackup == false).Count();
-            if (p == m_ManagerPlayback.Values.Count) return;
+            int noBackupCount = m_ManagerPlayback.Values.Where(x => x.CanBackup == false).Count();
+            if (noBackupCount == m_ManagerPlayback.Values.Count) return;
 
             Window_Export W_Export = new Window_Export();
 
             Window_ExportUIData data = new Window_ExportUIData(m_MultiPlayBackUIData.Lang);
             data.ExportFormat = ExportData.ExportFormats.AVI;
-            MenuItem mi = sender as MenuItem;
-            TimelineControl timeline = mi.DataContext as TimelineControl;
+            MenuItem menuItem = sender as MenuItem;
+            TimelineControl timeline = menuItem.DataContext as TimelineControl;
 
             try
             {
@@ -1177,18 +1175,18 @@ namespace MultiPlayBack.UI
                 W_Export.DataContext = data;
                 if (W_Export.ShowDialog() == true)
                 {
-                    ExportData data2 = new ExportData();
-                    data2.Begin = timeline.SelectBegin;
-                    data2.End = timeline.SelectEnd;
-                    data2.SavePath = data.SavePath;
-                    data2.ExportFormat = data.ExportFormat;
-                    data2.ExportResolution = data.ExportResolution;
-                    data2.FolderName = data.FolderName;
+                    ExportData export = new ExportData();
+                    export.Begin = timeline.SelectBegin;
+                    export.End = timeline.SelectEnd;
+                    export.SavePath = data.SavePath;
+                    export.ExportFormat = data.ExportFormat;
+                    export.ExportResolution = data.ExportResolution;
+                    export.FolderName = data.FolderName;
 
                     //檔名=時間_通道
                     //C:\\Record\\輸出時間\\裝置名稱\\匯出檔名.avi
 
-                    string fullfolder1 = data2.SavePath + "\\" + data2.FolderName + "\\";
+                    string exportFolder = export.SavePath + "\\" + export.FolderName + "\\";
                     // Path: SavePath\FolderName\DeviceName\[Channel\]begin.avi, where begin is
                     // yyyyMMdd_HHmmss in the invariant culture. Two exports with the same folder,
                     // device and begin produce the same path.
@@ -1196,28 +1194,28 @@ namespace MultiPlayBack.UI
                     {
                         if (d.IsSelect && d.StateType == IPDeviceItemExport.StateTypes.OK)
                         {
-                            string fullfolder2 = fullfolder1 + d.DeviceName + "\\";
+                            string exportFile = exportFolder + d.DeviceName + "\\";
 
                             if (d.PlaybackMode == MultiPlayBackUIData.SelectModes.NVR)
                             {
-                                fullfolder2 += d.Channel + "\\";
+                                exportFile += d.Channel + "\\";
                             }
 
-                            fullfolder2 += data2.Begin.ToString("yyyyMMdd_HHmmss", System.Globalization.DateTimeFormatInfo.InvariantInfo);
+                            exportFile += export.Begin.ToString("yyyyMMdd_HHmmss", System.Globalization.DateTimeFormatInfo.InvariantInfo);
 
-                            fullfolder2 += ".avi";
+                            exportFile += ".avi";
 
-                            data2.DeviceList.Add(new IPDeviceExportData(d, fullfolder2));
+                            export.DeviceList.Add(new IPDeviceExportData(d, exportFile));
                         }
                     }
-                    if (data2.DeviceList.Count > 0)
+                    if (export.DeviceList.Count > 0)
                     {
-                        m_MultiPlayBackUIData.ExportList.Add(data2);
+                        m_MultiPlayBackUIData.ExportList.Add(export);
                         // If an export is already running, this item waits in ExportList and is
                         // started by the completion handler.
                         if (!m_ThreadExport.IsBusy)
                         {
-                            m_ThreadExport.RunWorkerAsync(data2);
+                            m_ThreadExport.RunWorkerAsync(export);
                         }
                     }
                 }
@@ -1235,34 +1233,34 @@ namespace MultiPlayBack.UI
         /// <param name="e"></param>
         private void menuitem_playselectrange_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem mi = sender as MenuItem;
-            if (mi != null)
+            MenuItem menuItem = sender as MenuItem;
+            if (menuItem != null)
             {
-                TimelineControl lp = mi.DataContext as TimelineControl;
-                if (lp != null)
+                TimelineControl timeline = menuItem.DataContext as TimelineControl;
+                if (timeline != null)
                 {
                     // An empty or inverted range does nothing.
-                    if (lp.SelectBegin < lp.SelectEnd)
+                    if (timeline.SelectBegin < timeline.SelectEnd)
                     {
-                        if (lp.CurrentDateTime != lp.SelectBegin)
+                        if (timeline.CurrentDateTime != timeline.SelectBegin)
                         {
-                            lp.CurrentDateTime = lp.SelectBegin;
+                            timeline.CurrentDateTime = timeline.SelectBegin;
                         }
 
                         foreach (var data in m_ManagerPlayback.Values)
                         {
-                            if (data.Timeline == lp)
+                            if (data.Timeline == timeline)
                             {
                                 // OpenCGI opens a new stream only from the Closed state, so the
                                 // entry is closed first and reopened at SelectBegin.
                                 ui_ocx.Close(data);
 
-                                OpenCGI(data, lp.CurrentDateTime);
+                                OpenCGI(data, timeline.CurrentDateTime);
                             }
                         }
 
                         // Setting this flag hands looping over to the CGI thread.
-                        lp.IsPlaySelectRange = true;
+                        timeline.IsPlaySelectRange = true;
 
                         if (m_ManagerPlayback.Values.Where(x => x.CGIState != PlaybackData.Statess.Closed).Count() > 0)
                         {
@@ -1329,13 +1327,13 @@ namespace MultiPlayBack.UI
 
         private void menuitem_showselectrange_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem mi = sender as MenuItem;
-            if (mi != null)
+            MenuItem menuItem = sender as MenuItem;
+            if (menuItem != null)
             {
-                TimelineControl lp = mi.DataContext as TimelineControl;
-                if (lp != null)
+                TimelineControl timeline = menuItem.DataContext as TimelineControl;
+                if (timeline != null)
                 {
-                    lp.IsShowSelectRange = mi.IsChecked;
+                    timeline.IsShowSelectRange = menuItem.IsChecked;
                 }
             }
         }
@@ -1343,16 +1341,16 @@ namespace MultiPlayBack.UI
         private void milestonebar_OnCurrentDateTimeChange(object sender)
         {
             //同步時間
-            TimelineControl lp = GetTimelineControl(sender);
-            if (lp != null)
+            TimelineControl timeline = GetTimelineControl(sender);
+            if (timeline != null)
             {
-                foreach (PlaybackData p in m_ManagerPlayback.Values)
+                foreach (PlaybackData playback in m_ManagerPlayback.Values)
                 {
                     // Copies the time to every other timeline so they stay in sync. Timelines
                     // being dragged are skipped, so the user's own drag is not overwritten.
-                    if (p.Timeline.IsDrag == false)
+                    if (playback.Timeline.IsDrag == false)
                     {
-                        p.Timeline.CurrentDateTime = lp.CurrentDateTime;
+                        playback.Timeline.CurrentDateTime = timeline.CurrentDateTime;
                     }
                 }
             }
@@ -1362,10 +1360,10 @@ namespace MultiPlayBack.UI
         {
             TimelineControl ret = null;
 
-            MilestoneBar mb = sender as MilestoneBar;
-            if (mb != null)
+            MilestoneBar milestoneBar = sender as MilestoneBar;
+            if (milestoneBar != null)
             {
-                return ret = mb.DataContext as TimelineControl;
+                return ret = milestoneBar.DataContext as TimelineControl;
             }
 
             return ret;
