@@ -53,10 +53,10 @@ namespace AllinOnePlayBack.UI
         /// </summary>
         private static void IsShowDevieListPropertyChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            AllinOnePlayback o = obj as AllinOnePlayback;
-            if (o!= null)
+            AllinOnePlayback playback = obj as AllinOnePlayback;
+            if (playback!= null)
             {
-                o.UpdateIsShowDevieList();               
+                playback.UpdateIsShowDevieList();               
             }
         }
         #endregion
@@ -135,11 +135,10 @@ namespace AllinOnePlayBack.UI
                 // first match is opened and the search stops.
                 foreach (var one in m_AllinOnePlaybackUIData.AllinOneDeviceList)
                 {
-                    var list2 = one.Sub;
-                    var list3 = list2.Where(x => x.DeviceID == deviceid);
-                    if (list3.Count() > 0)
+                    var matches = one.Sub.Where(x => x.DeviceID == deviceid);
+                    if (matches.Count() > 0)
                     {                        
-                        m_CurrentIPDeviceItem = new Define.IPDeviceItem(list3.First());
+                        m_CurrentIPDeviceItem = new Define.IPDeviceItem(matches.First());
 			            Open();
                         break;
                     }
@@ -162,10 +161,10 @@ namespace AllinOnePlayBack.UI
                 }
 
                 // Only the first-channel item of each IP and Port group can match.
-                var list = GetDeviceList().Keys.Where(x => x.DeviceID == deviceid);
-                if (list.Count() > 0)
+                var matches = GetDeviceList().Keys.Where(x => x.DeviceID == deviceid);
+                if (matches.Count() > 0)
                 {
-                    m_CurrentIPDeviceItem = list.First();
+                    m_CurrentIPDeviceItem = matches.First();
                     Open();
                 }
                 else
@@ -214,11 +213,11 @@ namespace AllinOnePlayBack.UI
                 List<Define.IPDevice> deviceList;
                 m_DB.GetAllDevice(out deviceList);
 
-                var group = from p in deviceList
+                var devicesByIP = from p in deviceList
                             group p by p.IP into g
                             select g;
 
-                foreach (var item in group)
+                foreach (var item in devicesByIP)
                 {
                     // The lowest channel becomes the parent item and is removed from the list so
                     // it does not also appear in Sub. A group always has at least one entry, so
@@ -232,11 +231,11 @@ namespace AllinOnePlayBack.UI
                         ipitem.Sub.Add(new Define.IPDeviceItem(dev));
                     }
 
-                    CQSortedIPDeviceItem citem = new CQSortedIPDeviceItem();
-                    citem.Item = ipitem;
-                    citem.Index = Ip2Decimal(ipitem.IP);
+                    CQSortedIPDeviceItem sortedItem = new CQSortedIPDeviceItem();
+                    sortedItem.Item = ipitem;
+                    sortedItem.Index = Ip2Decimal(ipitem.IP);
 
-                    SortedNVRList.Add(citem);
+                    SortedNVRList.Add(sortedItem);
 
                     // Keeps the list ordered by the numeric address from Ip2Decimal.
                     SortedNVRList = SortedNVRList.OrderBy(x => x.Index).ToList();
@@ -264,11 +263,11 @@ namespace AllinOnePlayBack.UI
             List<Define.IPDevice> deviceList;
             m_DB.GetAllDevice(out deviceList);
 
-            var q = from p in deviceList
+            var devicesByAddress = from p in deviceList
                     group p by new { p.IP, p.Port } into g
                     select g;
 
-            foreach (var item in q)
+            foreach (var item in devicesByAddress)
             {
                 var devs = item.OrderBy(x => x.Channel).ToList();
 
@@ -631,12 +630,12 @@ namespace AllinOnePlayBack.UI
 
         private void button_save_Click(object sender, RoutedEventArgs e)
         {
-            var save = new Microsoft.Win32.SaveFileDialog();
-            save.Filter = "MelbeTra Video (.avc)|*.avc";            
+            var dialog = new Microsoft.Win32.SaveFileDialog();
+            dialog.Filter = "MelbeTra Video (.avc)|*.avc";            
 
-            if (save.ShowDialog() == true)
+            if (dialog.ShowDialog() == true)
             {
-                m_AllinOnePlaybackUIData.BackupUIData.Save = save.FileName;                
+                m_AllinOnePlaybackUIData.BackupUIData.Save = dialog.FileName;                
             }
         }
 
@@ -644,10 +643,10 @@ namespace AllinOnePlayBack.UI
         {
             // In single mode the mask is always 1 and the checkboxes are ignored; the channel
             // itself goes through m_PlayChannel. In multi mode the checked channels' mask is sent.
-            byte by = 0;
+            byte channelMask = 0;
             if (m_PlayMode == PlayModes.Singal)
             {
-                by = 1;
+                channelMask = 1;
             }
             else if (m_PlayMode == PlayModes.Multi)
             {
@@ -657,14 +656,14 @@ namespace AllinOnePlayBack.UI
                     {
                         // Channel index i sets bit i of the mask, e.g. CH1 and CH3 checked gives 1
                         // + 4 = 5.
-                        int x = (int)Math.Pow(2, i);
-                        by += (byte)x;
+                        int channelBit = (int)Math.Pow(2, i);
+                        channelMask += (byte)channelBit;
                     }
                 }
             }
 
             // Nothing starts unless at least one channel bit is set and a target file was chosen.
-            if (by > 0 && string.IsNullOrEmpty(m_AllinOnePlaybackUIData.BackupUIData.Save) == false)
+            if (channelMask > 0 && string.IsNullOrEmpty(m_AllinOnePlaybackUIData.BackupUIData.Save) == false)
             {
                 m_AllinOnePlaybackUIData.BackupUIData.Progress = 0;
                 // Closes any earlier backup on the same id and stops the progress timer before the
@@ -690,7 +689,7 @@ namespace AllinOnePlayBack.UI
                 }
 
                 ax.get_BackupDataOpen(m_BackupID, m_CurrentIPDeviceItem.Account, m_CurrentIPDeviceItem.Password,
-                            m_CurrentIPDeviceItem.IP, m_CurrentIPDeviceItem.Port, m_PlayMode == PlayModes.Multi ? by : m_PlayChannel, 255,
+                            m_CurrentIPDeviceItem.IP, m_CurrentIPDeviceItem.Port, m_PlayMode == PlayModes.Multi ? channelMask : m_PlayChannel, 255,
                             GenTimestr(m_AllinOnePlaybackUIData.BackupUIData.Begin),
                             GenTimestr(m_AllinOnePlaybackUIData.BackupUIData.End),
                             0);
