@@ -68,10 +68,10 @@ namespace AllinOnePlayBack.UI
 
         private static void IsShowDevieListPropertyChange( DependencyObject obj,  DependencyPropertyChangedEventArgs args)
         {
-            AllinOnePlayback temp = obj as AllinOnePlayback;
-            if(temp != null)
+            AllinOnePlayback playback = obj as AllinOnePlayback;
+            if(playback != null)
             {
-                temp.UpdateIsShowDevieList();
+                playback.UpdateIsShowDevieList();
             }
         }
 
@@ -175,8 +175,7 @@ namespace AllinOnePlayBack.UI
 
             foreach(var site in m_AllinOnePlaybackUIData.AllinOneDeviceList)
             {
-                var sdfs = site.Sub;
-                var found = sdfs.Where(x => x.DeviceID == deviceid);
+                var found = site.Sub.Where(x => x.DeviceID == deviceid);
                 if(found.Count() > 0)
                 {
                     result = true;
@@ -208,10 +207,10 @@ namespace AllinOnePlayBack.UI
             {
                 m_AllinOnePlaybackUIData.BackupUIData.BackupChannels.Add(new CQBackupChannelData(string.Format("CH {0}", i+1), true));
             }
-            var temp = GetDeviceList().Keys.Where(x => x.DeviceID == deviceid);
-            if (temp.Count() > 0)
+            var matches = GetDeviceList().Keys.Where(x => x.DeviceID == deviceid);
+            if (matches.Count() > 0)
             {
-                m_CurrentIPDeviceItem = temp.First();
+                m_CurrentIPDeviceItem = matches.First();
                 Open();
             }
             else
@@ -251,22 +250,22 @@ namespace AllinOnePlayBack.UI
                 m_DB.GetAllDevice(out deviceList);
                 // Rows sharing an IP become one recorder entry, with the other rows of that IP
                 // held in its Sub list.
-                var multiDeviceXX = deviceList.GroupBy(p => p.IP )
+                var devicesByIP = deviceList.GroupBy(p => p.IP )
                                         .Select(g => g);
-                foreach (var site in multiDeviceXX)
+                foreach (var site in devicesByIP)
                 {
-                    var multiDevice = site.OrderBy(x => x.Channel).ToList();
-                    var multiDevice1 = new IPDeviceItem(site.First());
+                    var sortedRows = site.OrderBy(x => x.Channel).ToList();
+                    var mainDevice = new IPDeviceItem(site.First());
                     // The row at index 0 after sorting by channel is left out of Sub.
-                    multiDevice.RemoveAt(0);
-                    foreach (var sub in multiDevice)
+                    sortedRows.RemoveAt(0);
+                    foreach (var sub in sortedRows)
                     {
-                        multiDevice1.Sub.Add(new IPDeviceItem(sub));
+                        mainDevice.Sub.Add(new IPDeviceItem(sub));
                     }
-                    var temp = new CQSortedIPDeviceItem();
-                    temp.Item = multiDevice1;
-                    temp.Index = Ip2Decimal(multiDevice1.IP);
-                    sortedDeviceList.Add(temp);
+                    var sortedItem = new CQSortedIPDeviceItem();
+                    sortedItem.Item = mainDevice;
+                    sortedItem.Index = Ip2Decimal(mainDevice.IP);
+                    sortedDeviceList.Add(sortedItem);
                     // The list is re-sorted after every add, so it is in ascending Index order
                     // once the loop ends. Entries whose address gave -1 come first. OrderBy is
                     // stable, so equal indexes keep grouping order.
@@ -294,23 +293,23 @@ namespace AllinOnePlayBack.UI
 
             List<IPDevice> deviceList;
             m_DB.GetAllDevice(out deviceList);
-            var multiDevice = deviceList.GroupBy(p => p.IP)
+            var devicesByIP = deviceList.GroupBy(p => p.IP)
                                    .Select(g => g);
 
-            foreach( var site in multiDevice)
+            foreach( var site in devicesByIP)
             {
-                var multiDevice1 = site.OrderBy(x => x.Channel).ToList();
+                var sortedRows = site.OrderBy(x => x.Channel).ToList();
                 IPDeviceItem mainDevice = null;
-                for(int i = 0; i < multiDevice1.Count; ++i)
+                for(int i = 0; i < sortedRows.Count; ++i)
                 {
                     if( i == 0)
                     {
-                        mainDevice = new IPDeviceItem(multiDevice1[i]);
+                        mainDevice = new IPDeviceItem(sortedRows[i]);
                         result.Add(mainDevice, new List<IPDeviceItem>());
                     }
                     else
                     {
-                        result[mainDevice].Add(new IPDeviceItem(multiDevice1[i]));
+                        result[mainDevice].Add(new IPDeviceItem(sortedRows[i]));
                     }
                 }
             }
@@ -339,16 +338,16 @@ namespace AllinOnePlayBack.UI
                 IPAddress parseResult = null;
                 if (!IPAddress.TryParse(ip, out parseResult))
                 {
-                    IPHostEntry hs = System.Net.Dns.GetHostEntry(ip);
-                    parseResult = hs.AddressList[0];
+                    IPHostEntry hostEntry = System.Net.Dns.GetHostEntry(ip);
+                    parseResult = hostEntry.AddressList[0];
                     ip = parseResult.ToString();
                 }
 
-                string[] array = ip.Split('.');
-                result = (long.Parse(array[3]) +
-                        long.Parse(array[2]) * 256L +
-                        long.Parse(array[1]) * 256L * 256L +
-                        long.Parse(array[0]) * 256L * 256L * 256L);
+                string[] octets = ip.Split('.');
+                result = (long.Parse(octets[3]) +
+                        long.Parse(octets[2]) * 256L +
+                        long.Parse(octets[1]) * 256L * 256L +
+                        long.Parse(octets[0]) * 256L * 256L * 256L);
             }
             catch (Exception ex)
             {
@@ -582,12 +581,12 @@ namespace AllinOnePlayBack.UI
 
         private void button_selectnvr_Click(object sender, RoutedEventArgs e)
         {
-            AllinOnePlayBack.UI.Window_DeviceList wind = new AllinOnePlayBack.UI.Window_DeviceList();
-            wind.DataContext = m_AllinOnePlaybackUIData;
-            bool? result = wind.ShowDialog();
-            if(result != null && result.Value && wind.listbox_devicelist.SelectedItem != null)
+            AllinOnePlayBack.UI.Window_DeviceList window = new AllinOnePlayBack.UI.Window_DeviceList();
+            window.DataContext = m_AllinOnePlaybackUIData;
+            bool? result = window.ShowDialog();
+            if(result != null && result.Value && window.listbox_devicelist.SelectedItem != null)
             {
-                m_CurrentIPDeviceItem = wind.listbox_devicelist.SelectedItem as IPDeviceItem;
+                m_CurrentIPDeviceItem = window.listbox_devicelist.SelectedItem as IPDeviceItem;
 
                 m_PlayMode = PlayModes.Multi;
                 m_PlayChannel = m_CurrentIPDeviceItem.Sub.Count;
@@ -654,8 +653,8 @@ namespace AllinOnePlayBack.UI
                     // Each checked channel with number n adds 2^(n-1), so the channels form a bit
                     // mask. For example, CH 1 and CH 3 checked gives 1 + 4 = 5. With nothing
                     // checked the mask stays 0 and the check below starts no backup.
-                    int temp = (int)Math.Pow(2, m_PlayMode == PlayModes.Singal ? m_PlayChannel - 1 : i);
-                    backupChannel += temp;
+                    int channelBit = (int)Math.Pow(2, m_PlayMode == PlayModes.Singal ? m_PlayChannel - 1 : i);
+                    backupChannel += channelBit;
                 }
             }
 
