@@ -103,9 +103,9 @@ namespace SelnoviaLiveMonitor
             GetVideoSetting();
             // resolution context menu
             cmsResolution = new ContextMenuStrip();
-            ToolStripLabel lb = new ToolStripLabel("Resolution");
-            lb.Font = new Font(Control.DefaultFont, FontStyle.Bold);
-            cmsResolution.Items.Add(lb);
+            ToolStripLabel titleLabel = new ToolStripLabel("Resolution");
+            titleLabel.Font = new Font(Control.DefaultFont, FontStyle.Bold);
+            cmsResolution.Items.Add(titleLabel);
             cmsResolution.Items.Add(new ToolStripSeparator());
             cmsResolution.Items.Add("High", null, new System.EventHandler(hires_Click));
             cmsResolution.Items.Add("Medium", null, new System.EventHandler(meres_Click));
@@ -700,9 +700,9 @@ namespace SelnoviaLiveMonitor
                 try
                 {
                     ASCIIEncoding encoding = new ASCIIEncoding();
-                    string postData = string.Format("http://{0}/cgi-bin/guest/Login.cgi", strIpAndPort); ;
+                    string loginUrl = string.Format("http://{0}/cgi-bin/guest/Login.cgi", strIpAndPort); ;
                     // casting bug fix, Credentials 때문에 HttpWebRequest -> WebRequest로 수정하는 경우 Timeout 연산 실패 문제 발생 수정
-                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(postData);
+                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(loginUrl);
                     request.Timeout = 1000;
                     request.KeepAlive = false;
                     request.Method = WebRequestMethods.Http.Get;
@@ -713,15 +713,15 @@ namespace SelnoviaLiveMonitor
                     string resultMsg = sr.ReadToEnd();
                     if (resultMsg != "")
                     {
-                        string[] tempResult = resultMsg.Split('\n');
-                        for (int i = 0; i < tempResult.Length; ++i)
+                        string[] lines = resultMsg.Split('\n');
+                        for (int i = 0; i < lines.Length; ++i)
                         {
-                            if (tempResult[i].Contains("Supervisor-Covert-Unlock="))
+                            if (lines[i].Contains("Supervisor-Covert-Unlock="))
                             {
                                 // Takes the text after the first "="; for a line
                                 // "Supervisor-Covert-Unlock=ON" the value is "ON". Any other value
                                 // counts as off.
-                                strShowCoverResult = tempResult[i].Split('=')[1];
+                                strShowCoverResult = lines[i].Split('=')[1];
                                 break;
                             }
                         }
@@ -1307,7 +1307,7 @@ namespace SelnoviaLiveMonitor
         private void vdobj_OnLiveInfo(object sender, _IVideoDecoderObjEvents_OnLiveInfoEvent e)
         {
             Debug.WriteLine("Live Info : " + e.theInfo);
-            var vICP = this.lstVDChannelPlay.Find(cvdp =>
+            var channelPlay = this.lstVDChannelPlay.Find(cvdp =>
             {
                 return cvdp.strDeviceId == ((AxVideoDecoderObj)sender).Name;
             });
@@ -1326,12 +1326,12 @@ namespace SelnoviaLiveMonitor
                     {
                         // Unsubscribing first keeps later success messages, for example after an
                         // automatic relogin, from starting the HD stream a second time.
-                        vICP.DVObj.OnLiveInfo -= vdobj_OnLiveInfo;
-                        DoPlayHighRes(vICP);
+                        channelPlay.DVObj.OnLiveInfo -= vdobj_OnLiveInfo;
+                        DoPlayHighRes(channelPlay);
                     }
                 }
             }
-            else if (e.theInfo.StartsWith("Status=Login fail") && vICP.drOriginChInfo["device_path"].ToString() == "0") DoRemoveVDObj((AxVideoDecoderObj)sender, e.theInfo);
+            else if (e.theInfo.StartsWith("Status=Login fail") && channelPlay.drOriginChInfo["device_path"].ToString() == "0") DoRemoveVDObj((AxVideoDecoderObj)sender, e.theInfo);
         }
 
         /// <summary>
@@ -1340,13 +1340,13 @@ namespace SelnoviaLiveMonitor
         /// </summary>
         private void vdobj_OnLButtonDown(object sender, _IVideoDecoderObjEvents_OnLButtonDownEvent e)
         {
-            var vICP = this.lstVDChannelPlay.Find(cvdp =>
+            var channelPlay = this.lstVDChannelPlay.Find(cvdp =>
             {
                 return cvdp.strDeviceId == ((AxVideoDecoderObj)sender).Name;
             });
-            var keyPtz = dtDirectDevice.Rows.Find(vICP.strDeviceId);
-            if(keyPtz != null && keyPtz["is_PTZ"].ToString() == "1" && !this.isHighResFullScreen) {//1130, check onvif ptz
-                string strUpdate = string.Format("UPDATE selections SET deviceId='{0}'", EscapeSql(vICP.strDeviceId));
+            var directDevice = dtDirectDevice.Rows.Find(channelPlay.strDeviceId);
+            if(directDevice != null && directDevice["is_PTZ"].ToString() == "1" && !this.isHighResFullScreen) {//1130, check onvif ptz
+                string strUpdate = string.Format("UPDATE selections SET deviceId='{0}'", EscapeSql(channelPlay.strDeviceId));
                 DA.UpdateRemoteInfoData(strUpdate, strSelectionIp_, strSelectionPort_);
             }
         }
