@@ -440,12 +440,12 @@ namespace FixedMonitor
 
         private void SearchControl(Control Ctrl)
         {
-            foreach (Control item in Ctrl.Controls)
+            foreach (Control child in Ctrl.Controls)
             {
-                Debug.WriteLine(item.Name + " 建立DoubleBuffer");
-                this._PropertyInfo.SetValue(item, true, null);
-                if (item.HasChildren)
-                    this.SearchControl(item);
+                Debug.WriteLine(child.Name + " 建立DoubleBuffer");
+                this._PropertyInfo.SetValue(child, true, null);
+                if (child.HasChildren)
+                    this.SearchControl(child);
                 else
                     break;
             }
@@ -645,14 +645,14 @@ namespace FixedMonitor
                 bIsCheckingMappCh = true;
 
                 string strSQL = string.Format("SELECT * FROM nvr_camera_mapping AS A LEFT JOIN avmediaserver AS B ON A.device_id = B.DeviceId WHERE A.nvr_id='{0}' AND B.back_id != '0'", iNVRid);
-                DataTable dt_1 = DA.GetInfoData(strSQL).Tables[0];
-                if (dt_1.Rows.Count > 0)
+                DataTable dtBackupMapping = DA.GetInfoData(strSQL).Tables[0];
+                if (dtBackupMapping.Rows.Count > 0)
                 {
-                    for (int i = 0; i < dt_1.Rows.Count; i++)
+                    for (int i = 0; i < dtBackupMapping.Rows.Count; i++)
                     {
                         // Only channels still on their main stream (strDeviceBackupId "0") are
                         // switched, so a channel already on backup is not queued twice.
-                        DataRow dr = dt_1.Rows[i];
+                        DataRow dr = dtBackupMapping.Rows[i];
                         // 需要先確認是否有需要啟用的項目
                         if (lstVDChannelPlay.Where(cv => cv.strDeviceId == dr["DeviceId"].ToString() && cv.strDeviceBackupId == "0").Count() > 0)
                         {
@@ -660,11 +660,11 @@ namespace FixedMonitor
                             string strOriginId = dr["DeviceId"].ToString();
                             string strBackupId = dr["back_id"].ToString();
                             strSQL = string.Format("SELECT * FROM avmediaserver AS A LEFT JOIN privilege_device AS B ON A.DeviceId = B.device_id LEFT JOIN privilege_device_group AS C ON B.device_group_id = C.device_group_id WHERE A.DeviceId = '{0}'", strBackupId);
-                            DataTable dt_2 = DA.GetInfoData(strSQL).Tables[0];
-                            if (dt_2.Rows.Count > 0)
+                            DataTable dtBackupDevice = DA.GetInfoData(strSQL).Tables[0];
+                            if (dtBackupDevice.Rows.Count > 0)
                             {
                                 // set data to dirty
-                                DataRow drBackupCh = dt_2.Rows[0];
+                                DataRow drBackupCh = dtBackupDevice.Rows[0];
                                 // Find returns the first match, so when one device fills several
                                 // cells only that cell moves to backup.
                                 ChannelVDPlay cvp = lstVDChannelPlay.Find(cv => { return cv.strDeviceId == strOriginId; });
@@ -683,8 +683,8 @@ namespace FixedMonitor
                 {
                     // 從主 Channel 中找
                     strSQL = string.Format("SELECT * FROM avmediaserver WHERE DeviceId='{0}' AND back_id='0'", lstBackupPlayCh[i].strDeviceId);
-                    DataTable dt_2 = DA.GetInfoData(strSQL).Tables[0];
-                    if (dt_2.Rows.Count > 0)
+                    DataTable dtMainDevice = DA.GetInfoData(strSQL).Tables[0];
+                    if (dtMainDevice.Rows.Count > 0)
                     {
                         // 表示主 Channel 要撥放
                         if (!lstNeedGoBack.Contains(lstBackupPlayCh[i]))
@@ -820,64 +820,64 @@ namespace FixedMonitor
                         tlpSubLive.CellBorderStyle = TableLayoutPanelCellBorderStyle.Single;
                         tlpSubLive.Margin = new Padding(0);
 
-                        int iC = 1;
-                        int iR = 1;
+                        int iSubColumns = 1;
+                        int iSubRows = 1;
                         // 依據拆分的層數，顯示可用的左右、上下、左層、右層、上層、下層等格式
                         DataTable dt = lstPlayAreaDevices[iPlaySubIndex];
-                        int iColumns = dt.Rows.Count;
+                        int iDeviceCount = dt.Rows.Count;
                         // Row count to grid: 15 gives 3x5, 20 gives 5x4, 25 gives 5x5 and 30 gives
                         // 6x5. Otherwise the smallest of 4x4, 4x3, 3x3, 3x2 and 2x2 that fits is
                         // used, e.g. 7 rows give 3x3 with two empty cells. Zero rows, or more than
                         // 16 other than 20, 25 and 30, stay 1x1.
-                        if (iColumns == 15)
+                        if (iDeviceCount == 15)
                         {
-                            iC = 3;
-                            iR = 5;
+                            iSubColumns = 3;
+                            iSubRows = 5;
                         }
-                        else if (iColumns == 20)
+                        else if (iDeviceCount == 20)
                         {
-                            iC = 5;
-                            iR = 4;
+                            iSubColumns = 5;
+                            iSubRows = 4;
                         }
-                        else if (iColumns == 25)
+                        else if (iDeviceCount == 25)
                         {
-                            iC = 5;
-                            iR = 5;
+                            iSubColumns = 5;
+                            iSubRows = 5;
                         }
-                        else if (iColumns == 30)
+                        else if (iDeviceCount == 30)
                         {
-                            iC = 6;
-                            iR = 5;
+                            iSubColumns = 6;
+                            iSubRows = 5;
                         }
-                        else if (iColumns > 12 && iColumns <= 16)
+                        else if (iDeviceCount > 12 && iDeviceCount <= 16)
                         {
-                            iC = 4;
-                            iR = 4;
+                            iSubColumns = 4;
+                            iSubRows = 4;
                         }
-                        else if (iColumns > 9 && iColumns <= 12)
+                        else if (iDeviceCount > 9 && iDeviceCount <= 12)
                         {
-                            iC = 4;
-                            iR = 3;
+                            iSubColumns = 4;
+                            iSubRows = 3;
                         }
-                        else if (iColumns > 6 && iColumns <= 9)
+                        else if (iDeviceCount > 6 && iDeviceCount <= 9)
                         {
-                            iC = 3;
-                            iR = 3;
+                            iSubColumns = 3;
+                            iSubRows = 3;
                         }
-                        else if (iColumns > 4 && iColumns <= 6)
+                        else if (iDeviceCount > 4 && iDeviceCount <= 6)
                         {
-                            iC = 3;
-                            iR = 2;
+                            iSubColumns = 3;
+                            iSubRows = 2;
                         }
-                        else if (iColumns > 1 && iColumns <= 4)
+                        else if (iDeviceCount > 1 && iDeviceCount <= 4)
                         {
-                            iC = 2;
-                            iR = 2;
+                            iSubColumns = 2;
+                            iSubRows = 2;
                         }
-                        else if (iColumns == 1)
+                        else if (iDeviceCount == 1)
                         {
-                            iC = 1;
-                            iR = 1;
+                            iSubColumns = 1;
+                            iSubRows = 1;
                         }
 
                         // A special template overrides the size from the row count. An
@@ -886,33 +886,33 @@ namespace FixedMonitor
                         // holding 6 devices.
                         if (strLayoutInfo.Contains("(3)"))
                         {
-                            iC = 3;
-                            iR = 2;
+                            iSubColumns = 3;
+                            iSubRows = 2;
                         } else if (strLayoutInfo.Contains("1-5"))
                         {
-                            iC = 3;
-                            iR = 3;
+                            iSubColumns = 3;
+                            iSubRows = 3;
                         } else if (strLayoutInfo.Contains("1-7") || strLayoutInfo.Contains("1-8"))
                         {
-                            iC = 4;
-                            iR = 3;
+                            iSubColumns = 4;
+                            iSubRows = 3;
                         } else if (strLayoutInfo.Contains("1-9"))
                         {
-                            iC = 4;
-                            iR = 4;
+                            iSubColumns = 4;
+                            iSubRows = 4;
                         } else if (strLayoutInfo.Contains("1-11"))
                         {
-                            iC = 5;
-                            iR = 4;
+                            iSubColumns = 5;
+                            iSubRows = 4;
                         } else
                         {
                             strLayoutInfo = "";
                         }
 
-                        tlpSubLive.ColumnCount = iC;
-                        for (int i = 0; i < iC; i++) tlpSubLive.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, (100f / iC)));
-                        tlpSubLive.RowCount = iR;
-                        for (int i = 0; i < iR; i++) tlpSubLive.RowStyles.Add(new RowStyle(SizeType.Percent, (100f / iR)));
+                        tlpSubLive.ColumnCount = iSubColumns;
+                        for (int i = 0; i < iSubColumns; i++) tlpSubLive.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, (100f / iSubColumns)));
+                        tlpSubLive.RowCount = iSubRows;
+                        for (int i = 0; i < iSubRows; i++) tlpSubLive.RowStyles.Add(new RowStyle(SizeType.Percent, (100f / iSubRows)));
 
                         // 將此 Panel 加到父容器內
                         tlpLive.Controls.Add(tlpSubLive, col, row);
