@@ -2202,22 +2202,22 @@ namespace RallaFen
                             SetCustomLayout(dt, tlpSubLive, j, i, 0);
                         else
                         {
-                            // k walks every slot of arrVDChannelPlay. l walks the rows of dt and
-                            // advances only after a device is placed, so it always points at the
-                            // row of the next non-zero slot.
-                            int k = 0;
-                            int l = 0;
+                            // iSlot walks every slot of arrVDChannelPlay. iRow walks the rows of dt
+                            // and advances only after a device is placed, so it always points at
+                            // the row of the next non-zero slot.
+                            int iSlot = 0;
+                            int iRow = 0;
                             for (int y = 0; y < tlpSubLive.RowCount; y++)
                             {
                                 for (int x = 0; x < tlpSubLive.ColumnCount; x++)
                                 {
-                                    if (k < arrVDChannelPlay.Length)
+                                    if (iSlot < arrVDChannelPlay.Length)
                                     {
-                                        if (arrVDChannelPlay[k] != "0")
+                                        if (arrVDChannelPlay[iSlot] != "0")
                                         {
                                             try
                                             {
-                                                DataRow drOriginCh = dt.Rows[l];
+                                                DataRow drOriginCh = dt.Rows[iRow];
                                                 CustomPanel pVD = new CustomPanel();
                                                 // A pane's name is "row_col" of its cell.
                                                 // MoveChannelsByDeviceIds and ReDoSetLayout find
@@ -2273,20 +2273,20 @@ namespace RallaFen
 
                                                     lstVDChannelPlay.Add(cvdp);
 
-                                                    l++;
+                                                    iRow++;
                                                 }
                                             }
                                             catch (Exception ex)
                                             {
-                                                // A failing cell is logged and skipped, and l is not
-                                                // advanced for it.
+                                                // A failing cell is logged and skipped, and iRow is
+                                                // not advanced for it.
                                                 Debug.WriteLine("EXCPETION IN LiveLayout init: " + ex.Message);
                                                 Debug.WriteLine("EXCPETION IN LiveLayout init: " + ex.Source);
                                                 Debug.WriteLine("EXCPETION IN LiveLayout init: " + ex.StackTrace);
                                             }
                                         }
                                     }
-                                    k++;
+                                    iSlot++;
                                 }
                             }
 
@@ -2492,22 +2492,22 @@ namespace RallaFen
                     ReSetCustomLayout(dt, tlpLive.Controls[0] as TableLayoutPanel, 0, 0, deviceId, offset, dropX, dropY);
                 else
                 {
-                    int k = 0;
-                    k += offset;
-                    int l = 0;
-                    l += offset;
+                    int iSlot = 0;
+                    iSlot += offset;
+                    int iRow = 0;
+                    iRow += offset;
 
                     for (int y = 0; y < (tlpLive.Controls[0] as TableLayoutPanel).RowCount; y++)
                     {
                         for (int x = 0; x < (tlpLive.Controls[0] as TableLayoutPanel).ColumnCount; x++)
                         {
-                            if (k < arrVDChannelPlay.Length)
+                            if (iSlot < arrVDChannelPlay.Length)
                             {
-                                if (arrVDChannelPlay[k] == deviceId)
+                                if (arrVDChannelPlay[iSlot] == deviceId)
                                 {
                                     try
                                     {
-                                        DataRow drOriginCh = dt.Rows[l];
+                                        DataRow drOriginCh = dt.Rows[iRow];
                                         // An existing pane at the drop cell is reused and its
                                         // children are cleared. A control there that is not a
                                         // CustomPanel throws InvalidCastException, which the catch
@@ -2578,12 +2578,12 @@ namespace RallaFen
                                         Debug.WriteLine("EXCPETION IN LiveLayout open channel: " + ex.StackTrace);
                                     }
                                 }
-                                else if (arrVDChannelPlay[k] != "0")
+                                else if (arrVDChannelPlay[iSlot] != "0")
                                 {
-                                    l++;
+                                    iRow++;
                                 }
                             }
-                            k++;
+                            iSlot++;
                         }
                     }
                 }
@@ -2923,7 +2923,7 @@ namespace RallaFen
                                             {
                                                 DataRow drOriginCh = dt.Rows[l];
 
-                                                int iIndex2 = this.lstVDChannelPlay.FindIndex(
+                                                int iChannelIndex = this.lstVDChannelPlay.FindIndex(
                                                     delegate (ChannelVDPlay cv)
                                                     {
                                                         return cv.strDeviceId == drOriginCh["device_id"].ToString();
@@ -2933,9 +2933,9 @@ namespace RallaFen
                                                 CustomPanel pVD;
                                                 // A reused pane keeps its decoder and stream, and
                                                 // only its border is reset.
-                                                if (iIndex2 >= 0)
+                                                if (iChannelIndex >= 0)
                                                 {
-                                                    pVD = lstVDChannelPlay[iIndex2].pVD;
+                                                    pVD = lstVDChannelPlay[iChannelIndex].pVD;
                                                     pVD.BorderWidth = 0;
                                                 }
                                                 else
@@ -2953,12 +2953,12 @@ namespace RallaFen
 
                                                 if (drOriginCh["device_id"].ToString() != "0")
                                                 {
-                                                    if (iIndex2 >= 0)
+                                                    if (iChannelIndex >= 0)
                                                     {
-                                                        lstVDChannelPlay[iIndex2].tlpSub = tlpSubLive;
-                                                        lstVDChannelPlay[iIndex2].iTableX = x;
-                                                        lstVDChannelPlay[iIndex2].iTableY = y;
-                                                        lstVDChannelPlay[iIndex2].DVObj.Visible = true;
+                                                        lstVDChannelPlay[iChannelIndex].tlpSub = tlpSubLive;
+                                                        lstVDChannelPlay[iChannelIndex].iTableX = x;
+                                                        lstVDChannelPlay[iChannelIndex].iTableY = y;
+                                                        lstVDChannelPlay[iChannelIndex].DVObj.Visible = true;
                                                     }
                                                     else
                                                     {
