@@ -44,7 +44,7 @@ namespace EagleEyesPlayback_Interop
         public string SnapFolder { get; set; }
         public string SnapPrefix { get; set; }
 
-        public static readonly DependencyProperty IsEnableZoomFunctionProperty = DependencyProperty.Register("IsEnableZoomFunction", typeof(bool), typeof(UserControl1), new PropertyMetadata((bool)true, new PropertyChangedCallback(IsEnableZoomFunctionChange)));
+        public static readonly DependencyProperty IsEnableZoomFunctionProperty = DependencyProperty.Register("IsEnableZoomFunction", typeof(bool), typeof(UserControl1), new PropertyMetadata(true, new PropertyChangedCallback(IsEnableZoomFunctionChange)));
         //目前是否支援放大縮小
         [Category("EagleEyesPlayback_Interop")]
         public bool IsEnableZoomFunction
@@ -580,12 +580,12 @@ namespace EagleEyesPlayback_Interop
 
                 // m_PlaybackArgs and m_DownalodMessgaeArgs are single instances reused for every
                 // event, so handlers must copy values they want to keep.
-                m_PlaybackArgs.PlayPercent = (byte)properties.Avcpbrawillprops.bPlayPercent;
-                m_PlaybackArgs.DownloadPercent = (byte)properties.Avcpbrawillprops.bDVRLoadPercent;
+                m_PlaybackArgs.PlayPercent = properties.Avcpbrawillprops.bPlayPercent;
+                m_PlaybackArgs.DownloadPercent = properties.Avcpbrawillprops.bDVRLoadPercent;
 
                 if (this.m_DownalodMessgaeArgs != null)
                 {
-                    this.m_DownalodMessgaeArgs.DownalodPercent = (int)properties.Avcpbrawillprops.bDVRLoadPercent;
+                    this.m_DownalodMessgaeArgs.DownalodPercent = properties.Avcpbrawillprops.bDVRLoadPercent;
                 }
 
                 if (properties.pbRawImageBuff != IntPtr.Zero)

@@ -70,7 +70,7 @@ namespace EagleEyesPlayback_Interop.SDK
         /// </summary>
         public DateTime ToDateTime()
         {
-            return new DateTime((int)Year, (int)Month, (int)Day, (int)Hour, (int)Minute, (int)Second);
+            return new DateTime(Year, Month, Day, Hour, Minute, Second);
         }
 
     }
