@@ -35,7 +35,7 @@ namespace RenraFen.Manitou.FepClasses
             {
                 // ParseXmlString clears the queue first, so only messages from this line are
                 // counted.
-                this.ParseXmlString((string)m_InboundMessage.ToString(), ref parsedXmlMessages);
+                this.ParseXmlString(m_InboundMessage.ToString(), ref parsedXmlMessages);
 
                 // The count is taken before the loop drains the queue, because the ACK/NAK
                 // decision below needs it after the queue is empty.
