@@ -311,7 +311,7 @@ namespace QMelbetraDeviceSearch
                             }
 
                             new_data.IP = string.Format("{0}.{1}.{2}.{3}", recv_data.bIP[0], recv_data.bIP[1], recv_data.bIP[2], recv_data.bIP[3]);
-                            new_data.Port = (int)recv_data.wPort;
+                            new_data.Port = recv_data.wPort;
                             new_data.MAC = string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", recv_data.bMAC[0], recv_data.bMAC[1], recv_data.bMAC[2], recv_data.bMAC[3], recv_data.bMAC[4], recv_data.bMAC[5]);
                             new_data.DNS = string.Format("{0}.{1}.{2}.{3}", recv_data.bDns[0], recv_data.bDns[1], recv_data.bDns[2], recv_data.bDns[3]);
                             new_data.Gateway = string.Format("{0}.{1}.{2}.{3}", recv_data.bGateway[0], recv_data.bGateway[1], recv_data.bGateway[2], recv_data.bGateway[3]);
