@@ -590,7 +590,7 @@ namespace MultiPlayBackCommon.Define
         {
             if (this.PropertyChanged != null)
             {
-                PropertyChanged((object)this, new PropertyChangedEventArgs(name));
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
             }
 
         }
