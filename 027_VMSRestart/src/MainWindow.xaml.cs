@@ -21,7 +21,7 @@ namespace VMSRestart
 
             tAppMonitor = new DispatcherTimer();
             // Ten-second interval: a crashed console is relaunched within about ten seconds.
-            tAppMonitor.Interval = new TimeSpan(0, 0, (int)10);
+            tAppMonitor.Interval = new TimeSpan(0, 0, 10);
             tAppMonitor.Tick += new EventHandler(TAppMonitor_Tick);
             StartMonitor();
         }
