@@ -704,7 +704,7 @@ namespace RenreLixElement_Interop
                                         ch_id = string.Format("_CH{0}", i + 1);
                                     }
                                     BitmapEncoder encoder = new JpegBitmapEncoder();
-                                    encoder.Frames.Add(BitmapFrame.Create((BitmapSource)(m_Videos[i].Video)));
+                                    encoder.Frames.Add(BitmapFrame.Create(m_Videos[i].Video));
                                     var filename = string.Format("{0}{1}{2}.jpg", folder, DateTime.Now.ToString("yyyyMMdd_HHmmss", DateTimeFormatInfo.InvariantInfo), ch_id);
                                     if (Directory.Exists(folder) == false)
                                     {
