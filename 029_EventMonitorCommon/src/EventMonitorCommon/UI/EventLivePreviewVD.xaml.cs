@@ -183,7 +183,7 @@ namespace EventMonitorCommon.UI
                         this.vd.get_SetRtspPath(0, path);
                         this.vd.get_SetOverlayFlag(0, 0);
                         this.vd.get_SetTimeout(0, 1, 5000);
-                        this.vd.get_SetSingleChannel(0, (int)NewLiveData.Live.Channel);
+                        this.vd.get_SetSingleChannel(0, NewLiveData.Live.Channel);
 
                         // Opens asynchronously, and success comes back later through
                         // vd_OnLiveInfo.
