@@ -164,7 +164,7 @@ namespace MultiPlayBack.ValueConvert
 
         public object Data
         {
-            get { return (object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
 
