@@ -35,7 +35,7 @@ namespace JalbeRen.MKV
                 }
                 if (trackentrys.ElementAt(n).DefaultDuration != null)
                 {
-                    data.Duration = System.TimeSpan.FromTicks((long)(trackentrys.ElementAt(n).DefaultDuration.Value / 100));
+                    data.Duration = System.TimeSpan.FromTicks(trackentrys.ElementAt(n).DefaultDuration.Value / 100);
                 }
                 data.BitDepth = trackentrys.ElementAt(n).AudioSettings.BitDepth.Value;
                 data.Channels = trackentrys.ElementAt(n).AudioSettings.Channels.Value;
@@ -64,7 +64,7 @@ namespace JalbeRen.MKV
                 {
                     n = index;
                 }
-                data.Duration = System.TimeSpan.FromTicks((long)(trackentrys.ElementAt(n).DefaultDuration.Value / 100));
+                data.Duration = System.TimeSpan.FromTicks(trackentrys.ElementAt(n).DefaultDuration.Value / 100);
                 data.Width = trackentrys.ElementAt(n).VideoSettings.PixelWidth.Value;
                 data.Height = trackentrys.ElementAt(n).VideoSettings.PixelHeight.Value;
                 data.PrivateCodec = new byte[trackentrys.ElementAt(n).CodecPrivate.Value.Length];
@@ -203,11 +203,11 @@ namespace JalbeRen.MKV
                     {
                         try
                         {
-                            TimeSpan t = TimeSpan.FromMilliseconds((double)m_Segment.Clusters[j].Timecode.Value);
+                            TimeSpan t = TimeSpan.FromMilliseconds(m_Segment.Clusters[j].Timecode.Value);
                             List<CQMediaSampleIndex> indexs = new List<CQMediaSampleIndex>();
                             for (int i = 0; i < m_Segment.Clusters[j].SimpleBlocks.Count; i++)
                             {
-                                TimeSpan tO = TimeSpan.FromMilliseconds((double)m_Segment.Clusters[j].SimpleBlocks[i].Timecode);
+                                TimeSpan tO = TimeSpan.FromMilliseconds(m_Segment.Clusters[j].SimpleBlocks[i].Timecode);
 
                                 CQMediaSampleIndex index = new CQMediaSampleIndex();
                                 index.Time = t + tO;
@@ -220,7 +220,7 @@ namespace JalbeRen.MKV
                                 index.IsKeyFrame = m_Segment.Clusters[j].SimpleBlocks[i].IsKeyFrame;
                                 index.StreamIndex = m_Segment.Clusters[j].SimpleBlocks[i].TrackNumber;
 
-                               var tracks1 = m_Segment.Track.Datas.Where(x => (long)x.TrackNumber.Value == index.StreamIndex);
+                               var tracks1 = m_Segment.Track.Datas.Where(x => x.TrackNumber.Value == index.StreamIndex);
 
                                 if(tracks1.Count() > 0)
                                 {

@@ -46,7 +46,7 @@ namespace JalbeRen.MKV.Define
     protected override void CalculateSizeCore(ulong data)
     {
       ulong dc = data;
-      dc += (ulong)8;
+      dc += 8;
 
       base.CalculateSizeCore(dc);
     }

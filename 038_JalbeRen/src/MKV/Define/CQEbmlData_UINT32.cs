@@ -32,7 +32,7 @@ namespace JalbeRen.MKV.Define
             {
                 if (data.Length == 1)
                 {
-                    this.Value = (UInt32)data[0];
+                    this.Value = data[0];
                 }
                 else if (data.Length == 2) 
                 {

@@ -10,7 +10,7 @@ namespace JalbeRen.MKV.Define
         {
             TimecodeScale = new CQEbmlData_UINT32("2A-D7-B1");
             // With this scale one timecode unit is 1,000,000 ns, so a timecode of 40 means 40 ms.
-            TimecodeScale.Value = (uint)1000000;
+            TimecodeScale.Value = 1000000;
 
             Title = new CQEbmlData_String("7B-A9");
             Title.Value = "CALROZA";
