@@ -277,9 +277,9 @@ namespace JalbeRen.MP4
                     decimal preduration = 0;
                     foreach (var stts in trak.mdia.minf.stbl.stts.Table)
                     {
-                        decimal d = (decimal)stts.Duration;
+                        decimal d = stts.Duration;
                         //尺子长，标注的精度就要越高
-                        decimal drul = (decimal)trak.mdia.mdhd.TimeScale;//一帧数据：时间=sample_duration/mdhd.timescale
+                        decimal drul = trak.mdia.mdhd.TimeScale;//一帧数据：时间=sample_duration/mdhd.timescale
                         decimal a = d / drul;
                         for (int j = 0; j < stts.Count; j++)
                         {
@@ -1065,7 +1065,7 @@ namespace JalbeRen.MP4
                     data.Largesize = (ulong)rest;
                 }
             }
-            ulong size = data.Size == 1 ? data.Largesize : (ulong)data.Size;
+            ulong size = data.Size == 1 ? data.Largesize : data.Size;
             long header = m_Reader.BaseStream.Position - data.Offset;
             if (size < 8 || size < (ulong)header)
             {

@@ -172,7 +172,7 @@ namespace JalbeRen.MP4.hvcC
 						}
 					}
 				} else {
-					NumDeltaPocs = (uint)refPicSets [RefRpsIdx].num_negative_pics + refPicSets [RefRpsIdx].num_positive_pics;
+					NumDeltaPocs = refPicSets [RefRpsIdx].num_negative_pics + refPicSets [RefRpsIdx].num_positive_pics;
 				}
 
 				set.used_by_curr_pic_flag = new byte[NumDeltaPocs + 1];
@@ -372,7 +372,7 @@ namespace JalbeRen.MP4.hvcC
 				throw new Exception ("VPS: vps_num_layer_sets_minus1 > 1023");
 			VPS.layer_id_included_flag = new byte[VPS.vps_num_layer_sets_minus1 + 1][];
 			for (int i = 1; i <= VPS.vps_num_layer_sets_minus1; i++) {
-				VPS.layer_id_included_flag [i] = new byte[(int)VPS.vps_max_layer_id + 1];
+				VPS.layer_id_included_flag [i] = new byte[VPS.vps_max_layer_id + 1];
 				for (int j = 0; j <= VPS.vps_max_layer_id; j++) {
 					VPS.layer_id_included_flag [i] [j] = (byte)bs.getBits (1);
 				}
