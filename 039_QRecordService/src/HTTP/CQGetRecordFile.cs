@@ -324,7 +324,7 @@ namespace QRecordService.HTTP
                 if (m_MKVReader.FileName != m_CurrentPlaybackRange.File)
                 {
                     this.m_PlayFileManager.GetRecordDataFromFileName(m_CurrentPlaybackRange.File
-                        , (CQPlayFileMangerData)m_CurrentPlaybackRange, out m_IsNoRecordData);
+                        , m_CurrentPlaybackRange, out m_IsNoRecordData);
                     if (m_IsNoRecordData) Trace.WriteLine("");
                     OpenFile(m_CurrentPlaybackRange.File, seektime2 - m_CurrentPlaybackRange.Begin);
                 }

@@ -120,7 +120,7 @@ namespace QRecordService.HTTP.Playback1
 						if (this.m_RecvSate == 0)
 						{
 							parsed = this.m_HttpReq.Parse(this.m_PlaybackRecvBuf);
-							if ((long)this.m_HttpReq.Content.Length >= (long)this.m_HttpReq.ConentLength)
+							if (this.m_HttpReq.Content.Length >= this.m_HttpReq.ConentLength)
 							{
 								this.m_RecvSate = 0;
 								recvComplete = true;
@@ -136,7 +136,7 @@ namespace QRecordService.HTTP.Playback1
 						else if (this.m_RecvSate == 1)
 						{
 							System.Diagnostics.Trace.WriteLine("this.m_RecvSate == 1");
-							int remain = (int)((long)this.m_HttpReq.ConentLength - (long)this.m_HttpReq.Content.Length);
+							int remain = (int)(this.m_HttpReq.ConentLength - this.m_HttpReq.Content.Length);
 							if (remain > 0)
 							{
 								if (remain > e.BytesTransferred)

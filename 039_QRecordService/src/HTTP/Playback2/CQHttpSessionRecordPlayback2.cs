@@ -523,7 +523,7 @@ namespace QRecordService.HTTP.Playback2
             dtimeLocal = dtimeLocal.AddMilliseconds(usec / 1000);
             TimeSpan ud = TimeSpan.FromMilliseconds(br.ReadUInt32()); //elapsed
 
-            var ud_max = TimeSpan.FromMilliseconds((double)UInt32.MaxValue);
+            var ud_max = TimeSpan.FromMilliseconds(UInt32.MaxValue);
             UInt16 bit_count = br.ReadUInt16();
             UInt16 sp_count = br.ReadUInt16();
             UInt32 sp_frames = br.ReadUInt32();

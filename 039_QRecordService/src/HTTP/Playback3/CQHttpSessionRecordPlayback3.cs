@@ -609,7 +609,7 @@ namespace QRecordService.HTTP.Playback3
             UInt32 nvrtime_sec = br.ReadUInt32();
             double nvrtime_usec = br.ReadUInt32();
             nvrtime_usec /= 1000.0;
-            DateTime dt_Sec = new DateTime(1970, 1, 1).AddSeconds((double)nvrtime_sec);
+            DateTime dt_Sec = new DateTime(1970, 1, 1).AddSeconds(nvrtime_sec);
             DateTime dt = dt_Sec.AddMilliseconds((double)nvrtime_usec);
 
             TimeSpan dt2 = dt - new DateTime(1970, 1, 1);
@@ -617,8 +617,8 @@ namespace QRecordService.HTTP.Playback3
             UInt32 systime_sec = br.ReadUInt32();
             UInt32 systime_usec = br.ReadUInt32();
 
-            dt_Sec = new DateTime(1970, 1, 1).AddSeconds((double)systime_sec);
-            DateTime dt3 = dt_Sec.AddMilliseconds((double)(systime_usec / 1000));
+            dt_Sec = new DateTime(1970, 1, 1).AddSeconds(systime_sec);
+            DateTime dt3 = dt_Sec.AddMilliseconds(systime_usec / 1000);
 
             TimeSpan ts = TimeSpan.FromMilliseconds(br.ReadUInt32());
 
@@ -655,7 +655,7 @@ namespace QRecordService.HTTP.Playback3
             double systime_usec = br.ReadUInt32();
             systime_usec /= 1000;
 
-            DateTime dt_Sec = new DateTime(1970, 1, 1).AddSeconds((double)systime_sec);
+            DateTime dt_Sec = new DateTime(1970, 1, 1).AddSeconds(systime_sec);
             DateTime dt = dt_Sec.AddMilliseconds(systime_usec);
 
             TimeSpan dt2 = dt - new DateTime(1970, 1, 1);
@@ -664,7 +664,7 @@ namespace QRecordService.HTTP.Playback3
             UInt32 oncvrtime_sec = br.ReadUInt32();
             br.ReadUInt32();
 
-            dt_Sec = new DateTime(1970, 1, 1).AddSeconds((double)oncvrtime_sec);
+            dt_Sec = new DateTime(1970, 1, 1).AddSeconds(oncvrtime_sec);
             DateTime dt3 = dt_Sec.AddMilliseconds((double)(oncvrtime_sec / 1000.0));
 
             TimeSpan ts2 = dt3 - new DateTime(1970, 1, 1);
