@@ -3079,7 +3079,7 @@ namespace PlayBack
             this.childwindow_highqulityduration.Close();
             // Duration in seconds, passed as 10 and the rest: 1 min 30 s gives 90, passed as 10
             // and 80. Below 10 s the second value is negative.
-            var vv = (int)(this.Timelineui.HighQulityDration_Min) * 60 + (int)(this.Timelineui.HighQulityDration_Sec);
+            var vv = this.Timelineui.HighQulityDration_Min * 60 + this.Timelineui.HighQulityDration_Sec;
             this.ui_playback.SwitchToQuickPlay(this.timeline.CurrentDateTime, this.m_MangerRecord, 10, vv - 10);
 
         }

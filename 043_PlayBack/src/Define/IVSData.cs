@@ -49,14 +49,14 @@ namespace PlayBack.Define
                                 double tmpxx;
                                 // The cast truncates toward zero, e.g. 101 * 0.5 = 50.5 becomes
                                 // 50.
-                                tmpxx = (int)(tmpx) * zoom_x;
+                                tmpxx = tmpx * zoom_x;
                                 int outpx = (int)(tmpxx);
                                 xplace.Add(outpx.ToString());
                             }
                             if (int.TryParse(r[1], out tmpy))
                             {
                                 double tmpxx;
-                                tmpxx = (int)(tmpy) * zoom_y;
+                                tmpxx = tmpy * zoom_y;
                                 int outpy = (int)(tmpxx);
                                 yplace.Add(outpy.ToString());
                             }
