@@ -58,7 +58,7 @@ namespace DraneFen.Protocol.RTP.Parse
                 {
                     iLen = frame.Read(buff, 0, buff.Length);
 
-                    if ((int)buff[0] == 0 && buff[1] == 0 && buff[2] == 1 && buff[3] == 0xB6)
+                    if (buff[0] == 0 && buff[1] == 0 && buff[2] == 1 && buff[3] == 0xB6)
                     {
                         int iTag = frame.ReadByte();
                         // The top two bits of the byte after the start code give the coding type,
