@@ -143,9 +143,9 @@ namespace QRecordService.HTTP
             {
                 RecordControl.RecordControl_StopAll();
                 Thread.Sleep(2000);
-                CQResponseMessage obj = new CQResponseMessage("Process....");
-                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, obj);
-                obj = null;
+                CQResponseMessage message = new CQResponseMessage("Process....");
+                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, message);
+                message = null;
             }
         }
 
@@ -155,9 +155,9 @@ namespace QRecordService.HTTP
             {
                 RecordControl.RecordControl_StartAll();
                 Thread.Sleep(2000);
-                CQResponseMessage obj = new CQResponseMessage("Process....");
-                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, obj);
-                obj = null;
+                CQResponseMessage message = new CQResponseMessage("Process....");
+                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, message);
+                message = null;
             }
         }
 
@@ -179,9 +179,9 @@ namespace QRecordService.HTTP
                     }
                 }
                 Thread.Sleep(2000);
-                CQResponseMessage obj = new CQResponseMessage("Process....");
-                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, obj);
-                obj = null;
+                CQResponseMessage message = new CQResponseMessage("Process....");
+                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, message);
+                message = null;
             }
         }
 
@@ -203,9 +203,9 @@ namespace QRecordService.HTTP
                 }
                 Thread.Sleep(2000);
 
-                CQResponseMessage obj = new CQResponseMessage("Process....");
-                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, obj);
-                obj = null;
+                CQResponseMessage message = new CQResponseMessage("Process....");
+                BuildPacket_FromXml(m_Xml_CQResponseMessage, response, message);
+                message = null;
             }
         }
 
@@ -216,9 +216,9 @@ namespace QRecordService.HTTP
                 this.RecordControl.Reload();
             }
 
-            CQResponseMessage obj = new CQResponseMessage("Process....");
-            BuildPacket_FromXml(m_Xml_CQResponseMessage, response, obj);
-            obj = null;
+            CQResponseMessage message = new CQResponseMessage("Process....");
+            BuildPacket_FromXml(m_Xml_CQResponseMessage, response, message);
+            message = null;
         }
 
         private void SearchEvent(CQHttpResponse response, string args, List<CameraData> cameras)

@@ -103,11 +103,11 @@ namespace QRecordService.HTTP.Playback3
                     // the last CRLF is dropped rather than carried into the next receive.
                     if (end <= 0)
                         break;
-                    string str2 = str.Substring(0, end);
+                    string line = str.Substring(0, end);
                     str = str.Remove(0, end + 2);
 
                     List<Dictionary<string, string>> args;
-                    CQRecordService.Parseargs(str2, out args);
+                    CQRecordService.Parseargs(line, out args);
                     if (args.Count > 0)
                     {
                         Dictionary<string, string> arg = args[0];
