@@ -259,10 +259,10 @@ namespace QMelbetraDeviceSearch
 
                             // The length is Size - 32, so the zero-filled tail of the 512-byte
                             // buffer is not decoded.
-                            string str2 = Encoding.UTF8.GetString(item.Data, 32, item.Size - 0x20);
+                            string replyText = Encoding.UTF8.GetString(item.Data, 32, item.Size - 0x20);
                             new_data.Type = item.SearchDevice;
 
-                            string[] lines = str2.Split(new string[] { " & ", "& ", " &", "&" }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] lines = replyText.Split(new string[] { " & ", "& ", " &", "&" }, StringSplitOptions.RemoveEmptyEntries);
 
                             foreach (string line in lines)
                             {
