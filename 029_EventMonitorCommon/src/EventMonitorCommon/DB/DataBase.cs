@@ -591,11 +591,11 @@ namespace EventMonitorCommon.DB
                     // The query returns at most the resolution levels 0 and 1, sorted ascending.
                     // With two or more rows, row 1 (the level 1 stream) is used; with a single
                     // row, that row is used.
-                    int num = temp_Datatable.Rows.Count > 1 ? 1 : 0;
+                    int rowIndex = temp_Datatable.Rows.Count > 1 ? 1 : 0;
 
                     if (temp_Datatable.Rows.Count > 0)
                     {
-                        everyitem.Live.ProxySuffix = temp_Datatable.Rows[num]["Proxy_Suffix"].ToString();
+                        everyitem.Live.ProxySuffix = temp_Datatable.Rows[rowIndex]["Proxy_Suffix"].ToString();
 
                         // Everything from the first "/ch" onward is replaced by the event device's
                         // own SourceCh. For example, a suffix of "live/ch0" with a SourceCh of
@@ -606,8 +606,8 @@ namespace EventMonitorCommon.DB
                             everyitem.Live.ProxySuffix=everyitem.Live.ProxySuffix.Remove(index);
                             everyitem.Live.ProxySuffix = everyitem.Live.ProxySuffix + oldsourcech;
                         }
-                        everyitem.Live.ProxyAccount = temp_Datatable.Rows[num]["Proxy_Account"].ToString();
-                        everyitem.Live.ProxyPassword = temp_Datatable.Rows[num]["Proxy_Password"].ToString();
+                        everyitem.Live.ProxyAccount = temp_Datatable.Rows[rowIndex]["Proxy_Account"].ToString();
+                        everyitem.Live.ProxyPassword = temp_Datatable.Rows[rowIndex]["Proxy_Password"].ToString();
                     }
                     
                     
