@@ -248,10 +248,9 @@ namespace PlaybackSkin
                 case Key.D9:
                     {
                         TextBox tb = sender as TextBox;
-                        int num = (int)e.Key;
                         // Key.D0 through D9 are consecutive in the Key enum, so subtracting the
                         // offset of D0 leaves the digit itself.
-                        if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0 || !Check(num - 34, tb))
+                        if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0 || !Check(e.Key - Key.D0, tb))
                         {
                             e.Handled = true;
                         }
@@ -269,9 +268,8 @@ namespace PlaybackSkin
                 case Key.NumPad9:
                     {
                         TextBox tb = sender as TextBox;
-                        int num = (int)e.Key;
                         // The same applies to NumPad0 through NumPad9 with the offset of NumPad0.
-                        if (!Check(num - 74, tb))
+                        if (!Check(e.Key - Key.NumPad0, tb))
                         {
                             e.Handled = true;
                         }
@@ -335,25 +333,25 @@ namespace PlaybackSkin
             t.Focus();
             // Wheel up decreases and wheel down increases. AddHours and similar calls can roll
             // into another day.
-            int num = -1;
+            int step = -1;
             if (e.Delta < 0)
-                num = 1;
+                step = 1;
             DateTime dt = CurrentTime;
             switch (t.Tag.ToString().ToUpperInvariant())
             {
                 case "HOUR":
                     {
-                        dt = CurrentTime.AddHours(num);
+                        dt = CurrentTime.AddHours(step);
                         break;
                     }
                 case "MIN":
                     {
-                        dt = CurrentTime.AddMinutes(num);
+                        dt = CurrentTime.AddMinutes(step);
                         break;
                     }
                 case "SEC":
                     {
-                        dt = CurrentTime.AddSeconds(num);
+                        dt = CurrentTime.AddSeconds(step);
                         break;
                     }
             }
