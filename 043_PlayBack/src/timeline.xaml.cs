@@ -1564,13 +1564,13 @@ namespace PlayBack
                         // example, 'c' becomes "1100": at min 8 the first two minutes stay
                         // unrecorded and a segment opens at 00:10; a following '0' closes it at
                         // 00:12. '1' ("0001") marks only the first of its four minutes.
-                        string num = recorddata[i].ToString();
-                        num = Convert.ToString(Convert.ToInt64(num, 16), 2);
-                        while (num.Length < 4)
-                            num = num.Insert(0, "0");
+                        string bits = recorddata[i].ToString();
+                        bits = Convert.ToString(Convert.ToInt64(bits, 16), 2);
+                        while (bits.Length < 4)
+                            bits = bits.Insert(0, "0");
                         for (int j = 3; j >= 0; j--)
                         {
-                            if (num[j] == '1')
+                            if (bits[j] == '1')
                             {
                                 if (!isrecord)
                                 {
@@ -1812,21 +1812,21 @@ namespace PlayBack
         private long SearchPrevious(List<long> list, ref List<long> result)
         {
             var nexttime = this.Timelineui.CurrentTime.AddSeconds(-1);
-            var obj = list.BinarySearch(nexttime.Ticks);
+            var pos = list.BinarySearch(nexttime.Ticks);
 
-            if (obj < 0)
+            if (pos < 0)
             {
                 // When the value is not found, BinarySearch returns the complement of the
-                // insertion index, which is -index - 1. -obj - 2 is therefore the last element
+                // insertion index, which is -index - 1. -pos - 2 is therefore the last element
                 // before the target. For ticks [10, 20, 30] and target 25 it returns -3, which
                 // gives index 1 (20). A negative result means every event is later, and nothing is
                 // added.
-                obj = obj * -1 - 2;
-                if (obj >= 0)
-                    result.Add(list[obj]);
+                pos = pos * -1 - 2;
+                if (pos >= 0)
+                    result.Add(list[pos]);
             }
             else
-                result.Add(list[obj]);
+                result.Add(list[pos]);
             return 0;
         }
 
@@ -1844,18 +1844,18 @@ namespace PlayBack
         private void SearchNext(List<long> list, ref List<long> result)
         {
             var nexttime = this.Timelineui.CurrentTime.AddSeconds(1);
-            var obj = list.BinarySearch(nexttime.Ticks);          
-            if (obj < 0)
+            var pos = list.BinarySearch(nexttime.Ticks);          
+            if (pos < 0)
             {
-                // -obj - 1 is the insertion index, the first element after the target. For [10,
+                // -pos - 1 is the insertion index, the first element after the target. For [10,
                 // 20, 30] and target 25 it is 2 (30). An index equal to Count means no later event
                 // on this day.
-                obj = obj * -1 - 1;
-                if (obj < list.Count)
-                    result.Add(list[obj]);
+                pos = pos * -1 - 1;
+                if (pos < list.Count)
+                    result.Add(list[pos]);
             }
             else
-                result.Add(list[obj]);
+                result.Add(list[pos]);
         }
 
         private void button_next_Click(object sender, RoutedEventArgs e)
