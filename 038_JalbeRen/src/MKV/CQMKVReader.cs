@@ -1354,7 +1354,7 @@ namespace JalbeRen.MKV
                     datas[i].Frame.SetLength(0);
                 }
 
-                var tmp = MediaIndex;
+                var keyIndex = MediaIndex;
                 var j = 0;
                 for (int i = 0; i < count; i++)
                 {
@@ -1403,7 +1403,7 @@ namespace JalbeRen.MKV
                 }
                 else if (m_Oretetion == Oretetions.Rewind)
                 {
-                    MediaIndex = tmp - 1;
+                    MediaIndex = keyIndex - 1;
                 }
             }
             return result;
