@@ -3357,8 +3357,7 @@ namespace PlayBack
             {
                 if (parent is ListViewItem)
                 {
-                    Bookmarkdata ss = (Bookmarkdata)((ListViewItem)parent).Content;
-                    return ss;
+                    return (Bookmarkdata)((ListViewItem)parent).Content;
                 }
                 else
                     parent = VisualTreeHelper.GetParent(parent);
