@@ -682,8 +682,7 @@ namespace RenreLixElement_Interop
 
             if (m_Obj != IntPtr.Zero)
             {
-                AreaTypes type = data;
-                switch (type)
+                switch (data)
                 {
                     case AreaTypes.Area1:
                         CQRecordPlayback_ChangeArea(m_Obj, 1, 1);
