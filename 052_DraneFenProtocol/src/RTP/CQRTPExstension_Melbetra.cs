@@ -73,9 +73,7 @@ namespace DraneFen.Protocol.RTP
                 }
                 public byte Build()
                 {
-                    byte temp = 0;
-
-                    return temp;
+                    return 0;
                 }
                 public bool LiveImage
                 {
@@ -220,9 +218,7 @@ namespace DraneFen.Protocol.RTP
             {
                 bool ret = true;
 
-                var date2 = time;
-
-                var ts = date2 - m_BaseDateTime;
+                var ts = time - m_BaseDateTime;
 
                 string ticksString = ts.Ticks.ToString();
 
