@@ -247,8 +247,7 @@ namespace PlaybackSkin
                 case Key.D9:
                     TextBox tmpUI = sender as TextBox;
                     // Key.D0 is 34 in the Key enum, so D7 (41) minus 34 gives 7.
-                    int nData = (int)e.Key;
-                    if ((Keyboard.Modifiers & ModifierKeys.Shift) == 0 && Check(nData - 34, tmpUI))
+                    if ((Keyboard.Modifiers & ModifierKeys.Shift) == 0 && Check(e.Key - Key.D0, tmpUI))
                     {
                         break;
                     }
@@ -269,8 +268,7 @@ namespace PlaybackSkin
                 case Key.NumPad9:
                     TextBox tmpUI1 = sender as TextBox;
                     // Key.NumPad0 is 74, so NumPad7 (81) minus 74 gives 7.
-                    int nData1 = (int)e.Key;
-                    if (Check(nData1 - 74, tmpUI1))
+                    if (Check(e.Key - Key.NumPad0, tmpUI1))
                     {
                         break;
                     }
