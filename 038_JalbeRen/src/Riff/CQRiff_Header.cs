@@ -15,15 +15,15 @@ namespace JalbeRen.Riff
         /// </summary>
         public static CQRIFF_Chunk FromByte(byte[] data)
         {
-            CQRIFF_Chunk cqRIFF_Header = null;
+            CQRIFF_Chunk chunk = null;
             if (data.Length >= CQRIFF_Chunk.RIFF_Size)
             {
-                cqRIFF_Header = new CQRIFF_Chunk();
-                cqRIFF_Header.Name = Encoding.UTF8.GetString(data, 0, 4);
-                cqRIFF_Header.Size = BitConverter.ToInt32(data, 4);
+                chunk = new CQRIFF_Chunk();
+                chunk.Name = Encoding.UTF8.GetString(data, 0, 4);
+                chunk.Size = BitConverter.ToInt32(data, 4);
             }
 
-            return cqRIFF_Header;
+            return chunk;
         }
 
         /// <summary>
@@ -61,16 +61,16 @@ namespace JalbeRen.Riff
         /// </summary>
         public static CQRIFF_Header FromByte(byte[] data)
         {
-            CQRIFF_Header cqRIFF_Header = null;
+            CQRIFF_Header header = null;
             if (data.Length >= RIFF_Size)
             {
-                cqRIFF_Header = new CQRIFF_Header();               
-                cqRIFF_Header.Name = Encoding.UTF8.GetString(data, 0, 4);
-                cqRIFF_Header.Size = BitConverter.ToInt32(data, 4);
-                cqRIFF_Header.Type = Encoding.UTF8.GetString(data, 8, 4);
+                header = new CQRIFF_Header();               
+                header.Name = Encoding.UTF8.GetString(data, 0, 4);
+                header.Size = BitConverter.ToInt32(data, 4);
+                header.Type = Encoding.UTF8.GetString(data, 8, 4);
             }
 
-            return cqRIFF_Header;
+            return header;
         }
 
         /// <summary>

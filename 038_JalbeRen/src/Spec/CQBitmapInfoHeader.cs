@@ -27,24 +27,24 @@ namespace JalbeRen.Spec
         /// </summary>
         public static CQBITMAPINFOHEADER FromByte(byte[] data)
         {
-            CQBITMAPINFOHEADER cqBITMAPINFOHEADER = null;
+            CQBITMAPINFOHEADER header = null;
             if (data.Length >= 8)
             {
-                cqBITMAPINFOHEADER = new CQBITMAPINFOHEADER();
-                cqBITMAPINFOHEADER.biSize = BitConverter.ToInt32(data, 0);
-                cqBITMAPINFOHEADER.biWidth = BitConverter.ToUInt32(data, 4);
-                cqBITMAPINFOHEADER.biHeight = BitConverter.ToUInt32(data, 8);
-                cqBITMAPINFOHEADER.biPlanes = BitConverter.ToUInt16(data, 12);
-                cqBITMAPINFOHEADER.biBitCount = BitConverter.ToUInt16(data, 14);
-                cqBITMAPINFOHEADER.biCompression = Encoding.UTF8.GetString(data, 16, 4);
-                cqBITMAPINFOHEADER.biSizeImage = BitConverter.ToUInt32(data, 20);
-                cqBITMAPINFOHEADER.biXPelsPerMeter = BitConverter.ToInt32(data, 24);
-                cqBITMAPINFOHEADER.biYPelsPerMeter = BitConverter.ToInt32(data, 28);
-                cqBITMAPINFOHEADER.biClrUsed = BitConverter.ToUInt32(data, 32);
-                cqBITMAPINFOHEADER.biClrImportant = BitConverter.ToUInt32(data, 36);
+                header = new CQBITMAPINFOHEADER();
+                header.biSize = BitConverter.ToInt32(data, 0);
+                header.biWidth = BitConverter.ToUInt32(data, 4);
+                header.biHeight = BitConverter.ToUInt32(data, 8);
+                header.biPlanes = BitConverter.ToUInt16(data, 12);
+                header.biBitCount = BitConverter.ToUInt16(data, 14);
+                header.biCompression = Encoding.UTF8.GetString(data, 16, 4);
+                header.biSizeImage = BitConverter.ToUInt32(data, 20);
+                header.biXPelsPerMeter = BitConverter.ToInt32(data, 24);
+                header.biYPelsPerMeter = BitConverter.ToInt32(data, 28);
+                header.biClrUsed = BitConverter.ToUInt32(data, 32);
+                header.biClrImportant = BitConverter.ToUInt32(data, 36);
             }
 
-            return cqBITMAPINFOHEADER;
+            return header;
         }
 
 
