@@ -425,7 +425,7 @@ namespace VMS
             {
                 CQSearhDevice search = new CQSearhDevice();
                 CQIPScanResultData found;
-                if (search.Search(2000) && search.Devices.TryGetValue(device.DeviceIP, out found))
+                if (search.Search(DeviceScan.SearchTime) && search.Devices.TryGetValue(device.DeviceIP, out found))
                     model = found.Type;
                 CGI cgi = new CGI { Account = device.Account, Password = device.Password };
                 string reply = "";
