@@ -119,16 +119,7 @@ namespace LorvoLio
                     // client. Display it on the console.
 
                     System.Diagnostics.Debug.WriteLine(string.Format("Read {0} bytes from socket. ", content.Length));
-                    lock (tsDataLock)
-                    {
-                        if (!File.Exists("tsData.txt"))
-                            File.WriteAllText("tsData.txt", content);
-                        else
-                        {
-                            File.AppendAllLines("tsData.txt", new string[] { "\n =================RR=============== \n" });
-                            File.AppendAllText("tsData.txt", content);
-                        }
-                    }
+                    AppendTsData(content);
 
                     content = content.Replace("<EOF>", "").Trim();
 
@@ -142,16 +133,7 @@ namespace LorvoLio
                     // client. Display it on the console.
 
                     System.Diagnostics.Debug.WriteLine(string.Format("Read {0} bytes from socket. ", content.Length));
-                    lock (tsDataLock)
-                    {
-                        if (!File.Exists("tsData.txt"))
-                            File.WriteAllText("tsData.txt", content);
-                        else
-                        {
-                            File.AppendAllLines("tsData.txt", new string[] { "\n =================RR=============== \n" });
-                            File.AppendAllText("tsData.txt", content);
-                        }
-                    }
+                    AppendTsData(content);
                     lock (ListClientSocket) ListClientSocket.Remove(handler);
                     handler.Shutdown(SocketShutdown.Both);
                     handler.Close();
@@ -166,6 +148,24 @@ namespace LorvoLio
             {
                 lock (ListClientSocket) ListClientSocket.Remove(handler);
                 handler.Close();
+            }
+        }
+
+        /// <summary>
+        /// Appends a request to tsData.txt in the working folder; requests that end at the same time
+        /// take turns.
+        /// </summary>
+        private void AppendTsData(string content)
+        {
+            lock (tsDataLock)
+            {
+                if (!File.Exists("tsData.txt"))
+                    File.WriteAllText("tsData.txt", content);
+                else
+                {
+                    File.AppendAllLines("tsData.txt", new string[] { "\n =================RR=============== \n" });
+                    File.AppendAllText("tsData.txt", content);
+                }
             }
         }
 
