@@ -39,8 +39,11 @@ namespace SmallLibs.Tests
             }
         }
 
-        [Fact]
-        public void AlprStateThenPlateEvent_StoresTheEventOnTheCamerasDevice()
+        /// <summary>
+        /// Runs test with the listener on a free loopback port, in a new working folder that holds a copy of the
+        /// database.
+        /// </summary>
+        private static void Listening(Action<string, int> test)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(dir);
@@ -55,7 +58,19 @@ namespace SmallLibs.Tests
                 probe.Stop();
                 AsynchronousSocketListener listener = new AsynchronousSocketListener();
                 new Thread(() => listener.StartListening("127.0.0.1", port)) { IsBackground = true }.Start();
+                test(dir, port);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
+        }
 
+        [Fact]
+        public void AlprStateThenPlateEvent_StoresTheEventOnTheCamerasDevice()
+        {
+            Listening((dir, port) =>
+            {
                 // The ALPR server's camera 1 is the stand-in's /ch2, CMS device 2.
                 Assert.Equal("200 OK", Send(port, "{\"Mode\":\"SendAlprState\",\"DeviceIP\":\"127.0.0.1\",\"DevicePort\":\"80\",\"DeviceChannel\":\"0\",\"State\":\"ALPR_System\",\"Time\":\"2024-05-01 12:00:00\"," +
                     "\"Memo\":\"[CAMNUM:1][Gate:North:rtsp://127.0.0.1:8081/ch2][ALPR_UVR][PICTURES_FOLDER:D:/ALPR/Pictures]\"}"));
@@ -85,29 +100,14 @@ namespace SmallLibs.Tests
                 LPR_Camera camera = Assert.Single(config.ListCamera);
                 Assert.Equal("127.0.0.1", camera.RTSP);
                 Assert.Equal("rtsp://127.0.0.1:8081/ch2", camera.FullRTSP);
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(cwd);
-            }
+            });
         }
 
         [Fact]
         public void ARequestEndingInABlankLine_IsClosedAndTheNextOneAnswered()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(dir);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "avm600system.db3"), Path.Combine(dir, "avm600system.db3"));
-            string cwd = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(dir);
-            try
+            Listening((dir, port) =>
             {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                AsynchronousSocketListener listener = new AsynchronousSocketListener();
-                new Thread(() => listener.StartListening("127.0.0.1", port)) { IsBackground = true }.Start();
                 Assert.StartsWith("400 Bad Request", Send(port, "not json"));
 
                 // No reply to it, but the connection is closed.
@@ -118,11 +118,7 @@ namespace SmallLibs.Tests
                     Assert.Equal("", new StreamReader(client.GetStream(), Encoding.ASCII).ReadToEnd());
                 }
                 Assert.StartsWith("400 Bad Request", Send(port, "not json"));
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(cwd);
-            }
+            });
         }
     }
 }
