@@ -185,15 +185,16 @@ namespace QEagleEyesPlayback
 
                                 // Conversion reads the AVC files written above, so it must run
                                 // after download.Close(). The AVC source is deleted only after
-                                // TransformAVI returns.
-                                if (m_CurrentBackupData.IsToAVI)
+                                // TransformAVI returns. A cancelled or failed download is not converted.
+                                if (m_CurrentBackupData.IsToAVI && m_CurrentBackupData.State == CQBackupData.States.Backup)
                                 {
                                     TransformAVI(m_CurrentBackupData);
                                     CQEagleEyes_Dwonload.DeleteAVCFile(opendata.download_avc);
                                 }
-                                // In this branch, every item that reaches this point is marked
-                                // Compelete, including one that failed to open.
-                                m_CurrentBackupData.State = CQBackupData.States.Compelete;
+                                // Only a download that ran to the end is marked Compelete. A cancelled
+                                // item keeps Cancel for the cleanup below, a failed one keeps Fail.
+                                if (m_CurrentBackupData.State == CQBackupData.States.Backup)
+                                    m_CurrentBackupData.State = CQBackupData.States.Compelete;
                                 break;
 
                             case PlaybackTargets.CMS_Record:
