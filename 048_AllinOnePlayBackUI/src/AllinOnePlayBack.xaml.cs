@@ -138,6 +138,7 @@ namespace AllinOnePlayBack.UI
                     var matches = one.Sub.Where(x => x.DeviceID == deviceid);
                     if (matches.Count() > 0)
                     {                        
+                        res = true;
                         m_CurrentIPDeviceItem = new Define.IPDeviceItem(matches.First());
 			            Open();
                         break;
