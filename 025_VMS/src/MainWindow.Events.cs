@@ -207,7 +207,7 @@ namespace VMS
                 ShowMessage(Text("MW:msgNoEventPlayback", "The event cannot be played back."), WPFMessageBoxImage.Error);
                 return;
             }
-            // A QuickPlay plays the ranges of all its starts into one shared file: one event at a time, each in a new one.
+            // One event plays at a time, each in a new QuickPlay.
             if (m_QuickPlay != null && m_QuickPlay.Parent != null)
             {
                 ShowMessage(Text("MW:msgEventPlaying", "Close the event playing first."), WPFMessageBoxImage.Information);

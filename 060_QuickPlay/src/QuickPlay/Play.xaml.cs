@@ -243,8 +243,9 @@ namespace QuickPlay
             this.Quickplayui.Message = "Get Recording Data..";
             this.button_close.IsEnabled = false;
             this.button_changeplaytime.IsEnabled = false;
-            // This list is what RecordCGI.Download receives. Each call to Start adds one more
-            // range to it.
+            // This list is what RecordCGI.Download receives. Each call to Start puts its own
+            // range in it, in place of an earlier one.
+            m_BackupList.Clear();
             m_BackupList.Add(new QRecordService.Define.RecordData(begin, end, ""));
 
             RecordCGI.Key = deviceid;
