@@ -182,6 +182,14 @@ namespace QRecordUI_CMS
 							if (checkRead.Count > 0)
 							{
 								connection = ((Socket)checkRead[0]).Accept();
+								// Only the failover server this recorder is set to may connect, since the server time it sends sets the clock.
+								if (!((IPEndPoint)connection.RemoteEndPoint).Address.Equals(IPAddress.Parse(fosTarget.IP)))
+								{
+									connection.Close();
+									connection = null;
+									checkRead.Clear();
+									break;
+								}
 								this.m_MainUI.FOSBackupState = FOSBackupStates.Connected;
 								sendBuffer = new byte[connection.SendBufferSize];
 								receiveBuffer = new byte[connection.ReceiveBufferSize];
