@@ -122,6 +122,29 @@ namespace JalbeRen.Tests
             Directory.Delete(dir, true);
         }
 
+        [Fact]
+        public void ReadsTheFramesOfAFileWhoseVideoChunksAreInterleavedWithAudio()
+        {
+            var frames = Media.H264Frames();
+            string dir = Media.NewFolder();
+            string es = Path.Combine(dir, "test.es"), file = Path.Combine(dir, "test.mp4");
+            File.WriteAllBytes(es, frames.SelectMany(x => x.AnnexB()).ToArray());
+            // ffmpeg puts audio chunks between the video chunks, and one sample-to-chunk entry
+            // covers several chunks of the same sample count.
+            Media.Run("ffmpeg", "-v error -framerate 25 -f h264 -i \"" + es + "\" -f lavfi -i sine=sample_rate=8000 -c:v copy -c:a aac -shortest \"" + file + "\"");
+            var reader = new CQMP4Reader();
+            reader.Open(file);
+            var sample = new CQMediaSample();
+            foreach (var frame in frames)
+            {
+                reader.GetNextSample(sample);
+                Assert.Equal(frame.Avcc(), sample.Frame.ToArray());
+            }
+            Assert.True(reader.IsEnd());
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
         /// <summary>
         /// The moov a reader read, written again as the merge does, is the moov in the file.
         /// </summary>

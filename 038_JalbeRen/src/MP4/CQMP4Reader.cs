@@ -315,34 +315,40 @@ namespace JalbeRen.MP4
                         ulong offset = 0;
                         try
                         {
-                            if (trak.mdia.minf.stbl.stco != null)
+                            //本条目的块到下一条目的首块为止，最后一条到最后一块
+                            uint lastChunk = i + 1 < trak.mdia.minf.stbl.stsc.Table.Count ? trak.mdia.minf.stbl.stsc.Table[i + 1].FirstChunk - 1 : (uint)(trak.mdia.minf.stbl.stco != null ? trak.mdia.minf.stbl.stco.Table.Count : trak.mdia.minf.stbl.co64.Table.Count);
+                            for (uint chunk = trak.mdia.minf.stbl.stsc.Table[i].FirstChunk; chunk <= lastChunk; chunk++)
                             {
-                                offset = trak.mdia.minf.stbl.stco.Table[(int)trak.mdia.minf.stbl.stsc.Table[i].FirstChunk - 1];
-                            }
-                            else if (trak.mdia.minf.stbl.co64 != null)
-                            {
-                                offset = trak.mdia.minf.stbl.co64.Table[(int)trak.mdia.minf.stbl.stsc.Table[i].FirstChunk - 1];
-                            }
-                            long pos = 0;
-                            for (int j = 0; j < trak.mdia.minf.stbl.stsc.Table[i].SamplePerChunk; j++)
-                            {
-                                try
+                                if (trak.mdia.minf.stbl.stco != null)
                                 {
-                                    if (ii == 0)
-                                    {
-                                        pos = (long)offset;
-                                        MediaIndexs[ii].Pos = pos;
-                                    }
-                                    else
-                                    {
-                                        MediaIndexs[ii].Pos= MediaIndexs[ii - 1].Pos + MediaIndexs[ii - 1].Size;
-                                    }
-                                    ii++;
+                                    offset = trak.mdia.minf.stbl.stco.Table[(int)chunk - 1];
                                 }
-                                catch (Exception e)
+                                else if (trak.mdia.minf.stbl.co64 != null)
                                 {
-                                    Trace.WriteLine(e.Message);
-                                    Trace.WriteLine(e.StackTrace);
+                                    offset = trak.mdia.minf.stbl.co64.Table[(int)chunk - 1];
+                                }
+                                long pos = 0;
+                                for (int j = 0; j < trak.mdia.minf.stbl.stsc.Table[i].SamplePerChunk; j++)
+                                {
+                                    try
+                                    {
+                                        //每块的第一帧从块偏移开始
+                                        if (j == 0)
+                                        {
+                                            pos = (long)offset;
+                                            MediaIndexs[ii].Pos = pos;
+                                        }
+                                        else
+                                        {
+                                            MediaIndexs[ii].Pos= MediaIndexs[ii - 1].Pos + MediaIndexs[ii - 1].Size;
+                                        }
+                                        ii++;
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Trace.WriteLine(e.Message);
+                                        Trace.WriteLine(e.StackTrace);
+                                    }
                                 }
                             }
                         }
