@@ -145,6 +145,24 @@ namespace JalbeRen.Tests
             Directory.Delete(dir, true);
         }
 
+        [Fact]
+        public void ReadsAFileWithoutASyncSampleTableAsAllKeyFrames()
+        {
+            string dir = Media.NewFolder();
+            string file = Path.Combine(dir, "intra.mp4");
+            // With every frame a key frame, ffmpeg writes no stss.
+            Media.Run("ffmpeg", "-v error -f lavfi -i testsrc=size=320x180:rate=25 -frames:v 50 -pix_fmt yuv420p -c:v libx264 -g 1 \"" + file + "\"");
+            var reader = new CQMP4Reader();
+            reader.Open(file);
+            Assert.Equal(Media.FrameCount, reader.MediaIndexs.Count);
+            Assert.True(reader.MediaIndexs.All(x => x.IsKeyFrame));
+            // Seeking lands on the frame itself, the first at or after the time.
+            reader.Seek(TimeSpan.FromSeconds(1.1));
+            Assert.Equal(28, reader.VideoIndex);
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
         /// <summary>
         /// The moov a reader read, written again as the merge does, is the moov in the file.
         /// </summary>

@@ -236,7 +236,15 @@ namespace JalbeRen.MP4
                     }
                     #region 关键帧标记
                     int lasti = 0;
-                    for (int i = 0; i < trak.mdia.minf.stbl.stss.Table.Count; i++)
+                    if (trak.mdia.minf.stbl.stss == null)//没有stss，每一帧都是关键帧
+                    {
+                        for (int i = 0; i < MediaIndexs.Count; i++)
+                        {
+                            MediaIndexs[i].IsKeyFrame = true;
+                            MediaIndexs[i].KeyIndex = i;
+                        }
+                    }
+                    for (int i = 0; trak.mdia.minf.stbl.stss != null && i < trak.mdia.minf.stbl.stss.Table.Count; i++)
                     {
                         try
                         {
