@@ -163,6 +163,43 @@ namespace JalbeRen.Tests
             Directory.Delete(dir, true);
         }
 
+        [Fact]
+        public void WritesGOPsThatStartNewChunksAndReadsThemBack()
+        {
+            var frames = Media.H264Frames();
+            string dir = Media.NewFolder();
+            string file = Path.Combine(dir, "test.mp4");
+            var gops = Enumerable.Range(0, frames.Count / 10).Select(x => frames.Skip(x * 10).Take(10).ToList()).ToList();
+            var writer = new CQMP4Writer();
+            writer.SPS = Media.Nal(7);
+            writer.PPS = Media.Nal(8);
+            // Room for about one GOP, so the GOPs after the first start chunks of their own.
+            writer.MaxChunkSize = gops.Max(x => x.Sum(f => f.Avcc().Length)) + 1;
+            writer.AddVideoStream(TimeSpan.FromSeconds(2), Media.Width, Media.Height, "H264");
+            using (var stream = new FileStream(file, FileMode.Create))
+            {
+                writer.Open(stream);
+                foreach (var gop in gops)
+                {
+                    writer.WriteVideoGOP(gop.SelectMany(x => x.Avcc()).ToArray(), gop.Select(x => (uint)x.Avcc().Length).ToList(), TimeSpan.FromTicks(Media.FrameDuration.Ticks * gop.Count));
+                }
+                writer.Close();
+            }
+            Assert.Equal(frames.Count, Media.DecodedFrames(file));
+
+            var reader = new CQMP4Reader();
+            reader.Open(file);
+            Assert.True(reader.moov.traks[0].mdia.minf.stbl.co64.Table.Count > 1);
+            var sample = new CQMediaSample();
+            foreach (var frame in frames)
+            {
+                reader.GetNextSample(sample);
+                Assert.Equal(frame.Avcc(), sample.Frame.ToArray());
+            }
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
         /// <summary>
         /// The moov a reader read, written again as the merge does, is the moov in the file.
         /// </summary>

@@ -392,7 +392,7 @@ namespace JalbeRen.MP4 {
                 if (size >= MaxChunkSize) {
                     m_VideoTrack.mdia.minf.stbl.co64.Table.Add((ulong)m_Writer.BaseStream.Position);
                     m_VideoTrack.mdia.minf.stbl.co64.Entries = (uint)m_Box_moov.traks.First().mdia.minf.stbl.co64.Table.Count;
-                    m_VideoTrack.mdia.minf.stbl.stsc.Table.Add(new CQMP4Box_stsc.TableData(m_VideoTrack.mdia.minf.stbl.co64.Entries, 0x01, 0x01));
+                    m_VideoTrack.mdia.minf.stbl.stsc.Table.Add(new CQMP4Box_stsc.TableData(m_VideoTrack.mdia.minf.stbl.co64.Entries, (uint)sizes.Count, 0x01));
                     m_VideoTrack.mdia.minf.stbl.stsc.Entries = (uint)m_Box_moov.traks.First().mdia.minf.stbl.stsc.Table.Count;
                     m_ChunkOffset = m_Writer.BaseStream.Position;
                     m_ChunkSize = gop_size;
