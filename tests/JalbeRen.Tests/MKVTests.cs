@@ -78,6 +78,50 @@ namespace JalbeRen.Tests
         }
 
         [Fact]
+        public void WritesGOPBatchesWhoseFramesKeepTheirTimesAcrossTheClustersABatchOpens()
+        {
+            var frames = Media.H264Frames();
+            string dir = Media.NewFolder();
+            string file = Path.Combine(dir, "gops.mkv");
+            var writer = new CQMKVWriter();
+            writer.AddVideo_H264(Media.Width, Media.Height, new TimeSpan(), CQMKVWriter.BuildH264Codecdata(Media.Nal(7), Media.Nal(8)));
+            writer.AddAudio_ULAW(1, 8, 8000, null);
+            using (var stream = new FileStream(file, FileMode.Create))
+            {
+                writer.Open(stream);
+                // One GOP, then four: the second batch opens a new cluster at frame 30, its key
+                // frame after more than MaxBlockCount blocks.
+                foreach (var batch in new[] { new[] { 0, 10 }, new[] { 10, 50 } })
+                {
+                    var data = new MemoryStream();
+                    var gops = new List<CQMediaFrameData>();
+                    for (int i = batch[0]; i < batch[1]; i++)
+                    {
+                        byte[] frame = frames[i].Avcc(), audio = Media.Ulaw(i);
+                        data.Write(frame, 0, frame.Length);
+                        data.Write(audio, 0, audio.Length);
+                        gops.Add(new CQMediaFrameData { Stream = 1, IsKey = frames[i].IsKey, Size = (uint)frame.Length });
+                        gops.Add(new CQMediaFrameData { Stream = 2, Size = (uint)audio.Length });
+                    }
+                    writer.WriteGOP(data.ToArray(), gops, TimeSpan.FromTicks(Media.FrameDuration.Ticks * (batch[1] - batch[0])));
+                }
+                writer.Close();
+            }
+            Assert.Equal(frames.Count, Media.DecodedFrames(file));
+
+            var reader = new CQMKVReader();
+            reader.Open(file);
+            var video = reader.MediaIndexs.Where(x => x.SampleType == QSampleTypes.Video).ToList();
+            Assert.Equal(frames.Count, video.Count);
+            for (int i = 0; i < video.Count; i++)
+            {
+                Assert.Equal(TimeSpan.FromTicks(Media.FrameDuration.Ticks * i), video[i].Time);
+            }
+            reader.Close();
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void ReadsTheFramesOfATrackEntryHoldingAFieldTheReaderDoesNotKeep()
         {
             string dir = Media.NewFolder();

@@ -325,8 +325,8 @@ namespace JalbeRen.MKV
             int videoCount = gops.Count(x => x.Stream == 1);
             double videoFrameSeconds = duration.TotalSeconds / videoCount;
 
-            // Resets every track's running time, so block timecodes in this batch are relative to
-            // the batch start.
+            // Resets every track's running time, so track times in this batch are relative to the
+            // batch start.
             for (int i = 0; i < this.m_StreamTime.Count; i++)
             {
                 this.m_StreamTime[this.m_StreamTime.ElementAt(i).Key] = new TimeSpan();;
@@ -357,8 +357,8 @@ namespace JalbeRen.MKV
                 {
                     this.m_Cluster = new CQCluster();
                     this.m_Segment.Clusters.Add(this.m_Cluster);
-                    this.m_Cluster.Timecode.Value = (uint)this.m_StreamTime[stream].TotalMilliseconds;
-                    this.m_ClusterTime = this.m_Duration;
+                    this.m_Cluster.Timecode.Value = (uint)(this.m_Duration + this.m_StreamTime[stream]).TotalMilliseconds;
+                    this.m_ClusterTime = this.m_Duration + this.m_StreamTime[stream];
                 }
 
                 var block = new CQSimpleBlock((ulong)frame.Length);
@@ -366,7 +366,7 @@ namespace JalbeRen.MKV
                 block.IsKeyFrame = iskey;
                 // The block timecode is a signed 16-bit millisecond offset from the cluster time,
                 // so a cluster must span less than about 32.7 s.
-                block.Timecode = (short)(this.m_StreamTime[stream]).TotalMilliseconds;
+                block.Timecode = (short)(this.m_Duration + this.m_StreamTime[stream] - this.m_ClusterTime).TotalMilliseconds;
 
                 if (!m_LastBlocks.ContainsKey(block.TrackNumber))
                 {
