@@ -12,7 +12,7 @@ namespace JalbeRen.Asf
         CQHeaderObject m_HeaderObject;
         CQFilePropertiesObject m_FilePropertiesObject;
         CQCodecListObject m_CodecListObject;
-        CQStreamPropertiesObject m_StreamPropertiesObject;
+        List<CQStreamPropertiesObject> m_StreamPropertiesObjects;
         CQDataObject m_DataObject;
         CQSimpleIndexObject m_SimpleIndexObject;
         CQStreamBitrateProperties m_StreamBitrateProperties;
@@ -32,6 +32,7 @@ namespace JalbeRen.Asf
         {
             var rtb = true;
             m_Reader = new BinaryReader(File.OpenRead(name));
+            m_StreamPropertiesObjects = new List<CQStreamPropertiesObject>();
             List<CQAsfObject> objs;
             Parse_ObjList(0, m_Reader.BaseStream.Length, out objs);
             foreach (var obj in objs)
@@ -55,7 +56,9 @@ namespace JalbeRen.Asf
                                     Parse_CodecListObject(a2, out m_CodecListObject);
                                     break;
                                 case StreamPropertiesObjectString:
-                                    Parse_StreamPropertiesObject(a2, out m_StreamPropertiesObject);
+                                    CQStreamPropertiesObject streamProperties;
+                                    Parse_StreamPropertiesObject(a2, out streamProperties);
+                                    m_StreamPropertiesObjects.Add(streamProperties);
                                     break;
                                 case StreamBitratePropertiesString:
                                     Parse_StreamBitrateProperties(a2, out m_StreamBitrateProperties);
