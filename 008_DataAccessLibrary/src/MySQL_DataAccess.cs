@@ -1797,8 +1797,6 @@ namespace DataAccessLibrary
         {
             lock (syncRoot) // Start lock if using only 1 instance.
             {
-                DeleteOldDBFiles();
-
                 // Create StreamWriter here to log the Recovery status.
                 using (StreamWriter sw = new StreamWriter(Environment.CurrentDirectory + @"\logs\DBLog_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log", true))
                 {
@@ -1833,6 +1831,8 @@ namespace DataAccessLibrary
 
                         if (File.Exists(path))
                         {
+                            DeleteOldDBFiles();
+
                             try
                             {
                                 Process p = new Process();

@@ -185,4 +185,43 @@ namespace DataAccess.Tests
             Assert.Equal(7, my.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
         }
     }
+
+    /// <summary>
+    /// MySQL_DataAccess's recovery and import in a program folder of their own. Under Mono their fixed Windows paths
+    /// ("C:\Program Files (x86)\...") name folders under the working directory, which these tests set.
+    /// </summary>
+    [Collection("WorkingDirectory")]
+    public class MySQLMaintenanceTests
+    {
+        private static readonly string Config = Path.Combine(Path.GetDirectoryName(typeof(MySQLMaintenanceTests).Assembly.Location), "MainControlPanel.exe.config");
+
+        private static void InProgramFolder(Action<string> test)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(Path.Combine(folder, "logs"));
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                test(folder);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+        }
+
+        [Fact]
+        public void RecoveryDB_WithNoBackupKeepsTheLiveFiles()
+        {
+            InProgramFolder(folder =>
+            {
+                string live = Path.Combine(folder, "C:", "Program Files (x86)", "MySQL", "MySQL Server 5.0", "data", "avm600system");
+                Directory.CreateDirectory(live);
+                File.WriteAllText(Path.Combine(live, "avmediaserver.frm"), "");
+                new MySQL_DataAccess(Config).RecoveryDB();
+                Assert.True(File.Exists(Path.Combine(live, "avmediaserver.frm")));
+            });
+        }
+    }
 }
