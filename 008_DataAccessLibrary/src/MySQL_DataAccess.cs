@@ -1583,7 +1583,7 @@ namespace DataAccessLibrary
             psi.RedirectStandardOutput = true;
             psi.WorkingDirectory = Environment.CurrentDirectory;
 
-            Process p = Process.Start(psi);
+            Process p = new Process { StartInfo = psi };
 
             p.OutputDataReceived += new DataReceivedEventHandler((o, e) => { Console.Out.WriteLine(e.Data); });
             p.ErrorDataReceived += new DataReceivedEventHandler((o, e) => { Console.Error.WriteLine(e.Data); });

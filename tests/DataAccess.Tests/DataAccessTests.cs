@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Diagnostics;
 using System.IO;
 using DataAccessLibrary;
 using Xunit;
@@ -221,6 +222,23 @@ namespace DataAccess.Tests
                 File.WriteAllText(Path.Combine(live, "avmediaserver.frm"), "");
                 new MySQL_DataAccess(Config).RecoveryDB();
                 Assert.True(File.Exists(Path.Combine(live, "avmediaserver.frm")));
+            });
+        }
+
+        [Fact]
+        public void ImportDB_RunsTheClientOnce()
+        {
+            InProgramFolder(folder =>
+            {
+                // A mysql.exe that counts its runs. Mono looks it up by its whole name and starts it with its
+                // backslashes as folders: a link at each.
+                File.WriteAllText("mysql.sh", "#!/bin/sh\necho run >> runs.txt\n");
+                Process.Start("chmod", "+x mysql.sh").WaitForExit();
+                Directory.CreateDirectory(Path.Combine(folder, "C:", "Program Files (x86)", "MySQL", "MySQL Server 5.0", "bin"));
+                foreach (string exe in new[] { @"C:\Program Files (x86)\MySQL\MySQL Server 5.0\bin\mysql.exe", "C:/Program Files (x86)/MySQL/MySQL Server 5.0/bin/mysql.exe" })
+                    Process.Start("ln", "-s \"" + Path.Combine(folder, "mysql.sh") + "\" \"" + exe + "\"").WaitForExit();
+                Assert.Equal(0, new MySQL_DataAccess(Config).ImportDB("dump.sql"));
+                Assert.Single(File.ReadAllLines("runs.txt"));
             });
         }
     }
