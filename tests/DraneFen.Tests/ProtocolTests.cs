@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DraneFen.Protocol.Http;
+using DraneFen.Protocol.Http.Define;
 using DraneFen.Protocol.RTP;
 using DraneFen.Protocol.RTP.Parse;
 using Xunit;
@@ -114,6 +115,18 @@ namespace DraneFen.Tests
             Assert.Equal(new IQHttpCache[] { taker }, removed);
             caches.Process(new CQHttpRequest(), new CQHttpResponse(), null);
             Assert.Equal(new[] { 2, 1, 1 }, new[] { other.Calls, taker.Calls, later.Calls });
+        }
+
+        [Fact]
+        public void DigestAnswerToAQopChallengeHashesItsCountAndClientNonce()
+        {
+            // RFC 2617's example, with its client nonce.
+            CQAuthBuilder auth = new CQAuthBuilder() { Method = "GET", Uri = "/dir/index.html", Cnonce = "0a4f113b" };
+            auth.SetUserInfo("Mufasa:Circle Of Life");
+            string hr;
+            Assert.True(auth.Build("Digest realm=\"testrealm@host.com\", qop=\"auth,auth-int\", nonce=\"dcd98b7102dd2f0e8b11d0f600bfb0c093\"", out hr));
+            Assert.Equal("6629fae49393a05397450978507c4ef1", hr);
+            Assert.EndsWith("response=\"6629fae49393a05397450978507c4ef1\", qop=auth, nc=00000001, cnonce=\"0a4f113b\"\r\n", auth.ToString());
         }
     }
 }

@@ -15,6 +15,9 @@ namespace DraneFen.Protocol.Http.Define
         public string Realm { get; set; }                         /* REQUIRED */
         public string Response { get; set; }                      /* REQUIRED */
         public string Method { get; set; }                        /* SHOULD */
+        public string Qop { get; set; }                           /* with a challenge's qop */
+        public string Nc { get; set; }                            /* with a challenge's qop */
+        public string Cnonce { get; set; }                        /* with a challenge's qop */
         public AuthTypes Auth_Type { get; set; }
         /* Build a string that contains a Authorization-response.     */
         public string BuildResponse()
@@ -29,8 +32,10 @@ namespace DraneFen.Protocol.Http.Define
             string A2 = this.Method + ":" + this.Uri;
             string md5Ha2 = CreateMD5Hash(A2);
 
+            /* -- with qop, nonce count, client nonce and qop follow the nonce */
             cipher_string = CreateMD5Hash(md5Ha1 + ":" +
                  this.Nonce + ":" +
+                 (string.IsNullOrEmpty(this.Qop) ? "" : this.Nc + ":" + this.Cnonce + ":" + this.Qop + ":") +
                 md5Ha2
                 );
 

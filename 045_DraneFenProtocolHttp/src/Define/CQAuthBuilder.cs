@@ -6,6 +6,7 @@ namespace DraneFen.Protocol.Http.Define
     public class CQAuthBuilder : CQAuth
     {
         private string m_Auth;
+        private int m_Count;
 
         /// <summary>
         /// :를 잘라 User와 Password를 설정한다.(single variable)
@@ -37,7 +38,11 @@ namespace DraneFen.Protocol.Http.Define
                 case AuthTypes.Digest:
                     {
                         string hr = "Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"";
-                        string hs = string.Format(hr, UserName, Realm, Nonce, Uri, m_Auth);
+                        if (!string.IsNullOrEmpty(Qop))
+                        {
+                            hr += ", qop={5}, nc={6}, cnonce=\"{7}\"";
+                        }
+                        string hs = string.Format(hr, UserName, Realm, Nonce, Uri, m_Auth, Qop, Nc, Cnonce);
                         text += hs;
                         break;
                     }
@@ -105,6 +110,14 @@ namespace DraneFen.Protocol.Http.Define
                             {
                                 this.Response = s.Substring("response=".Length);
                                 this.Response = this.Response.Replace("\"", "");
+                            }
+                            else if (s.StartsWith("qop="))
+                            {
+                                // "auth" is the quality answered (auth-int would hash the body too); each answer
+                                // counts up, with one client nonce.
+                                this.Qop = "auth";
+                                this.Nc = (++m_Count).ToString("x8");
+                                this.Cnonce = this.Cnonce ?? Guid.NewGuid().ToString("N");
                             }
                         }
                         hr = m_Auth = BuildResponse();
