@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DraneFen.Protocol.Http;
 using DraneFen.Protocol.Http.Define;
 using DraneFen.Protocol.RTP;
@@ -127,6 +128,17 @@ namespace DraneFen.Tests
             Assert.True(auth.Build("Digest realm=\"testrealm@host.com\", qop=\"auth,auth-int\", nonce=\"dcd98b7102dd2f0e8b11d0f600bfb0c093\"", out hr));
             Assert.Equal("6629fae49393a05397450978507c4ef1", hr);
             Assert.EndsWith("response=\"6629fae49393a05397450978507c4ef1\", qop=auth, nc=00000001, cnonce=\"0a4f113b\"\r\n", auth.ToString());
+        }
+
+        [Fact]
+        public void HeaderBlockWithRangeAndAcceptEncodingParses()
+        {
+            CQHttpHeader header = new CQHttpHeader();
+            object ok = typeof(CQHttpHeader).GetMethod("ParseHeader", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(header, new object[] { "GET /video.mp4 HTTP/1.1\r\nRange: bytes=10-19\r\nAccept-Encoding: gzip\r\nContent-Length: 5\r\n\r\n" });
+            Assert.True((bool)ok);
+            Assert.Equal(new long[] { 10, 19, 5 }, new[] { header.Range.Begin, header.Range.End, header.ConentLength });
+            Assert.Equal(new[] { "gzip" }, header.Encode.EncodingTypes);
         }
     }
 }

@@ -29,6 +29,8 @@ namespace DraneFen.Protocol.Http
         public CQHttpHeader()
         {
             this.Headers = new Dictionary<string, string>();
+            this.Range = new CQContentRange();
+            this.Encode = new CQEncoding();
         }
 
         public bool ParseResponse(byte[] data, int len)
@@ -96,9 +98,6 @@ namespace DraneFen.Protocol.Http
                                 }
                                 if (x[0].ToUpperInvariant() == "Range".ToUpperInvariant())
                                 {
-                                    // Range and Encode are never created by the constructor, so
-                                    // they must be assigned before a Range or Accept-Encoding
-                                    // header arrives.
                                     this.Range.Parse(x[1]);
                                 }
                                 else if (x[0].ToUpperInvariant() == "Accept-Encoding".ToUpperInvariant())
