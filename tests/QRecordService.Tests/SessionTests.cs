@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using QRecordComponent.DB;
+using QRecordComponent.DB.Define;
+using QRecordUIDB.Define;
 using Xunit;
 
 namespace QRecordService.Tests
@@ -183,6 +186,34 @@ namespace QRecordService.Tests
             // Ten GOPs of 0.4 s from the key frame before 1 s (frame 20, at 0.84 s).
             Assert.Equal(T0.AddSeconds(0.84), data.MKV_SplitTime);
             Assert.Equal(TimeSpan.FromSeconds(4), data.MKV_SplitDuration);
+        }
+
+        [Fact]
+        public void ForwardPlaybackGoesOnToTheDaysNextRangeBeforeTheNextDay()
+        {
+            // The main stream (102) records from 0 s to 10 s, the sub stream's file runs from 5 s to 15 s, so the day's
+            // second range is the sub stream's 10 s to 15 s; the main stream records again the next day.
+            string dir = JalbeRen.Tests.Media.NewFolder();
+            CameraData camera = new CameraData() { Channel = 1, DB_PlayFileManager = Path.Combine(dir, "PlayFileManger.db") };
+            camera.Streams.Add(new CameraStreamData() { Key = 101, Channel = 1, Camera_Parent = camera });
+            camera.Streams.Add(new CameraStreamData() { Key = 102, Channel = 2, Camera_Parent = camera });
+            using (CQPlayFileManager pm = new CQPlayFileManager())
+            {
+                pm.Open(camera.DB_PlayFileManager);
+                pm.AddNewPlayFile(102, T0, T0.AddSeconds(10), Path.Combine(r.Dir, "0.mkv"), CQPlayFileMangerData.EventRecordStates.None, 0, 0, "", CQPlayFileMangerData.MelbetraEdgeTypes.None);
+                pm.AddNewPlayFile(101, T0.AddSeconds(5), T0.AddSeconds(15), Path.Combine(r.Dir, "1.mkv"), CQPlayFileMangerData.EventRecordStates.None, 0, 0, "", CQPlayFileMangerData.MelbetraEdgeTypes.None);
+                pm.AddNewPlayFile(102, T0.AddDays(1), T0.AddDays(1).AddSeconds(10), Path.Combine(r.Dir, "2.mkv"), CQPlayFileMangerData.EventRecordStates.None, 0, 0, "", CQPlayFileMangerData.MelbetraEdgeTypes.None);
+                pm.ClearIsRecording();
+            }
+
+            QRecordService.HTTP.CQGetRecordFile file = new QRecordService.HTTP.CQGetRecordFile();
+            file.Open(camera, T0.AddSeconds(9));
+            do
+            {
+                file.GetMediaData();
+            } while (file.FrameTime < T0.AddSeconds(10.5) && !file.IsEnd);
+            Assert.InRange(file.FrameTime, T0.AddSeconds(10.5), T0.AddSeconds(15));
+            Directory.Delete(dir, true);
         }
     }
 }

@@ -196,9 +196,9 @@ namespace QRecordService.HTTP
                     }
                     break;
                 case QRecordComponent.DB.CQPlayFileManager.SearchPlaybackTypes.NextDay:
-                    // Uses the current range's end as the reference day. Throws when there is no
-                    // current range.
-                    if (m_PlayBackRanges.Count > 0)
+                    // Steps to the next day only when the current range ends the loaded day, with
+                    // its end as the reference day. Throws when there is no current range.
+                    if (m_PlayBackRanges.Count > 0 && m_PlayBackRanges.Last().End_Merge <= m_CurrentPlaybackRange.End_Merge)
                         NextDatePlayRangeData(m_CurrentPlaybackRange.End_Merge);
 
                     break;
