@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using DraneFen.Protocol.Http;
 using QRecordComponent.DB;
 using QRecordComponent.DB.Define;
 using QRecordUIDB.Define;
@@ -96,6 +99,41 @@ namespace QRecordService.Tests
                 Assert.Equal(Enumerable.Range(0, 5).Select(i => T0.AddSeconds(1.64 - 0.4 * i)), times.Skip(times.Count - 5));
                 Assert.Throws<EndOfStreamException>(() => c.Read(1));
             }
+        }
+
+        [Theory]
+        [InlineData("/PLAYBACK1.CGI", "TYPE=Pause")]
+        [InlineData("/PLAYBACK2.CGI", "TYPE=Pause\r\n")]
+        public void PausedPlaybackEndsWhenTheClientLeaves(string cgi, string pause)
+        {
+            // The session on a connection of its own, without the service that closes the connections of ended
+            // sessions: only its worker ends it.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (Client c = new Client(((IPEndPoint)listener.LocalEndpoint).Port, 4096))
+            {
+                Socket socket = listener.AcceptSocket();
+                CQHttpRequest request = new CQHttpRequest() { RawUrl = cgi + "?Key=11,BeginTime=2017/04/19 10:00:01" };
+                List<CameraData> devices = new List<CameraData>() { r.Camera };
+                IQHttpSession session = cgi == "/PLAYBACK1.CGI"
+                    ? (IQHttpSession)new QRecordService.HTTP.Playback2.CQHttpSessionRecordPlayback2(socket, request) { Devices = devices }
+                    : new QRecordService.HTTP.Playback3.CQHttpSessionRecordPlayback3(socket, request) { Devices = devices };
+                Assert.True(session.Open());
+                c.ReadHeader();
+                // The stream waits on the client while the session takes the command.
+                c.Send(pause);
+                System.Threading.Thread.Sleep(1000);
+                byte[] buffer = new byte[65536];
+                while (!c.IsSilent(1000))
+                {
+                    c.Socket.Receive(buffer);
+                }
+
+                // The client closes its side; the paused session then closes the stream.
+                c.Socket.Shutdown(SocketShutdown.Send);
+                Assert.Throws<EndOfStreamException>(() => c.Read(1));
+            }
+            listener.Stop();
         }
 
         /// <summary>

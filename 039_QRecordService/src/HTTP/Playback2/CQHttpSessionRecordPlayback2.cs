@@ -184,6 +184,10 @@ namespace QRecordService.HTTP.Playback2
 
                 if (m_IsPause)
                 {
+                    if (m_IsEnd)
+                    {
+                        break;
+                    }
                     Thread.Sleep(100);
                     continue;
                 }

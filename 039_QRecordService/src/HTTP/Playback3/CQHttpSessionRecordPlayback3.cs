@@ -250,9 +250,11 @@ namespace QRecordService.HTTP.Playback3
                 }
 
                 // While paused no frames are read, so the record position holds; the loop polls
-                // every 100 ms.
+                // every 100 ms until the client leaves.
                 if (this.m_IsPause)
                 {
+                    if (this.m_IsEnd)
+                        break;
                     System.Threading.Thread.Sleep(100);
                     continue;
                 }
