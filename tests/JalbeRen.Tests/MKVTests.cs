@@ -9,8 +9,10 @@ namespace JalbeRen.Tests
 {
     public class MKVTests
     {
-        [Fact]
-        public void WritesVideoAndUlawAudioAndReadsThemBackForwardRewindAndKeyOnly()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WritesVideoAndUlawAudioAndReadsThemBackForwardRewindAndKeyOnly(bool audioFirst)
         {
             var frames = Media.H264Frames();
             string dir = Media.NewFolder();
@@ -24,8 +26,12 @@ namespace JalbeRen.Tests
                 for (int i = 0; i < frames.Count; i++)
                 {
                     var time = TimeSpan.FromTicks(Media.FrameDuration.Ticks * i);
+                    // Audio written first comes before the first key frame.
+                    if (audioFirst)
+                        writer.WriteNextSample(Media.Sample(Media.Ulaw(i), QSampleTypes.Audio, 2, false, time, Media.FrameDuration));
                     writer.WriteNextSample(Media.Sample(frames[i].Avcc(), QSampleTypes.Video, 1, frames[i].IsKey, time, Media.FrameDuration));
-                    writer.WriteNextSample(Media.Sample(Media.Ulaw(i), QSampleTypes.Audio, 2, false, time, Media.FrameDuration));
+                    if (!audioFirst)
+                        writer.WriteNextSample(Media.Sample(Media.Ulaw(i), QSampleTypes.Audio, 2, false, time, Media.FrameDuration));
                 }
                 writer.Close();
             }
@@ -77,8 +83,10 @@ namespace JalbeRen.Tests
             Directory.Delete(dir, true);
         }
 
-        [Fact]
-        public void WritesGOPBatchesWhoseFramesKeepTheirTimesAcrossTheClustersABatchOpens()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WritesGOPBatchesWhoseFramesKeepTheirTimesAcrossTheClustersABatchOpens(bool audioFirst)
         {
             var frames = Media.H264Frames();
             string dir = Media.NewFolder();
@@ -98,10 +106,14 @@ namespace JalbeRen.Tests
                     for (int i = batch[0]; i < batch[1]; i++)
                     {
                         byte[] frame = frames[i].Avcc(), audio = Media.Ulaw(i);
-                        data.Write(frame, 0, frame.Length);
-                        data.Write(audio, 0, audio.Length);
-                        gops.Add(new CQMediaFrameData { Stream = 1, IsKey = frames[i].IsKey, Size = (uint)frame.Length });
-                        gops.Add(new CQMediaFrameData { Stream = 2, Size = (uint)audio.Length });
+                        var picture = new CQMediaFrameData { Stream = 1, IsKey = frames[i].IsKey, Size = (uint)frame.Length };
+                        var sound = new CQMediaFrameData { Stream = 2, Size = (uint)audio.Length };
+                        // Audio first opens the batch with a frame that is not a key frame.
+                        foreach (var part in audioFirst ? new[] { sound, picture } : new[] { picture, sound })
+                        {
+                            data.Write(part == picture ? frame : audio, 0, (int)part.Size);
+                            gops.Add(part);
+                        }
                     }
                     writer.WriteGOP(data.ToArray(), gops, TimeSpan.FromTicks(Media.FrameDuration.Ticks * (batch[1] - batch[0])));
                 }

@@ -392,7 +392,8 @@ namespace JalbeRen.MKV
                 this.m_Cluster.SimpleBlocks.Add(block);
                 this.m_Cluster.CalculateSize();
 
-                if (iskey)
+                // A batch's new cluster is placed with its first frame, key frame or not.
+                if (iskey || this.m_IsWaitNewCluster)
                 {
                     if (this.m_IsWaitNewCluster)
                     {
@@ -500,10 +501,9 @@ namespace JalbeRen.MKV
             this.m_Writer.BaseStream.Position = m_Segment.Offset;
             WriteSegment(m_Segment);
 
-            // Until the first key frame arrives, the pending cluster is never placed in the file,
-            // and Offset stays 0. Rewriting at offset 0 would overwrite the EBML header; the trace
-            // lines mark that case.
-            if (data.Index.IsKeyFrame)
+            // A new cluster is placed with its first sample, key frame or not, so it is never
+            // rewritten at offset 0 over the EBML header; the trace lines mark that case.
+            if (data.Index.IsKeyFrame || this.m_IsWaitNewCluster)
             {
                 if (this.m_IsWaitNewCluster)
                 {
