@@ -150,9 +150,15 @@ namespace QRecordDB.Tests
             Assert.True(fix.SearchDB(m_Dir, out dbs));
             Assert.Equal(new[] { db }, dbs);
             Assert.False(fix.CheckDB(db));
-            // Started elsewhere than the program's folder, as a recorder host may be.
+            // Started elsewhere than the program's folder, as a recorder host may be, where an
+            // earlier repair that failed left its rebuilt copy.
             string cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = m_Dir;
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=aa.db"))
+            {
+                conn.Open();
+                new SQLiteCommand("create table Leftover (Id integer)", conn).ExecuteNonQuery();
+            }
             try
             {
                 Assert.True(fix.FixDB(db));
@@ -162,6 +168,11 @@ namespace QRecordDB.Tests
                 Environment.CurrentDirectory = cwd;
             }
             Assert.True(fix.CheckDB(db));
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + db))
+            {
+                conn.Open();
+                Assert.Equal(0L, new SQLiteCommand("select count(*) from sqlite_master where name='Leftover'", conn).ExecuteScalar());
+            }
 
             using (CQPlayFileManager pm = new CQPlayFileManager())
             {

@@ -41,6 +41,7 @@ namespace QReocrdDB.Fix
             if (File.Exists(fullname))
             {
                 SQLiteCommand query = null;
+                SQLiteDataReader sqlitedatareader = null;
                 try
                 {
                     List<string> tables = new List<string>();
@@ -58,7 +59,6 @@ namespace QReocrdDB.Fix
                         conn.Open();
                         query = new SQLiteCommand(conn);
                         query.CommandText = "SELECT * FROM sqlite_master WHERE type='table'";
-                        SQLiteDataReader sqlitedatareader = null;
                         sqlitedatareader = query.ExecuteReader();
                         while (sqlitedatareader.Read())
                         {
@@ -98,6 +98,13 @@ namespace QReocrdDB.Fix
                     Trace.WriteLine(ex.StackTrace);
                     ret = false;
                 }
+                // A read that failed on a damaged table leaves its reader open, and the reader
+                // keeps the file open.
+                if (sqlitedatareader != null)
+                {
+                    sqlitedatareader.Dispose();
+                    sqlitedatareader = null;
+                }
                 if (query != null)
                 {
                     query.Dispose();
@@ -111,8 +118,8 @@ namespace QReocrdDB.Fix
             return ret;
         }
         /// <summary>
-        /// Rebuilds the file from a text dump; the original is deleted before the rebuilt copy
-        /// replaces it, so a failure after that point leaves no database at that path.
+        /// Rebuilds the file from a text dump; the rebuilt copy is written over the original only
+        /// once it exists.
         /// </summary>
         public bool FixDB(string fullname_err)
         {
@@ -148,9 +155,10 @@ namespace QReocrdDB.Fix
                 content[content.Length - 1] = "COMMIT;";
                 File.WriteAllLines("_temp.tmp", content);
 
+                // An aa.db left by an earlier failed repair is removed, so the dump is not
+                // appended to its tables.
+                File.Delete("aa.db");
                 p = new Process();
-                // aa.db must not already exist, otherwise the dump is appended to old tables and
-                // File.Move below fails.
                 p.StartInfo.Arguments = "aa.db";
                 p.StartInfo.FileName = sqlite3_fullname;
                 p.StartInfo.CreateNoWindow = true; //不显示窗口
@@ -164,8 +172,10 @@ namespace QReocrdDB.Fix
                 p.Dispose();
                 p = null;
 
-                File.Delete(fullname_err);
-                File.Move("aa.db", fullname_err);
+                // The original is overwritten only by a rebuilt copy that exists; without one,
+                // the copy throws and the original stays.
+                File.Copy("aa.db", fullname_err, true);
+                File.Delete("aa.db");
 
                 //delete incomplete rows
                 SQLiteConnectionStringBuilder connstr = new SQLiteConnectionStringBuilder();
