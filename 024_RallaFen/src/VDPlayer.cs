@@ -1272,11 +1272,12 @@ namespace RallaFen
                 if (childCopy == null)
                 {
                     childCopy = new CustomPanel();
-                    childCopy.Name = draggedY + "_" + draggedX;
                     childCopy.Dock = DockStyle.Fill;
                     childCopy.Margin = new Padding(0);
                     childCopy.BackColor = (Color)Converter.ConvertFromString("#FF1A1A1A");
                 }
+                // The placeholder, found or new, takes the name of the cell it moves to.
+                childCopy.Name = draggedY + "_" + draggedX;
 
                 (tlpLive.Controls[0] as TableLayoutPanel).Controls.Add(childCopy, draggedX, draggedY);
                 (tlpLive.Controls[0] as TableLayoutPanel).SetColumnSpan(childCopy, draggedColSpan);

@@ -151,6 +151,23 @@ namespace WinForms.Tests
         }
 
         [Fact]
+        public void DraggingChannelsOntoEmptyCellsKeepsEveryPaneNamedByItsCell()
+        {
+            using (ProgramDomain program = Open("2", "2410", "4", "1"))
+            {
+                Assert.True(program.Wait(AllAlive));
+                // Door to the empty cell below Hall, then Hall onto the placeholder that Door left.
+                Assert.Equal("0,0=0_0 0,1=1_0 1,0=0_1", program.Ui(f =>
+                {
+                    foreach (string message in new[] { "MoveChannelsByDeviceId=2412,0,4,0,1", "MoveChannelsByDeviceId=2411,0,4,1,0" })
+                        f.GetType().GetMethod("MessageCallback_OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { message });
+                    TableLayoutPanel grid = (TableLayoutPanel)((TableLayoutPanel)Field(f, "tlpLive")).Controls[0];
+                    return string.Join(" ", grid.Controls.Cast<Control>().Select(pane => grid.GetColumn(pane) + "," + grid.GetRow(pane) + "=" + pane.Name).OrderBy(x => x));
+                }));
+            }
+        }
+
+        [Fact]
         public void RefusedLoginShowsTooManyUsers()
         {
             using (LiveTestKit.Camera full = new LiveTestKit.Camera("MaxUsers=0"))
