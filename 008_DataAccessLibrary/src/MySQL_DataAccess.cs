@@ -1321,9 +1321,8 @@ namespace DataAccessLibrary
 
         public string Encode(string strEnc)
         {
-            string strExist = CheckHasUnicodeWord(strEnc);
-            if(strExist!="")
-                strEnc = strExist;
+            // The whole value is encoded: UrlEncode's UTF-8 carries the characters that Big5
+            // lacks as well.
             return HttpUtility.UrlEncode(strEnc);
         }
 

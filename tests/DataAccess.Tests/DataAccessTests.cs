@@ -185,6 +185,18 @@ namespace DataAccess.Tests
             Assert.True(my.ImportSQLFile(fullDump));
             Assert.Equal(7, my.GetInfoData("SELECT * FROM avmediaserver").Tables[0].Rows.Count);
         }
+
+        [Fact]
+        public void CreateCSVFile_WritesEveryValueWholeAndUrlEncoded()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Name");
+            table.Columns.Add("City");
+            table.Rows.Add("Gate 1", "Café");
+            string file = Path.GetTempFileName();
+            new MySQL_DataAccess(Config).CreateCSVFile(table, file);
+            Assert.Equal(new[] { "Name,City", "Gate+1,Caf%c3%a9" }, File.ReadAllLines(file));
+        }
     }
 
     /// <summary>
