@@ -104,13 +104,16 @@ namespace PlaybackSkin
             if (seekbar != null)
             {
                 // Rescales Value so it keeps the same fraction of the range when Maximum moves.
-                // Example: Minimum 0, Maximum 100 changed to 200, Value 50 becomes 100. If the old
-                // Maximum equalled Minimum, the division gives an infinite or NaN result.
+                // Example: Minimum 0, Maximum 100 changed to 200, Value 50 becomes 100. An empty
+                // old range has no fraction to keep, so Value stays.
                 double NewInterval = (double)args.NewValue - seekbar.Minimum;
                 double OldInterval = (double)args.OldValue - seekbar.Minimum;
                 double value = seekbar.Value - seekbar.Minimum;
-                value /= OldInterval;
-                value *= NewInterval;
+                if (OldInterval != 0)
+                {
+                    value /= OldInterval;
+                    value *= NewInterval;
+                }
                 seekbar.Value = value + seekbar.Minimum;
             }
         }
@@ -137,8 +140,11 @@ namespace PlaybackSkin
                 double NewInterval = seekbar.Maximum - (double)args.NewValue;
                 double OldInterval = seekbar.Maximum - (double)args.OldValue;
                 double value = seekbar.Value - (double)args.OldValue;
-                value /= OldInterval;
-                value *= NewInterval;
+                if (OldInterval != 0)
+                {
+                    value /= OldInterval;
+                    value *= NewInterval;
+                }
                 seekbar.Value = value + (double)args.NewValue;
 
             }
@@ -223,7 +229,8 @@ namespace PlaybackSkin
         }
         /// <summary>
         /// Adds a collapsed tip adorner over the thumb when enabled. When disabled, removes every
-        /// adorner on the thumb, not only this one. Each enable call adds another adorner.
+        /// adorner on the thumb, not only this one. Each enable call adds another adorner. A thumb
+        /// with no adorner layer above it shows no tip.
         /// </summary>
         private void UpdateIsShowThumbTip()
         {
@@ -231,18 +238,18 @@ namespace PlaybackSkin
             {
                 if (IsShowThumbTip)
                 {
-                    // The adorner layer is looked up from the thumb, so the thumb must already be
-                    // in a visual tree that has one.
+                    // The adorner layer is looked up from the thumb's visual tree.
                     AdornerLayer layer = AdornerLayer.GetAdornerLayer(m_Border_SeekThumb);
                     myAdorner = new TooltipAdorner(m_Border_SeekThumb, new Button());
                     myAdorner.Visibility = Visibility.Collapsed;
 
-                    layer.Add(myAdorner);
+                    if (layer != null)
+                        layer.Add(myAdorner);
                 }
                 else
                 {
                     AdornerLayer layer = AdornerLayer.GetAdornerLayer(m_Border_SeekThumb);
-                    Adorner[] adorns = layer.GetAdorners(m_Border_SeekThumb);
+                    Adorner[] adorns = layer == null ? null : layer.GetAdorners(m_Border_SeekThumb);
                     if (adorns != null)
                     {
                         foreach (Adorner ador in adorns)
