@@ -158,20 +158,21 @@ namespace LayoutSetupWindow
                 HtLang.Add(line.Split(',')[0], line.Split(',')[1]);
             }
 
-            txtDeviceList.Text = HtLang["MW:lblDeviceList"].ToString();
-            colDeviceName.Header = HtLang["MW:DeviceNameColumn"].ToString();
-            colIP.Header = HtLang["MW:IPAddrColumnDev"].ToString();
-            colPort.Header = HtLang["MW:PortColumnDev"].ToString();
-            colLive.Header = HtLang["MW:LiveColumnUser"].ToString();
-            btnExpand.ToolTip = HtLang["MW:btnExpand"].ToString();
-            btnCollapse.ToolTip = HtLang["MW:btnCollapse"].ToString();
+            // Without the language file, or with a key that it lacks, the caption stays empty.
+            txtDeviceList.Text = Convert.ToString(HtLang["MW:lblDeviceList"]);
+            colDeviceName.Header = Convert.ToString(HtLang["MW:DeviceNameColumn"]);
+            colIP.Header = Convert.ToString(HtLang["MW:IPAddrColumnDev"]);
+            colPort.Header = Convert.ToString(HtLang["MW:PortColumnDev"]);
+            colLive.Header = Convert.ToString(HtLang["MW:LiveColumnUser"]);
+            btnExpand.ToolTip = Convert.ToString(HtLang["MW:btnExpand"]);
+            btnCollapse.ToolTip = Convert.ToString(HtLang["MW:btnCollapse"]);
 
-            txtBtnAutoFill.Text = HtLang["LS:btnAutofill"].ToString();
-            txtLayoutType.Text = HtLang["LS:uiLiveLayout"].ToString();
-            lblCurrentLayout.Text = HtLang["LS:uiCurrentLayout"].ToString() + ": ";
-            lblActiveCh.Text = HtLang["LS:uiActiveChs"].ToString() + ": ";
-            txtBtnClearAll.Text = HtLang["LS:btnClearAll"].ToString();
-            txtBtnSave.Text = HtLang["LS:btnSave"].ToString();
+            txtBtnAutoFill.Text = Convert.ToString(HtLang["LS:btnAutofill"]);
+            txtLayoutType.Text = Convert.ToString(HtLang["LS:uiLiveLayout"]);
+            lblCurrentLayout.Text = Convert.ToString(HtLang["LS:uiCurrentLayout"]) + ": ";
+            lblActiveCh.Text = Convert.ToString(HtLang["LS:uiActiveChs"]) + ": ";
+            txtBtnClearAll.Text = Convert.ToString(HtLang["LS:btnClearAll"]);
+            txtBtnSave.Text = Convert.ToString(HtLang["LS:btnSave"]);
 
         }
 
