@@ -1178,10 +1178,10 @@ namespace QEagleEyesPlayback
 
                 }
 
-                // Reads Subs[0], not the first playable channel, so the backup permission and name
-                // come from the device's first sub-channel.
-                m_EagleEyesPlaybackUI.IsCanBackup_Calendar = m_CurrentDeviceData.Subs[0].CanBackup;
-                m_EagleEyesPlaybackUI.PlaybackDeviceName = m_CurrentDeviceData.Subs[0].Name;
+                // The backup permission and name come from that first playable channel.
+                var first = m_CurrentDeviceData.Subs.Find(x => x.Channel == m_CGI_Calendar.Channels[0]);
+                m_EagleEyesPlaybackUI.IsCanBackup_Calendar = first.CanBackup;
+                m_EagleEyesPlaybackUI.PlaybackDeviceName = first.Name;
             }
             else
             {
@@ -1533,10 +1533,11 @@ namespace QEagleEyesPlayback
                     {
                         m_CGI_Calendar.Channels.Add(m_EagleEyesPlaybackUI.Calendar_SelectChannels[i].Channel);
                         // With several channels ticked, the permission and name from the last
-                        // ticked one win. Subs[i] assumes the picker holds every sub-channel in
-                        // order.
-                        m_EagleEyesPlaybackUI.IsCanBackup_Calendar = m_CurrentDeviceData.Subs[i].CanBackup;
-                        m_EagleEyesPlaybackUI.PlaybackDeviceName = m_CurrentDeviceData.Subs[i].Name;
+                        // ticked one win. The picker lists only the playable sub-channels, so the
+                        // sub-channel is found by its channel.
+                        var sub = m_CurrentDeviceData.Subs.Find(x => x.Channel == m_EagleEyesPlaybackUI.Calendar_SelectChannels[i].Channel);
+                        m_EagleEyesPlaybackUI.IsCanBackup_Calendar = sub.CanBackup;
+                        m_EagleEyesPlaybackUI.PlaybackDeviceName = sub.Name;
                     }
                 }
 
@@ -1924,7 +1925,8 @@ namespace QEagleEyesPlayback
         {
            
 
-            if (m_EagleEyesPlaybackUI.RecordDatas_Playback.Count > 0)
+            // The ranges are cleared when a new playback starts, and reloaded after it.
+            if (m_EagleEyesPlaybackUI.RecordDatas_Playback.Count > 0 && m_EagleEyesPlaybackUI.RecordDatas_Playback[0].Count > 0)
             {
                 var endtime = m_EagleEyesPlaybackUI.RecordDatas_Playback[0].Max(x => x.End);
                 if (e.CurrentTime >= endtime)
