@@ -456,15 +456,23 @@ namespace RenreLixElement_Interop
         int m_Speed = 0;
 
         /// <summary>
-        /// Play always returns to normal forward speed. When rewinding, SetDirection switches
-        /// direction, and the speed of 0 set here is what it applies.
+        /// Play always returns to normal forward speed. When rewinding, the direction is switched
+        /// here as SetDirection switches it while playing, paused or not, with the speed of 0 set
+        /// here.
         /// </summary>
         public bool Play()
         {
             m_Speed = 0;
             if (m_Direction == Oretetions.Rewind)
             {
-                SetDirection(Oretetions.Forward);
+                m_Direction = Oretetions.Forward;
+                CQRecordPlayback_SetOnlyKey(m_Obj, false);
+                CQRecordPlayback_SetSpeed(m_Obj, m_Speed);
+                if (OnOretetionChange != null)
+                {
+                    OnOretetionChange();
+                }
+                CQRecordPlayback_Forward(m_Obj, "");
             }
             else
             {
