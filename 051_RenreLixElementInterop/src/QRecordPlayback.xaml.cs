@@ -456,9 +456,9 @@ namespace RenreLixElement_Interop
         int m_Speed = 0;
 
         /// <summary>
-        /// Play always returns to normal forward speed. When rewinding, the direction is switched
-        /// here as SetDirection switches it while playing, paused or not, with the speed of 0 set
-        /// here.
+        /// Play always returns to normal forward speed. When rewinding, Play switches the
+        /// direction itself, paused or not, the way SetDirection switches it while playing; while
+        /// paused, SetDirection would only step a frame.
         /// </summary>
         public bool Play()
         {
