@@ -65,11 +65,24 @@ namespace WinForms.Tests
         }
 
         /// <summary>
+        /// A message of the front end, as the message service hands it to the wall.
+        /// </summary>
+        private static void Send(Form form, string message)
+        {
+            form.GetType().GetMethod("MessageCallback_OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { message });
+        }
+
+        private static TableLayoutPanel PageGrid(Form form)
+        {
+            return (TableLayoutPanel)((TableLayoutPanel)Field(form, "tlpLive")).Controls[0];
+        }
+
+        /// <summary>
         /// The page's grid: its size, then each pane's device by cell, row by row.
         /// </summary>
         private static object Grid(Form form)
         {
-            TableLayoutPanel grid = (TableLayoutPanel)((TableLayoutPanel)Field(form, "tlpLive")).Controls[0];
+            TableLayoutPanel grid = PageGrid(form);
             return grid.ColumnCount + "x" + grid.RowCount + ":" + string.Concat(grid.Controls.Cast<Control>()
                 .Select(pane => " " + grid.GetColumn(pane) + "," + grid.GetRow(pane) + "=" + pane.Controls.OfType<AxVideoDecoderObj>().Single().Name));
         }
@@ -124,7 +137,7 @@ namespace WinForms.Tests
                 }));
 
                 // The front end's ReOpenDVR plays the channel again; a double-click still toggles once.
-                program.Ui(f => f.GetType().GetMethod("MessageCallback_OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { "ReOpenDVR=2412,0" }));
+                program.Ui(f => { Send(f, "ReOpenDVR=2412,0"); return null; });
                 Assert.True(WaitUntil(() => Count("DESCRIBE") == 3, 15000));
                 Assert.Equal(true, program.Ui(f => { Door(f).OnLButtonDblClk(1, 5, 5); return Channels(f)[1].pVD.Parent == f; }));
                 Assert.True(WaitUntil(() => Count("GET /OPTION:SET_PARAMETER&resolution=SXGA 200") == 1, 15000));
@@ -142,7 +155,7 @@ namespace WinForms.Tests
                 Assert.Equal("True True CH: 2, Name: Porch", program.Ui(f =>
                 {
                     foreach (string message in new[] { "SetAudio=2412,1", "SetAudioOut=2412,1", "RenameChannelByDeviceId=2412,Porch", "LowResActionByDeviceId=2412" })
-                        f.GetType().GetMethod("MessageCallback_OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { message });
+                        Send(f, message);
                     Control door = Channels(f)[1].DVObj;
                     return Ocx(door, "Audio") + " " + Ocx(door, "AudioOut") + " " + Ocx(door, "ChannelTitle");
                 }));
@@ -160,8 +173,8 @@ namespace WinForms.Tests
                 Assert.Equal("0,0=0_0 0,1=1_0 1,0=0_1", program.Ui(f =>
                 {
                     foreach (string message in new[] { "MoveChannelsByDeviceId=2412,0,4,0,1", "MoveChannelsByDeviceId=2411,0,4,1,0" })
-                        f.GetType().GetMethod("MessageCallback_OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { message });
-                    TableLayoutPanel grid = (TableLayoutPanel)((TableLayoutPanel)Field(f, "tlpLive")).Controls[0];
+                        Send(f, message);
+                    TableLayoutPanel grid = PageGrid(f);
                     return string.Join(" ", grid.Controls.Cast<Control>().Select(pane => grid.GetColumn(pane) + "," + grid.GetRow(pane) + "=" + pane.Name).OrderBy(x => x));
                 }));
             }
