@@ -75,8 +75,9 @@ namespace JalbeRen.Tests
             }
             writer.Close();
 
+            Assert.False(new CQMyFileReader().Open(Path.Combine(dir, "missing.my")));
             var reader = new CQMyFileReader();
-            reader.Open(file);
+            Assert.True(reader.Open(file));
             Assert.Equal(TimeSpan.FromSeconds(2), reader.Duration);
             var read = new List<CQMediaSample>();
             while (!reader.IsEnd())

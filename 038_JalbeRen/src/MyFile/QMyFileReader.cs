@@ -28,7 +28,7 @@ namespace JalbeRen.MyFile
 
 		/// <summary>
 		/// Scans every header up front so samples can later be read by index, then rewinds to the
-		/// start.
+		/// start. Returns false when the file cannot be opened or a header is cut short.
 		/// </summary>
 		public bool Open(string name)
 		{
@@ -51,6 +51,7 @@ namespace JalbeRen.MyFile
 			}
 			catch (Exception ex)
 			{
+				rc = false;
 				System.Diagnostics.Trace.WriteLine(ex.Message);
 				System.Diagnostics.Trace.WriteLine(ex.StackTrace);
 			}
