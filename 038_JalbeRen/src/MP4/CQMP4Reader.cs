@@ -1107,6 +1107,7 @@ namespace JalbeRen.MP4
                         Parse_trex(data.trex);
                         break;
                 }
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_trex(CQMP4Box_trex data)
@@ -1137,6 +1138,7 @@ namespace JalbeRen.MP4
                         Parse_traf(data.traf);
                         break;
                 }
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_mfhd(CQMP4Box_mfhd data)
@@ -1166,29 +1168,36 @@ namespace JalbeRen.MP4
                         Parse_tfxd(data.uuid);
                         break;
                 }
+                m_Reader.BaseStream.Position = box.Offset + (long)(box.Size == 1 ? box.Largesize : box.Size);
             }
         }
         private void Parse_tfhd(CQMP4Box_tfhd data)
         {
             ReadBoxFull(data);
             data.TrackID = Bytes2uint(m_Reader.ReadBytes(4));
+            // The 8-byte base data offset is skipped.
+            if ((data.Flags & 0x01) == 0x01) m_Reader.ReadBytes(8);
             data.SampleDescriptionIndex = (data.Flags & 0x02) == 0x02 ? Bytes2uint(m_Reader.ReadBytes(4)) : m_Box_moov.mvex.trex.SampleDescriptionIndex;
             data.DefaultSampleDuration = (data.Flags & 0x08) == 0x08 ? Bytes2uint(m_Reader.ReadBytes(4)) : m_Box_moov.mvex.trex.SampleDuration;
             data.DefaultSampleSize = (data.Flags & 0x10) == 0x10 ? Bytes2uint(m_Reader.ReadBytes(4)) : m_Box_moov.mvex.trex.SampleSize;
             data.DefaultSampleFlags = (data.Flags & 0x20) == 0x20 ? Bytes2uint(m_Reader.ReadBytes(4)) : m_Box_moov.mvex.trex.SampleFlags;
         }
+        /// <summary>
+        /// Each field is there only when its flag is set; an absent one is left 0.
+        /// </summary>
         private void Parse_turn(CQMP4Box_turn data)
         {
             ReadBoxFull(data);
             data.SampleCount = Bytes2uint(m_Reader.ReadBytes(4));
-            data.DataOffset = Bytes2uint(m_Reader.ReadBytes(4));
-            data.FirstSampleFlags = Bytes2uint(m_Reader.ReadBytes(4));
+            data.DataOffset = (data.Flags & 0x01) == 0x01 ? Bytes2uint(m_Reader.ReadBytes(4)) : 0;
+            data.FirstSampleFlags = (data.Flags & 0x04) == 0x04 ? Bytes2uint(m_Reader.ReadBytes(4)) : 0;
             for (int i = 0; i < data.SampleCount; i++)
             {
                 var a = new CQMP4Box_turn.TableData();
-                var duration = Bytes2uint(m_Reader.ReadBytes(4));
-                a.Size = Bytes2uint(m_Reader.ReadBytes(4));
-                a.CompositionTimeOffset = Bytes2uint(m_Reader.ReadBytes(4));
+                var duration = (data.Flags & 0x100) == 0x100 ? Bytes2uint(m_Reader.ReadBytes(4)) : 0;
+                a.Size = (data.Flags & 0x200) == 0x200 ? Bytes2uint(m_Reader.ReadBytes(4)) : 0;
+                var flags = (data.Flags & 0x400) == 0x400 ? Bytes2uint(m_Reader.ReadBytes(4)) : 0;
+                a.CompositionTimeOffset = (data.Flags & 0x800) == 0x800 ? Bytes2uint(m_Reader.ReadBytes(4)) : 0;
                 data.Table.Add(a);
             }
         }
