@@ -828,44 +828,44 @@ namespace DataAccessLibrary
         /// <returns></returns>
         public int AddInfoDataFromSameConn(string strSQL)
         {
+            lock (syncRoot) // Start lock if using only 1 instance.
+            {
             
-            GetOdbcConnStr();
-            int iLastID = 0;
+                GetOdbcConnStr();
+                int iLastID = 0;
 
-            if (alwaysOConn == null)
-            {
-                alwaysOConn = new OdbcConnection(strConnString);
-                alwaysOConn.Open();
-            }
+                if (alwaysOConn == null) alwaysOConn = new OdbcConnection(strConnString);
+                if (alwaysOConn.State == ConnectionState.Closed) alwaysOConn.Open();
 
-            OdbcCommand Comm = new OdbcCommand(strSQL, alwaysOConn);
+                OdbcCommand Comm = new OdbcCommand(strSQL, alwaysOConn);
 
-            try
-            {
+                try
+                {
 
-                object dr;
-                dr = Comm.ExecuteNonQuery();
+                    object dr;
+                    dr = Comm.ExecuteNonQuery();
 
 
-                Comm.CommandText = "SELECT @@IDENTITY AS 'LastID'";
-                iLastID = Convert.ToInt32(Comm.ExecuteScalar());
+                    Comm.CommandText = "SELECT @@IDENTITY AS 'LastID'";
+                    iLastID = Convert.ToInt32(Comm.ExecuteScalar());
                 
-            }
-            catch (Exception e)
-            {
-                Debug.WriteLine(e.StackTrace);
-                Debug.WriteLine(e.Source);
-                Debug.WriteLine(e.Message);
+                }
+                catch (Exception e)
+                {
+                    Debug.WriteLine(e.StackTrace);
+                    Debug.WriteLine(e.Source);
+                    Debug.WriteLine(e.Message);
                 
-                iLastID = 0;
-            }
-            finally
-            {
+                    iLastID = 0;
+                }
+                finally
+                {
                 
-            }
-            return iLastID;
+                }
+                return iLastID;
 
             
+            } // End lock if using only 1 instance.
         }
 
         /// <summary>
@@ -959,6 +959,8 @@ namespace DataAccessLibrary
         }
         public DataSet GetRemoteInfoData(string strSQL, string strIp, string strPort)
         {
+            lock (syncRoot) // Start lock if using only 1 instance.
+            {
                 string strConnString = GetOdbcConnStr(strIp, strPort);
                 DataSet myDataSet = new DataSet();
                 try
@@ -978,6 +980,7 @@ namespace DataAccessLibrary
                 }
                 return myDataSet;
 
+            } // End lock if using only 1 instance.
         }
 
         /// <summary>
@@ -1193,30 +1196,30 @@ namespace DataAccessLibrary
         /// <returns></returns>
         public bool UpdateInfoDataFromSameConn(string strSQL)
         {
-            GetOdbcConnStr();
-            bool bRt = true;
+            lock (syncRoot) // Start lock if using only 1 instance.
+            {
+                GetOdbcConnStr();
+                bool bRt = true;
 
-            if (alwaysOConn == null)
-            {
-                alwaysOConn = new OdbcConnection(strConnString);
-                alwaysOConn.Open();
-            }
+                if (alwaysOConn == null) alwaysOConn = new OdbcConnection(strConnString);
+                if (alwaysOConn.State == ConnectionState.Closed) alwaysOConn.Open();
 
-            try
-            {
-                OdbcCommand Comm = new OdbcCommand(strSQL, alwaysOConn);
+                try
+                {
+                    OdbcCommand Comm = new OdbcCommand(strSQL, alwaysOConn);
 
-                Comm.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                bRt = false;
-                Debug.WriteLine(e.Message);
-            }
-            finally
-            {
-            }
-            return bRt;
+                    Comm.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    bRt = false;
+                    Debug.WriteLine(e.Message);
+                }
+                finally
+                {
+                }
+                return bRt;
+            } // End lock if using only 1 instance.
         }
 
         /// <summary>
@@ -1856,6 +1859,7 @@ namespace DataAccessLibrary
 
                                 sw.WriteLine(string.Format("Recovery exit", DateTime.Now.ToString()));
 
+                                p.WaitForExit();
                                 p.Close();
                             }
                             catch (Exception e)
