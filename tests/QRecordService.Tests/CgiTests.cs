@@ -60,6 +60,9 @@ namespace QRecordService.Tests
             Assert.Equal(11, group.ID);
             Assert.Equal(Enumerable.Range(0, Recorder.FileCount).Select(f => Path.Combine(r.Dir, f + ".mkv")), group.Records.Select(x => x.File));
             Assert.Equal(T0.AddSeconds(50), group.Records.Last().Begin);
+            // A group without a date, such as the empty one before a leading ampersand, is skipped.
+            CQSearchRecordResult skipped = Xml<CQSearchRecordResult>(new CQSearchRecordResultSerializer(), "/SearchRecordByDay.cgi?&Key=11,Date=2017/04/19");
+            Assert.Equal(group.Records.Select(x => x.File), Assert.Single(skipped.Datas).Records.Select(x => x.File));
 
             CQSearchRecordResult range = Xml<CQSearchRecordResult>(new CQSearchRecordResultSerializer(), "/SearchRecordByDay.cgi?CH=1,Date=2017/04/19,IsOnlyDateTimeRange=True");
             RecordData all = Assert.Single(range.Datas[0].Records);
@@ -75,6 +78,8 @@ namespace QRecordService.Tests
             CQSearchEventResult day = Xml<CQSearchEventResult>(new CQSearchEventResultSerializer(), "/SearchEventByDay.cgi?Key=11,Date=2017/04/19");
             Assert.Equal(new[] { "Motion", "PIR" }, day.Datas[0].Events.Select(x => x.Name));
             Assert.Equal(r.Events.Select(x => x.Time), day.Datas[0].Events.Select(x => x.Time));
+            CQSearchEventResult skipped = Xml<CQSearchEventResult>(new CQSearchEventResultSerializer(), "/SearchEventByDay.cgi?&Key=11,Date=2017/04/19");
+            Assert.Equal(r.Events.Select(x => x.Time), Assert.Single(skipped.Datas).Events.Select(x => x.Time));
 
             CQSearchEventResult back = Xml<CQSearchEventResult>(new CQSearchEventResultSerializer(), "/SearchEvent.cgi?Key=11,Time=2017/04/19 10:00:30,Count=1");
             EventData last = Assert.Single(back.Datas[0].Events);
@@ -112,6 +117,8 @@ namespace QRecordService.Tests
         {
             Answer answer = r.Request("/GetPlaybackData.cgi?Key=11,Time=2017/04/19 10:00:01,GOPCOUNT=2");
             Assert.Equal("video/x-matroska", answer.Headers["Content-Type"]);
+            // The recording that the answer was read from is closed again.
+            new FileStream(Path.Combine(r.Dir, "0.mkv"), FileMode.Open, FileAccess.Read, FileShare.None).Close();
             string file = Path.Combine(r.Dir, "data.mkv");
             File.WriteAllBytes(file, answer.Body);
             CQMKVReader reader = new CQMKVReader();

@@ -279,8 +279,9 @@ namespace QRecordService.HTTP
 
         private void SearchEventdByDay(CQHttpResponse response, string args, List<CameraData> cameras)
         {
-            // /SEARCHEVENTBYDAY.CGI?DATE=2016/11/30&EVENTTYPE=all,building&CH=
-            // /SEARCHEVENTBYDAY.CGI?DATE=2016/11/30,2016/11/29,2016/11/28&EVENTTYPE=all,building&CH=0,0,1
+            // /SEARCHEVENTBYDAY.CGI?DATE=2016/11/30,CH=0
+            // /SEARCHEVENTBYDAY.CGI?DATE=2016/11/30,CH=0&DATE=2016/11/29,CH=1
+            // Each &-separated group names its own date and camera; one without a date is skipped.
             List<Dictionary<string, string>> p;
             Parseargs(args, out p);
 
@@ -288,7 +289,7 @@ namespace QRecordService.HTTP
             foreach (var d in p)
             {
                 DateTime date;
-                if (DateTime.TryParse(d["DATE"], out date))
+                if (d.ContainsKey("DATE") && DateTime.TryParse(d["DATE"], out date))
                 {
                     CameraStreamData stream = null;
                     CameraData camera = null;
@@ -379,8 +380,9 @@ namespace QRecordService.HTTP
 
         private void SearchRecordByDay(CQHttpResponse response, string args, List<CameraData> cameras)
         {
-            // /SEARCHRECORDBYDAY.CGI?DATE=2016/11/30&CH=0
-            // /SEARCHRECORDBYDAY.CGI?DATE=2016/11/30&CH=0&STREAM=0
+            // /SEARCHRECORDBYDAY.CGI?DATE=2016/11/30,CH=0
+            // /SEARCHRECORDBYDAY.CGI?DATE=2016/11/30,CH=0,STREAM=0
+            // Each &-separated group names its own date and camera; one without a date is skipped.
             List<Dictionary<string, string>> p;
             if (Parseargs(args, out p))
             {
@@ -393,7 +395,7 @@ namespace QRecordService.HTTP
                         Boolean.TryParse(d["ISONLYDATETIMERANGE"], out onlydatetimerange);
                     }
                     DateTime date;
-                    if (DateTime.TryParse(d["DATE"], out date))
+                    if (d.ContainsKey("DATE") && DateTime.TryParse(d["DATE"], out date))
                     {
                         CameraStreamData stream = null;
                         CameraData camera = null;
@@ -1036,6 +1038,7 @@ namespace QRecordService.HTTP
                         }
                     }
                     writer.Close();
+                    reader.Close();
 
                     response.Set_200();
                     CQContentType c = new CQContentType();
