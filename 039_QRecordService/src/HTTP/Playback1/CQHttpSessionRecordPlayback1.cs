@@ -222,7 +222,7 @@ namespace QRecordService.HTTP.Playback1
 					if (!this.m_Socket.ReceiveAsync(this.m_RecvArgs))
 					{
 						System.Diagnostics.Trace.WriteLine("if (e.BytesTransferred > 0)");
-						this.m_RecvArgs_Completed(this.m_Socket, this.m_RecvArgs);
+						System.Threading.ThreadPool.QueueUserWorkItem(s => this.m_RecvArgs_Completed(this, (System.Net.Sockets.SocketAsyncEventArgs)s), this.m_RecvArgs);
 					}
 					System.Diagnostics.Trace.WriteLine("this.m_Socket.ReceiveAsync(this.m_RecvArgs);");
 				}

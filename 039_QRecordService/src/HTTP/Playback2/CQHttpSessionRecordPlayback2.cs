@@ -101,10 +101,19 @@ namespace QRecordService.HTTP.Playback2
                 }
             }
             Array.Clear(m_RecvBuf, 0, m_RecvBuf.Length);
-            if (!m_Socket.ReceiveAsync(m_RecvArgs))
+            // A receive that completes at once is handled on the pool, so a stream of commands
+            // does not grow the stack; one that meets the socket closed by the worker ends here.
+            try
             {
-                System.Diagnostics.Trace.WriteLine("");
-                m_RecvArgs_Completed(m_Socket, m_RecvArgs);
+                if (!m_Socket.ReceiveAsync(m_RecvArgs))
+                {
+                    System.Diagnostics.Trace.WriteLine("");
+                    ThreadPool.QueueUserWorkItem(s => m_RecvArgs_Completed(this, (SocketAsyncEventArgs)s), m_RecvArgs);
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine(ex.Message);
             }
         }
 

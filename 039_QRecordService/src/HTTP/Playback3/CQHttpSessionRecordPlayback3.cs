@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using DraneFen.Protocol.Http;
 using System.ComponentModel;
 using System.Net;
@@ -143,11 +144,20 @@ namespace QRecordService.HTTP.Playback3
             // decoded with the next one.
             Array.Clear(this.m_RecvBuf, 0, this.m_RecvBuf.Length);
             // ReceiveAsync returns false when it completed synchronously; Completed is then not
-            // raised, so the handler is called directly to keep receiving.
-            if (this.m_Socket.ReceiveAsync(this.m_RecvArgs) == false)
+            // raised, so the handler is queued on the pool to keep receiving without growing the
+            // stack. The worker may have closed the socket and set it to null meanwhile, which ends
+            // the receiving.
+            try
             {
-                Trace.WriteLine("if (this.m_Socket.ReceiveAsync(this.m_RecvArgs) == false)");
-                m_RecvArgs_Completed(this.m_Socket, this.m_RecvArgs);
+                if (this.m_Socket.ReceiveAsync(this.m_RecvArgs) == false)
+                {
+                    Trace.WriteLine("if (this.m_Socket.ReceiveAsync(this.m_RecvArgs) == false)");
+                    ThreadPool.QueueUserWorkItem(s => m_RecvArgs_Completed(this, (SocketAsyncEventArgs)s), this.m_RecvArgs);
+                }
+            }
+            catch (Exception ec)
+            {
+                Trace.WriteLine(ec.Message);
             }
 
         }
