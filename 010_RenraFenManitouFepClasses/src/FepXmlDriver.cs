@@ -608,8 +608,9 @@ namespace RenraFen.Manitou.FepClasses
                                 case XmlMessage.XmlElement.Latitude:
                                     if (xmlMessage != null && xmlMessage.Type == XmlMessage.XmlMessageType.Gps)
                                     {
-                                        // Latitude format is "Ndegrees.minutes.tenthsofsecond"
-                                        elements = xmlReader.Value.Split('.');
+                                        // Latitude format is "Ndegrees.minutes.seconds.tenths", or
+                                        // the packed "NDDMMSS.ffff"
+                                        elements = SplitCoordinate(xmlReader.Value);
                                         for (int i = 0; i < elements.Count(); i++)
                                         {
                                             switch (i)
@@ -649,8 +650,9 @@ namespace RenraFen.Manitou.FepClasses
                                 case XmlMessage.XmlElement.Longitude:
                                     if (xmlMessage != null && xmlMessage.Type == XmlMessage.XmlMessageType.Gps)
                                     {
-                                        // Longitude format is "Wdegrees.minutes.tenthsofsecond"
-                                        elements = xmlReader.Value.Split('.');
+                                        // Longitude format is "Wdegrees.minutes.seconds.tenths", or
+                                        // the packed "WDDDMMSS.ffff"
+                                        elements = SplitCoordinate(xmlReader.Value);
                                         for (int i = 0; i < elements.Count(); i++)
                                         {
                                             switch (i)
@@ -744,6 +746,23 @@ namespace RenraFen.Manitou.FepClasses
             {
                 xmlMessage.BinaryDataType = binaryDataType.Value;
             }
+        }
+
+        /// <summary>
+        /// The packed form holds degrees, minutes and seconds before its one dot, as in
+        /// "N361749.7839"; it is split into the dotted form's four parts, the first digit of the
+        /// fraction giving the tenths.
+        /// </summary>
+        private static string[] SplitCoordinate(string value)
+        {
+            string[] elements = value.Split('.');
+            if (elements.Length == 2 && elements[0].Length > 5)
+            {
+                string packed = elements[0];
+                elements = new string[] { packed.Substring(0, packed.Length - 4), packed.Substring(packed.Length - 4, 2),
+                    packed.Substring(packed.Length - 2), elements[1].Length > 0 ? elements[1].Substring(0, 1) : "" };
+            }
+            return elements;
         }
 
         #endregion " Methods overridden from ConnectionBase "

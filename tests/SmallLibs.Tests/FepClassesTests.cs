@@ -75,6 +75,14 @@ namespace SmallLibs.Tests
             toDriver.Write("<packet id=\"1\"><signal evtype=\"BA\"\r\n");
             Assert.Equal("<nak />", fromDriver.ReadLine());
             Assert.Empty(messages);
+
+            // The packed form, with degrees, minutes and seconds before one dot.
+            toDriver.Write("<packet id=\"2\"><gps evtype=\"GP\" event=\"4\"><latitude>N361749.7839</latitude><longitude>W0815508.2552</longitude></gps></packet>\r\n");
+            Assert.Equal("<ack />", fromDriver.ReadLine());
+            gps = Take(messages);
+            Assert.Equal(new object[] { "N", 36, 17, 49, 7, "W", 81, 55, 8, 2 },
+                new object[] { gps.LatitudeDirection, gps.LatitudeDegrees, gps.LatitudeMinutes, gps.LatitudeSeconds, gps.LatitudeTenths,
+                    gps.LongitudeDirection, gps.LongitudeDegrees, gps.LongitudeMinutes, gps.LongitudeSeconds, gps.LongitudeTenths });
             driver.Close();
         }
 
