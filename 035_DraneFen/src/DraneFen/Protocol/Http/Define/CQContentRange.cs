@@ -34,10 +34,17 @@ namespace DraneFen.Protocol.Http.Define
             End = TotalSize = 0;
             Begin = 0;
 
-            string[] parData = text.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parData = text.Split(new string[] { "-" }, StringSplitOptions.None);
 
             for (int i = 0; i < parData.Length; i++)
             {
+                // "bytes=-N" asks for the last N bytes: it has no start, and N is its End.
+                if (parData[i].Length == 0)
+                {
+                    if (i == 0)
+                        Begin = -1;
+                    continue;
+                }
                 switch(i)
                 {
                     case 0:
