@@ -2113,10 +2113,10 @@ namespace PlayBack
                                                 var aa = Directory.GetFiles(path).ToList();
                                                 foreach (var item in aa)
                                                 {
-                                                    // Files are keyed by their last five characters:
-                                                    // ...\3.jpg gives "3.jpg", which matches channel
-                                                    // "/ch3" below.
-                                                    imagedic.Add(item.Remove(0, item.Length - 5), item);
+                                                    // Files are keyed by their names: ...\3.jpg
+                                                    // gives "3.jpg", which matches channel "/ch3"
+                                                    // below, and ...\13.jpg gives "13.jpg".
+                                                    imagedic.Add(Path.GetFileName(item), item);
                                                 }
 
                                             }
@@ -3139,13 +3139,15 @@ namespace PlayBack
                         {
                             Timelineui.CurrentTime = timenow;
                             // m_MangerRecord is sorted by day, so this is the end of the latest
-                            // recording loaded. Reaching it closes the preview.
-                            if (this.Timelineui.CurrentTime >= this.m_MangerRecord.Last().Value.Last().EndDate)
+                            // recording loaded; a day loaded with no recordings is passed over.
+                            // Reaching it closes the preview.
+                            var lastday = this.m_MangerRecord.Values.LastOrDefault(x => x.Count > 0);
+                            if (lastday != null && this.Timelineui.CurrentTime >= lastday.Last().EndDate)
                             {
                                 this.ui_playback.Remote_Close();
-                                Trace.WriteLine("PlayBack this.Timelineui.CurrentTime >= this.m_MangerRecord.Last().Value.Last().EndDate");
+                                Trace.WriteLine("PlayBack this.Timelineui.CurrentTime >= lastday.Last().EndDate");
                                 Trace.WriteLine("PlayBack this.Timelineui.CurrentTime:" + this.Timelineui.CurrentTime.ToString("yyyy/MM/dd HH:mm:ss"));
-                                Trace.WriteLine("PlayBack this.m_MangerRecord.Last().Value.Last().EndDate:" + this.m_MangerRecord.Last().Value.Last().EndDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                                Trace.WriteLine("PlayBack lastday.Last().EndDate:" + lastday.Last().EndDate.ToString("yyyy/MM/dd HH:mm:ss"));
                                 this.Previewcontent.IsShowPlaybackSpeedNormalButton = false;
                                 this.Dispatcher.Invoke((Action)delegate
                                 {
@@ -3479,7 +3481,8 @@ namespace PlayBack
 
         /// <summary>
         /// Keeps the time of day and changes only the date. IsSeek stops the player's time updates
-        /// until m_ThreadSearch_RunWorkerCompleted clears it.
+        /// until m_ThreadSearch_RunWorkerCompleted clears it; when no search starts, it is cleared
+        /// at once.
         /// </summary>
         private void calendar_OnCurrentDateChange(object sender, RoutedEventArgs e)
         {
@@ -3487,6 +3490,8 @@ namespace PlayBack
             this.Timelineui.CurrentTime = new DateTime(this.calendar.CurrentDate.Year, this.calendar.CurrentDate.Month, this.calendar.CurrentDate.Day,
                                        this.Timelineui.CurrentTime.Hour, this.Timelineui.CurrentTime.Minute, this.Timelineui.CurrentTime.Second);
             this.SearchDataByDate();
+            if (!this.m_ThreadSearch.IsBusy)
+                this.Previewcontent.IsSeek = false;
         }
 
         private void button_gototime_ok_Click(object sender, RoutedEventArgs e)
@@ -3497,6 +3502,8 @@ namespace PlayBack
             this.Timelineui.CurrentTime = new DateTime(this.calendar.CurrentDate.Year, this.calendar.CurrentDate.Month, this.calendar.CurrentDate.Day,
                 this.timeslelect.CurrentTime.Hour, this.timeslelect.CurrentTime.Minute, this.timeslelect.CurrentTime.Second);
             this.SearchDataByDate();
+            if (!this.m_ThreadSearch.IsBusy)
+                this.Previewcontent.IsSeek = false;
         }
 
         /// <summary>

@@ -400,7 +400,14 @@ namespace QuickPlay
 
                 if (IsAutoBackupToFolder == true)
                 {
-                    this.CopyToBackup();
+                    try
+                    {
+                        this.CopyToBackup();
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine(ex.Message);
+                    }
                 }
             }
             else
@@ -620,11 +627,9 @@ namespace QuickPlay
                     List<string> fileNames = Directory.GetFiles(path).ToList();
                     foreach (var file in fileNames)
                     {
-                        // The key is the last five characters of the full path, so "...\3.jpg"
-                        // becomes "3.jpg". Only one-digit channel names match the lookup below.
-                        // Two files with the same last five characters make Add throw. The catch
-                        // then stops reading, and later files get no entry.
-                        previewFiles.Add(file.Remove(0, file.Length - 5), file);
+                        // The key is the file's name, so "...\3.jpg" becomes "3.jpg" and
+                        // "...\13.jpg" becomes "13.jpg", as the lookup below builds them.
+                        previewFiles.Add(Path.GetFileName(file), file);
                     }
 
                 }
